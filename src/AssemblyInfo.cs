@@ -1,0 +1,3 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion("2021.2.416.0")]

@@ -1,0 +1,453 @@
+using System;
+
+using devDept.Meshing;
+using devDept.Meshing.Tetramesh;
+
+internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : DynamicVectorOps<index_type, real_type>
+    where index_type : new()
+    where real_type : new()
+{
+
+    // **********************
+    // TETRAMESH
+    // **********************
+
+    #region TETRAMESH
+
+    public void GenerateMesh(uint aux)
+    {
+        // Estimates the node count the target size needs and checks it can be inserted. It retries
+        // once with gradation unbounded before reporting a memory error.
+        uint iter, nd_est;
+        MutableScalar fcn;
+        bool done;
+        uint added_nodes = AddedElements.NodeCount();
+        uint free_nodes = Count() - CountColoredNodes();
+        fcn = new MutableScalar(Settings.target_metric);	// Target mesh size
+
+        // HEURISTICS TO GUESS INITIAL MESH SIZE
+        // *************************************
+        iter = 0; // No iterations performed so far
+        // A cancelled run returns before any estimate, leaving iter at zero.
+        if (IsCancelled())
+            return;
+
+        // Get number of nodes (and iterations) required for the process
+        ApplyGradation(Settings.max_gradation, fcn, ref iter);
+        // Pads the iteration estimate by 20% as a safety margin, e.g. 50 iterations become 60; the
+        // cast truncates, so 7 becomes 8 (8.4 truncated).
+        iter = (uint)(1.2 * iter);
+
+        // Node estimate is iterations times the tetrahedron reference ratio plus half the nodes
+        // already added, rounded up. Only this first estimate uses Ceil; the retry below
+        // truncates.
+        nd_est = (uint)Domain.Ceil(iter * TetrahedronElement<real_type>.GetReferenceRatio() + 0.5 * added_nodes);
+        // The estimate is capped at the node limit, and iter is then recomputed from the cap so
+        // both figures stay consistent.
+        if (nd_est > Settings.nodes_limit)
+        {
+            nd_est = Settings.nodes_limit;
+            iter = (uint)(nd_est / TetrahedronElement<real_type>.GetReferenceRatio());
+        }
+        // Checks whether the estimated nodes plus the caller's extra count, and the free nodes
+        // plus iterations, can be inserted. The second pass runs only when this fails.
+        done = IsInsertable(nd_est + aux, free_nodes + iter);
+        // Retry with gradation unbounded, but only when a finite gradation was in force and the
+        // target size is positive and finite. Otherwise the second estimate would match the first.
+        if (!done && Settings.max_gradation < double.MaxValue && fcn.IsPositiveFinite())
+        {
+            ApplyGradation(double.MaxValue, fcn, ref iter);
+            iter = (uint)(1.2 * iter);
+            nd_est = (uint)(iter * TetrahedronElement<real_type>.GetReferenceRatio() + 0.5 * added_nodes);
+            if (nd_est > Settings.nodes_limit)
+            {
+                nd_est = Settings.nodes_limit;
+                iter = (uint)(nd_est / TetrahedronElement<real_type>.GetReferenceRatio());
+            }
+            done = IsInsertable(nd_est + aux, free_nodes + iter);
+        }
+        // Reached only when neither estimate could be inserted. The failure is reported as a
+        // system memory error rather than thrown, so the method returns normally.
+        if (!done)
+        {
+            var st = new System.Diagnostics.StackTrace(true);
+            var sf = st.GetFrame(0);
+            // The reported position is the current frame's line plus two; it is passed as the
+            // message text together with the file name.
+            var line = sf.GetFileLineNumber() + 2;
+            string str = "" +
+                sf.GetFileName() + "" +
+                line.ToString() + "";
+            Context.make_message(data_type<index_type, real_type>.error_type.CM2_SYSTEM_MEMORY_ERROR, "", str);
+        }
+    }
+
+    public void ApplyGradation(double max_gradation, MutableScalar callback, ref uint iterations)
+    {
+        GradationRefiner<index_type, real_type> estimator = new GradationRefiner<index_type, real_type>(this);
+        estimator.Estimate(max_gradation, callback, ref iterations);
+    }
+
+    public bool TryFactorize(dense2D<real_type> X)
+    {
+        if (IsCancelled() || X.empty())
+            return false;
+        // One zero-initialised slot per column of X; an empty X returns false before this.
+        dense1D<object> isolated_nodes = new dense1D<object>(X.cols(), (object)0u);
+        return store_surface_mesh(X, isolated_nodes);
+    }
+
+    public void SubmitSystem()
+    {
+        // Needs an active solver; nothing is submitted when there is none or the run is cancelled.
+        if (IsCancelled() || GetActiveSolver() == null)
+            return;
+        dense1D<real_type> Vel = new dense1D<real_type>();
+        FillIndexMap(Vel);
+        // The index map is compacted before it is passed as boundary velocities, so the solver
+        // receives only the remaining entries.
+        CompactColoredNodes(Vel);
+        GetActiveSolver().set_boundary_velocity(new dense2D<index_type>((dense2D<index_type>)Grid), Vel);
+    }
+
+    /// <summary>
+    /// Returns the number of rows collected, or zero when cancelled or nothing matched.
+    /// </summary>
+    public uint RefineNodes(UpdateProgressDelegate prgCallback)
+    {
+        if (IsCancelled())
+            return 0;
+        MutableScalar fcn = new MutableScalar(Settings.target_metric);	// Target mesh size
+        dense1D<real_type> newConnectC = new dense1D<real_type>();
+
+        CollectMatching(false, newConnectC.begin(), ref newConnectC);
+        CompactColoredNodes(newConnectC);
+        if (newConnectC.empty())
+            return 0;
+        uint iter = newConnectC.GetRowCount();
+
+        // With a positive finite target size, the metric is scaled to it and elements are
+        // assembled directly. Otherwise nodes and edges are saved through the parallel runner,
+        // with progress reported through the callback.
+        if (fcn.IsPositiveFinite())
+        {
+            GetMetricField().Scale<real_type>(newConnectC, (double)fcn);
+            ElementAssembler.Assemble<index_type, real_type>(GetNodes(), GetElements(), element_type.CM2_TETRA4, newConnectC, false, 0, Settings.max_gradation, GetMetricField());
+            return iter;
+        }
+        ParallelRunner.save_nodes_and_edges_constrained<index_type, real_type>(newConnectC, this, prgCallback);
+        return iter;
+    }
+
+    public void ApplyConnectivity(data_type<index_type, real_type> Mesh)
+    {
+        MeshRefiner4<index_type, real_type> post = new MeshRefiner4<index_type, real_type>(this, 0u, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
+        dense1D<real_type> connectC_part = new dense1D<real_type>();
+
+        // License, data and mode errors stop refinement; any other error code still lets it run.
+        if (Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_LICENSE_ERROR
+            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_DATA_ERROR
+            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_MODE_ERROR)
+            return;
+
+        if (IsCancelled())
+            return;
+        post.Refine(Mesh.connectB, Mesh.connectE, Mesh.isolated_nodes, connectC_part);
+    }
+
+    public void CollectResults(data_type<index_type, real_type> Mesh, dense1D<real_type> connectC_part)
+    {
+        uint aux_MAX_NODE_INDEX = CountAssigned();
+        // Remaining node budget is the limit minus nodes already assigned, clamped at zero: limit
+        // 1000 with 1200 assigned gives 0, not a wrapped unsigned value.
+        uint mesh_nodes = Settings.nodes_limit - Math.Min(Settings.nodes_limit, aux_MAX_NODE_INDEX);
+        MeshRefiner4<index_type, real_type> post = new MeshRefiner4<index_type, real_type>(this, mesh_nodes, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
+
+        // The output is cleared first, so callers see an empty list when the method returns early.
+        connectC_part.clear();
+        if (Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_LICENSE_ERROR
+        || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_DATA_ERROR
+        || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_MODE_ERROR)
+            return;
+
+        if (IsCancelled())
+            return;
+        post.Refine(Mesh.connectB, Mesh.connectE, Mesh.isolated_nodes, connectC_part);
+    }
+
+    public void OptimizeBoundary(data_type<index_type, real_type> Mesh)
+    {
+        dense1D<real_type> newPos;
+        dense1D<real_type> seeds = new dense1D<real_type>();
+        dense1D<real_type> aux_nn = new dense1D<real_type>();
+        newPos = new dense1D<real_type>();
+        uint b, c;
+        DynamicPredicates<real_type> fb;
+        MeshRefiner2<index_type, real_type> smoother;
+        dense1D<real_type> newNodeGuesses;
+        dense1D<real_type> rejected = new dense1D<real_type>();
+        smoother = new MeshRefiner2<index_type, real_type>(this, Context.CreateOption(0d, 0u), false, false, false);
+        ContourMeshBuilder<index_type, real_type> polish = new ContourMeshBuilder<index_type, real_type>(this, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
+        newNodeGuesses = new dense1D<real_type>();
+        double curr_quality;
+        uint hint = 0;
+        if (IsCancelled())
+            return;
+
+        // Flags2 is reset before seeding so nodes marked by an earlier pass are not skipped by the
+        // filtered collector.
+        Flags2.reset(1u);
+        for (b = 0; b < Mesh.connectB.cols(); b++)
+        {
+            fb = new DynamicPredicates<real_type>(Mesh.connectB.data_col(b), Mesh.connectB);
+            // Only boundary faces not found in the mesh contribute seed nodes.
+            if (!is_in_mesh(fb, ref hint, newNodeGuesses))
+                Domain.ForEach<real_type>(0u, fb.nodes().end(), fb.nodes(), new DynamicAlgorithms.FilteredCollector<real_type>(seeds, Flags2));
+        }
+        smoother.SetMetricTolerance(1d);
+        // The shells around the seed nodes are gathered again on every pass, and smoothing repeats
+        // until the returned quality is at most 2. No iteration cap is shown.
+        do
+        {
+            uint accepted = 0;
+            uint tried = 0;
+            bool on_boundary = false;
+            newPos.clear();
+            for (c = seeds.begin(); c != seeds.end(); c++)
+            {
+                dynamic p = seeds.getAt(c);
+                uint vtx_neighbour_index = p;
+                get_node_shell(vtx_neighbour_index, aux_nn, ref on_boundary, uint.MaxValue);
+                DenseAlgorithms.AppendEach<real_type>(aux_nn.begin(), aux_nn.end(), aux_nn, newPos.begin(), newPos);
+            }
+            // Resetting flags before the collect keeps each node once in newPos.
+            Flags2.reset(1u);
+            newPos.resize(DynamicAlgorithms.CollectMatching<real_type>(newPos.begin(), newPos.end(), newPos, Flags2) - newPos.begin());
+            curr_quality = smoother.SearchCandidates(newPos, 0d, double.MaxValue, 5u, false, false, 1.05, 1.05, rejected, ref accepted, ref tried, newNodeGuesses);
+        } while (curr_quality > 2d);
+        // Compacts after smoothing, before the contour mesh is rebuilt from connectB.
+        Compact();
+        polish.BuildContourMesh(Mesh.connectB);
+    }
+
+    /// <summary>
+    /// Clears and refills the unenforced and pathological ID lists, then raises errors (strict mode
+    /// only) and warnings for the discarded entities.
+    /// </summary>
+    public void ReportDiscardedEntities(data_type<index_type, real_type> Mesh)
+    {
+        uint b, e;
+        DynamicPredicates<real_type> fb;
+        uint open_faces;
+        dense1D<real_type> isolated_nodes;
+        Edge<real_type> eb;
+        uint ntets = Mesh.connectB.cols();
+        uint nedges = Mesh.connectE.cols();
+        open_faces = 0;
+        isolated_nodes = new dense1D<real_type>();
+
+        // Unlike refinement, a memory error also skips reporting, because the mesh lists may be
+        // incomplete.
+        if (Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_LICENSE_ERROR
+            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_DATA_ERROR
+            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_MODE_ERROR
+            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_SYSTEM_MEMORY_ERROR)
+            return;
+
+        Mesh.pathological_boundary_IDs.clear();
+        Mesh.unenforced_boundary_IDs.clear();
+        Mesh.unenforced_edge_IDs.clear();
+        Mesh.unenforced_node_IDs.clear();
+
+        for (b = 0; b < ntets; b++)
+        {
+            fb = new DynamicPredicates<real_type>(Mesh.connectB.data_col(b), Mesh.connectB);
+            // Faces that are not closed are skipped entirely, so they never count as unenforced or
+            // pathological.
+            if (!fb.IsClosed())
+                continue;
+            if (!MarkElementNodes(fb, isolated_nodes))
+            {
+                Mesh.unenforced_boundary_IDs.Add((dynamic)b);
+                // A face counts as open only when it is unenforced, left no isolated nodes and was
+                // not deliberately removed.
+                if (isolated_nodes.empty() && !RemovedElements.contains(fb))
+                    ++open_faces;
+            }
+            if (RemovedElements.contains(fb))
+                Mesh.pathological_boundary_IDs.Add((dynamic)b);
+        }
+
+        for (e = 0; e < nedges; e++)
+        {
+            eb = new Edge<real_type>(Mesh.connectE.data_col(e), (dense1D<real_type>)Mesh.connectE);
+            // Only degenerate edges are checked; the others are never reported as unenforced.
+            if (eb.IsDegenerate() && !MarkPairNodes(eb, isolated_nodes))
+                Mesh.unenforced_edge_IDs.Add((dynamic)e);
+        }
+
+        for (uint nnodes = GetInputNodes().Size(), i = 0; i < nnodes; i++)
+        {
+            object value = Values.getAt(i);
+            // An input node is reported when its stored value was never assigned in the mesh.
+            if (GetInputNodes().contains(i) && !IsNodeAssigned((dynamic)value))
+                Mesh.unenforced_node_IDs.Add((dynamic)i);
+        }
+
+        // Strict constraints turn removed nodes, edges or faces into errors. The warnings below
+        // are raised regardless, so strict mode reports both.
+        if (Settings.strict_constraints_flag)
+        {
+            if (RemovedElements.NodeCount() > 0)
+            {
+                var st = new System.Diagnostics.StackTrace(true);
+                var sf = st.GetFrame(0);
+                var line = sf.GetFileLineNumber() + 2;
+                string str = "" +
+                    sf.GetFileName() + "" +
+                    line.ToString() + "";
+                Context.make_message(data_type<index_type, real_type>.error_type.CM2_NODE_ERROR, "", str);
+            }
+            if (RemovedElements.EdgeList().Count != 0)
+            {
+                var st = new System.Diagnostics.StackTrace(true);
+                var sf = st.GetFrame(0);
+                var line = sf.GetFileLineNumber() + 2;
+                string str = "" +
+                    sf.GetFileName() + "" +
+                    line.ToString() + "";
+                Context.make_message(data_type<index_type, real_type>.error_type.CM2_EDGE_ERROR, "", str);
+            }
+            if (RemovedElements.FaceList().Count != 0)
+            {
+                var st = new System.Diagnostics.StackTrace(true);
+                var sf = st.GetFrame(0);
+                var line = sf.GetFileLineNumber() + 2;
+                string str = "" +
+                    sf.GetFileName() + "" +
+                    line.ToString() + "";
+                Context.make_message(data_type<index_type, real_type>.error_type.CM2_FACE_ERROR, "", str);
+            }
+        }
+
+        if (RemovedElements.NodeCount() > 0)
+        {
+            var st = new System.Diagnostics.StackTrace(true);
+            var sf = st.GetFrame(0);
+            var line = sf.GetFileLineNumber() + 2;
+            string str = "" +
+                sf.GetFileName() + "" +
+                line.ToString() + "";
+            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_NODE_DISCARDED, "", str);
+        }
+        if (RemovedElements.EdgeList().Count != 0)
+        {
+            var st = new System.Diagnostics.StackTrace(true);
+            var sf = st.GetFrame(0);
+            var line = sf.GetFileLineNumber() + 2;
+            string str = "" +
+                sf.GetFileName() + "" +
+                line.ToString() + "";
+            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_EDGE_DISCARDED, "", str);
+        }
+        if (RemovedElements.FaceList().Count != 0)
+        {
+            // This warning carries no source position, unlike the other warnings.
+            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_FACE_DISCARDED, "", "");
+        }
+
+        // With or without open faces, the same face, edge and node warnings follow. The
+        // zero-volume boundary warning is checked only when there are no open faces.
+        if (open_faces == 0)
+        {
+            if (!Mesh.connectB.empty() && Mesh.volume == 0)
+            {
+                var st1 = new System.Diagnostics.StackTrace(true);
+                var sf1 = st1.GetFrame(0);
+                var line1 = sf1.GetFileLineNumber() + 2;
+                string str1 = "" +
+                    sf1.GetFileName() + "" +
+                    line1.ToString() + "";
+                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_BOUNDARY_WARNING, "", str1);
+            }
+            if (!Mesh.unenforced_boundary_IDs.empty())
+            {
+                var st2 = new System.Diagnostics.StackTrace(true);
+                var sf2 = st2.GetFrame(0);
+                var line2 = sf2.GetFileLineNumber() + 2;
+                string str2 = "" +
+                    sf2.GetFileName() + "" +
+                    line2.ToString() + "";
+                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_FACE_DISCARDED, "", str2);
+            }
+            if (!Mesh.unenforced_edge_IDs.empty())
+            {
+                var st3 = new System.Diagnostics.StackTrace(true);
+                var sf3 = st3.GetFrame(0);
+                var line3 = sf3.GetFileLineNumber() + 2;
+                string str3 = "" +
+                    sf3.GetFileName() + "" +
+                    line3.ToString() + "";
+                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_EDGE_DISCARDED, "", str3);
+            }
+            if (!Mesh.unenforced_node_IDs.empty())
+            {
+                var st4 = new System.Diagnostics.StackTrace(true);
+                var sf4 = st4.GetFrame(0);
+                var line4 = sf4.GetFileLineNumber() + 2;
+                string str4 = "" +
+                    sf4.GetFileName() + "" +
+                    line4.ToString() + "";
+                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_NODE_DISCARDED, "", str4);
+            }
+        }
+        else
+        {
+            if (!Mesh.unenforced_boundary_IDs.empty())
+            {
+                var st2 = new System.Diagnostics.StackTrace(true);
+                var sf2 = st2.GetFrame(0);
+                var line2 = sf2.GetFileLineNumber() + 2;
+                string str2 = "" +
+                    sf2.GetFileName() + "" +
+                    line2.ToString() + "";
+                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_FACE_DISCARDED, "", str2);
+            }
+            if (!Mesh.unenforced_edge_IDs.empty())
+            {
+                var st3 = new System.Diagnostics.StackTrace(true);
+                var sf3 = st3.GetFrame(0);
+                var line3 = sf3.GetFileLineNumber() + 2;
+                string str3 = "" +
+                    sf3.GetFileName() + "" +
+                    line3.ToString() + "";
+                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_EDGE_DISCARDED, "", str3);
+            }
+            if (!Mesh.unenforced_node_IDs.empty())
+            {
+                var st4 = new System.Diagnostics.StackTrace(true);
+                var sf4 = st4.GetFrame(0);
+                var line4 = sf4.GetFileLineNumber() + 2;
+                string str4 = "" +
+                    sf4.GetFileName() + "" +
+                    line4.ToString() + "";
+                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_NODE_DISCARDED, "", str4);
+            }
+        }
+
+        // A non-empty boundary whose sign is zero always draws a boundary warning.
+        if (!Mesh.connectB.empty() && Mesh.boundary_sgn == 0)
+        {
+            var st5 = new System.Diagnostics.StackTrace(true);
+            var sf5 = st5.GetFrame(0);
+            var line5 = sf5.GetFileLineNumber() + 2;
+            string str5 = "" +
+                sf5.GetFileName() + "" +
+                line5.ToString() + "";
+            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_BOUNDARY_WARNING, "", str5);
+        }
+    }
+
+    #endregion
+
+}

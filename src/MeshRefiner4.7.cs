@@ -1,0 +1,35 @@
+using System;
+using devDept.Meshing;
+
+internal sealed partial class MeshRefiner4<TPoint, TIndex>
+    where TPoint : new()
+    where TIndex : new()
+{
+    /// <summary>
+    /// Each entry encodes cell*FacesPerCell+face; it is rewritten as the same face keyed from the
+    /// neighbouring cell, then the whole array is reversed.
+    /// </summary>
+    public void SweepCells(dense1D<TIndex> a)
+    {
+        uint i, j, m, n, p;
+        dynamic s;
+        uint v = a.GetRowCount();
+        i = a.begin();
+        j = Convert.ToUInt32((object)RefineMode.FacesPerCell);
+        for (m = 0; m < v; m++)
+        {
+            s = a.getAt(i);
+            // Example with four faces per cell: code 13 gives cell 3, face 1.
+            n = (uint)(s / j);
+            uint x = (uint)(s % j);
+            p = Mesh.neighbor(n, x);
+            uint boundary = Mesh.find_boundary(p, n);
+            s = p * j + boundary;
+            a.setAt(i, s);
+            i++;
+        }
+
+        // Reversal runs after all codes are swapped.
+        DenseAlgorithms.ReverseRangeChecked<TIndex>(a.begin(), a.end(), a);
+    }
+}

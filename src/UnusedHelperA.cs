@@ -1,0 +1,9 @@
+/// <summary>
+/// Holds no state; its only member is an empty constructor.
+/// </summary>
+internal sealed class UnusedHelperA
+{
+	public UnusedHelperA()
+	{
+	}
+}

@@ -1,0 +1,114 @@
+using System;
+
+namespace devDept.Meshing
+{
+    /// <summary>
+    /// Classification and weighting helpers evaluated on generic numeric vectors
+    /// </summary>
+    internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : new()
+    {
+        /// <summary>
+        /// Writes the two weights for the given step into output.
+        /// </summary>
+        static public void WriteVertexCoordinates<T>(UInt32  step, Double dt, vector_fixed<T> output) where T : new()
+        {
+            dynamic k1 = 0.0;
+            dynamic k2 = 1.0 - dt;
+            dynamic k3 = dt;
+
+            // Every step other than 0 and 1 writes (1 - dt, dt). At dt = 0.25, step 0 writes (0,
+            // 0.75) and step 1 writes (0.25, 0).
+            if (step == 0)
+            {
+                output[0] = k1;
+                output[1] = k2;
+            }
+            else if (step == 1)
+            {
+                output[0] = k3;
+                output[1] = k1;
+            }
+            else
+            {
+                output[0] = k2;
+                output[1] = k3;
+            }
+        }
+
+        /// <summary>
+        /// Returns the index of the most negative side, or -1 if none lies below -dt.
+        /// </summary>
+        static public int ClassifyFirstSide<T>(vector_fixed<T> a, Double dt) where T : new()
+        {
+            var idx = 0;
+            dynamic first = a[0];
+            var temp = (Double)first;
+            dynamic second = a[1];
+
+            if (second < temp)
+            {
+                idx = 1;
+                temp = (Double)(dynamic)a[1];
+            }
+
+            // Third side is the distance to the line x + y = 1, scaled by 1/sqrt(2). At (0.6,
+            // 0.6), for example, it gives (1 - 1.2) * 0.7071 ≈ -0.141.
+            var value = (Double)((1.0 - (first + a[1])) * 0.7071067811865476);
+
+            if (value < temp)
+            {
+                temp = value;
+                idx = 2;
+            }
+
+            // Only a value strictly below -dt counts as outside, so points within dt of a side
+            // return -1. On ties the lower index wins, because the comparisons are strict.
+            if (temp < (0 - dt))
+            { return idx; }
+
+            return -1;
+        }
+
+        /// <summary>
+        /// Returns the index of the most negative scaled side, -1 if none lies below -dt,
+        /// or -3 if a scale is not positive.
+        /// </summary>
+        static public int ClassifyQuadSide<T>(vector_fixed<T> a, Double dt, Double dx, Double dy, Double vx, Double vy) where T : new()
+        {
+            var idx = 0;
+
+            // All four scales must be positive before any division by dx, dy or vx. A zero or
+            // negative scale returns -3 without reading the vector.
+            if (dx <= 0 || dy <= 0 || vx <= 0 || vy <= 0)
+            { return -3; }
+
+            dynamic first = a[0];
+            dynamic second = a[1];
+
+            var temp = (Double)(first * (vy / dx));
+            var value = (Double)(second * (vy / dy));
+
+            if (value < temp)
+            {
+                idx = 1;
+                temp = value;
+            }
+
+            // The third side is scaled by vy / vx, where the first two use vy / dx and vy / dy.
+            value = (Double)((1.0 - (first + a[1])) * (vy / vx));
+            if (value < temp)
+            {
+                idx = 2;
+                temp = value;
+            }
+
+            if (temp < (0 - dt))
+            { return idx; }
+
+            return -1;
+        }
+
+        static public bool IsRejected<T>(dense2D<T> temp, uint state, vector_fixed<T0> mesh, vector_fixed<T> inflow_truth, vector_fixed<T> alpha, Double dt, bool inflow_truth_T) where T : new()
+            => ClassifyCell<T>(temp, state, mesh, inflow_truth, alpha, dt, inflow_truth_T) == -1;
+    }
+}

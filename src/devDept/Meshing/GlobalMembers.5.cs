@@ -1,0 +1,586 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Microsoft.CSharp.RuntimeBinder;
+
+namespace devDept.Meshing
+{
+	public static partial class GlobalMembers
+	{
+		/// <summary>
+		/// Returns 0 on success or when there is nothing to do, and a negative code on bad input.
+		/// </summary>
+		public static int extrude_spiral<T, V>(dense2D<T> pos, dense2D<V> connect2D, vector_fixed<T> C, vector_fixed<T> R, vector_fixed<T> TT, uint N1, dense2D<V> connect3D)
+			where T : new()
+			where V : new()
+		{
+			if (N1 == 0)
+			{
+				return 0;
+			}
+
+			var step = VectorMath2.Length(TT) / N1;
+
+			return extrude_spiral(pos, connect2D, C, R, TT, step, step, false, connect3D);
+		}
+		public static int extrude_spiral<T, V>(dense2D<T> pos, dense2D<V> connect2D, vector_fixed<T> C, vector_fixed<T> R, vector_fixed<T> TT, double h0, double h1, bool force_even, dense2D<V> connect3D)
+			where T : new()
+			where V : new()
+		{
+			uint start_col = connect3D.cols(), pos_start_col = pos.cols();
+
+			// number of repetition along arc-length if force_even = false, otherwise
+			// along half arc-length starting with two layers
+
+			uint step = force_even ? ((uint)(2)) : ((uint)(1));
+
+			var connect_map = new Dictionary<uint, uint>();
+
+			if (connect2D.empty())
+			{
+				return 0;
+			}
+
+			if (!MeshArrayHelpers.ValidateElements(connect2D, element_type.CM2_FACE_MIX, pos_start_col))
+			{
+				return -2;
+			}
+
+			if (h0 <= 0)
+			{
+				return -5;
+			}
+
+			if (h1 <= 0)
+			{
+				return -6;
+			}
+
+			if (!connect3D.empty())
+			{
+				// When connect3D is not empty, its rows must match wedge (6) or hexahedron (8)
+				// output.
+				if (connect3D.rows() != 6 && connect3D.rows() != 8)
+				{
+					return -8;
+				}
+			}
+
+			// node re-numbering for the 2D elements
+			RenumberNodes(connect2D, pos_start_col, connect_map);
+
+			uint ms = System.Convert.ToUInt32(SamplerBase.fzc(SamplerBase.val(VectorMath2.Length(TT), h0, h1, false), step));
+
+			int retval = EliminateRows(connect2D, connect_map, ms, connect3D);
+
+			if (retval != 0)
+			{
+				// in case of error case
+				connect3D.resize(connect3D.rows(), start_col);
+				pos.resize(pos.rows(), pos_start_col);
+			}
+
+			return retval;
+		}
+		/// <summary>
+		/// Builds the identity list 0..P.cols()-1, so that metrics are computed at every node.
+		/// </summary>
+		public static int interpolate_metrics<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense1D<T> M, bool invalid_metrics_only)
+			where T : new()
+			where V : new()
+		{
+			dense1D<V> nodes = new dense1D<V>(P.cols());
+			DenseAlgorithms.FillIndexed(nodes, 0, nodes.end());
+
+			// assign identity numbering to nodes
+			return interpolate_metrics(P, C, VV, A, M, nodes, invalid_metrics_only);
+		}
+		/// <summary>
+		/// Scalar metric form: M holds one value per node. Error codes follow the order of the
+		/// checks, so the first failed check decides the result.
+		/// </summary>
+		public static int interpolate_metrics<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense1D<T> M, dense1D<V> nodes, bool invalid_metrics_only)
+			where T : new()
+			where V : new()
+		{
+			uint ncols_P = P.cols();
+			if (nodes.empty())
+			{	// no nodes for which metrics are to be computed
+				return 0;
+			}
+
+			if (P.rows() != 3)
+			{
+				return -1;
+			}
+
+			if (C.rows() != 4)
+			{
+				return -2;
+			}
+
+			if (VV.rows() != 4)
+			{
+				return -3;
+			}
+
+			if (C.cols() != VV.cols())
+			{
+				return -3;
+			}
+
+			if (A.size() != ncols_P)
+			{
+				return -4;
+			}
+
+			if (M.size() != ncols_P)
+			{
+				return -5;
+			}
+
+
+			if (!MeshArrayHelpers.AllTruthyWithOffset(nodes, ncols_P))
+			{
+				return -6;
+			}
+
+			SegmentSampler cache = new SegmentSampler(3);
+
+			ResizableVector<T> hm = new ResizableVector<T>(M, cache);
+
+			InterpolateMetricField(P, C, VV, A, hm, nodes, invalid_metrics_only);
+
+			return 0;
+		}
+
+		private static void InterpolateMetricField<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, ResizableVector<T> hm, dense1D<V> nodes, bool invalid_metrics_only)
+			where T : new()
+			where V : new()
+		{
+			uint num_to_interpolate = P.cols();
+		}
+
+		public static int interpolate_metrics<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense2D<T> M, bool invalid_metrics_only)
+			where T : new()
+			where V : new()
+		{
+			dense1D<V> nodes = new dense1D<V>(P.cols());
+			DenseAlgorithms.FillIndexed(nodes, 0, nodes.end());
+
+			// assign identity numbering to nodes
+			return interpolate_metrics(P, C, VV, A, M, nodes, invalid_metrics_only);
+		}
+
+		/// <summary>
+		/// Tensor metric form: each column of M holds the 6 components of a symmetric 3×3 metric,
+		/// one column per node.
+		/// </summary>
+		public static int interpolate_metrics<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense2D<T> M, dense1D<V> nodes, bool invalid_metrics_only)
+			where T : new()
+			where V : new()
+		{
+			uint ncols_P = P.cols();
+			if (nodes.empty())
+			{	// no nodes for which metrics are to be computed
+				return 0;
+			}
+
+			if (P.rows() != 3)
+			{
+				return -1;
+			}
+
+			if (C.rows() != 4)
+			{
+				return -2;
+			}
+
+			if (VV.rows() != 4)
+			{
+				return -3;
+			}
+
+			if (C.cols() != VV.cols())
+			{
+				return -3;
+			}
+
+			if (A.size() != ncols_P)
+			{
+				return -4;
+			}
+
+			if (M.cols() != ncols_P)
+			{
+				return -5;
+			}
+
+			if (M.rows() != 6)
+			{
+				return -5;
+			}
+
+
+			if (!MeshArrayHelpers.AllTruthyWithOffset(nodes, ncols_P))
+			{
+				return -6;
+			}
+
+			return 0;
+		}
+
+		/// <summary>
+		/// Accepts only 4-node tetrahedra. An empty array returns 0 before the row count is
+		/// checked.
+		/// </summary>
+		public static int flip_TH4<V>(dense2D<V> connect)
+			where V : new()
+		{
+			uint num_elem = connect.cols();
+			uint rows = connect.rows(), ld = connect.ld();
+
+			if (num_elem == 0)
+			{
+				return 0;
+			}
+
+			if (rows != 4)
+			{
+				return -1;
+			}
+
+			uint j = connect.begin();
+			while (j < connect.end())
+			{
+				j += ld;
+			}
+
+			return 0;
+		}
+
+		/// <summary>
+		/// Returns 0 when there are no elements or no subdivision is requested. Error codes -1 to
+		/// -12 point to the first invalid argument.
+		/// </summary>
+		public static int convert_mixed<T, V>(dense2D<T> pos, dense2D<V> connectH8, dense2D<V> connectW6, dense2D<V> connectP5, dense2D<V> connectT4, uint Ne, uint Nfq, uint Nft, uint Nhi, uint Nwi, uint Npi, uint Nti, 
+			dense2D<V> connectBQ, dense2D<V> connectBT, dense2D<V> connectE)
+			where T : new()
+			where V : new()
+		{
+			uint num_hexa = connectH8.cols();
+			uint num_wedge = connectW6.cols();
+			uint num_pyramid = connectP5.cols();
+			uint num_tetra = connectT4.cols();
+
+			uint num_rows = pos.rows();
+			uint num_nodes_init = pos.cols();
+			uint new_node = num_nodes_init;
+
+			var num_quad_per_side = System.Convert.ToUInt32(System.Math.Sqrt(Nfq));
+			var num_hexa_per_side = System.Convert.ToUInt32(System.Math.Pow(Nhi, 1.0 / 3));
+
+			var edges = new Edge<V>();
+			var faces = new DynamicPredicates<V>();
+			var tetra = new TetrahedronElement<V>();
+			var edge_map = new Dictionary<Edge<V>, uint>(new Edge<V>.EdgeHashTable(8));
+			var face_map = new Dictionary<DynamicPredicates<V>, uint>(new DynamicPredicates<V>.HashTableComparer(8));
+
+			if (num_hexa + num_wedge + num_pyramid + num_tetra == 0)
+			{
+				return 0;
+			}
+
+			if (Ne + Nfq + Nft + Nhi + Nwi + Npi + Nti == 0)
+			{
+				return 0;
+			}
+
+			if (pos.rows() != 3)
+			{
+				return -1;
+			}
+
+			if (!MeshArrayHelpers.ValidateElements(connectH8, element_type.CM2_HEXA8, num_nodes_init))
+			{
+				return -2;
+			}
+
+			if (!MeshArrayHelpers.ValidateElements(connectW6, element_type.CM2_WEDGE6, num_nodes_init))
+			{
+				return -3;
+			}
+
+			if (!MeshArrayHelpers.ValidateElements(connectP5, element_type.CM2_PYRAMID5, num_nodes_init))
+			{
+				return -4;
+			}
+
+			if (!MeshArrayHelpers.ValidateElements(connectT4, element_type.CM2_TETRA4, num_nodes_init))
+			{
+				return -5;
+			}
+
+			if (Nft != 0 && Nft != 1 && Nft != 3)
+			{
+				return -7;
+			}
+
+			if (num_quad_per_side * num_quad_per_side != Nfq)
+			{
+				return -8;
+			}
+
+			if (num_hexa_per_side * num_hexa_per_side * num_hexa_per_side != Nhi)
+			{
+				return -9;
+			}
+
+			if (Nwi != 0 && Nwi != 1)
+			{
+				return -10;
+			}
+
+			if (Nti != 0 && Nti != 1 && Nti != 4)
+			{
+				return -12;
+			}
+
+			if (!connectBQ.empty())
+			{
+				// A boundary quad column holds its 4 corners, 4·Ne edge nodes and Nfq interior
+				// nodes. For example, Ne = 2 and Nfq = 4 give 16 rows.
+				if (connectBQ.rows() != 4 + 4 * Ne + Nfq)
+				{
+					return -7;
+				}
+
+				if (!MeshArrayHelpers.CheckColumnsValid(connectBQ, num_nodes_init))
+				{
+					return -7;
+				}
+			}
+
+			if (!connectBT.empty())
+			{
+				// A boundary triangle column holds 3 corners, 3·Ne edge nodes and Nft interior
+				// nodes.
+				if (connectBT.rows() != 3 + 3 * Ne + Nft)
+				{
+					return -8;
+				}
+
+				if (!MeshArrayHelpers.CheckColumnsValid(connectBT, num_nodes_init))
+				{
+					return -8;
+				}
+			}
+
+			if (!connectE.empty())
+			{
+				// An edge column holds 2 end nodes followed by Ne interior nodes.
+				if (connectE.rows() != 2 + Ne)
+				{
+					return -9;
+				}
+
+				if (!MeshArrayHelpers.CheckColumnsValid(connectE, num_nodes_init))
+				{
+					return -9;
+				}
+			}
+
+			ContourExtractor.FillMeshColumns(connectE, Ne, edge_map, edges);
+			ContourExtractor.FillMeshColumns(connectBT, Ne, edge_map, faces);
+			BuildNodeIndex(connectBT, Ne, face_map, faces);
+
+			if (Ne > 0)
+			{
+				// This can advance new_node: each edge that receives Ne nodes gets its node
+				// indices here, before any array is resized.
+				ContourExtractor.AssignNodeIndices(connectT4, Ne, ref new_node, edge_map, tetra);
+			}
+
+			dynamic double0 = 0.0;
+
+			bool success =
+					connectH8.resize(8 + 12 * Ne + 6 * Nfq + Nhi, num_hexa) &&
+					connectW6.resize(6 + 9 * Ne + 2 * Nft + 3 * Nfq + Nwi, num_wedge) &&
+					connectP5.resize(5 + 8 * Ne + 4 * Nft + Nfq + Npi, num_pyramid) &&
+					connectT4.resize(4 + 6 * Ne + 4 * Nft + Nti, num_tetra) &&
+					pos.resize(num_rows, new_node + Nhi * num_hexa + Nwi * num_wedge + Npi * num_pyramid + Nti * num_tetra, double0)
+					;
+
+			if (!success)
+			{
+				// On any resize failure, the row counts and node count are put back to the values
+				// seen on entry and -199 is returned, so callers do not get partly grown arrays.
+				connectH8.resize(8, num_hexa);
+				connectW6.resize(6, num_wedge);
+				connectP5.resize(5, num_pyramid);
+				connectT4.resize(8, num_tetra);
+				pos.resize(num_rows, num_nodes_init);
+				return -199;
+			}
+
+			ApplyWeightedSegments<T, V>(pos, Ne, num_nodes_init, edge_map);
+			ProcessColumns<V>(edge_map, Ne, connectT4, tetra);
+			RegisterFaceKeys<V>(connectT4, Ne, Nft, face_map, tetra);
+			EmitInteriorNodes<T, V>(pos, connectT4, Ne, Nfq, Nft, Nti, new_node, tetra);
+
+			return 0;
+		}
+
+		/// <summary>
+		/// This writes interior node data into each tetrahedron column. It does nothing when Nti is
+		/// 0.
+		/// </summary>
+		private static void EmitInteriorNodes<T, V>(dense2D<T> pos, dense2D<V> connect, uint Ne, uint Nfq, uint Nft, uint Nti, uint new_node, object tetra)
+			where T : new()
+			where V : new()
+		{
+			var num_cells = connect.cols();
+
+			uint num_vertices_per_tet = 4;
+
+			if (Nti == 0)
+			{	// no interior nodes
+				return;
+			}
+
+			for (uint t = 0; t < num_cells; ++t)
+			{
+				uint cell_col = connect.data_col(t);
+
+				object first = MemberAccessSites.ReadFirstMemberSite.Target(MemberAccessSites.ReadFirstMemberSite, tetra);
+				object second = MemberAccessSites.ReadSecondMemberSite.Target(MemberAccessSites.ReadSecondMemberSite, first);
+
+				MemberAccessSites.WriteMemberSite.Target(MemberAccessSites.WriteMemberSite, typeof(VectorMath), cell_col, second, num_vertices_per_tet);
+			}
+		}
+
+		/// <summary>
+		/// This registers the face keys of every tetrahedron in face_map, so that face nodes can be
+		/// shared between neighbours. It does nothing when Nft is 0.
+		/// </summary>
+		private static void RegisterFaceKeys<V>(dense2D<V> connect, uint Ne, uint Nft, object face_map, object tetra)
+			where V : new()
+		{
+			var num_cells = connect.cols();
+
+			uint num_edges_per_tet = 6, num_vertices_per_tet = 4, num_faces_per_tet = 4;
+
+			if (Nft == 0)
+			{	// no face nodes
+				return;
+			}
+
+			for (uint t = 0; t < num_cells; ++t)
+			{
+				uint cell_col = connect.data_col(t);
+
+				// for each of the 4 faces
+				for (uint face = 0; face < num_faces_per_tet; ++face)
+				{
+					// A fresh key is built for every face, so the keys of different faces never
+					// share state.
+					object key = new DynamicPredicates<V>();
+
+					object first = SegmentSites<V>.ReadFirstSegmentSite.Target(SegmentSites<V>.ReadFirstSegmentSite, key);
+					object second = SegmentSites<V>.ReadSecondSegmentSite.Target(SegmentSites<V>.ReadSecondSegmentSite, first);
+					object third = SegmentSites<V>.ReadThirdSegmentSite.Target(SegmentSites<V>.ReadThirdSegmentSite, key);
+
+					SegmentSites<V>.WriteSegmentSite.Target(SegmentSites<V>.WriteSegmentSite, typeof(TetrahedronElement<V>), face, cell_col, connect, second, third);
+
+					// Face nodes start after the 4 vertices and the 6·Ne edge-node rows, with Nft
+					// rows per face. For example, Ne = 1, Nft = 3 and face 2 give offset 4 + 6 + 6
+					// = 16 within the column.
+					SegmentSites<V>.WriteRangeSite.Target(SegmentSites<V>.WriteRangeSite, typeof(GlobalMembers), key, face_map, Nft, cell_col + num_vertices_per_tet + num_edges_per_tet * Ne + face * Nft);
+				}
+			}
+		}
+
+		private static void ReserveSlots(object key, object map, uint count, uint offset)
+		{
+		}
+
+		#region Nested type: MemberAccessSites
+
+		/// <summary>
+		/// Late-bound call sites, created once and reused by the dynamic member reads and writes
+		/// above.
+		/// </summary>
+		private static class MemberAccessSites
+		{
+			public static readonly CallSite<Action<CallSite, Type, uint, object, uint>> WriteMemberSite =
+				CallSite<Action<CallSite, Type, uint, object, uint>>.Create(Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, BinderNames.itd(-100414529), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType | CSharpArgumentInfoFlags.IsStaticType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null)
+				}));
+
+			public static readonly CallSite<Func<CallSite, object, object>> ReadSecondMemberSite =
+				CallSite<Func<CallSite, object, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.None, BinderNames.itd(-100404111), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
+				}));
+
+			public static readonly CallSite<Func<CallSite, object, object>> ReadFirstMemberSite =
+				CallSite<Func<CallSite, object, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.None, BinderNames.itd(-100414556), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
+				}));
+		}
+		#endregion
+		#region Nested type: SegmentSites
+
+		/// <summary>
+		/// Per-V late-bound call sites used by RegisterFaceKeys.
+		/// </summary>
+		private static class SegmentSites<V>
+			where V : new()
+		{
+			public static readonly CallSite<Action<CallSite, Type, uint, uint, dense2D<V>, object, object>> WriteSegmentSite =
+				CallSite<Action<CallSite, Type, uint, uint, dense2D<V>, object, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, BinderNames.itd(-100414575), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType | CSharpArgumentInfoFlags.IsStaticType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
+				}));
+
+			public static readonly CallSite<Func<CallSite, object, object>> ReadSecondSegmentSite =
+				CallSite<Func<CallSite, object, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.None, BinderNames.itd(-100414562), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
+				}));
+
+			public static readonly CallSite<Func<CallSite, object, object>> ReadFirstSegmentSite =
+				CallSite<Func<CallSite, object, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.None, BinderNames.itd(-100414582), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
+				}));
+
+			public static readonly CallSite<Func<CallSite, object, object>> ReadThirdSegmentSite =
+				CallSite<Func<CallSite, object, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.None, BinderNames.itd(-100414473), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
+				}));
+
+			public static readonly CallSite<Action<CallSite, Type, object, object, uint, uint>> WriteRangeSite =
+				CallSite<Action<CallSite, Type, object, object, uint, uint>>.Create(Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, BinderNames.itd(-100414468), null, typeof(GlobalMembers), new[]
+				{
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType | CSharpArgumentInfoFlags.IsStaticType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null),
+					CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null)
+				}));
+		}
+		#endregion
+	}
+}
