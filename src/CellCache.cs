@@ -1,6 +1,7 @@
 #pragma warning disable 429
 
 using System;
+using devDept.Meshing;
 
 /// <summary>
 /// Blends a fixed element-size weight with an adaptive one. mixRatio sets the share of the adaptive

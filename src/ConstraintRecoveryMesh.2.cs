@@ -1,11 +1,11 @@
 using System;
 
 using devDept.Meshing;
-using devDept.Meshing.Tetramesh;
+using static devDept.Meshing.Tetramesh;
 
-internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : DynamicVectorOps<index_type, real_type>
-    where index_type : new()
-    where real_type : new()
+internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<T0, T1>
+    where T0 : new()
+    where T1 : new()
 {
 
     // **********************
@@ -41,13 +41,13 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         // Node estimate is iterations times the tetrahedron reference ratio plus half the nodes
         // already added, rounded up. Only this first estimate uses Ceil; the retry below
         // truncates.
-        nd_est = (uint)Domain.Ceil(iter * TetrahedronElement<real_type>.GetReferenceRatio() + 0.5 * added_nodes);
+        nd_est = (uint)Domain.Ceil(iter * TetrahedronElement<T1>.GetReferenceRatio() + 0.5 * added_nodes);
         // The estimate is capped at the node limit, and iter is then recomputed from the cap so
         // both figures stay consistent.
         if (nd_est > Settings.nodes_limit)
         {
             nd_est = Settings.nodes_limit;
-            iter = (uint)(nd_est / TetrahedronElement<real_type>.GetReferenceRatio());
+            iter = (uint)(nd_est / TetrahedronElement<T1>.GetReferenceRatio());
         }
         // Checks whether the estimated nodes plus the caller's extra count, and the free nodes
         // plus iterations, can be inserted. The second pass runs only when this fails.
@@ -58,11 +58,11 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         {
             ApplyGradation(double.MaxValue, fcn, ref iter);
             iter = (uint)(1.2 * iter);
-            nd_est = (uint)(iter * TetrahedronElement<real_type>.GetReferenceRatio() + 0.5 * added_nodes);
+            nd_est = (uint)(iter * TetrahedronElement<T1>.GetReferenceRatio() + 0.5 * added_nodes);
             if (nd_est > Settings.nodes_limit)
             {
                 nd_est = Settings.nodes_limit;
-                iter = (uint)(nd_est / TetrahedronElement<real_type>.GetReferenceRatio());
+                iter = (uint)(nd_est / TetrahedronElement<T1>.GetReferenceRatio());
             }
             done = IsInsertable(nd_est + aux, free_nodes + iter);
         }
@@ -78,17 +78,17 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
             string str = "" +
                 sf.GetFileName() + "" +
                 line.ToString() + "";
-            Context.make_message(data_type<index_type, real_type>.error_type.CM2_SYSTEM_MEMORY_ERROR, "", str);
+            Context.make_message(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, "", str);
         }
     }
 
     public void ApplyGradation(double max_gradation, MutableScalar callback, ref uint iterations)
     {
-        GradationRefiner<index_type, real_type> estimator = new GradationRefiner<index_type, real_type>(this);
+        GradationRefiner<T0, T1> estimator = new GradationRefiner<T0, T1>(this);
         estimator.Estimate(max_gradation, callback, ref iterations);
     }
 
-    public bool TryFactorize(dense2D<real_type> X)
+    public bool TryFactorize(dense2D<T1> X)
     {
         if (IsCancelled() || X.empty())
             return false;
@@ -102,12 +102,12 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         // Needs an active solver; nothing is submitted when there is none or the run is cancelled.
         if (IsCancelled() || GetActiveSolver() == null)
             return;
-        dense1D<real_type> Vel = new dense1D<real_type>();
+        dense1D<T1> Vel = new dense1D<T1>();
         FillIndexMap(Vel);
         // The index map is compacted before it is passed as boundary velocities, so the solver
         // receives only the remaining entries.
         CompactColoredNodes(Vel);
-        GetActiveSolver().set_boundary_velocity(new dense2D<index_type>((dense2D<index_type>)Grid), Vel);
+        GetActiveSolver().set_boundary_velocity(new dense2D<T0>((dense2D<T0>)Grid), Vel);
     }
 
     /// <summary>
@@ -118,7 +118,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         if (IsCancelled())
             return 0;
         MutableScalar fcn = new MutableScalar(Settings.target_metric);	// Target mesh size
-        dense1D<real_type> newConnectC = new dense1D<real_type>();
+        dense1D<T1> newConnectC = new dense1D<T1>();
 
         CollectMatching(false, newConnectC.begin(), ref newConnectC);
         CompactColoredNodes(newConnectC);
@@ -131,23 +131,23 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         // with progress reported through the callback.
         if (fcn.IsPositiveFinite())
         {
-            GetMetricField().Scale<real_type>(newConnectC, (double)fcn);
-            ElementAssembler.Assemble<index_type, real_type>(GetNodes(), GetElements(), element_type.CM2_TETRA4, newConnectC, false, 0, Settings.max_gradation, GetMetricField());
+            GetMetricField().Scale<T1>(newConnectC, (double)fcn);
+            ElementAssembler.Assemble<T0, T1>(GetNodes(), GetElements(), element_type.CM2_TETRA4, newConnectC, false, 0, Settings.max_gradation, GetMetricField());
             return iter;
         }
-        ParallelRunner.save_nodes_and_edges_constrained<index_type, real_type>(newConnectC, this, prgCallback);
+        ParallelRunner.save_nodes_and_edges_constrained<T0, T1>(newConnectC, this, prgCallback);
         return iter;
     }
 
-    public void ApplyConnectivity(data_type<index_type, real_type> Mesh)
+    public void ApplyConnectivity(data_type<T0, T1> Mesh)
     {
-        MeshRefiner4<index_type, real_type> post = new MeshRefiner4<index_type, real_type>(this, 0u, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
-        dense1D<real_type> connectC_part = new dense1D<real_type>();
+        MeshRefiner4<T0, T1> post = new MeshRefiner4<T0, T1>(this, 0u, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
+        dense1D<T1> connectC_part = new dense1D<T1>();
 
         // License, data and mode errors stop refinement; any other error code still lets it run.
-        if (Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_LICENSE_ERROR
-            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_DATA_ERROR
-            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_MODE_ERROR)
+        if (Mesh.error_code == data_type<T0, T1>.error_type.CM2_LICENSE_ERROR
+            || Mesh.error_code == data_type<T0, T1>.error_type.CM2_DATA_ERROR
+            || Mesh.error_code == data_type<T0, T1>.error_type.CM2_MODE_ERROR)
             return;
 
         if (IsCancelled())
@@ -155,19 +155,19 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         post.Refine(Mesh.connectB, Mesh.connectE, Mesh.isolated_nodes, connectC_part);
     }
 
-    public void CollectResults(data_type<index_type, real_type> Mesh, dense1D<real_type> connectC_part)
+    public void CollectResults(data_type<T0, T1> Mesh, dense1D<T1> connectC_part)
     {
         uint aux_MAX_NODE_INDEX = CountAssigned();
         // Remaining node budget is the limit minus nodes already assigned, clamped at zero: limit
         // 1000 with 1200 assigned gives 0, not a wrapped unsigned value.
         uint mesh_nodes = Settings.nodes_limit - Math.Min(Settings.nodes_limit, aux_MAX_NODE_INDEX);
-        MeshRefiner4<index_type, real_type> post = new MeshRefiner4<index_type, real_type>(this, mesh_nodes, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
+        MeshRefiner4<T0, T1> post = new MeshRefiner4<T0, T1>(this, mesh_nodes, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
 
         // The output is cleared first, so callers see an empty list when the method returns early.
         connectC_part.clear();
-        if (Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_LICENSE_ERROR
-        || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_DATA_ERROR
-        || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_MODE_ERROR)
+        if (Mesh.error_code == data_type<T0, T1>.error_type.CM2_LICENSE_ERROR
+        || Mesh.error_code == data_type<T0, T1>.error_type.CM2_DATA_ERROR
+        || Mesh.error_code == data_type<T0, T1>.error_type.CM2_MODE_ERROR)
             return;
 
         if (IsCancelled())
@@ -175,20 +175,20 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         post.Refine(Mesh.connectB, Mesh.connectE, Mesh.isolated_nodes, connectC_part);
     }
 
-    public void OptimizeBoundary(data_type<index_type, real_type> Mesh)
+    public void OptimizeBoundary(data_type<T0, T1> Mesh)
     {
-        dense1D<real_type> newPos;
-        dense1D<real_type> seeds = new dense1D<real_type>();
-        dense1D<real_type> aux_nn = new dense1D<real_type>();
-        newPos = new dense1D<real_type>();
+        dense1D<T1> newPos;
+        dense1D<T1> seeds = new dense1D<T1>();
+        dense1D<T1> aux_nn = new dense1D<T1>();
+        newPos = new dense1D<T1>();
         uint b, c;
-        DynamicPredicates<real_type> fb;
-        MeshRefiner2<index_type, real_type> smoother;
-        dense1D<real_type> newNodeGuesses;
-        dense1D<real_type> rejected = new dense1D<real_type>();
-        smoother = new MeshRefiner2<index_type, real_type>(this, Context.CreateOption(0d, 0u), false, false, false);
-        ContourMeshBuilder<index_type, real_type> polish = new ContourMeshBuilder<index_type, real_type>(this, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
-        newNodeGuesses = new dense1D<real_type>();
+        DynamicPredicates<T1> fb;
+        MeshRefiner2<T0, T1> smoother;
+        dense1D<T1> newNodeGuesses;
+        dense1D<T1> rejected = new dense1D<T1>();
+        smoother = new MeshRefiner2<T0, T1>(this, Context.CreateOption(0d, 0u), false, false, false);
+        ContourMeshBuilder<T0, T1> polish = new ContourMeshBuilder<T0, T1>(this, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
+        newNodeGuesses = new dense1D<T1>();
         double curr_quality;
         uint hint = 0;
         if (IsCancelled())
@@ -199,10 +199,10 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
         Flags2.reset(1u);
         for (b = 0; b < Mesh.connectB.cols(); b++)
         {
-            fb = new DynamicPredicates<real_type>(Mesh.connectB.data_col(b), Mesh.connectB);
+            fb = new DynamicPredicates<T1>(Mesh.connectB.data_col(b), Mesh.connectB);
             // Only boundary faces not found in the mesh contribute seed nodes.
             if (!is_in_mesh(fb, ref hint, newNodeGuesses))
-                Domain.ForEach<real_type>(0u, fb.nodes().end(), fb.nodes(), new DynamicAlgorithms.FilteredCollector<real_type>(seeds, Flags2));
+                Domain.ForEach<T1>(0u, fb.nodes().end(), fb.nodes(), new DynamicAlgorithms.FilteredCollector<T1>(seeds, Flags2));
         }
         smoother.SetMetricTolerance(1d);
         // The shells around the seed nodes are gathered again on every pass, and smoothing repeats
@@ -218,11 +218,11 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 dynamic p = seeds.getAt(c);
                 uint vtx_neighbour_index = p;
                 get_node_shell(vtx_neighbour_index, aux_nn, ref on_boundary, uint.MaxValue);
-                DenseAlgorithms.AppendEach<real_type>(aux_nn.begin(), aux_nn.end(), aux_nn, newPos.begin(), newPos);
+                DenseAlgorithms.AppendEach<T1>(aux_nn.begin(), aux_nn.end(), aux_nn, newPos.begin(), newPos);
             }
             // Resetting flags before the collect keeps each node once in newPos.
             Flags2.reset(1u);
-            newPos.resize(DynamicAlgorithms.CollectMatching<real_type>(newPos.begin(), newPos.end(), newPos, Flags2) - newPos.begin());
+            newPos.resize(DynamicAlgorithms.CollectMatching<T1>(newPos.begin(), newPos.end(), newPos, Flags2) - newPos.begin());
             curr_quality = smoother.SearchCandidates(newPos, 0d, double.MaxValue, 5u, false, false, 1.05, 1.05, rejected, ref accepted, ref tried, newNodeGuesses);
         } while (curr_quality > 2d);
         // Compacts after smoothing, before the contour mesh is rebuilt from connectB.
@@ -234,24 +234,24 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
     /// Clears and refills the unenforced and pathological ID lists, then raises errors (strict mode
     /// only) and warnings for the discarded entities.
     /// </summary>
-    public void ReportDiscardedEntities(data_type<index_type, real_type> Mesh)
+    public void ReportDiscardedEntities(data_type<T0, T1> Mesh)
     {
         uint b, e;
-        DynamicPredicates<real_type> fb;
+        DynamicPredicates<T1> fb;
         uint open_faces;
-        dense1D<real_type> isolated_nodes;
-        Edge<real_type> eb;
+        dense1D<T1> isolated_nodes;
+        Edge<T1> eb;
         uint ntets = Mesh.connectB.cols();
         uint nedges = Mesh.connectE.cols();
         open_faces = 0;
-        isolated_nodes = new dense1D<real_type>();
+        isolated_nodes = new dense1D<T1>();
 
         // Unlike refinement, a memory error also skips reporting, because the mesh lists may be
         // incomplete.
-        if (Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_LICENSE_ERROR
-            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_DATA_ERROR
-            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_MODE_ERROR
-            || Mesh.error_code == data_type<index_type, real_type>.error_type.CM2_SYSTEM_MEMORY_ERROR)
+        if (Mesh.error_code == data_type<T0, T1>.error_type.CM2_LICENSE_ERROR
+            || Mesh.error_code == data_type<T0, T1>.error_type.CM2_DATA_ERROR
+            || Mesh.error_code == data_type<T0, T1>.error_type.CM2_MODE_ERROR
+            || Mesh.error_code == data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR)
             return;
 
         Mesh.pathological_boundary_IDs.clear();
@@ -261,7 +261,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
 
         for (b = 0; b < ntets; b++)
         {
-            fb = new DynamicPredicates<real_type>(Mesh.connectB.data_col(b), Mesh.connectB);
+            fb = new DynamicPredicates<T1>(Mesh.connectB.data_col(b), Mesh.connectB);
             // Faces that are not closed are skipped entirely, so they never count as unenforced or
             // pathological.
             if (!fb.IsClosed())
@@ -280,7 +280,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
 
         for (e = 0; e < nedges; e++)
         {
-            eb = new Edge<real_type>(Mesh.connectE.data_col(e), (dense1D<real_type>)Mesh.connectE);
+            eb = new Edge<T1>(Mesh.connectE.data_col(e), (dense1D<T1>)Mesh.connectE);
             // Only degenerate edges are checked; the others are never reported as unenforced.
             if (eb.IsDegenerate() && !MarkPairNodes(eb, isolated_nodes))
                 Mesh.unenforced_edge_IDs.Add((dynamic)e);
@@ -306,7 +306,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str = "" +
                     sf.GetFileName() + "" +
                     line.ToString() + "";
-                Context.make_message(data_type<index_type, real_type>.error_type.CM2_NODE_ERROR, "", str);
+                Context.make_message(data_type<T0, T1>.error_type.CM2_NODE_ERROR, "", str);
             }
             if (RemovedElements.EdgeList().Count != 0)
             {
@@ -316,7 +316,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str = "" +
                     sf.GetFileName() + "" +
                     line.ToString() + "";
-                Context.make_message(data_type<index_type, real_type>.error_type.CM2_EDGE_ERROR, "", str);
+                Context.make_message(data_type<T0, T1>.error_type.CM2_EDGE_ERROR, "", str);
             }
             if (RemovedElements.FaceList().Count != 0)
             {
@@ -326,7 +326,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str = "" +
                     sf.GetFileName() + "" +
                     line.ToString() + "";
-                Context.make_message(data_type<index_type, real_type>.error_type.CM2_FACE_ERROR, "", str);
+                Context.make_message(data_type<T0, T1>.error_type.CM2_FACE_ERROR, "", str);
             }
         }
 
@@ -338,7 +338,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
             string str = "" +
                 sf.GetFileName() + "" +
                 line.ToString() + "";
-            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_NODE_DISCARDED, "", str);
+            Context.make_warning(data_type<T0, T1>.warning_type.CM2_NODE_DISCARDED, "", str);
         }
         if (RemovedElements.EdgeList().Count != 0)
         {
@@ -348,12 +348,12 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
             string str = "" +
                 sf.GetFileName() + "" +
                 line.ToString() + "";
-            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_EDGE_DISCARDED, "", str);
+            Context.make_warning(data_type<T0, T1>.warning_type.CM2_EDGE_DISCARDED, "", str);
         }
         if (RemovedElements.FaceList().Count != 0)
         {
             // This warning carries no source position, unlike the other warnings.
-            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_FACE_DISCARDED, "", "");
+            Context.make_warning(data_type<T0, T1>.warning_type.CM2_FACE_DISCARDED, "", "");
         }
 
         // With or without open faces, the same face, edge and node warnings follow. The
@@ -368,7 +368,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str1 = "" +
                     sf1.GetFileName() + "" +
                     line1.ToString() + "";
-                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_BOUNDARY_WARNING, "", str1);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_BOUNDARY_WARNING, "", str1);
             }
             if (!Mesh.unenforced_boundary_IDs.empty())
             {
@@ -378,7 +378,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str2 = "" +
                     sf2.GetFileName() + "" +
                     line2.ToString() + "";
-                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_FACE_DISCARDED, "", str2);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_FACE_DISCARDED, "", str2);
             }
             if (!Mesh.unenforced_edge_IDs.empty())
             {
@@ -388,7 +388,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str3 = "" +
                     sf3.GetFileName() + "" +
                     line3.ToString() + "";
-                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_EDGE_DISCARDED, "", str3);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_EDGE_DISCARDED, "", str3);
             }
             if (!Mesh.unenforced_node_IDs.empty())
             {
@@ -398,7 +398,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str4 = "" +
                     sf4.GetFileName() + "" +
                     line4.ToString() + "";
-                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_NODE_DISCARDED, "", str4);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_NODE_DISCARDED, "", str4);
             }
         }
         else
@@ -411,7 +411,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str2 = "" +
                     sf2.GetFileName() + "" +
                     line2.ToString() + "";
-                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_FACE_DISCARDED, "", str2);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_FACE_DISCARDED, "", str2);
             }
             if (!Mesh.unenforced_edge_IDs.empty())
             {
@@ -421,7 +421,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str3 = "" +
                     sf3.GetFileName() + "" +
                     line3.ToString() + "";
-                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_EDGE_DISCARDED, "", str3);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_EDGE_DISCARDED, "", str3);
             }
             if (!Mesh.unenforced_node_IDs.empty())
             {
@@ -431,7 +431,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
                 string str4 = "" +
                     sf4.GetFileName() + "" +
                     line4.ToString() + "";
-                Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_NODE_DISCARDED, "", str4);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_NODE_DISCARDED, "", str4);
             }
         }
 
@@ -444,7 +444,7 @@ internal sealed partial class ConstraintRecoveryMesh<index_type, real_type> : Dy
             string str5 = "" +
                 sf5.GetFileName() + "" +
                 line5.ToString() + "";
-            Context.make_warning(data_type<index_type, real_type>.warning_type.CM2_BOUNDARY_WARNING, "", str5);
+            Context.make_warning(data_type<T0, T1>.warning_type.CM2_BOUNDARY_WARNING, "", str5);
         }
     }
 

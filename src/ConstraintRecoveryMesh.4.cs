@@ -7,23 +7,23 @@ using uint64_t = System.UInt64;
 using int32_t = System.Int32;
 using int64_t = System.Int64;
 
-internal sealed partial class ConstraintRecoveryMesh<repair_t, vector_t> : DynamicVectorOps<repair_t, vector_t> where repair_t : new() where vector_t : new()
+internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<T0, T1> where T0 : new() where T1 : new()
 {
     /// <summary>
     /// Keeps only the edge and boundary IDs that could not be recovered, records the elements added
     /// for them, and then sets the hard node, edge and face counts on data.
     /// </summary>
-    public void RecoverConstraints(Tetramesh.data_type<repair_t, vector_t> data)
+    public void RecoverConstraints(Tetramesh.data_type<T0, T1> data)
     {
-        UniqueVector<vector_t> collected = new UniqueVector<vector_t>();
+        UniqueVector<T1> collected = new UniqueVector<T1>();
         uint32_t readPos;uint32_t writePos;uint32_t count;
-        dense1D<vector_t> pathStarts = new dense1D<vector_t>();
-        dense1D<vector_t> pathSums = new dense1D<vector_t>();
+        dense1D<T1> pathStarts = new dense1D<T1>();
+        dense1D<T1> pathSums = new dense1D<T1>();
         uint32_t zero;uint32_t index;
-        DynamicPredicates<vector_t> leaf;
-        Edge<vector_t> edge;Edge<vector_t> boundaryEdge;
-        uint32_t boundaryCount = Convert.ToUInt32(DynamicPredicates<vector_t>.VertexCount2.Three);
-        Tetramesh.data_type<repair_t,vector_t> nodesTarget = data;Tetramesh.data_type<repair_t,vector_t> edgesTarget = data;
+        DynamicPredicates<T1> leaf;
+        Edge<T1> edge;Edge<T1> boundaryEdge;
+        uint32_t boundaryCount = Convert.ToUInt32(DynamicPredicates<T1>.VertexCount2.Three);
+        Tetramesh.data_type<T0,T1> nodesTarget = data;Tetramesh.data_type<T0,T1> edgesTarget = data;
         data.hard_faces_out=zero=0;
         edgesTarget.hard_edges_out=zero;
         nodesTarget.hard_nodes_out=zero;
@@ -31,14 +31,14 @@ internal sealed partial class ConstraintRecoveryMesh<repair_t, vector_t> : Dynam
             return;
         }
         if(!data.unenforced_edge_IDs.empty()){
-            DynamicMeshOps.CollectMatchingNodes<vector_t>(data.connectE,data.unenforced_edge_IDs,collected.begin(),collected,new Edge<vector_t>());
+            DynamicMeshOps.CollectMatchingNodes<T1>(data.connectE,data.unenforced_edge_IDs,collected.begin(),collected,new Edge<T1>());
             BuildPathSums(collected,0,pathStarts,pathSums);
             // Compacts the ID list in place: readPos visits every entry and writePos only advances
             // past the kept ones, so writePos never passes readPos.
             readPos=writePos=data.unenforced_edge_IDs.begin();
             for(count=0;count<data.unenforced_edge_IDs.size();count++){
                 dynamic edgeId=data.unenforced_edge_IDs.getAt(readPos);
-                edge=new Edge<vector_t>(data.connectE.izv(edgeId),data.connectE);
+                edge=new Edge<T1>(data.connectE.izv(edgeId),data.connectE);
                 if(!TryMergeSegments(edge,collected,pathStarts,pathSums)){
                     AddedElements.nlg(edge);
                     data.unenforced_edge_IDs.insert(writePos,data.unenforced_edge_IDs.getAt(readPos));
@@ -51,14 +51,14 @@ internal sealed partial class ConstraintRecoveryMesh<repair_t, vector_t> : Dynam
             data.unenforced_edge_IDs.resize(writePos-data.unenforced_edge_IDs.begin());
         }
         if(!data.unenforced_boundary_IDs.empty()){
-            DynamicMeshOps.CollectMatchingLeaves<vector_t>(data.connectB,data.unenforced_boundary_IDs,collected.begin(),collected,new DynamicPredicates<vector_t>());
+            DynamicMeshOps.CollectMatchingLeaves<T1>(data.connectB,data.unenforced_boundary_IDs,collected.begin(),collected,new DynamicPredicates<T1>());
             // The path sums are rebuilt from collected, which now also holds the boundary matches
             // gathered on top of the edge ones.
             BuildPathSums(collected,0,pathStarts,pathSums);
             readPos=writePos=data.unenforced_boundary_IDs.begin();
             for(count=0;count<data.unenforced_boundary_IDs.size();count++){
                 dynamic boundaryId=data.unenforced_boundary_IDs.getAt(readPos);
-                leaf=new DynamicPredicates<vector_t>(data.connectB.htm(boundaryId),data.connectB);
+                leaf=new DynamicPredicates<T1>(data.connectB.htm(boundaryId),data.connectB);
                 if(!TryLocate(leaf,collected,pathStarts,pathSums)){
                     AddedElements.nlm(leaf);
                     // An unlocated face still gets each of its boundaryCount boundary edges tried

@@ -1,3 +1,4 @@
+using devDept.Meshing;
 internal sealed partial class ConstraintRecoveryMesh<T0,T1>:DynamicVectorOps<T0,T1> where T0:new() where T1:new() {
     public bool TryMergeSegments(Edge<T1>edge, UniqueVector<T1>lookup,devDept.Meshing.dense1D<T1>offsets, devDept.Meshing.dense1D<T1>entries){
       uint index, firstBegin,firstEnd,secondBegin,secondEnd;

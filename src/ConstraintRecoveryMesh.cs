@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Text;
 using devDept.Meshing;
-using devDept.Meshing.Tetramesh;
+using static devDept.Meshing.Tetramesh;
 
 internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<T0, T1> where T0 : new() where T1 : new()
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
+using devDept.Meshing;
 
 internal static partial class ContourExtractor
 {

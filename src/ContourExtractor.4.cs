@@ -25,7 +25,7 @@ internal static partial class ContourExtractor
 		public static CallSite<Func<CallSite, object, object>> FieldValueSite;
 	}
 
-	private static class DenseAllocationSites<V>
+	private static class DenseAllocationSites<V> where V : new()
 	{
 		public static CallSite<Action<CallSite, Type, uint, uint, dense2D<V>, object>> BlockAllocateSite;
 	}

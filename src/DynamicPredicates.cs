@@ -2,53 +2,53 @@ using System;
 using System.Collections.Generic;
 using devDept.Meshing;
 
-internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : new()
+internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : new()
 {
     /// <summary>
     /// Always holds exactly three node indices. The count methods below return 3 whatever the
     /// argument.
     /// </summary>
-    public vector_fixed<T_> NodeVector;
+    public vector_fixed<T0> NodeVector;
     static double Coefficient = 1.0 / 3.0;
     public DynamicPredicates()
     {
-        this.NodeVector = new vector_fixed<T_>(3);
+        this.NodeVector = new vector_fixed<T0>(3);
     }
     public DynamicPredicates(uint node)
     {
-        // Going through dynamic lets the uint be converted to T_ at run time, since T_ has no
+        // Going through dynamic lets the uint be converted to T0 at run time, since T0 has no
         // numeric constraint.
         dynamic i = node;
-        this.NodeVector = new vector_fixed<T_>(i, i, i);
+        this.NodeVector = new vector_fixed<T0>(i, i, i);
     }
     public DynamicPredicates(uint first, uint second, uint third)
     {
         dynamic i = first;
         dynamic j = second;
         dynamic k = third;
-        this.NodeVector = new vector_fixed<T_>(i, j, k);
+        this.NodeVector = new vector_fixed<T0>(i, j, k);
     }
     /// <summary>
     /// Slots 0 and 1 take the edge's two nodes in order and slot 2 takes the extra node, so the
     /// edge's direction fixes the triangle's orientation.
     /// </summary>
-    public DynamicPredicates(Edge<T_> edge, uint node)
+    public DynamicPredicates(Edge<T0> edge, uint node)
     {
-        this.NodeVector = new vector_fixed<T_>(3);
-        VectorMath.CopyVectorPair<T_>(0, edge.nodes(), 0, this.NodeVector);
+        this.NodeVector = new vector_fixed<T0>(3);
+        VectorMath.CopyVectorPair<T0>(0, edge.nodes(), 0, this.NodeVector);
         dynamic value = node;
         this.NodeVector[2] = value;
     }
-    public DynamicPredicates(vector_fixed<T_> source)
+    public DynamicPredicates(vector_fixed<T0> source)
     {
-        NodeVector = new vector_fixed<T_>(0u);
+        NodeVector = new vector_fixed<T0>(0u);
     }
-    public DynamicPredicates(uint index, dense2D<T_> points)
+    public DynamicPredicates(uint index, dense2D<T0> points)
     {
-        NodeVector = new vector_fixed<T_>(3u);
+        NodeVector = new vector_fixed<T0>(3u);
         // Takes three consecutive entries from the points storage, starting at position index, as
         // the three node indices.
-        VectorMath.CopyDense1DToVector<T_, T_>(index, points, 0, NodeVector, 3);
+        VectorMath.CopyDense1DToVector<T0, T0>(index, points, 0, NodeVector, 3);
     }
     // ノードの数
     public uint getbrNodes()
@@ -105,9 +105,9 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
     /// SharesNodesWith. Returns null when none match or the set is empty. Which match comes first
     /// follows the set's enumeration order.
     /// </summary>
-    public DynamicPredicates<T_> FindNeighbour(HashSet<DynamicPredicates<T_>> candidates)
+    public DynamicPredicates<T0> FindNeighbour(HashSet<DynamicPredicates<T0>> candidates)
     {
-        foreach (DynamicPredicates<T_> candidate in candidates)
+        foreach (DynamicPredicates<T0> candidate in candidates)
         {
             if (this.SharesNodesWith(candidate) != null)
             {
@@ -120,7 +120,7 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
     /// Returns other when every node of other occurs among this triangle's nodes, in any order, and
     /// null otherwise. For example, (4,7,9) matches (9,4,7) but not (4,7,8).
     /// </summary>
-    public DynamicPredicates<T_> SharesNodesWith(DynamicPredicates<T_> other)
+    public DynamicPredicates<T0> SharesNodesWith(DynamicPredicates<T0> other)
     {
         for (uint j = 0; j < this.NodeVector.size(); j++)
         {
@@ -146,41 +146,41 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
         dynamic i = index;
         return this.NodeVector[i];
     }
-    public vector_fixed<T_> nodes()
+    public vector_fixed<T0> nodes()
     {
         return (this.NodeVector);
     }
     public uint FindNodeIndex(uint node)
     {
-        return DynamicPredicates<T_>.FindMatchIndex(node, 0, this.NodeVector);
+        return DynamicPredicates<T0>.FindMatchIndex(node, 0, this.NodeVector);
     }
     public bool ContainsNode(uint node)
     {
-        return DynamicPredicates<T_>.IsIndexOnFace(node, 0, this.NodeVector);
+        return DynamicPredicates<T0>.IsIndexOnFace(node, 0, this.NodeVector);
     }
-    public Edge<T_> ExtractBoundary(uint index)
+    public Edge<T0> ExtractBoundary(uint index)
     {
-        Edge<T_> edge = new Edge<T_>();
-        DynamicPredicates<T_>.WriteTriangleIndices(index, 0, this.NodeVector, 0, edge.nodes());
+        Edge<T0> edge = new Edge<T0>();
+        DynamicPredicates<T0>.WriteTriangleIndices(index, 0, this.NodeVector, 0, edge.nodes());
         return edge;
     }
-    public uint GetNodeIndexOf(Edge<T_> edge)
+    public uint GetNodeIndexOf(Edge<T0> edge)
     {
         dynamic first = edge.GetNode(0u);
         dynamic second = edge.GetNode(1u);
         return mlo(first, second, 0, this.NodeVector);
     }
-    public void FillBoundary(uint index, Edge<T_> edge)
+    public void FillBoundary(uint index, Edge<T0> edge)
     {
-        DynamicPredicates<T_>.WriteTriangleIndices(index, 0, this.NodeVector, 0, edge.nodes());
+        DynamicPredicates<T0>.WriteTriangleIndices(index, 0, this.NodeVector, 0, edge.nodes());
     }
-    public static bool AreSameMesh(DynamicPredicates<T_> first, DynamicPredicates<T_> second)
+    public static bool AreSameMesh(DynamicPredicates<T0> first, DynamicPredicates<T0> second)
     {
         // Compares the two node vectors with ==. The result depends on how vector_fixed defines
         // equality.
         return first.NodeVector == second.NodeVector;
     }
-    public static bool AreDifferentMesh(DynamicPredicates<T_> first, DynamicPredicates<T_> second)
+    public static bool AreDifferentMesh(DynamicPredicates<T0> first, DynamicPredicates<T0> second)
     {
         return !(first.NodeVector == second.NodeVector);
     }
@@ -189,19 +189,19 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
     /// </summary>
     public void FlipEdge()
     {
-        DenseAlgorithms.SwapFixedElements<T_>(0, 2, this.NodeVector);
+        DenseAlgorithms.SwapFixedElements<T0>(0, 2, this.NodeVector);
     }
     /// <summary>
     /// Two swaps give a cyclic shift, so (a,b,c) becomes (b,c,a) and the orientation is kept.
     /// </summary>
     public void FlipEdges()
     {
-        DenseAlgorithms.SwapFixedElements<T_>(0, 1, this.NodeVector);
-        DenseAlgorithms.SwapFixedElements<T_>(1, 2, this.NodeVector);
+        DenseAlgorithms.SwapFixedElements<T0>(0, 1, this.NodeVector);
+        DenseAlgorithms.SwapFixedElements<T0>(1, 2, this.NodeVector);
     }
     public bool IsClosed()
     {
-        return DynamicPredicates<T_>.AnyDifferentAt(0, this.NodeVector);
+        return DynamicPredicates<T0>.AnyDifferentAt(0, this.NodeVector);
     }
     /// <summary>
     /// The result is written into the vector passed by ref, so the caller supplies one of the right
@@ -209,7 +209,7 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
     /// </summary>
     public void ComputeCentroids<T>(dense2D<T> points, ref vector_fixed<T> result) where T : new()
     {
-        DynamicPredicates<T_>.ChooseTriangleVertex<T>(points, 0, this.NodeVector, ref result);
+        DynamicPredicates<T0>.ChooseTriangleVertex<T>(points, 0, this.NodeVector, ref result);
     }
     public void ApplyMethod<T>(dynamic points, ref vector_fixed<T> result) where T : new()
     {
@@ -219,7 +219,7 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
     {
         // The helper reports a squared distance, and the square root here turns it back into a
         // length. A squared value of 25 becomes 5.
-        DynamicPredicates<T_>.FindMaxIndex<T>(points, 0, this.NodeVector, ref index, ref distance);
+        DynamicPredicates<T0>.FindMaxIndex<T>(points, 0, this.NodeVector, ref index, ref distance);
         distance = (double)Math.Sqrt(distance);
     }
     /// <summary>
@@ -234,46 +234,46 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
     }
     public double ComputeAspectRatio<T>(dense2D<T> points) where T : new()
     {
-        return DynamicPredicates<T_>.ComputeElementMeasure<T>(points, 0u, this.NodeVector);
+        return DynamicPredicates<T0>.ComputeElementMeasure<T>(points, 0u, this.NodeVector);
     }
     public double ComputeArea<T>(dense2D<T> points) where T : new()
     {
-        return DynamicPredicates<T_>.SumOfSquareRoots<T>(points, 0u, this.NodeVector);
+        return DynamicPredicates<T0>.SumOfSquareRoots<T>(points, 0u, this.NodeVector);
     }
-    public double ComputeVolumeAt<T>(dense2D<T> points, uint corner, vector_fixed<T_> nodes) where T : new()
+    public double ComputeVolumeAt<T>(dense2D<T> points, uint corner, vector_fixed<T0> nodes) where T : new()
     {
-        return DynamicPredicates<T_>.ComputeCornerMeasure<T>(points, 0, nodes, corner);
+        return DynamicPredicates<T0>.ComputeCornerMeasure<T>(points, 0, nodes, corner);
     }
     public double ComputeQualityMeasure<T>(dense2D<T> points) where T : new()
     {
 
-        return DynamicPredicates<T_>.MinCornerMeasure(points, 0u, this.NodeVector);
+        return DynamicPredicates<T0>.MinCornerMeasure(points, 0u, this.NodeVector);
     }
     public double geometric_quality<T>(dense2D<T> points) where T : new()
     {
-        return DynamicPredicates<T_>.geometric_quality(points, 0u, this.NodeVector);
+        return DynamicPredicates<T0>.geometric_quality(points, 0u, this.NodeVector);
     }
     public bool TestPoint<T>(dense2D<T> points, vector_fixed<T> point, vector_fixed<T> center, double tolerance, bool strict) where T : new()
     {
-        return DynamicPredicates<T_>.IsRejected(points, 0u, this.NodeVector, point, center, tolerance, strict);
+        return DynamicPredicates<T0>.IsRejected(points, 0u, this.NodeVector, point, center, tolerance, strict);
     }
     public void ComputeDistanceTo<T>(dense2D<T> points, ref double distance, vector_fixed<T> point) where T : new()
     {
-        DynamicPredicates<T_>.ComputeDistanceToAt<T>(points, 0u, this.NodeVector, ref distance, point);
+        DynamicPredicates<T0>.ComputeDistanceToAt<T>(points, 0u, this.NodeVector, ref distance, point);
     }
     public void ProjectOnto<T>(matrix_fixed<T> matrix, vector_fixed<T> vector) where T : new()
     {
-        DynamicPredicates<T_>.AddElementContributions<T>(matrix, 0, this.NodeVector, vector);
+        DynamicPredicates<T0>.AddElementContributions<T>(matrix, 0, this.NodeVector, vector);
     }
     public void ComputeGradient<T>(dense2D<T> points, vector_fixed<T> gradient) where T : new()
     {
-        DynamicPredicates<T_>.AccumulateSegmentTerms<T>(points, 0, this.NodeVector, gradient);
+        DynamicPredicates<T0>.AccumulateSegmentTerms<T>(points, 0, this.NodeVector, gradient);
     }
     /// <summary>
     /// The edge endpoints are copied as three-component coordinate vectors before the circumcircle
     /// is solved. The center is filled in and the radius set only through the ref arguments.
     /// </summary>
-    public bool TryComputeCircumradius<T>(dense2D<T> points, Edge<T_> edge, vector_fixed<T> center, ref double radius) where T : new()
+    public bool TryComputeCircumradius<T>(dense2D<T> points, Edge<T0> edge, vector_fixed<T> center, ref double radius) where T : new()
     {
         dynamic i = edge.GetNode(0);
         dynamic j = edge.GetNode(1);
@@ -283,15 +283,15 @@ internal sealed partial class DynamicPredicates<T_> : IMeshContext where T_ : ne
     }
     public bool TryComputeCircumcircle<T>(dense2D<T> points, vector_fixed<T> first, vector_fixed<T> second, vector_fixed<T> center, ref double radius) where T : new()
     {
-        return DynamicPredicates<T_>.TryComputeCircumcircleAt<T>(points, 0u, this.NodeVector, first, second, ref center, ref radius);
+        return DynamicPredicates<T0>.TryComputeCircumcircleAt<T>(points, 0u, this.NodeVector, first, second, ref center, ref radius);
     }
     /// <summary>
     /// Delegates to a helper that also uses the tolerance and the strict flag. The boolean result
     /// is whatever the helper returns.
     /// </summary>
-    public bool TryRefine<T>(dense2D<T> points, Edge<T_> edge, double tolerance, bool strict) where T : new()
+    public bool TryRefine<T>(dense2D<T> points, Edge<T0> edge, double tolerance, bool strict) where T : new()
     {
-        return DynamicPredicates<T_>.SolveAndCheck<T>(points, 0u, this.NodeVector, edge, tolerance, strict);
+        return DynamicPredicates<T0>.SolveAndCheck<T>(points, 0u, this.NodeVector, edge, tolerance, strict);
     }
     public uint nbr_boundaries(uint index)
     {

@@ -6,16 +6,15 @@ using devDept.Meshing;
 /// Labels each element with the index of its connected region, spreading across shared faces that
 /// are not constrained.
 /// </summary>
-internal class DynamicVectorOps<TFirst, TSecond>: ElementTable<TFirst, TSecond> where TFirst: new() where TSecond: new()
+internal partial class DynamicVectorOps<T0, T1>: ElementTable<T0, T1> where T0: new() where T1: new()
 {
-    public dense1D<TSecond> Residuals;
     public int CountRegion()
     {
         uint ul = Connectivity.cols();
         dynamic m = hqn();
-        DynamicPredicates<TSecond> face = new DynamicPredicates<TSecond>();
+        DynamicPredicates<T1> face = new DynamicPredicates<T1>();
         uint mark = Flags.begin();
-        uint sy = Convert.ToUInt32(TetrahedronElement<TSecond>.SideCount.Faces);
+        uint sy = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
         if (ul == 0)
             return 0;
         Scratch.clear();
@@ -48,7 +47,7 @@ internal class DynamicVectorOps<TFirst, TSecond>: ElementTable<TFirst, TSecond> 
                     uint n = neighbor(t, x);
                     if (n != uint.MaxValue && !Flags2.is_tagged(n))
                     {
-                        TetrahedronElement<TSecond>.CopyFaceIndices(x, o, Connectivity, 0U, face.nodes());
+                        TetrahedronElement<T1>.CopyFaceIndices(x, o, Connectivity, 0U, face.nodes());
                         if (!is_constrained(face))
                         {
                             dynamic next = n;

@@ -1,21 +1,21 @@
 using System;
 using devDept.Meshing;
 
-internal partial class ElementTable<TPointType, TConnectivityType> where TPointType : new() where TConnectivityType : new() {
+internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
 
     /// <summary>
     /// Each node owns one column of Grid holding REFERENCE_DIM coordinates.
     /// </summary>
-    public vector_fixed<TPointType> coordinates(uint mid) {
-        return new vector_fixed<TPointType>(Grid.data_col(mid), Grid, Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+    public vector_fixed<T0> coordinates(uint mid) {
+        return new vector_fixed<T0>(Grid.data_col(mid), Grid, Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
     }
 
-    public void SetCoordinates(uint mid, vector_fixed<TPointType> val) {
-        DenseAlgorithms.AssignFixed<TPointType>(Grid.data_col(mid), (Grid.data_col(mid) + Convert.ToUInt32(Sizes.Dimension)), Grid, 0, val);
+    public void SetCoordinates(uint mid, vector_fixed<T0> val) {
+        DenseAlgorithms.AssignFixed<T0>(Grid.data_col(mid), (Grid.data_col(mid) + Convert.ToUInt32(Sizes.Dimension)), Grid, 0, val);
     }
 
-    public void GetCoordinates(uint mid, vector_fixed<TPointType> val) {
-        DenseAlgorithms.AppendFixed<TPointType>(0, Convert.ToUInt32(Sizes.Dimension), val, Grid.data_col(mid), Grid);
+    public void GetCoordinates(uint mid, vector_fixed<T0> val) {
+        DenseAlgorithms.AppendFixed<T0>(0, Convert.ToUInt32(Sizes.Dimension), val, Grid.data_col(mid), Grid);
     }
 
     public void GetValue(uint mid, MutableScalar val) {
@@ -35,7 +35,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
         return is_in_mesh(mid) && this.Weights.IsPositiveAt(mid) == in_value;
     }
 
-    public void FillIndexMap(dense1D<TConnectivityType> cs_1) {
+    public void FillIndexMap(dense1D<T1> cs_1) {
 
         for (uint m = 0, N = this.Grid.cols(); m < N; ++m) {
 
@@ -45,7 +45,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
         }
     }
 
-    public void CollectMatching(bool in_value, uint idx_start, ref dense1D<TConnectivityType> cs_1) {
+    public void CollectMatching(bool in_value, uint idx_start, ref dense1D<T1> cs_1) {
 
         for (uint m = 0, N = this.Grid.cols(); m < N; ++m) {
 
@@ -56,7 +56,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
         }
     }
 
-    public uint CompactMatching(uint pos_cal, uint idx_start, dense1D<TConnectivityType> cs_1, bool in_value) {
+    public uint CompactMatching(uint pos_cal, uint idx_start, dense1D<T1> cs_1, bool in_value) {
 
         uint idx_pos = pos_cal;
         // Compacts the range [pos_cal, idx_start) in place. The write position idx_pos never
@@ -75,7 +75,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
         return idx_pos;
     }
 
-    public void CompactColoredNodes(dense1D<TConnectivityType> cs_1) {
+    public void CompactColoredNodes(dense1D<T1> cs_1) {
 
         uint first, last = cs_1.end();
         first = cs_1.begin();
@@ -102,7 +102,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
         return;
     }
 
-    public static void RebuildNodeLists(arx<TConnectivityType> conn_col_1, dense1D<dynamic> tn_1, dense1D<TConnectivityType> cs_1) {
+    public static void RebuildNodeLists(arx<T1> conn_col_1, dense1D<dynamic> tn_1, dense1D<T1> cs_1) {
 
         uint first, C, P, it = tn_1.begin();
         first = conn_col_1.begin();
@@ -114,7 +114,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
             dynamic flag = tn_1.getAt(it);
             // Elements with flag -1 are skipped, and so are those not above BaseFlag.
             if (flag > BaseFlag() && flag != -1) {
-                for (C = TetrahedronElement<TConnectivityType>.GetNodeCountFor(first), P = 0; P < C; ++P) {
+                for (C = TetrahedronElement<T1>.GetNodeCountFor(first), P = 0; P < C; ++P) {
                     dynamic idx = conn_col_1.getAt(first + P);
                     cs_1.base_insert(idx, i);
                 }
@@ -150,7 +150,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
 
             dynamic flag = this.Flags.getAt(it);
             if (flag != BaseFlag()) {
-                for (C = TetrahedronElement<TConnectivityType>.GetNodeCountFor(first), P = 0; P < C; ++P) {
+                for (C = TetrahedronElement<T1>.GetNodeCountFor(first), P = 0; P < C; ++P) {
                     dynamic idx = this.Connectivity.getAt(first + P);
                     this.Values.base_insert(idx, i);
                 }
@@ -165,7 +165,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
 
     public void ColorNodeNeighbours(uint idx_cell) {
         uint nds = get_nodes(idx_cell);
-        uint N = TetrahedronElement<TConnectivityType>.GetNodeCountFor(nds);
+        uint N = TetrahedronElement<T1>.GetNodeCountFor(nds);
         // Every node of the cell gets the cell index stored in Values.
         for (uint m = 0; m < N; ++m) {
 
@@ -177,7 +177,7 @@ internal partial class ElementTable<TPointType, TConnectivityType> where TPointT
         }
     }
 
-    public void ColorNodeRange(uint start, uint end, dense1D<TConnectivityType> cs_1) {
+    public void ColorNodeRange(uint start, uint end, dense1D<T1> cs_1) {
         // end is exclusive, and start must be able to reach it by stepping upward.
         while (start != end) {
 

@@ -1,41 +1,41 @@
 using System;
 using devDept.Meshing;
 
-internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() where data_t : new()
+internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
 {
-    public FreeColumnMatrix<meshdim_t> Grid;
-    public BitColumnCursor<meshdim_t, data_t> Adjacency;
-    public readonly TetrahedronElement<data_t> Metric = new TetrahedronElement<data_t>();
+    public FreeColumnMatrix<T0> Grid;
+    public BitColumnCursor<T0, T1> Adjacency;
+    public readonly TetrahedronElement<T1> Metric = new TetrahedronElement<T1>();
 
-    public ActiveSet<meshdim_t, data_t> AddedElements = new ActiveSet<meshdim_t, data_t>(new TetrahedronElement<data_t>(), true);
-    public ActiveSet<meshdim_t, data_t> RemovedElements = new ActiveSet<meshdim_t, data_t>(new TetrahedronElement<data_t>(), false);
+    public ActiveSet<T0, T1> AddedElements = new ActiveSet<T0, T1>(new TetrahedronElement<T1>(), true);
+    public ActiveSet<T0, T1> RemovedElements = new ActiveSet<T0, T1>(new TetrahedronElement<T1>(), false);
 
-    public FreeColumnMatrix<data_t> Connectivity = new FreeColumnMatrix<data_t>(Convert.ToUInt32(TetrahedronElement<data_t>.SideCount.NUM_SIDES));
-    public FreeColumnMatrix<data_t> Buffer = new FreeColumnMatrix<data_t>(Convert.ToUInt32(TetrahedronElement<data_t>.SideCount.NUM_SIDES));
+    public FreeColumnMatrix<T1> Connectivity = new FreeColumnMatrix<T1>(Convert.ToUInt32(TetrahedronElement<T1>.SideCount.NUM_SIDES));
+    public FreeColumnMatrix<T1> Buffer = new FreeColumnMatrix<T1>(Convert.ToUInt32(TetrahedronElement<T1>.SideCount.NUM_SIDES));
 
-    public dense1D<data_t> Values = new dense1D<data_t>();
+    public dense1D<T1> Values = new dense1D<T1>();
     public dense1D<object> Flags = new dense1D<object>();
     // one weight per node
-    public ResizableVector<meshdim_t> Weights = new ResizableVector<meshdim_t>();
-    public dense1D<meshdim_t> Values2 = new dense1D<meshdim_t>();
-    public Evaluator<data_t> Evaluator = new Evaluator<data_t>();
+    public ResizableVector<T0> Weights = new ResizableVector<T0>();
+    public dense1D<T0> Values2 = new dense1D<T0>();
+    public Evaluator<T1> Evaluator = new Evaluator<T1>();
     public ColumnLinks Links = new ColumnLinks();
     public EpochTagSet Flags2 = new EpochTagSet();
 
-    public dense1D<data_t> Scratch = new dense1D<data_t>();
-    public dense1D<data_t> StagingB = new dense1D<data_t>();
-    public dense1D<data_t> StagingC = new dense1D<data_t>();
+    public dense1D<T1> Scratch = new dense1D<T1>();
+    public dense1D<T1> StagingB = new dense1D<T1>();
+    public dense1D<T1> StagingC = new dense1D<T1>();
 
-    public MeshCellIndex<data_t> SparseMatrix = new MeshCellIndex<data_t>(new dense2D<data_t>(), new TetrahedronElement<data_t>(), new DynamicPredicates<data_t>(uint.MaxValue), 16u);
+    public MeshCellIndex<T1> SparseMatrix = new MeshCellIndex<T1>(new dense2D<T1>(), new TetrahedronElement<T1>(), new DynamicPredicates<T1>(uint.MaxValue), 16u);
 
-    public dense2D<data_t> RowBlock = new dense2D<data_t>();
-    public dense2D<data_t> ColBlock = new dense2D<data_t>();
-    public dense1D<meshdim_t> NodeBuffer = new dense1D<meshdim_t>();
+    public dense2D<T1> RowBlock = new dense2D<T1>();
+    public dense2D<T1> ColBlock = new dense2D<T1>();
+    public dense1D<T0> NodeBuffer = new dense1D<T0>();
 
-    public ElementTable(SegmentSampler sampler, ElementList<data_t> elements, Evaluator<data_t> evaluator, ResizableVector<meshdim_t> weights, AdvancingFrontMesher<meshdim_t, data_t> mesher, FaceRegistry<data_t> faces, DynamicBindingSites.SiteHolders sites)
+    public ElementTable(SegmentSampler sampler, ElementList<T1> elements, Evaluator<T1> evaluator, ResizableVector<T0> weights, AdvancingFrontMesher<T0, T1> mesher, FaceRegistry<T1> faces, DynamicBindingSites.SiteHolders sites)
     {
-        Grid = new FreeColumnMatrix<meshdim_t>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
-        Adjacency = new BitColumnCursor<meshdim_t, data_t>(Grid, Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+        Grid = new FreeColumnMatrix<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+        Adjacency = new BitColumnCursor<T0, T1>(Grid, Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
 
         Scratch.reserve(128u, 1u);
         StagingB.reserve(128u, 1u);
@@ -47,11 +47,11 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
 
     public ElementTable()
     {
-        Grid = new FreeColumnMatrix<meshdim_t>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+        Grid = new FreeColumnMatrix<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
         // This constructor gives Adjacency its own separate matrix instead of Grid, unlike the
         // other constructor.
-        Adjacency = new BitColumnCursor<meshdim_t, data_t>(
-            new FreeColumnMatrix<meshdim_t>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM)), Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+        Adjacency = new BitColumnCursor<T0, T1>(
+            new FreeColumnMatrix<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM)), Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
 
         Scratch.reserve(128u, 1u);
         StagingB.reserve(128u, 1u);
@@ -71,11 +71,11 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
         return -1;
     }
 
-    public ActiveSet<meshdim_t, data_t> get_added_elements() => AddedElements;
-    public ActiveSet<meshdim_t, data_t> get_removed_elements() => RemovedElements;
-    public FreeColumnMatrix<meshdim_t> get_grid() => Grid;
-    public FreeColumnMatrix<data_t> get_connectivity() => Connectivity;
-    public ResizableVector<meshdim_t> get_weights() => Weights;
+    public ActiveSet<T0, T1> get_added_elements() => AddedElements;
+    public ActiveSet<T0, T1> get_removed_elements() => RemovedElements;
+    public FreeColumnMatrix<T0> get_grid() => Grid;
+    public FreeColumnMatrix<T1> get_connectivity() => Connectivity;
+    public ResizableVector<T0> get_weights() => Weights;
     public dense1D<object> get_flags() => Flags;
     public ColumnLinks get_links() => Links;
 
@@ -137,7 +137,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
             ;
     }
 
-    public void push_added_element(Tetramesh.data_type<meshdim_t, data_t> element, bool flag)
+    public void push_added_element(Tetramesh.data_type<T0, T1> element, bool flag)
     {
         // The element is committed right after being added, so it is recorded in the added set in
         // one step.
@@ -158,7 +158,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
     }
 
     // Push a node, returning its column index
-    public uint push_back_nodes(vector_fixed<meshdim_t> vec_, MutableScalar weight)
+    public uint push_back_nodes(vector_fixed<T0> vec_, MutableScalar weight)
     {
         uint n = Values.size();
         uint next = Grid.AcquireColumnIndex(vec_);
@@ -202,12 +202,12 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
         return next;
     }
 
-    public bool push_back_nodes(dense2D<meshdim_t> vec_input1)
+    public bool push_back_nodes(dense2D<T0> vec_input1)
     {
         uint l_size;
         MutableScalar weight;
         uint l_c3;
-        ResizableVector<meshdim_t> input_weights = new ResizableVector<meshdim_t>();
+        ResizableVector<T0> input_weights = new ResizableVector<T0>();
         uint cols = vec_input1.cols();
         // For example, 4 incoming columns on a grid of 10 reserve 14 columns.
         l_c3 = cols + Grid.cols();
@@ -224,7 +224,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
             for (l_size = 0; l_size < input_weights.size(); ++l_size)
             {
                 input_weights.get_val(l_size, weight);
-                vector_fixed<meshdim_t> l_vector = new vector_fixed<meshdim_t>(vec_input1.data_col(l_size), vec_input1, 3u);
+                vector_fixed<T0> l_vector = new vector_fixed<T0>(vec_input1.data_col(l_size), vec_input1, 3u);
                 push_back_nodes(l_vector, weight);
             }
 
@@ -234,7 +234,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
             // pushed exactly once.
             for (; l_size < cols; ++l_size)
             {
-                vector_fixed<meshdim_t> l_vector = new vector_fixed<meshdim_t>(vec_input1.data_col(l_size), vec_input1, 3u);
+                vector_fixed<T0> l_vector = new vector_fixed<T0>(vec_input1.data_col(l_size), vec_input1, 3u);
                 push_back_nodes(l_vector, weight);
             }
         }
@@ -243,14 +243,14 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
     }
 
     // Push Nodes from the columns selected by darr_
-    public bool push_back_nodes(dense2D<meshdim_t> vec_, ResizableVector<meshdim_t> vec_casted, dense1D<data_t> darr_)
+    public bool push_back_nodes(dense2D<T0> vec_, ResizableVector<T0> vec_casted, dense1D<T1> darr_)
     {
         uint i;
         dynamic id;
         uint l_c3;
         MutableScalar weight;
         uint col;
-        vector_fixed<meshdim_t> vfix;
+        vector_fixed<T0> vfix;
         uint r2 = vec_.cols();
         l_c3 = r2 + Grid.cols();
         bool r = Grid.ReserveColumn(l_c3) && Values.reserve(l_c3, 1u) && Weights.reserve(l_c3, 1u);
@@ -278,7 +278,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
                 }
 
                 id = darr_.getAt(i);
-                vfix = new vector_fixed<meshdim_t>(dim);
+                vfix = new vector_fixed<T0>(dim);
                 VectorMath.copy(vec_.data_col(id), vec_, 0, vfix, vfix.size());
                 push_back_nodes(vfix, weight);
 
@@ -298,7 +298,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
     }
 
     // mark the map entries of the referenced nodes as unused
-    public void purge_node_map(uint i_, uint j_, dense2D<data_t> vec_)
+    public void purge_node_map(uint i_, uint j_, dense2D<T1> vec_)
     {
         dynamic invalid = uint.MaxValue;
         // The range is half-open, i_ up to but not including j_, and i_ must reach j_ or the loop
@@ -327,7 +327,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
     }
 
     // release every node listed in map_ between nid_ and fnid_
-    public void destroy_nodes_refs(uint nid_, uint fnid_, dense1D<data_t> map_)
+    public void destroy_nodes_refs(uint nid_, uint fnid_, dense1D<T1> map_)
     {
         // The range is half-open, nid_ up to but not including fnid_, and each listed node id is
         // released once.
@@ -344,7 +344,7 @@ internal partial class ElementTable<meshdim_t, data_t> where meshdim_t : new() w
     /// </summary>
     public uint getNodeAtMin(uint id)
     {
-        vector_fixed<meshdim_t> P = new vector_fixed<meshdim_t>(
+        vector_fixed<T0> P = new vector_fixed<T0>(
             Grid.data_col(id), 
             Grid, 
             Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));

@@ -1,3 +1,4 @@
+using devDept.Meshing;
 /// <summary>
 /// Keeps two hashed sets of faces: every accepted face and those also marked hard. It also keeps a
 /// hash-to-bucket index used by FindMatchingFace.

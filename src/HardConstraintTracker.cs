@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.IO;
 using Microsoft.CSharp.RuntimeBinder;
 using devDept.Meshing;
-using devDept.Meshing.Tetramesh;
+using static devDept.Meshing.Tetramesh;
 
 internal partial class HardConstraintTracker<T0, T1> where T0 : new() where T1 : new()
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
+using devDept.Meshing;
 
 internal static class ListAlgorithms
 {

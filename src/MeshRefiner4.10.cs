@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
+using devDept.Meshing;
 
 internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : new()
 {

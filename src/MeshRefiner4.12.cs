@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
+using devDept.Meshing;
 
 internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : new() {
     

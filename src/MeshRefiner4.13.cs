@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ann = devDept.Meshing;
+using devDept.Meshing;
 
 internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : new()
 {

@@ -3,7 +3,6 @@ using devDept.Meshing;
 
 internal sealed partial class MeshRefiner4<T0,T1> where T0:new() where T1:new()
 {
-  public ConstraintRecoveryMesh<T0,T1> Mesh;
   public void CopyUnmeshedValues(dense1D<T1> a,dense1D<T1> i)
   {
     // Half-open range: iteration stops at end() itself, so an empty collection pushes nothing.

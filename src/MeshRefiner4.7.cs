@@ -1,15 +1,15 @@
 using System;
 using devDept.Meshing;
 
-internal sealed partial class MeshRefiner4<TPoint, TIndex>
-    where TPoint : new()
-    where TIndex : new()
+internal sealed partial class MeshRefiner4<T0, T1>
+    where T0 : new()
+    where T1 : new()
 {
     /// <summary>
     /// Each entry encodes cell*FacesPerCell+face; it is rewritten as the same face keyed from the
     /// neighbouring cell, then the whole array is reversed.
     /// </summary>
-    public void SweepCells(dense1D<TIndex> a)
+    public void SweepCells(dense1D<T1> a)
     {
         uint i, j, m, n, p;
         dynamic s;
@@ -30,6 +30,6 @@ internal sealed partial class MeshRefiner4<TPoint, TIndex>
         }
 
         // Reversal runs after all codes are swapped.
-        DenseAlgorithms.ReverseRangeChecked<TIndex>(a.begin(), a.end(), a);
+        DenseAlgorithms.ReverseRangeChecked<T1>(a.begin(), a.end(), a);
     }
 }

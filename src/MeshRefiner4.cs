@@ -5,34 +5,34 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using devDept.Meshing;
 
-internal sealed partial class MeshRefiner4<V, E>
-  where V : new() where E : new() {
-  public ConstraintRecoveryMesh<V, E> Mesh;
-  public BatchControl<V, E> Progress;
-  public FreeColumnMatrix<V> Criterion;
-  FreeColumnMatrix<E> faces;
+internal sealed partial class MeshRefiner4<T0, T1>
+  where T0 : new() where T1 : new() {
+  public ConstraintRecoveryMesh<T0, T1> Mesh;
+  public BatchControl<T0, T1> Progress;
+  public FreeColumnMatrix<T0> Criterion;
+  FreeColumnMatrix<T1> faces;
   public uint resolution;
   BoundsBox bounds;
-  CellCache<V, E> cache;
-  public CandidateSearch<V, E> ElementSolver;
-  MeshRefiner<E> pending = new MeshRefiner<E>();
-  public dense2D<E> Candidates = new dense2D<E>();
-  public dense2D<E> Bounds = new dense2D<E>();
-  public dense2D<E> NextGrid = new dense2D<E>();
-  public dense1D<V> Weights = new dense1D<V>();
+  CellCache<T0, T1> cache;
+  public CandidateSearch<T0, T1> ElementSolver;
+  MeshRefiner<T1> pending = new MeshRefiner<T1>();
+  public dense2D<T1> Candidates = new dense2D<T1>();
+  public dense2D<T1> Bounds = new dense2D<T1>();
+  public dense2D<T1> NextGrid = new dense2D<T1>();
+  public dense1D<T0> Weights = new dense1D<T0>();
   public List<bool> Accepted = new List<bool>();
   List<bool> boundaryFlags = new List<bool>();
   public UnsignedCounter Generator = new UnsignedCounter(1u);
-  HashSet<Edge<E>> seenNodes = new HashSet<Edge<E>>(new Edge<E>.EdgeHashTable(8));
-  List<Edge<E>> pendingList = new List<Edge<E>>();
-  public dense1D<E> Inserted = new dense1D<E>();
-  public dense1D<E> LabelBuffer = new dense1D<E>();
-  dense1D<E> regionBuffer = new dense1D<E>();
+  HashSet<Edge<T1>> seenNodes = new HashSet<Edge<T1>>(new Edge<T1>.EdgeHashTable(8));
+  List<Edge<T1>> pendingList = new List<Edge<T1>>();
+  public dense1D<T1> Inserted = new dense1D<T1>();
+  public dense1D<T1> LabelBuffer = new dense1D<T1>();
+  dense1D<T1> regionBuffer = new dense1D<T1>();
   List<Tuple<float, uint>> sortKeys = new List<Tuple<float, uint>>();
 
   public MeshRefiner4(
-                      ConstraintRecoveryMesh<V, E> outer_ptr, uint job_starter,
-                      BatchControl<V, E> vol_ptr) {
+                      ConstraintRecoveryMesh<T0, T1> outer_ptr, uint job_starter,
+                      BatchControl<T0, T1> vol_ptr) {
     Mesh = outer_ptr;
     Progress = vol_ptr;
     Criterion = outer_ptr.Grid;
@@ -41,21 +41,21 @@ internal sealed partial class MeshRefiner4<V, E>
     Accepted = null;
     boundaryFlags = null;
     bounds = new BoundsBox();
-    cache = new CellCache<V, E>(outer_ptr, 1.0, false);
+    cache = new CellCache<T0, T1>(outer_ptr, 1.0, false);
     ElementSolver =
-        new CandidateSearch<V, E>(outer_ptr, cache, bounds);
+        new CandidateSearch<T0, T1>(outer_ptr, cache, bounds);
   }
 
   public uint InsertPoints(
-      List<Edge<E>> ees, ref uint k0, uint N,
-      dense1D<E> new_surf_pts)                             {
+      List<Edge<T1>> ees, ref uint k0, uint N,
+      dense1D<T1> new_surf_pts)                             {
     uint nt = 0;
-    dense1D<E> sil0 = new dense1D<E>(), sil1 = new dense1D<E>();
-    dense1D<E> to_remove = new dense1D<E>();
-    dense1D<E> to_check_again = new dense1D<E>();
-    List<Edge<E>> deferred = new List<Edge<E>>();
-    List<Edge<E>> pts0 = new List<Edge<E>>();
-    List<DynamicPredicates<E>> @is = new List<DynamicPredicates<E>>();
+    dense1D<T1> sil0 = new dense1D<T1>(), sil1 = new dense1D<T1>();
+    dense1D<T1> to_remove = new dense1D<T1>();
+    dense1D<T1> to_check_again = new dense1D<T1>();
+    List<Edge<T1>> deferred = new List<Edge<T1>>();
+    List<Edge<T1>> pts0 = new List<Edge<T1>>();
+    List<DynamicPredicates<T1>> @is = new List<DynamicPredicates<T1>>();
     uint dest = k0;
     uint n = System.Convert.ToUInt32(ees.Count);
     uint k = k0;
@@ -63,7 +63,7 @@ internal sealed partial class MeshRefiner4<V, E>
       // Every 500th edge polls Progress; when it asks to stop, the unprocessed tail from k onward
       // is compacted down to dest so those edges are kept for a later call.
       if ((kk % 500) == 499 && Progress.oag()) {
-        dest = ListAlgorithms.CopyRangeItems<E>(
+        dest = ListAlgorithms.CopyRangeItems<T1>(
                    k, System.Convert.ToUInt32(ees.Count), ees, dest, ees);
         break;
       }
@@ -113,9 +113,9 @@ internal sealed partial class MeshRefiner4<V, E>
     // Deferred edges are appended after the kept ones, then rotated to start at k0, and k0 moves
     // past them.
     if (deferred.Count > 0) {
-      dest = ListAlgorithms.CopyRangeItems<E>(
+      dest = ListAlgorithms.CopyRangeItems<T1>(
                  0, System.Convert.ToUInt32(deferred.Count), deferred, dest, ees);
-      ListAlgorithms.RotateRangeItems<E>(
+      ListAlgorithms.RotateRangeItems<T1>(
           k0, dest - System.Convert.ToUInt32(deferred.Count), dest, ees);
       k0 = k0 + System.Convert.ToUInt32(deferred.Count);
     }
@@ -127,21 +127,21 @@ internal sealed partial class MeshRefiner4<V, E>
   }
 
   public int TryInsert(
-      Edge<E> ee, double eps, uint N, dense1D<E> new_sil_pts,
-      dense1D<E> new_direct_samples, List<Edge<E>> new_other_pts,
-      List<DynamicPredicates<E>> sec)                   {
+      Edge<T1> ee, double eps, uint N, dense1D<T1> new_sil_pts,
+      dense1D<T1> new_direct_samples, List<Edge<T1>> new_other_pts,
+      List<DynamicPredicates<T1>> sec)                   {
     int stat;
     // The tolerance scales with the squared edge length, so a longer edge gets a proportionally
     // larger distance bound.
-    double dist = ee.ComputeNormSquared<V>(Criterion) * eps;
+    double dist = ee.ComputeNormSquared<T0>(Criterion) * eps;
     uint id0 = ee.FrontEntry();
     uint id1 = ee.BackEntry();
-    List<Edge<E>> neighbors = new List<Edge<E>>();
-    dense1D<E> srl = new dense1D<E>();
-    dense1D<E> irl = new dense1D<E>();
-    dense1D<E> drd = new dense1D<E>();
-    dense1D<E> drt = new dense1D<E>();
-    dense1D<V> ebf = new dense1D<V>();
+    List<Edge<T1>> neighbors = new List<Edge<T1>>();
+    dense1D<T1> srl = new dense1D<T1>();
+    dense1D<T1> irl = new dense1D<T1>();
+    dense1D<T1> drd = new dense1D<T1>();
+    dense1D<T1> drt = new dense1D<T1>();
+    dense1D<T0> ebf = new dense1D<T0>();
     new_direct_samples.clear();
     new_other_pts.Clear();
     sec.Clear();
@@ -176,7 +176,7 @@ internal sealed partial class MeshRefiner4<V, E>
       }
       // The reversed edge is tried only for the retryable codes -1 to -8.
       if (stat < 0 && stat > -9) {
-        var ee1 = new Edge<E>(id1, id0);
+        var ee1 = new Edge<T1>(id1, id0);
         stat = fgw(
             ee1, dist, ref N, new_sil_pts, sec, overlay, srl, irl);
       }
@@ -187,11 +187,11 @@ internal sealed partial class MeshRefiner4<V, E>
     return stat;
   }
 
-  public void SortByDistance(List<Edge<E>> new_sil_pts, bool axis_dir) {
+  public void SortByDistance(List<Edge<T1>> new_sil_pts, bool axis_dir) {
     uint n = (uint)new_sil_pts.Count;
     // With axis_dir false the keys are negated, so the sort order flips.
     double sgn = axis_dir ? 1.0 : -1.0;
-    Edge<E> e = new Edge<E>();
+    Edge<T1> e = new Edge<T1>();
     if (n <= 1) {
       return;
     }
@@ -200,7 +200,7 @@ internal sealed partial class MeshRefiner4<V, E>
     sortKeys.Capacity = (int)n;
     for (uint i = 0; i < n; i++) {
       e = new_sil_pts[System.Convert.ToInt32(i)];
-      var val = e.ComputeNorm<V>(Criterion);
+      var val = e.ComputeNorm<T0>(Criterion);
       // Keys are offset by n because the entries being sorted sit in the appended copies at
       // indices n to 2n-1; with n = 3 the edge at 1 is read back from index 4.
       sortKeys.Add(new Tuple<float, uint>((float)(sgn * val), (uint)n + i));

@@ -1,4 +1,5 @@
 using System;
+using devDept.Meshing;
 
 /// <summary>
 /// Computes the eigenvalues of a positive definite tridiagonal matrix held as alternating q and e

@@ -1,6 +1,7 @@
 #pragma warning disable 429
 
 using System;
+using devDept.Meshing;
 
 internal sealed class PivotedQrFactor
 {

@@ -3,6 +3,7 @@ using System.Linq;
 
 using integer = System.Int32;
 using doublereal = System.Double;
+using devDept.Meshing;
 
 sealed internal class PivotedQrFactorizer
 {

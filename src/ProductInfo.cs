@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using devDept.Meshing.Tetramesh;
+using static devDept.Meshing.Tetramesh;
 
 /// <summary>
 /// Writes one mesh run summary. The labels are padded so that the values line up in a column.

@@ -1,3 +1,4 @@
+using devDept.Meshing;
 internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0 : new() {
 
     public SegmentSampler Kernel;

@@ -7,7 +7,7 @@ using devDept.Meshing;
 /// Each helper writes p[n + k] = first[a + k] - second[j + k] for k = 0..2 (3D) or k = 0..1 (2D),
 /// so source and result offsets advance independently.
 /// </summary>
-internal static class VectorMath
+internal static partial class VectorMath
 {
 	/// <summary>
 	/// The subtrahends are read into dynamic locals first, so the subtraction binds at run time and

@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using devDept.Meshing;
 
-internal static class VectorMath
+internal static partial class VectorMath
 {
     //functions for basic operation, T = type, V = type2
 

@@ -217,25 +217,6 @@ internal static partial class VectorMath2
     }
 
     /// <summary>
-    /// This has the same shapes as VectorPairSites with three pairs, held in its own fields so the
-    /// caches stay apart.
-    /// </summary>
-    private static class DenseScaleSites<T0> where T0: new()
-    {
-        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T0, object, object>> ApplyWithLeftOperand7;
-
-        public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dd.Meshing.dense1D<T0>, uint, object>> SetElement11;
-
-        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T0, object, object>> ApplyWithLeftOperand8;
-
-        public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dd.Meshing.dense1D<T0>, uint, object>> SetElement12;
-
-        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T0, object, object>> ApplyWithLeftOperand9;
-
-        public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dd.Meshing.dense1D<T0>, uint, object>> SetElement13;
-    }
-
-    /// <summary>
     /// The left operand is dynamic and the right is a T0, and each result is converted back to T0.
     /// </summary>
     private static class PairAddSites<T0> where T0: new()

@@ -1,3 +1,4 @@
+using devDept.Meshing;
 internal sealed partial class MeshRefiner4<T0, T1>:global::System.Object where T0:new() where T1:new(){
 /// <summary>
 /// Each class here holds lazily created dynamic call sites for one group of refiner operations. A

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using devDept.Meshing;
 
-internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
-    where T_GEOMETRY : new()
-    where T_REAL : new()
+internal sealed partial class MeshRefiner4<T0, T1>
+    where T0 : new()
+    where T1 : new()
 {
     /**
      * @brief   Perturbs the position of a specified node within a mesh to improve its geometric qualities.
@@ -23,8 +23,8 @@ internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
      *  @param translate Values passed to the local quality check.
      *  @return Boolean value indicating whether the node was moved.
      */
-    public bool __correct_node(uint id, dense1D<T_REAL> boundary_nodes, dense1D<T_REAL> adjacent_nodes, Edge<T_REAL> parameter_map, double scaling,
-        dense2D<T_REAL> adjacent_triangles, dense1D<T_GEOMETRY> translate)
+    public bool __correct_node(uint id, dense1D<T1> boundary_nodes, dense1D<T1> adjacent_nodes, Edge<T1> parameter_map, double scaling,
+        dense2D<T1> adjacent_triangles, dense1D<T0> translate)
     {
         /** @step 1. Retrieve the end nodes of the edge */
         dynamic front_entry = parameter_map.FrontEntry();
@@ -34,15 +34,15 @@ internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
 
         /** @step 2. Initializations */
         int number_of_dims = 40;
-        vector_fixed<T_GEOMETRY> given_node_value = Mesh.coordinates(id);
+        vector_fixed<T0> given_node_value = Mesh.coordinates(id);
         // Objective values are squared areas, so the threshold is the square of scaling.
         double denominator_alpha = scaling * scaling;
-        vector_fixed<T_GEOMETRY> new_node_value = new vector_fixed<T_GEOMETRY>(0u, ref given_node_value);
-        vector_fixed<T_GEOMETRY> best_node_value = new vector_fixed<T_GEOMETRY>(0u, ref given_node_value);
-        vector_fixed<T_GEOMETRY> step = new vector_fixed<T_GEOMETRY>(3u);
-        vector_fixed<T_GEOMETRY> ellipsoid = new vector_fixed<T_GEOMETRY>(3u);
-        Edge<T_REAL> node_policy = new Edge<T_REAL>(id, uint.MaxValue);
-        DynamicPredicates<T_REAL> double_signed_area = new DynamicPredicates<T_REAL>();
+        vector_fixed<T0> new_node_value = new vector_fixed<T0>(0u, ref given_node_value);
+        vector_fixed<T0> best_node_value = new vector_fixed<T0>(0u, ref given_node_value);
+        vector_fixed<T0> step = new vector_fixed<T0>(3u);
+        vector_fixed<T0> ellipsoid = new vector_fixed<T0>(3u);
+        Edge<T1> node_policy = new Edge<T1>(id, uint.MaxValue);
+        DynamicPredicates<T1> double_signed_area = new DynamicPredicates<T1>();
         double old_objective_value = 0;
 
         /** @step 2a. On-the-fly assignments and calculations */
@@ -87,7 +87,7 @@ internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
                     {
                         /** 4.a.ii.2# Get the proposed value and update the minimum */
                         node_policy.set(1, adjacent_node);
-                        proposed_objective_value = node_policy.ComputeSegmentParameters<T_GEOMETRY>(Criterion, parameter_map, step);
+                        proposed_objective_value = node_policy.ComputeSegmentParameters<T0>(Criterion, parameter_map, step);
                         minimum_signed_area = Math.Min(minimum_signed_area, proposed_objective_value);
                     }
                 }
@@ -107,7 +107,7 @@ internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
                     Mesh.GetRow(element_id).value(face_id, double_signed_area);
 
                     /** 4.a.iii.3# Retrieve the signed area, square it keeping the sign and update the minimum */
-                    double signed_area = DynamicPredicates<T_REAL>.compute_areas<T_GEOMETRY>(Criterion, 0u, double_signed_area.nodes(), new_node_value);
+                    double signed_area = DynamicPredicates<T1>.compute_areas<T0>(Criterion, 0u, double_signed_area.nodes(), new_node_value);
                     // Squaring keeps the value in the same units as scaling squared, and the sign
                     // is restored so inverted faces stay negative. For example, an area of -0.3
                     // gives -0.09 and an area of 0.3 gives 0.09.
@@ -143,11 +143,11 @@ internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
                 Domain.randomize(ellipsoid, lower, upper, Generator);
                 // Each candidate starts from the best position found so far, not from the last
                 // candidate tried.
-                new_node_value = new vector_fixed<T_GEOMETRY>(0u, ref best_node_value);
+                new_node_value = new vector_fixed<T0>(0u, ref best_node_value);
                 // The random offset in [-1, 1] per axis is scaled by alpha times the square root
                 // of the starting value, so the step is in length units. For example, alpha 0.5
                 // and a starting value of 0.04 give offsets up to 0.1.
-                VectorMath.CopyFixedVector<T_GEOMETRY>(alpha * quadrature_signed_area, 0u, ellipsoid, 0u, new_node_value);
+                VectorMath.CopyFixedVector<T0>(alpha * quadrature_signed_area, 0u, ellipsoid, 0u, new_node_value);
             }
         }
         else
@@ -184,21 +184,21 @@ internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
      *  @param	global_min		Global minima	Output
      *  @retval	void	No return value
      */
-    public void ProjectPoint(dense1D<T_REAL> boundary_nodes, ref vector_fixed<T_GEOMETRY> new_node_value, ref double global_min)
+    public void ProjectPoint(dense1D<T1> boundary_nodes, ref vector_fixed<T0> new_node_value, ref double global_min)
     {
         /** @step 1. Collect the faces */
         uint face_count = boundary_nodes.GetRowCount();
         // A solver with tolerance 0.01 computes the starting position and value from all the faces
         // at once.
-        Solver<T_GEOMETRY> solver = new Solver<T_GEOMETRY>(0.01);
-        List<DynamicPredicates<T_REAL>> faces = new List<DynamicPredicates<T_REAL>>();
+        Solver<T0> solver = new Solver<T0>(0.01);
+        List<DynamicPredicates<T1>> faces = new List<DynamicPredicates<T1>>();
         uint faces_per_element = Convert.ToUInt32(RefineMode.Tetrahedron);
         // The list is sized to the face count up front because every face code adds exactly one
         // entry.
         faces.Capacity = Convert.ToInt32(face_count);
         for (uint face_offset = 0; face_offset < face_count; face_offset++)
         {
-            DynamicPredicates<T_REAL> face = new DynamicPredicates<T_REAL>();
+            DynamicPredicates<T1> face = new DynamicPredicates<T1>();
             dynamic face_entry = boundary_nodes.getAt(face_offset);
             uint face_code = face_entry;
             uint element_id = face_code / faces_per_element;
@@ -208,11 +208,11 @@ internal sealed partial class MeshRefiner4<T_GEOMETRY, T_REAL>
         }
 
         /** @step 2. Compute the global minima */
-        solver.compute_global_minima<T_REAL>(Criterion, faces, ref new_node_value, ref global_min);
+        solver.compute_global_minima<T1>(Criterion, faces, ref new_node_value, ref global_min);
     }
 
-    public int BuildStrip(Edge<T_REAL> edge, dense1D<T_REAL> tri_nodes,
-        uint adjacent_nodes_near, dense2D<T_REAL> triangle_collection)
+    public int BuildStrip(Edge<T1> edge, dense1D<T1> tri_nodes,
+        uint adjacent_nodes_near, dense2D<T1> triangle_collection)
     {
         // End nodes of the edge and size of the node ring
         dynamic front_entry = edge.FrontEntry();

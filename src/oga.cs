@@ -1,3 +1,4 @@
+using devDept.Meshing;
 internal sealed class EigenSystemSolver
 {
 	//MEMBERS

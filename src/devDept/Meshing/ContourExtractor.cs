@@ -5,8 +5,7 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     static partial class ContourExtractor
     {
         private const int ConvertMemberId = -100402777;
@@ -180,4 +179,3 @@ namespace devDept.Meshing
             site.Target(site, target, row, col, InvokeConvert(value));
         }
     }
-}

@@ -1,7 +1,6 @@
 using System;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     /// <summary>
     /// Classification and weighting helpers evaluated on generic numeric vectors
     /// </summary>
@@ -111,4 +110,3 @@ namespace devDept.Meshing
         static public bool IsRejected<T>(dense2D<T> temp, uint state, vector_fixed<T0> mesh, vector_fixed<T> inflow_truth, vector_fixed<T> alpha, Double dt, bool inflow_truth_T) where T : new()
             => ClassifyCell<T>(temp, state, mesh, inflow_truth, alpha, dt, inflow_truth_T) == -1;
     }
-}

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1>
         where T0 : new()
         where T1 : new()
@@ -107,4 +106,3 @@ namespace devDept.Meshing
             return FindMinimumCost(false);
         }
     }
-}

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime;
 using System.Linq;
-namespace devDept.Meshing{
+using devDept.Meshing;
 internal partial class DynamicVectorOps<T0,T1>:ElementTable<T0,T1>
 where T0:new()
 where T1:new(){
@@ -71,6 +71,5 @@ n.push_back(lcs);
 internal bool IsAccepted(uint a)
 {
 return IsFlagged(a);
-}
 }
 }

@@ -439,28 +439,6 @@ namespace devDept.Meshing
 				System.Runtime.CompilerServices.CallSite, System.Type,
 				uint, object, uint>> WriteMemberSite;
 		}
-		private static class SegmentSites<T0> where T0 : new()
-		{
-			public static System.Runtime.CompilerServices.CallSite<
-				Func<System.Runtime.CompilerServices.CallSite, object,
-					object>> ReadFirstSegmentSite;
-
-			public static System.Runtime.CompilerServices.CallSite<
-				Func<System.Runtime.CompilerServices.CallSite, object,
-					object>> ReadSecondSegmentSite;
-
-			public static System.Runtime.CompilerServices.CallSite<
-				Func<System.Runtime.CompilerServices.CallSite, object,
-					object>> ReadThirdSegmentSite;
-
-			public static System.Runtime.CompilerServices.CallSite<System.Action<
-				System.Runtime.CompilerServices.CallSite, System.Type,
-				uint, uint, dense2D<T0>, object, object>> WriteSegmentSite;
-
-			public static System.Runtime.CompilerServices.CallSite<System.Action<
-				System.Runtime.CompilerServices.CallSite, System.Type,
-				object, object, uint, uint>> WriteRangeSite;
-		}
 		/// <summary>
 		/// This class holds the site that writes edge nodes into the column storage for
 		/// ProcessColumns.

@@ -1,8 +1,7 @@
 using System.Runtime;
 using System.Runtime.CompilerServices;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     static partial class VectorMath
     {
         /// Adds a scaled vector segment to a dense vector segment, unrolled by four.
@@ -48,4 +47,3 @@ namespace devDept.Meshing
             }
         }
     }
-}

@@ -1,8 +1,7 @@
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     static partial class VectorMath
     {
         /// <summary>
@@ -57,4 +56,3 @@ namespace devDept.Meshing
         }
  
     }
-}

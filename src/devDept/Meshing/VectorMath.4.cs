@@ -1,5 +1,4 @@
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     static partial class VectorMath
     {
         /// <summary>
@@ -62,4 +61,3 @@ namespace devDept.Meshing
             }
         }
     }
-}

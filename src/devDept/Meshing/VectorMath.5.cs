@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     /// <summary>
     /// Helper functions for shorter notations working on blocks.
     /// </summary>
@@ -91,4 +90,3 @@ namespace devDept.Meshing
             SubtractVectors<T>(0, a, 0, i, 0, j, (uint)a.size());
         }
     }
-}

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
-namespace devDept.Meshing {
+using devDept.Meshing;
     internal static partial class VectorMath {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public static void AddDensePair<T>(uint sourceIndex, dense2D<T> source, uint targetIndex, vector_fixed<T> target) where T : new() {
@@ -72,4 +72,3 @@ namespace devDept.Meshing {
             site.Target(site, target, index, value);
         }
     }
-}

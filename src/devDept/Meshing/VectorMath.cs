@@ -1,5 +1,4 @@
-namespace devDept.Meshing
-{
+using devDept.Meshing;
     static partial class VectorMath
     {
         // adds two scaled entries of a dense 2D matrix onto a fixed vector.
@@ -36,4 +35,3 @@ namespace devDept.Meshing
         }
 
     }
-}

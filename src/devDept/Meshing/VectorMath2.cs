@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
   internal static partial class VectorMath2
   {
     /// <summary>
@@ -48,4 +47,3 @@ namespace devDept.Meshing
       return j1;
     }
   }
-}

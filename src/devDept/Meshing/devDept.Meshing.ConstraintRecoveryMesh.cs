@@ -1,4 +1,4 @@
-namespace devDept.Meshing {
+using devDept.Meshing;
     internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<T0, T1> where T0 : new() where T1 : new() {
         /// <summary>
         /// Reports true only when all nodes are in Catalog and the element lists of nodes 0, 1 and
@@ -81,4 +81,3 @@ namespace devDept.Meshing {
             return unique;
         }
     }
-}

@@ -2,8 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 
-namespace devDept.Meshing
-{
+using devDept.Meshing;
 	internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
 	{
 		private static CallSite<Action<CallSite, FreeColumnMatrix<T1>, uint, uint, object>> setRangeElementSite;
@@ -140,4 +139,3 @@ namespace devDept.Meshing
 			return result;
 		}
 	}
-}
