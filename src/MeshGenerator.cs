@@ -1,4 +1,5 @@
 using System;
+using devDept.Meshing;
 
 /// <summary>
 /// Checks the arguments, factors the square matrix, then solves for the right-hand sides.

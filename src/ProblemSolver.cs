@@ -1,3 +1,4 @@
+using devDept.Meshing;
 internal sealed class ProblemSolver {
     private AuxiliaryRoutines auxiliary;
     private ResultWriter resultWriter;

@@ -2,6 +2,7 @@ using System;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
+using devDept.Meshing;
 internal sealed class ProblemSolver2 {
     private AuxiliaryRoutines auxiliary;
     private GemmKernel gemm;

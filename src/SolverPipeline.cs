@@ -1,4 +1,5 @@
 using System;
+using devDept.Meshing;
 
 sealed class SolverPipeline
 {

@@ -1,3 +1,4 @@
+using devDept.Meshing;
 /// <summary>
 /// Reduces an upper trapezoidal matrix to upper triangular form by Householder reflections applied from the right.
 /// </summary>

@@ -1,3 +1,4 @@
+using devDept.Meshing;
 /// <summary>
 /// The parameterless constructor wires a fresh set of collaborators that share one ErrorReporter,
 /// Context and AuxiliaryRoutines instance.

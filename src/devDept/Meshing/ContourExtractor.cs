@@ -4,8 +4,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
-
 using devDept.Meshing;
+
     static partial class ContourExtractor
     {
         private const int ConvertMemberId = -100402777;

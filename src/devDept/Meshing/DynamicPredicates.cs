@@ -1,6 +1,6 @@
 using System;
-
 using devDept.Meshing;
+
     /// <summary>
     /// Classification and weighting helpers evaluated on generic numeric vectors
     /// </summary>

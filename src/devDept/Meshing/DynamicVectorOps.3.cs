@@ -2,6 +2,7 @@ using System;
 using System.Runtime;
 using System.Linq;
 using devDept.Meshing;
+
 internal partial class DynamicVectorOps<T0,T1>:ElementTable<T0,T1>
 where T0:new()
 where T1:new(){

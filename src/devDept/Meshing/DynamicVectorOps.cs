@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-
 using devDept.Meshing;
+
 	internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 : new() where T1 : new()
 	{
 		public DynamicVectorOps(SegmentSampler sampler, ElementList<T1> elements, Evaluator<T1> elementEvaluator, ResizableVector<T0> points, AdvancingFrontMesher<T0, T1> mesher, FaceRegistry<T1> faces, DynamicBindingSites.SiteHolders sites) : base(sampler, elements, elementEvaluator, points, mesher, faces, sites)

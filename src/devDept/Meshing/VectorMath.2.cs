@@ -1,7 +1,7 @@
 using System.Runtime;
 using System.Runtime.CompilerServices;
-
 using devDept.Meshing;
+
     static partial class VectorMath
     {
         /// Adds a scaled vector segment to a dense vector segment, unrolled by four.

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Runtime.CompilerServices;
-
 using devDept.Meshing;
+
     static partial class VectorMath
     {
         /// <summary>

@@ -1,4 +1,5 @@
 using devDept.Meshing;
+
     static partial class VectorMath
     {
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
-
 using devDept.Meshing;
+
     /// <summary>
     /// Helper functions for shorter notations working on blocks.
     /// </summary>

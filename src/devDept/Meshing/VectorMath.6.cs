@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 using devDept.Meshing;
+
     internal static partial class VectorMath {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public static void AddDensePair<T>(uint sourceIndex, dense2D<T> source, uint targetIndex, vector_fixed<T> target) where T : new() {

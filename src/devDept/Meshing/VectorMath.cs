@@ -1,4 +1,5 @@
 using devDept.Meshing;
+
     static partial class VectorMath
     {
         // adds two scaled entries of a dense 2D matrix onto a fixed vector.

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
-
 using devDept.Meshing;
+
   internal static partial class VectorMath2
   {
     /// <summary>

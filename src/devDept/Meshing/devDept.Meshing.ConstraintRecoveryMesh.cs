@@ -1,4 +1,5 @@
 using devDept.Meshing;
+
     internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<T0, T1> where T0 : new() where T1 : new() {
         /// <summary>
         /// Reports true only when all nodes are in Catalog and the element lists of nodes 0, 1 and

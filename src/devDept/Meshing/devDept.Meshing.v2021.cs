@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
-
 using devDept.Meshing;
+
 	internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
 	{
 		private static CallSite<Action<CallSite, FreeColumnMatrix<T1>, uint, uint, object>> setRangeElementSite;
