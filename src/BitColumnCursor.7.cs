@@ -374,4 +374,55 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
 		}
 		return uniform;
 	}
+
+	private static class UnsignedMathSites
+	{
+		public static CallSite<Func<CallSite, object, bool>> TestUnsignedMath;
+		public static CallSite<Func<CallSite, object, uint, object>> UIntMathB;
+		public static CallSite<Func<CallSite, object, uint, object>> UIntMathA;
+	}
+
+	private static class UnsignedCompareSites
+	{
+		public static CallSite<Func<CallSite, object, bool>> TestUnsignedCompare;
+		public static CallSite<Func<CallSite, object, uint, object>> UIntCompareValue;
+	}
+
+	private static class IntSites
+	{
+		public static CallSite<Func<CallSite, object, uint, object>> UIntIntOperation;
+		public static CallSite<Func<CallSite, object, bool>> TestIntOperation;
+		public static CallSite<Func<CallSite, object, int, object>> IntOperation;
+	}
+
+	private static class IntCompareSites
+	{
+		public static CallSite<Func<CallSite, object, bool>> TestIntCompare;
+		public static CallSite<Func<CallSite, object, int, object>> IntCompareValue;
+	}
+
+	private static class IndexCompareSites
+	{
+		public static CallSite<Func<CallSite, object, bool>> TestIndexCompare;
+		public static CallSite<Func<CallSite, object, uint, object>> UIntIndexCompare;
+	}
+
+	private static class FactorySites
+	{
+		public static CallSite<Func<CallSite, object, bool>> TestFactory;
+		public static CallSite<Func<CallSite, object, uint, object>> UIntFactory;
+		public static CallSite<Func<CallSite, object, bool>> TestFactoryAlt;
+		public static CallSite<Func<CallSite, BitColumnCursor<T0, T1>, object, object>> TypedFactory;
+		public static CallSite<Func<CallSite, object, bool>> TestFactoryB;
+		public static CallSite<Func<CallSite, object, int, object>> IntFactory;
+	}
+
+	private static class DenseElementSites
+	{
+		public static CallSite<Func<CallSite, object, uint>> UIntDenseElement;
+		public static CallSite<Func<CallSite, object, bool>> TestDenseElement;
+		public static CallSite<Func<CallSite, bool, object, object>> BoolDenseOperation;
+		public static CallSite<Func<CallSite, object, object, object>> ObjectDenseOperation;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> StoreDense1D;
+	}
 }

@@ -233,4 +233,29 @@ internal static partial class ContourExtractor
 			}
 		}
 	}
+
+	private static class SiteCacheT<T, V> where T : new() where V : new()
+	{
+		public static CallSite<Func<CallSite, object, uint>> kpk;
+		public static CallSite<Func<CallSite, object, uint>> kpl;
+		public static CallSite<Action<CallSite, Type, object, int, vector_fixed<T>, uint, dense2D<T>, uint>> kpm;
+	}
+
+	private static class SiteCache<V> where V : new()
+	{
+		public static CallSite<Func<CallSite, object, bool>> kod;
+		public static CallSite<Func<CallSite, object, Type, object>> koc;
+		public static CallSite<Func<CallSite, object, object>> kob;
+		public static CallSite<Func<CallSite, object, bool>> kog;
+		public static CallSite<Func<CallSite, object, Type, object>> kof;
+		public static CallSite<Func<CallSite, object, object>> koe;
+		public static CallSite<Func<CallSite, object, bool>> koj;
+		public static CallSite<Func<CallSite, object, Type, object>> koi;
+		public static CallSite<Func<CallSite, object, object>> koh;
+		public static CallSite<Func<CallSite, object, bool>> kom;
+		public static CallSite<Func<CallSite, object, Type, object>> kol;
+		public static CallSite<Func<CallSite, object, object>> kok;
+		public static CallSite<Func<CallSite, object, uint>> kon;
+		public static CallSite<Func<CallSite, object, Edge<V>, uint, object>> koo;
+	}
 }

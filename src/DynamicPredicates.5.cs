@@ -401,4 +401,35 @@ public static void AccumulateSegmentTerms<T> (devDept.Meshing.dense2D <T> a, uin
     }
 
 }
+
+private static class UintIndexSites<T> where T : new()
+{
+    public static CallSite<Func<CallSite, object, uint>> UintIndexA;
+    public static CallSite<Func<CallSite, object, uint>> UintIndexB;
+    public static CallSite<Func<CallSite, object, uint>> UintIndexC;
+    public static CallSite<Func<CallSite, object, T>> IndexReadA;
+    public static CallSite<Func<CallSite, double, object, object>> IndexScale;
+    public static CallSite<Func<CallSite, object, T, object>> IndexStoreB;
+    public static CallSite<Func<CallSite, object, T, object>> IndexStoreA;
+}
+
+private static class DenseIndexSites<T> where T : new()
+{
+    public static CallSite<Func<CallSite, object, uint>> IndexSizeA;
+    public static CallSite<Func<CallSite, dense2D<T>, object, object>> IndexGetA;
+    public static CallSite<Func<CallSite, object, uint>> IndexSizeB;
+    public static CallSite<Func<CallSite, dense2D<T>, object, object>> IndexGetB;
+    public static CallSite<Func<CallSite, object, uint>> IndexSizeC;
+    public static CallSite<Func<CallSite, dense2D<T>, object, object>> IndexGetC;
+}
+
+private static class DenseCopySites<T> where T : new()
+{
+    public static CallSite<Action<CallSite, Type, object, dense2D<T>, object, dense2D<T>, uint, matrix_fixed<T>, uint>> CopyBlock;
+    public static CallSite<Func<CallSite, dense2D<T>, object, object>> CopyGetFirst;
+    public static CallSite<Func<CallSite, dense2D<T>, object, object>> CopyGetSecond;
+    public static CallSite<Action<CallSite, Type, object, dense2D<T>, object, dense2D<T>, uint, matrix_fixed<T>, uint>> CopyBlockTwo;
+    public static CallSite<Func<CallSite, dense2D<T>, object, object>> CopyGetThird;
+    public static CallSite<Func<CallSite, dense2D<T>, object, object>> CopyGetFourth;
+}
 }

@@ -569,4 +569,74 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		// in place.
 		return FindMinimumCost(false);
 	}
+
+	private static class ElementCallSites
+	{
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet01;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet02;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet03;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet04;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet05;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet06;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet07;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> ElementSet08;
+		public static CallSite<Func<CallSite, object, T1>> ToElement01;
+		public static CallSite<Func<CallSite, object, T1>> ToElement02;
+		public static CallSite<Func<CallSite, object, T1>> ToElement03;
+		public static CallSite<Func<CallSite, object, T1>> ToElement04;
+		public static CallSite<Func<CallSite, object, uint>> ToUnsigned01;
+		public static CallSite<Func<CallSite, DynamicVectorOps<T0, T1>, int, vector_fixed<T1>, object, object>> VectorIndexOp01;
+		public static CallSite<Func<CallSite, object, T1>> ToElement05;
+		public static CallSite<Func<CallSite, object, T1>> ToElement06;
+		public static CallSite<Func<CallSite, object, T1>> ToElement07;
+		public static CallSite<Func<CallSite, object, T1>> ToElement08;
+		public static CallSite<Func<CallSite, object, uint>> ToUnsigned02;
+		public static CallSite<Func<CallSite, DynamicVectorOps<T0, T1>, int, vector_fixed<T1>, object, object>> VectorIndexOp02;
+		public static CallSite<Func<CallSite, object, T1>> ToElement09;
+		public static CallSite<Func<CallSite, object, T1>> ToElement10;
+		public static CallSite<Func<CallSite, object, T1>> ToElement11;
+		public static CallSite<Func<CallSite, object, T1>> ToElement12;
+		public static CallSite<Func<CallSite, object, uint>> ToUnsigned03;
+		public static CallSite<Func<CallSite, DynamicVectorOps<T0, T1>, int, vector_fixed<T1>, object, object>> VectorIndexOp03;
+		public static CallSite<Func<CallSite, object, T1>> ToElement13;
+		public static CallSite<Func<CallSite, object, T1>> ToElement14;
+		public static CallSite<Func<CallSite, object, T1>> ToElement15;
+		public static CallSite<Func<CallSite, object, T1>> ToElement16;
+		public static CallSite<Func<CallSite, object, uint>> ToUnsigned04;
+		public static CallSite<Func<CallSite, DynamicVectorOps<T0, T1>, int, vector_fixed<T1>, object, object>> VectorIndexOp04;
+		public static CallSite<Func<CallSite, object, T1>> ToElement17;
+		public static CallSite<Func<CallSite, object, T1>> ToElement18;
+		public static CallSite<Func<CallSite, object, T1>> ToElement19;
+		public static CallSite<Func<CallSite, object, T1>> ToElement20;
+		public static CallSite<Func<CallSite, object, uint>> ToUnsigned05;
+		public static CallSite<Func<CallSite, DynamicVectorOps<T0, T1>, int, vector_fixed<T1>, object, object>> VectorIndexOp05;
+		public static CallSite<Func<CallSite, object, T1>> ToElement21;
+		public static CallSite<Func<CallSite, object, T1>> ToElement22;
+		public static CallSite<Func<CallSite, object, T1>> ToElement23;
+		public static CallSite<Func<CallSite, object, T1>> ToElement24;
+		public static CallSite<Func<CallSite, object, T1>> ToElement25;
+		public static CallSite<Func<CallSite, object, T1>> ToElement26;
+		public static CallSite<Func<CallSite, object, T1>> ToElement27;
+		public static CallSite<Func<CallSite, object, T1>> ToElement28;
+		public static CallSite<Func<CallSite, object, T1>> ToElement29;
+		public static CallSite<Func<CallSite, object, T1>> ToElement30;
+		public static CallSite<Func<CallSite, object, T1>> ToElement31;
+		public static CallSite<Func<CallSite, object, T1>> ToElement32;
+		public static CallSite<Func<CallSite, object, T1>> ToElement33;
+		public static CallSite<Func<CallSite, object, T1>> ToElement34;
+		public static CallSite<Func<CallSite, object, T1>> ToElement35;
+		public static CallSite<Func<CallSite, object, T1>> ToElement36;
+		public static CallSite<Func<CallSite, object, T1>> ToElement37;
+		public static CallSite<Func<CallSite, object, T1>> ToElement38;
+		public static CallSite<Func<CallSite, object, T1>> ToElement39;
+		public static CallSite<Func<CallSite, object, T1>> ToElement40;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt01;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt02;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt03;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt04;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt05;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt06;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt07;
+		public static CallSite<Action<CallSite, dense1D<T1>, uint, object>> ElementSetAt08;
+	}
 }

@@ -251,4 +251,22 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         Mesh.GetCoordinates(node, original);
         return false;
     }
+
+    private static class VectorSites
+    {
+        public static CallSite<Action<CallSite, dense1D<T0>, uint, object>> VectorStoreSite;
+        public static CallSite<Func<CallSite, Type, object, vector_fixed<T0>, vector_fixed<T0>, object>> CreateVectorSite;
+        public static CallSite<Func<CallSite, ConstraintRecoveryMesh<T0, T1>, object, object>> VectorCopySite;
+    }
+
+    private static class ResizeSites
+    {
+        public static CallSite<Action<CallSite, dense1D<T1>, object>> FillSite;
+        public static CallSite<Action<CallSite, Type, object, int, vector_fixed<T0>, int, vector_fixed<T0>>> ResizeVectorSite;
+    }
+
+    private static class BlockSites
+    {
+        public static CallSite<Func<CallSite, MeshRefiner4<T0, T1>, object, vector_fixed<T0>, dense1D<T1>, dense1D<T0>, dense1D<T1>, object>> AssembleBlockSite;
+    }
 }

@@ -391,5 +391,33 @@ internal static partial class VectorMath {
         VectorMath.SubtractSegmentFromVector<T>(root_index0, root_world_positions, world_positions_base_index, base_region0, index, base_positions);
     }
     #endregion
+
+    private static class DenseCallSites2<T> where T : new()
+    {
+        public static CallSite<Func<CallSite, object, T>> IncrementSite2;
+        public static CallSite<Func<CallSite, T, object, object>> IncrementSite1;
+        public static CallSite<Func<CallSite, object, T>> IncrementSite4;
+        public static CallSite<Func<CallSite, T, object, object>> IncrementSite3;
+        public static CallSite<Func<CallSite, object, T>> IncrementSite6;
+        public static CallSite<Func<CallSite, T, object, object>> IncrementSite5;
+        public static CallSite<Func<CallSite, object, T>> IncrementSite8;
+        public static CallSite<Func<CallSite, T, object, object>> IncrementSite7;
+        public static CallSite<Func<CallSite, object, T>> IncrementSite10;
+        public static CallSite<Func<CallSite, T, object, object>> IncrementSite9;
+    }
+
+    private static class ConstructSiteCache<T> where T : new()
+    {
+        public static CallSite<Func<CallSite, object, T>> ConvertToTFirst;
+        public static CallSite<Func<CallSite, T, object, object>> TargetedCallFirst;
+        public static CallSite<Func<CallSite, object, T>> ConvertToTSecond;
+        public static CallSite<Func<CallSite, T, object, object>> TargetedCallSecond;
+        public static CallSite<Func<CallSite, object, T>> ConvertToTThird;
+        public static CallSite<Func<CallSite, T, object, object>> TargetedCallThird;
+        public static CallSite<Func<CallSite, object, T>> ConvertToTFourth;
+        public static CallSite<Func<CallSite, T, object, object>> TargetedCallFourth;
+        public static CallSite<Func<CallSite, object, T>> ConvertToTFifth;
+        public static CallSite<Func<CallSite, T, object, object>> TargetedCallFifth;
+    }
 }
 #endregion

@@ -118,4 +118,12 @@ internal static partial class VectorMath
 		target[targetIndex] = source.getAt(sourceIndex) - first;
 		target[targetIndex + 1u] = source.getAt(sourceIndex + 1u) - second;
 	}
+
+	private static class DenseVectorCache<T> where T : new()
+	{
+		public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dense1D<T>, uint, object>> DenseVectorSite2;
+		public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T, object, object>> DenseVectorSite1;
+		public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dense1D<T>, uint, object>> DenseVectorSite4;
+		public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T, object, object>> DenseVectorSite3;
+	}
 }

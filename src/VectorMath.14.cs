@@ -164,4 +164,15 @@ internal static partial class VectorMath
             }
         }
     }
+
+    private static class DenseCallSites<T> where T : new()
+    {
+        public static CallSite<Action<CallSite, object, uint, object>> DenseMatrixSite2;
+        public static CallSite<Action<CallSite, object, uint, object>> DenseMatrixSite4;
+        public static CallSite<Action<CallSite, object, uint, object>> DenseMatrixSite6;
+        public static CallSite<Action<CallSite, object, uint, object>> DenseMatrixSite8;
+        public static CallSite<Action<CallSite, object, uint, object>> DenseMatrixSite10;
+        public static CallSite<Action<CallSite, Type, uint, dense2D<T>.segment_type, uint, dense2D<T>.segment_type, uint, object>> DenseMatrixSite11;
+        public static CallSite<Action<CallSite, Type, uint, dense2D<T>.segment_type, uint, dense2D<T>.segment_type, uint, object>> DenseMatrixSite12;
+    }
 }

@@ -234,4 +234,42 @@ internal static partial class VectorMath
 			}))))
 			.Target(VectorMath.AssignmentSites<T>.InvokeOnT0_2, target[targetOffset + 1u], source[sourceOffset + 1u]));
 	}
+
+	private static class OperatorSites<T> where T : new()
+	{
+		public static CallSite<Func<CallSite, object, T>> CreateT0_1;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_1;
+		public static CallSite<Func<CallSite, object, T, object>> InvokeWithT0_1;
+		public static CallSite<Func<CallSite, object, T>> CreateT0_2;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_2;
+		public static CallSite<Func<CallSite, object, T, object>> InvokeWithT0_2;
+		public static CallSite<Func<CallSite, object, T>> CreateT0_3;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_3;
+		public static CallSite<Func<CallSite, object, T, object>> InvokeWithT0_3;
+		public static CallSite<Func<CallSite, object, T>> CreateT0_4;
+		public static CallSite<Func<CallSite, object, int, object>> IndexAccess_1;
+	}
+
+	private static class DenseCallSites3<T> where T : new()
+	{
+		public static CallSite<Func<CallSite, object, T>> CreateT0_1;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_1;
+		public static CallSite<Func<CallSite, object, T, object>> InvokeWithT0_1;
+		public static CallSite<Func<CallSite, object, T>> CreateT0_2;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_2;
+		public static CallSite<Func<CallSite, object, T, object>> InvokeWithT0_2;
+		public static CallSite<Func<CallSite, object, T>> CreateT0_3;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_3;
+		public static CallSite<Func<CallSite, object, T, object>> InvokeWithT0_3;
+		public static CallSite<Func<CallSite, object, T>> CreateT0_4;
+		public static CallSite<Func<CallSite, object, int, object>> IndexAccess_1;
+	}
+
+	private static class AssignmentSites<T> where T : new()
+	{
+		public static CallSite<Func<CallSite, object, T>> CreateT0_1;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_1;
+		public static CallSite<Func<CallSite, object, T>> CreateT0_2;
+		public static CallSite<Func<CallSite, T, object, object>> InvokeOnT0_2;
+	}
 }

@@ -246,4 +246,30 @@ internal static partial class VectorMath
 		}
 		VectorMath.Dense2DSegmentSumSites<T>.SetDenseElement_2.Target(VectorMath.Dense2DSegmentSumSites<T>.SetDenseElement_2, n, m + 1, (object)(n.at_Index(m + 1) + (dynamic)a * j.getAt(i + 1)));
 	}
+
+	private static class Dense2DSetSites<T, V> where T : new() where V : new()
+	{
+		public static CallSite<Action<CallSite, dense2D<V>, uint, object>> SetSite;
+	}
+
+	private static class Dense2DSegmentSumSites<T> where T : new()
+	{
+		public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> SetDenseElement_1;
+		public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> SetDenseElement_2;
+	}
+
+	private static class Dense2DSegmentStoreSites<T> where T : new()
+	{
+		public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> SegmentAssignSite;
+	}
+
+	private static class Dense1DStoreSites<T> where T : new()
+	{
+		public static CallSite<Action<CallSite, dense1D<T>, uint, object>> IndexSetCall;
+	}
+
+	private static class Dense1DSetSites<T, V> where T : new() where V : new()
+	{
+		public static CallSite<Action<CallSite, dense1D<V>, uint, object>> SetSite;
+	}
 }

@@ -70,6 +70,16 @@ internal static partial class VectorMath2
         /// This stores a dynamic value into a dense2D&lt;T0&gt;.segment_type at a uint index.
         /// </summary>
         public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dd.Meshing.dense2D<T0>.segment_type, uint, object>> SetSegment1;
+
+        // Sites of VectorMath2.11 (the segment interpolation): the difference, its conversion back
+        // to T0, the scaling by a double, the sum and the store into the segment.
+        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, object, object, object>> dui;
+        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, object, T0>> duj;
+        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, object, double, object>> duk;
+        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T0, object, object>> dul;
+        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, object, T0>> dum;
+        public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, object, T0, object>> dun;
+        public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, devDept.Meshing.dense2D<T0>.segment_type, uint, object>> duo;
     }
 
     /// <summary>

@@ -516,4 +516,41 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 			flagIndex++;
 		}
 	}
+
+	private static class IntBinderSites
+	{
+		public static CallSite<Func<CallSite, Type, uint, object, dense1D<int>>> ArrayCreateSite;
+		public static CallSite<Func<CallSite, object, uint>> IndexReadSixSite;
+		public static CallSite<Func<CallSite, dense1D<T1>, object, object>> SampleIndexAltSite;
+		public static CallSite<Func<CallSite, object, int>> IntReadOneSite;
+		public static CallSite<Func<CallSite, object, int>> IntReadTwoSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckSixSite;
+		public static CallSite<Func<CallSite, object, object>> UnaryObjectSite;
+		public static CallSite<Func<CallSite, int, object, object>> IntIndexedSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckEightSite;
+		public static CallSite<Func<CallSite, int, object, object>> IntIndexedAltSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckSevenSite;
+		public static CallSite<Func<CallSite, object, object, object>> ObjectBinaryAltSite;
+		public static CallSite<Func<CallSite, object, object, object>> ObjectBinarySite;
+		public static CallSite<Action<CallSite, dense1D<int>, uint, object>> IntSampleStoreSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckNineSite;
+		public static CallSite<Func<CallSite, object, int, object>> IntIndexedThirdSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckTenSite;
+		public static CallSite<Func<CallSite, int, object, object>> IntIndexedFourthSite;
+		public static CallSite<Action<CallSite, dense1D<T1>, object>> SampleStoreSevenSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckElevenSite;
+		public static CallSite<Func<CallSite, int, object, object>> IntIndexedFifthSite;
+		public static CallSite<Action<CallSite, Queue<uint>, object>> QueueEnqueueSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckThirteenSite;
+		public static CallSite<Func<CallSite, object, object, object>> ObjectBinaryThirdSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckTwelveSite;
+		public static CallSite<Func<CallSite, object, object, object>> ObjectBinaryFourthSite;
+		public static CallSite<Func<CallSite, object, int, object>> IntIndexedSixthSite;
+		public static CallSite<Func<CallSite, dense1D<int>, object, object>> SampleIndexThirdSite;
+		public static CallSite<Func<CallSite, Type, object, object>> TypeCreateSite;
+		public static CallSite<Action<CallSite, dense1D<object>, uint, object>> ObjectSampleStoreAltSite;
+		public static CallSite<Func<CallSite, object, bool>> TruthCheckFourteenSite;
+		public static CallSite<Func<CallSite, object, object>> ObjectUnarySite;
+		public static CallSite<Func<CallSite, object, object, object>> ObjectBinaryFifthSite;
+	}
 }

@@ -420,6 +420,59 @@ namespace devDept.Meshing
 				}
 			}
 		}
+
+		private static class CallSiteCache2<V> where V : new()
+		{
+			public static CallSite<Func<CallSite, object, uint>> UIntFromObjectA;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectA;
+			public static CallSite<Func<CallSite, bool, object, object>> ObjectFromBoolObjectA;
+			public static CallSite<Func<CallSite, uint, object, object>> ObjectFromUIntObjectA;
+			public static CallSite<Func<CallSite, object, uint>> UIntFromObjectB;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectB;
+			public static CallSite<Func<CallSite, bool, object, object>> ObjectFromBoolObjectB;
+			public static CallSite<Func<CallSite, uint, object, object>> ObjectFromUIntObjectB;
+			public static CallSite<Action<CallSite, object, object>> ActionObjectObjectA;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectA;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectC;
+			public static CallSite<Func<CallSite, object, Type, object>> ObjectFromObjectTypeA;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectC;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectB;
+			public static CallSite<Action<CallSite, Type, uint, uint, dense2D<V>, int, object>> ActionTypeDenseArrayA;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectD;
+			public static CallSite<Action<CallSite, Type, uint, uint, dense2D<V>, object, object>> ActionTypeDenseArrayB;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectF;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectE;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectG;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectD;
+			public static CallSite<Func<CallSite, object, int, object>> ObjectFromObjectInt;
+			public static CallSite<Func<CallSite, Type, object, object, object>> ObjectFromTypeObjectsA;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectE;
+			public static CallSite<Func<CallSite, uint, object, object>> ObjectFromUIntObjectC;
+			public static CallSite<Action<CallSite, dense1D<V>, object>> ActionDense1DObjectA;
+			public static CallSite<Action<CallSite, HashSet<V>, object>> ActionHashSetObjectA;
+			public static CallSite<Action<CallSite, HashSet<V>, object>> ActionHashSetObjectB;
+			public static CallSite<Func<CallSite, object, uint>> UIntFromObjectC;
+			public static CallSite<Action<CallSite, dense1D<V>, object>> ActionDense1DObjectB;
+			public static CallSite<Func<CallSite, object, uint>> UIntFromObjectD;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectF;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectH;
+			public static CallSite<Func<CallSite, HashSet<V>, object, object>> ObjectFromHashSetObjectA;
+			public static CallSite<Action<CallSite, object, object>> ActionObjectObjectB;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectI;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectG;
+			public static CallSite<Func<CallSite, object, Type, object>> ObjectFromObjectTypeB;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectK;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectJ;
+			public static CallSite<Action<CallSite, Type, uint, uint, dense2D<V>, int, object>> ActionTypeDenseArrayC;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectL;
+			public static CallSite<Action<CallSite, Type, uint, uint, dense2D<V>, object, object>> ActionTypeDenseArrayD;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectN;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectM;
+			public static CallSite<Func<CallSite, object, object>> ObjectFromObjectO;
+			public static CallSite<Func<CallSite, object, bool>> BoolFromObjectH;
+			public static CallSite<Func<CallSite, object, object, object>> ObjectFromObjectPairA;
+			public static CallSite<Action<CallSite, dense1D<V>, object>> ActionDense1DObjectC;
+		}
 	}
 	
 }
