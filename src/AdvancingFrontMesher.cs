@@ -160,8 +160,8 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		// Record the element counter before advancing it, so the next pass treats only elements
 		// stamped after this point as new.
 		IterationCount++;
-		LastElementCount = mesh.hqu().GetCounter();
-		mesh.hqu().NextCounter();
+		LastElementCount = mesh.get_links().GetCounter();
+		mesh.get_links().NextCounter();
 		// True while a frontier remains, telling the caller to run another pass.
 		return !Frontier.empty();
 	}
@@ -169,7 +169,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 	protected int RefineFrontier(DynamicVectorOps<T0, T1> mesh, devDept.Meshing.dense1D<T1> inserted, devDept.Meshing.dense1D<T1> frontier)
 	{
 		uint element, side, neighbor;
-		ElementTable<T0, T1>.ColumnLinks links = mesh.hqu();
+		ElementTable<T0, T1>.ColumnLinks links = mesh.get_links();
 		uint columnCount = mesh.GetColumnCount();
 		int status = 0;
 		frontier.clear();
@@ -181,7 +181,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 			Frontier.reserve(mesh.GetColumnCount(), 1u);
 			NewNodes.reserve(mesh.GetColumnCount(), 1u);
 			NodeFlags.Capacity = Convert.ToInt32(mesh.GetColumnCapacity());
-			Indices.reserve(mesh.hra(), 1u);
+			Indices.reserve(mesh.num_nodes_capacity(), 1u);
 			LastElementCount = 0u;
 			links.SetCounterAndSync(1u);
 		}
@@ -208,7 +208,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		{
 			// An element is new when its link counter exceeds the counter saved at the end of the
 			// previous pass; colour -1 and colours at or below hqm() are skipped.
-			if (links[element] > LastElementCount && mesh.color(element) > ElementTable<T0, T1>.hqm() && mesh.color(element) != -1)
+			if (links[element] > LastElementCount && mesh.color(element) > ElementTable<T0, T1>.removed_marker() && mesh.color(element) != -1)
 			{
 				var append = MemberSite(ref GenerationCallSites.AppendSiteA, CSharpBinderFlags.ResultDiscarded, -100410173, Typed, Plain);
 				append.Target(append, NewNodes, (object)element);
@@ -298,7 +298,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		if (!frontier.empty() && !inserted.empty() && MaxGradation < double.MaxValue && TargetMetric.IsPositiveFinite())
 		{
 			status = SmoothMesh(mesh, FirstEdges, SecondEdges, Weights, Indices, inserted, TargetMetric, MaxGradation);
-			if (mesh.hqs().IsReadOnly())
+			if (mesh.get_weights().IsReadOnly())
 			{
 				if (ObjectSet.Count != 0)
 				{
@@ -333,8 +333,8 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		uint firstStart, firstStop, secondStart, secondStop;
 		PathPlanner<T0, T1> planner = mesh.GetActiveSolver();
 		ConvergenceTester tester = new ConvergenceTester(threshold);
-		devDept.Meshing.vector_fixed<T0> first = new devDept.Meshing.vector_fixed<T0>(Convert.ToUInt32(aov.SpaceDimension));
-		devDept.Meshing.vector_fixed<T0> second = new devDept.Meshing.vector_fixed<T0>(Convert.ToUInt32(aov.SpaceDimension));
+		devDept.Meshing.vector_fixed<T0> first = new devDept.Meshing.vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+		devDept.Meshing.vector_fixed<T0> second = new devDept.Meshing.vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
 		MutableScalar firstValue = new MutableScalar();
 		MutableScalar secondValue = new MutableScalar();
 		for (row = 0u; row < weights.GetRowCount(); row++)
@@ -448,9 +448,9 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 	protected int SmoothMesh(DynamicVectorOps<T0, T1> mesh, devDept.Meshing.dense1D<T1> firstEdges, devDept.Meshing.dense1D<T1> secondEdges, devDept.Meshing.dense1D<T1> weights, devDept.Meshing.dense1D<T1> indices, devDept.Meshing.dense1D<T1> inserted, MutableScalar metric, double gradation)
 	{
 		uint position, node, slot;
-		FreeColumnMatrix<T0> coordinates = mesh.hqq();
-		ResizableVector<T0> values = mesh.hqs();
-		PathSearch<T0> search = new PathSearch<T0>(new TreePartitioner(new SegmentSampler(Convert.ToUInt32(aov.SpaceDimension))), values);
+		FreeColumnMatrix<T0> coordinates = mesh.get_grid();
+		ResizableVector<T0> values = mesh.get_weights();
+		PathSearch<T0> search = new PathSearch<T0>(new TreePartitioner(new SegmentSampler(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM))), values);
 		devDept.Meshing.dense1D<T1> retained = new devDept.Meshing.dense1D<T1>();
 		object unset = uint.MaxValue;
 		// Keeps only set members that are still mesh nodes, and rebuilds ObjectSet from them.
@@ -512,8 +512,8 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 	{
 		Edge<T1> edge;
 		uint side;
-		FreeColumnMatrix<T0> coordinates = mesh.hqq();
-		ResizableVector<T0> values = mesh.hqs();
+		FreeColumnMatrix<T0> coordinates = mesh.get_grid();
+		ResizableVector<T0> values = mesh.get_weights();
 		uint first, second;
 		MutableScalar firstValue, secondValue;
 		double length;
@@ -575,16 +575,17 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		devDept.Meshing.vector_fixed<MutableScalar> sampleSizes;
 		MutableScalar size;
 		uint capacity;
-		FreeColumnMatrix<T0> coordinates = mesh.hqq();
-		ResizableVector<T0> values = mesh.hqs();
+		FreeColumnMatrix<T0> coordinates = mesh.get_grid();
+		ResizableVector<T0> values = mesh.get_weights();
 		PathPlanner<T0, T1> planner = mesh.GetActiveSolver();
 		MeshElementIndex<T0, T1> index = mesh.GetConnectivity();
 		uint last = frontier.end();
 		nodes = new DynamicPredicates<T1>();
 		dynamic zero = 0d;
-		samplesPerElement = Convert.ToUInt32(aov.SamplesPerElement);
+		// SolveStep yields one sample per face, in column 0 of samples.
+		samplesPerElement = 1u;
 		sideCount = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
-		dimension = Convert.ToUInt32(aov.SpaceDimension);
+		dimension = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
 		samples = new devDept.Meshing.matrix_fixed<T0>(zero, dimension, samplesPerElement);
 		sampleSizes = new devDept.Meshing.vector_fixed<MutableScalar>(samplesPerElement);
 		point = new devDept.Meshing.vector_fixed<T0>(dimension);
@@ -646,7 +647,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		devDept.Meshing.vector_fixed<T0> center;
 		MutableScalar trialSize;
 		double spacingSquared = spacing * spacing;
-		uint dimension = Convert.ToUInt32(aov.SpaceDimension);
+		uint dimension = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
 		SegmentSampler sampler = new SegmentSampler(dimension);
 		BoundaryTracker<T1> tracker = new BoundaryTracker<T1>(spacing, 1d, sampler);
 		grid = new GridIndex<T0>(points, dimension);
@@ -757,7 +758,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		uint cursor, k;
 		PathPlanner<T0, T1> planner = mesh.GetActiveSolver();
 		double length;
-		devDept.Meshing.vector_fixed<T0> neighborPoint = new devDept.Meshing.vector_fixed<T0>(Convert.ToUInt32(aov.SpaceDimension));
+		devDept.Meshing.vector_fixed<T0> neighborPoint = new devDept.Meshing.vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
 		MutableScalar neighborSize = new MutableScalar();
 		object unset = uint.MaxValue;
 		length = 0d;
@@ -822,8 +823,8 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		MutableScalar size;
 		uint dimension;
 		devDept.Meshing.vector_fixed<T0> point;
-		FreeColumnMatrix<T0> coordinates = mesh.hqq();
-		ResizableVector<T0> values = mesh.hqs();
+		FreeColumnMatrix<T0> coordinates = mesh.get_grid();
+		ResizableVector<T0> values = mesh.get_weights();
 		PathPlanner<T0, T1> planner = mesh.GetActiveSolver();
 		edgePoints = new devDept.Meshing.dense2D<T0>();
 		allPoints = new devDept.Meshing.dense2D<T0>();
@@ -832,7 +833,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		size = new MutableScalar();
 		candidates = new List<Candidate>();
 		length = 0d;
-		dimension = Convert.ToUInt32(aov.SpaceDimension);
+		dimension = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
 		inserted.clear();
 		// samplesPerEdge of 0 or 1 gives no interior point, so nothing is produced.
 		if (priorities.Count == 0 || samplesPerEdge <= 1u || limit == 0u)
@@ -907,14 +908,14 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		devDept.Meshing.vector_fixed<T0> point;
 		MutableScalar size;
 		BitColumnCursor<T0, T1> local;
-		ResizableVector<T0> values = mesh.hqs();
+		ResizableVector<T0> values = mesh.get_weights();
 		PathPlanner<T0, T1> planner;
 		BitColumnCursor<T0, T1> insertedColumns;
 		uint count = points.cols();
 		planner = mesh.GetActiveSolver();
 		MeshElementIndex<T0, T1> index = mesh.GetConnectivity();
 		insertedColumns = mesh.GetInsertedIndices();
-		dimension = Convert.ToUInt32(aov.SpaceDimension);
+		dimension = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
 		local = new BitColumnCursor<T0, T1>(points, dimension);
 		tracker = new BoundaryTracker<T1>(spacing, 1.5, new SegmentSampler(dimension));
 		point = new devDept.Meshing.vector_fixed<T0>(dimension);
@@ -976,7 +977,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		// Stops at the budget or at the first point hrb() rejects; the budget is reduced by the
 		// inserted count unless unlimited.
 		uint count = Math.Min(limit, points.cols());
-		dimension = Convert.ToUInt32(aov.SpaceDimension);
+		dimension = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
 		point = new devDept.Meshing.vector_fixed<T0>(dimension);
 		size = new MutableScalar();
 		inserted.clear();
@@ -984,7 +985,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		{
 			point = new devDept.Meshing.vector_fixed<T0>(points.data_col(column), (devDept.Meshing.dense1D<T0>)points, dimension);
 			sizes.get_val(column, size);
-			node = table.hrb(point, size);
+			node = table.push_back_nodes(point, size);
 			if (node == uint.MaxValue)
 			{
 				break;

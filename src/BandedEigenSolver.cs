@@ -79,7 +79,7 @@ sealed class BandedEigenSolver
     tauBase = -1 + tauStart;
     workBase = -1 + workStart;
     info = 0;
-    blockSize = blockSizer.hhe(1, BinderNames.itd(-100407171), BinderNames.itd(-100406518), rows, cols, reflectorCount, -1);
+    blockSize = blockSizer.GetBlockSize(1, BinderNames.itd(-100407171), BinderNames.itd(-100406518), rows, cols, reflectorCount, -1);
     optimalWork = System.Math.Max(1, cols) * blockSize;
     // The optimal size is written before validation, so a query with workLength -1 still receives
     // it. For example, 10 columns with blockSize 32 give 320.
@@ -119,7 +119,7 @@ sealed class BandedEigenSolver
     if (blockSize > 1 && blockSize < reflectorCount)
     {
 {
-      crossover = System.Math.Max(0, blockSizer.hhe(3, BinderNames.itd(-100407171), BinderNames.itd(-100406518), rows, cols, reflectorCount, -1));
+      crossover = System.Math.Max(0, blockSizer.GetBlockSize(3, BinderNames.itd(-100407171), BinderNames.itd(-100406518), rows, cols, reflectorCount, -1));
       if (crossover < reflectorCount)
       {
 {
@@ -132,7 +132,7 @@ sealed class BandedEigenSolver
         {
 {
           blockSize = workLength / workLeadingDim;
-          minBlockSize = System.Math.Max(2, blockSizer.hhe(2, BinderNames.itd(-100407171), BinderNames.itd(-100406518), rows, cols, reflectorCount, -1));
+          minBlockSize = System.Math.Max(2, blockSizer.GetBlockSize(2, BinderNames.itd(-100407171), BinderNames.itd(-100406518), rows, cols, reflectorCount, -1));
         }
         }
       }
@@ -187,7 +187,7 @@ sealed class BandedEigenSolver
         {
 {
           faceCollector.epj((BinderNames.itd(-100406569)), (BinderNames.itd(-100406591)), rows - row + 1, currentBlock, ref matrix, row + row * leadingDim + matrixBase, leadingDim, tau, row + tauBase, ref work, workStart, workLeadingDim);
-          boundaryEnforcer.nvx((BinderNames.itd(-100406731)), (BinderNames.itd(-100406294)), (BinderNames.itd(-100406569)), (BinderNames.itd(-100406591)), rows - row + 1, cols - row - currentBlock + 1, currentBlock, matrix, row + row * leadingDim + matrixBase, leadingDim, work, workStart, workLeadingDim, ref matrix, row + (row + currentBlock) * leadingDim + matrixBase, leadingDim, ref work, currentBlock + 1 + workBase, workLeadingDim);
+          boundaryEnforcer.ApplyBlockReflector((BinderNames.itd(-100406731)), (BinderNames.itd(-100406294)), (BinderNames.itd(-100406569)), (BinderNames.itd(-100406591)), rows - row + 1, cols - row - currentBlock + 1, currentBlock, matrix, row + row * leadingDim + matrixBase, leadingDim, work, workStart, workLeadingDim, ref matrix, row + (row + currentBlock) * leadingDim + matrixBase, leadingDim, ref work, currentBlock + 1 + workBase, workLeadingDim);
         }
         }
         contextBuilder.ooe(rows - row + 1, currentBlock, currentBlock, ref matrix, row + row * leadingDim + matrixBase, leadingDim, tau, row + tauBase, ref work, workStart, ref innerInfo);

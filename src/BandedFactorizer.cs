@@ -176,7 +176,7 @@ sealed class BandedFactorizer
                 // The minimum is 3·columns+1; the optimal size adds a block of blockSize per
                 // column. Example: 10 columns and blockSize 32 give 31 and 20+11·32=372.
                 workUsed = 3 * columns + 1;
-                blockSize = this.blockSizer.hhe(1, "DGSQRF", " ", rows, columns, -1, -1);
+                blockSize = this.blockSizer.GetBlockSize(1, "DGSQRF", " ", rows, columns, -1, -1);
                 optimalWork = 2 * columns + (columns + 1) * blockSize;
             }
             // Written before the size check so a query still receives it.
@@ -236,14 +236,14 @@ sealed class BandedFactorizer
             freeRows = rows - fixedCount;
             freeColumns = columns - fixedCount;
             freeMin = minDim - fixedCount;
-            blockSize = this.blockSizer.hhe(1, "DGSQRF", " ", freeRows, freeColumns, -1, -1);
+            blockSize = this.blockSizer.GetBlockSize(1, "DGSQRF", " ", freeRows, freeColumns, -1, -1);
             minBlock = 2;
             crossover = 0;
             // Blocking is tried only when the block is wider than one column and narrower than the
             // free part. Crossover marks where the unblocked routine takes over.
             if (blockSize > 1 && blockSize < freeMin)
             {
-                crossover = Math.Max(0, this.blockSizer.hhe(3, "DGSQRF", " ", freeRows, freeColumns, -1, -1));
+                crossover = Math.Max(0, this.blockSizer.GetBlockSize(3, "DGSQRF", " ", freeRows, freeColumns, -1, -1));
                 if (crossover < freeMin)
                 {
                     minWorkspace = 2 * freeColumns + (freeColumns + 1) * blockSize;
@@ -254,7 +254,7 @@ sealed class BandedFactorizer
                     if (workSize < minWorkspace)
                     {
                         blockSize = (workSize - 2 * freeColumns) / (freeColumns + 1);
-                        minBlock = Math.Max(2, this.blockSizer.hhe(2, "DGSQRF", " ", freeRows, freeColumns, -1, -1));
+                        minBlock = Math.Max(2, this.blockSizer.GetBlockSize(2, "DGSQRF", " ", freeRows, freeColumns, -1, -1));
                     }
                 }
             }

@@ -40,7 +40,7 @@ sealed internal class BandedMatrixKernel
 		resultBase = -1 + resultOffset;
 		uplo = uplo.Substring(0, 1);
 		info = 0;
-		if (!connectivityMap.jsr(uplo, "U") && !connectivityMap.jsr(uplo, "L"))
+		if (!connectivityMap.Matches(uplo, "U") && !connectivityMap.Matches(uplo, "L"))
 		{
 			info = 1;
 		}
@@ -62,7 +62,7 @@ sealed internal class BandedMatrixKernel
 		}
 		if (info != 0)
 		{
-			errorReporter.mxy("SLANGE", info);
+			errorReporter.LogError("SLANGE", info);
 			return;
 		}
 		// With alpha zero and beta one the result is unchanged, so nothing is touched.
@@ -142,7 +142,7 @@ sealed internal class BandedMatrixKernel
 		//     Start the operations. In this version the elements of A are
 		//     accessed sequentially with one pass through the triangular part
 		//     of A.
-		if (connectivityMap.jsr(uplo, "U"))
+		if (connectivityMap.Matches(uplo, "U"))
 		{
 			//        Form  result := alpha*A*source + result.
 			if (sourceStep == 1 && resultStep == 1)

@@ -53,8 +53,8 @@ internal sealed class BandedUpdater
         info = 0;
         // Only the first character of trans counts. It must match one of three accepted codes, or
         // argument 1 is rejected.
-        noTranspose = connectivityMap.jsr(trans, BinderNames.itd(-100406489));
-        if (!noTranspose && !connectivityMap.jsr(trans, BinderNames.itd(-100406757)) && !connectivityMap.jsr(trans, BinderNames.itd(-100406781)))
+        noTranspose = connectivityMap.Matches(trans, BinderNames.itd(-100406489));
+        if (!noTranspose && !connectivityMap.Matches(trans, BinderNames.itd(-100406757)) && !connectivityMap.Matches(trans, BinderNames.itd(-100406781)))
         {
             info = -1;
         }

@@ -21,7 +21,13 @@ internal static class BannerPrinter
     string line = new string(new char[256]);
     Console.WriteLine("");
     Console.WriteLine("");
-    all.kla(line, 0, width, "");
+    WriteSpan(line, 0, width, "");
     Console.WriteLine("");
+  }
+
+  private static void WriteSpan(string line, int start, int count, string tail)
+  {
+    // Writes count characters of line from start, then tail, on the console.
+    Console.Write(line.Substring(start, count) + tail);
   }
 }

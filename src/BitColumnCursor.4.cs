@@ -64,7 +64,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
         // side length.
         vector_fixed<T1> cellMax = new vector_fixed<T1>(0u, ref cellMin);
         dynamic extent = (uint)size;
-        VectorMath2.Assign(extent, cellMax);
+        VectorMath2.AddScalarToVector(extent, cellMax);
         return IsInsideBounds(cellMin, cellMax, queryMin, queryMax);
     }
 
@@ -98,7 +98,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
         int size = 1 << (int)level;
         vector_fixed<T1> cellMax = new vector_fixed<T1>(0u, ref cellMin);
         dynamic extent = (uint)size;
-        VectorMath2.Store(extent, cellMax);
+        VectorMath2.AddScalarToVector(extent, cellMax);
         return IsWithinRange(cellMin, cellMax, queryMin, queryMax);
     }
 
@@ -110,7 +110,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
         int size = 1 << (int)level;
         vector_fixed<T1> cellMax = new vector_fixed<T1>(0u, ref cellMin);
         dynamic extent = (uint)size;
-        VectorMath2.Set(extent, cellMax);
+        VectorMath2.AddScalarToVector(extent, cellMax);
         return IsWithinRange(boxMin, boxMax, cellMin, cellMax);
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
+using devDept.Meshing;
 
 sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 : new()
 {
@@ -111,5 +112,105 @@ sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 : new()
         // The call's result is compared with the column's end position j+1+n. The method returns
         // true only when the result lies somewhere other than that end.
         return moved != j + 1u + n;
+    }
+
+    /// <summary>
+    /// Gives the slot of the first entry and the entry count of a leaf. Returns false when the
+    /// node is not a leaf or holds no entries.
+    /// </summary>
+    bool TryGetCellRange(uint a, ref uint first, ref uint count)
+    {
+        var j = 0u;
+        if (!this.TryGetChildIndex(a, ref j))
+        {
+            return false;
+        }
+        count = Convert.ToUInt32(this._store.getAt(j));
+        first = j + 1u;
+        return count != 0u;
+    }
+
+    /// <summary>
+    /// Takes column i out of leaf a and closes the gap, so the remaining entries keep their order.
+    /// Returns false when the leaf does not hold i.
+    /// </summary>
+    bool RemoveFromCell(uint a, uint i)
+    {
+        var j = this._store.data_col(a);
+        var m = Convert.ToUInt32(this._store.getAt(j));
+        var slot = j + 1u;
+        while (slot <= j + m && Convert.ToUInt32(this._store.getAt(slot)) != i)
+        {
+            slot++;
+        }
+        if (slot > j + m)
+        {
+            return false;
+        }
+        for (; slot < j + m; slot++)
+        {
+            this._store.insert(slot, this._store.getAt(slot + 1u));
+        }
+        this._store.insert(j, (T1)(dynamic)(m - 1u));
+        return true;
+    }
+
+    /// <summary>
+    /// Splits the full leaf a of the given level into 2^Length empty leaves one level down, hands
+    /// its entries to them by their bits at that level, and inserts column i again from a. A leaf
+    /// of level 0 cannot be split, so i is not stored.
+    /// </summary>
+    bool InsertIntoCell(uint a, uint level, uint i)
+    {
+        if (level == 0u)
+        {
+            return false;
+        }
+        var childCount = 1u << Convert.ToInt32(this.Length);
+        var emptyCell = new vector_fixed<T1>(this._store.GetRowCount());
+        var children = new uint[childCount];
+        for (var k = 0u; k < childCount; k++)
+        {
+            children[k] = this._store.AcquireColumnIndex(emptyCell);
+        }
+        var j = this._store.data_col(a);
+        var m = Convert.ToUInt32(this._store.getAt(j));
+        var entries = new uint[m];
+        for (var k = 0u; k < m; k++)
+        {
+            entries[k] = Convert.ToUInt32(this._store.getAt(j + 1u + k));
+        }
+        // The slots now hold the child nodes. Child nodes are never below 2^Length, so the node
+        // reads as inner from here on.
+        for (var k = 0u; k < childCount; k++)
+        {
+            this._store.insert(j + k, (T1)(dynamic)children[k]);
+        }
+        var point = new vector_fixed<T1>(this.Length);
+        foreach (var entry in entries)
+        {
+            this.ClampNegatives(this._data.data_col(entry), this._data, point);
+            var child = this._store.data_col(children[this.PackBits(point, level - 1u)]);
+            var n = Convert.ToUInt32(this._store.getAt(child));
+            this._store.insert(child + 1u + n, (T1)(dynamic)entry);
+            this._store.insert(child, (T1)(dynamic)(n + 1u));
+        }
+        // When every entry went to the same child, that child is full and splits in turn.
+        return this.HasCoveringCell(a, level, i);
+    }
+
+    /// <summary>
+    /// Releases the child columns of inner node a and makes a an empty leaf again. Callers merge
+    /// only when every child is an empty leaf.
+    /// </summary>
+    void MergeChildren(uint a)
+    {
+        var j = this._store.data_col(a);
+        var childCount = 1u << Convert.ToInt32(this.Length);
+        for (var k = 0u; k < childCount; k++)
+        {
+            this._store.ReleaseColumn(Convert.ToUInt32(this._store.getAt(j + k)));
+        }
+        this._store.insert(j, (T1)(dynamic)0u);
     }
 }

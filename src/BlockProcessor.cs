@@ -94,8 +94,8 @@ internal sealed class BlockProcessor
         trans = trans.Substring(0, 1);
         info = 0;
 
-        left = _aik.jsr(side, BinderNames.itd(-100406465));
-        notran = _aik.jsr(trans, BinderNames.itd(-100406489));
+        left = _aik.Matches(side, BinderNames.itd(-100406465));
+        notran = _aik.Matches(trans, BinderNames.itd(-100406489));
         // lwork == -1 is a workspace query: the optimal size is written to workspace[workOffset]
         // and nothing else runs.
         lquery = lwork == -1;
@@ -114,11 +114,11 @@ internal sealed class BlockProcessor
         }
 
         // Check for Errors
-        if (!left && !_aik.jsr(side, BinderNames.itd(-100406364)))
+        if (!left && !_aik.Matches(side, BinderNames.itd(-100406364)))
         {
             info = -1;
         }
-        else if (!notran && !_aik.jsr(trans, BinderNames.itd(-100406757)))
+        else if (!notran && !_aik.Matches(trans, BinderNames.itd(-100406757)))
         {
             info = -2;
         }
@@ -151,7 +151,7 @@ internal sealed class BlockProcessor
             }
             else
             {
-                nb = Math.Min(64, _xo.hhe(1, BinderNames.itd(-100406900), side + trans, m, n, k, -1));
+                nb = Math.Min(64, _xo.GetBlockSize(1, BinderNames.itd(-100406900), side + trans, m, n, k, -1));
                 lwkopt = nw * nb;
             }
             // The optimal size is reported before the lwork check, so a query still gets it even
@@ -167,7 +167,7 @@ internal sealed class BlockProcessor
         // Return if there are errors
         if (info != 0)
         {
-            _aul.mxy(BinderNames.itd(-100406900), -info);
+            _aul.LogError(BinderNames.itd(-100406900), -info);
             return;
         }
 
@@ -192,7 +192,7 @@ internal sealed class BlockProcessor
             if (lwork < iws)
             {
                 nb = lwork / ldwork;
-                nbmin = Math.Max(2, _xo.hhe(2, BinderNames.itd(-100406900), side + trans, m, n, k, -1));
+                nbmin = Math.Max(2, _xo.GetBlockSize(2, BinderNames.itd(-100406900), side + trans, m, n, k, -1));
             }
         }
         else
@@ -262,7 +262,7 @@ internal sealed class BlockProcessor
                     ni = n - k + i + ib - 1;
                 }
 
-                _axw.nvx(side, transt, BinderNames.itd(-100407284), BinderNames.itd(-100406994), mi, ni, ib, a, i + lda + aAdj, lda, work, tOffset, 65, ref c, cOffset, ldc, ref workspace, workOffset, ldwork);
+                _axw.ApplyBlockReflector(side, transt, BinderNames.itd(-100407284), BinderNames.itd(-100406994), mi, ni, ib, a, i + lda + aAdj, lda, work, tOffset, 65, ref c, cOffset, ldc, ref workspace, workOffset, ldwork);
 
                 i += i3;
             }

@@ -86,8 +86,8 @@ sealed class BlockedMultiplier
         side = side.Substring(0, 1);
         trans = trans.Substring(0, 1);
         info = 0;
-        left = connectivity.jsr(side, BinderNames.itd(-100406465));
-        noTranspose = connectivity.jsr(trans, BinderNames.itd(-100406489));
+        left = connectivity.Matches(side, BinderNames.itd(-100406465));
+        noTranspose = connectivity.Matches(trans, BinderNames.itd(-100406489));
         queryOnly = lwork == -1;
         if (left)
         {
@@ -101,11 +101,11 @@ sealed class BlockedMultiplier
             order = columns;
             workRows = rows;
         }
-        if (!left && !connectivity.jsr(side, BinderNames.itd(-100406364)))
+        if (!left && !connectivity.Matches(side, BinderNames.itd(-100406364)))
         {
             info = -1;
         }
-        else if (!noTranspose && !connectivity.jsr(trans, BinderNames.itd(-100406757)))
+        else if (!noTranspose && !connectivity.Matches(trans, BinderNames.itd(-100406757)))
         {
             info = -2;
         }
@@ -137,7 +137,7 @@ sealed class BlockedMultiplier
         {
             // Block size is capped at 64 so the factor fits triangularFactor. The optimal
             // workspace is workRows * blockSize; for example, 100 * 32 = 3200.
-            blockSize = Math.Min(64, blockSizer.hhe(1, BinderNames.itd(-100407029), side + trans, rows, columns, reflectorCount, -1));
+            blockSize = Math.Min(64, blockSizer.GetBlockSize(1, BinderNames.itd(-100407029), side + trans, rows, columns, reflectorCount, -1));
             optimalWork = Math.Max(1, workRows) * blockSize;
             work[1 + workShift] = optimalWork;
         }
@@ -166,7 +166,7 @@ sealed class BlockedMultiplier
                 // Too small a workspace shrinks the block; for example, lwork 2500 with 100 rows
                 // gives 25.
                 blockSize = lwork / ldWork;
-                minBlock = Math.Max(2, blockSizer.hhe(2, BinderNames.itd(-100407029), side + trans, rows, columns, reflectorCount, -1));
+                minBlock = Math.Max(2, blockSizer.GetBlockSize(2, BinderNames.itd(-100407029), side + trans, rows, columns, reflectorCount, -1));
             }
         }
         else
@@ -226,7 +226,7 @@ sealed class BlockedMultiplier
                     columnCount = columns - index + 1;
                     columnStart = index;
                 }
-                boundaryEnforcer.nvx(side, trans, BinderNames.itd(-100406569), BinderNames.itd(-100406591), rowCount, columnCount, blockWidth, a, index + index * lda + aShift, lda, triangularFactor, tOffset, 65, ref c, rowStart + columnStart * ldc + cShift, ldc, ref work, workOffset, ldWork);
+                boundaryEnforcer.ApplyBlockReflector(side, trans, BinderNames.itd(-100406569), BinderNames.itd(-100406591), rowCount, columnCount, blockWidth, a, index + index * lda + aShift, lda, triangularFactor, tOffset, 65, ref c, rowStart + columnStart * ldc + cShift, ldc, ref work, workOffset, ldWork);
                 index += step;
             }
         }

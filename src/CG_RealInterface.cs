@@ -628,10 +628,10 @@ internal sealed  class BandedSolverDriver
       {
         // Four block-size queries are made. Only the largest one counts, because it sizes the
         // scratch that every later call shares.
-        int blockSize1 = blockSizer.hhe(1 , BinderNames.itd(-100407016), BinderNames.itd(-100406518), rows, columns, -1, -1);
-        blockSize2 = blockSizer.hhe(1 , BinderNames.itd(-100406911), BinderNames.itd(-100406518), rows, columns, -1, -1);
-        blockSize3 = blockSizer.hhe(1 , BinderNames.itd(-100407029), BinderNames.itd(-100406518), rows, columns, constraints, -1);
-        blockSize4 = blockSizer.hhe(1 , BinderNames.itd(-100406900), BinderNames.itd(-100406518), rows, columns, constraints, -1);
+        int blockSize1 = blockSizer.GetBlockSize(1 , BinderNames.itd(-100407016), BinderNames.itd(-100406518), rows, columns, -1, -1);
+        blockSize2 = blockSizer.GetBlockSize(1 , BinderNames.itd(-100406911), BinderNames.itd(-100406518), rows, columns, -1, -1);
+        blockSize3 = blockSizer.GetBlockSize(1 , BinderNames.itd(-100407029), BinderNames.itd(-100406518), rows, columns, constraints, -1);
+        blockSize4 = blockSizer.GetBlockSize(1 , BinderNames.itd(-100406900), BinderNames.itd(-100406518), rows, columns, constraints, -1);
         blockSize = System.Math.Max(blockSize1, System.Math.Max(blockSize2, System.Math.Max(blockSize3, blockSize4)));
         // Worked example: with rows 5, columns 4, constraints 2 and a block size of 32, minWork is
         // 5 + 4 + 2 = 11. optimalSize is 2 + 4 + 5*32 = 166.
@@ -789,7 +789,7 @@ internal sealed  class Aggregator
     // First branch: only entries above the diagonal, where row < column. Column 1 has none, so the
     // loop starts at column 2. Rows are also capped at rows. Example: rows 2, columns 4 writes
     // (1,2), (1,3), (2,3), (1,4), (2,4).
-    if (connectivityMap.jsr(part, BinderNames.itd(-100406473)))
+    if (connectivityMap.Matches(part, BinderNames.itd(-100406473)))
     {
       column = 2 ;
       for (; column <= columns; column += 1)
@@ -807,7 +807,7 @@ internal sealed  class Aggregator
       // Second branch: only entries below the diagonal, where row > column. Columns past min(rows,
       // columns) have no such entries inside the matrix. Example: rows 3, columns 2 writes (2,1),
       // (3,1), (3,2).
-      if (connectivityMap.jsr(part, BinderNames.itd(-100406465)))
+      if (connectivityMap.Matches(part, BinderNames.itd(-100406465)))
       {
         column = 1 ;
         for (; column <= System.Math.Min(rows, columns); column += 1)

@@ -112,7 +112,7 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
             if (!(current == node || current == first || current == second))
             {
                 // defaults
-                double distance = Evaluator.jjj(new Edge<T1>(second, current), true);
+                double distance = Evaluator.EvaluateAdaptive(new Edge<T1>(second, current), true);
 
                 // shortest distance
                 bound = Math.Min(bound, distance);
@@ -144,14 +144,14 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
                 start = stop; stop += stride;
                 // The lookups return stop when the value is absent, so "== stop" means "not in
                 // this element".
-                uint nodeAt = (uint)DenseAlgorithms.hsg(elements, (int)start, (int)stop, (dynamic)node);
-                uint firstAt = (uint)DenseAlgorithms.hsf(elements, (int)start, (int)stop, (dynamic)first);
+                uint nodeAt = (uint)DenseAlgorithms.FindFirstEqual(elements, (int)start, (int)stop, (dynamic)node);
+                uint firstAt = (uint)DenseAlgorithms.FindFirstEqual(elements, (int)start, (int)stop, (dynamic)first);
 
                 // keep elements that do not hold both nodes
                 if (nodeAt == stop || firstAt == stop)
                 {
                     // alter
-                    if (nodeAt != stop) elements.push_back(nodeAt, (dynamic)second);
+                    if (nodeAt != stop) elements.insert(nodeAt, (dynamic)second);
 
                     // compact
                     if (kept < column) VectorMath.CopyDense2DRange(start, elements, target, elements, size);
@@ -170,18 +170,18 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
             {
                 // auxiliar
                 start = stop; stop += stride;
-                uint nodeAt = (uint)DenseAlgorithms.hsg(elements, (int)start, (int)stop, (dynamic)node);
-                uint firstAt = (uint)DenseAlgorithms.hsf(elements, (int)start, (int)stop, (dynamic)first);
-                uint secondAt = (uint)DenseAlgorithms.hsf(elements, (int)start, (int)stop, (dynamic)second);
+                uint nodeAt = (uint)DenseAlgorithms.FindFirstEqual(elements, (int)start, (int)stop, (dynamic)node);
+                uint firstAt = (uint)DenseAlgorithms.FindFirstEqual(elements, (int)start, (int)stop, (dynamic)first);
+                uint secondAt = (uint)DenseAlgorithms.FindFirstEqual(elements, (int)start, (int)stop, (dynamic)second);
 
                 // keep elements that hold at most one of the nodes
                 if ((nodeAt == stop || firstAt == stop) && (nodeAt == stop || secondAt == stop) && (firstAt == stop || secondAt == stop))
                 {
                     // alter
-                    if (nodeAt != stop) elements.push_back(nodeAt, (dynamic)second);
+                    if (nodeAt != stop) elements.insert(nodeAt, (dynamic)second);
 
                     // alter
-                    else if (firstAt != stop) elements.push_back(firstAt, (dynamic)second);
+                    else if (firstAt != stop) elements.insert(firstAt, (dynamic)second);
 
                     // compact
                     if (kept < column) VectorMath.CopyDense2DRange(start, elements, target, elements, size);
@@ -213,16 +213,16 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
         Indices.clear(); DenseAlgorithms.FillRange(Basis.begin(), Basis.end(), Basis, Indices, node);
         DenseAlgorithms.SortRange(Indices.begin(), Indices.end(), Indices); Indices.resize(DenseAlgorithms.RemoveConsecutive(Indices.begin(), Indices.end(), Indices) - Indices.begin());
 
-        // Short-circuit: htt runs only when SelectBest found an improving rewrite, and Scratch and
+        // Short-circuit: ReplaceElements runs only when SelectBest found an improving rewrite, and Scratch and
         // Selection hold it.
-        return SelectBest(node, Indices, limit, threshold, Basis, Scratch, Selection, ref quality, ref target) && Problem.htt(elements, Scratch, Selection, result);
+        return SelectBest(node, Indices, limit, threshold, Basis, Scratch, Selection, ref quality, ref target) && Problem.ReplaceElements(elements, Scratch, Selection, result);
     }
 
     // try the closest neighbours and keep the first improvement
     public bool SelectBest(uint node, dense1D<T1> neighbors, uint limit, double threshold, dense2D<T1> elements, dense2D<T1> result, dense1D<T0> selection, ref double quality, ref uint target)
     {
         // defaults
-        var matrix = Problem.hqq(); bool cached = Evaluator.jjg(); double score = 0, candidateQuality = 0;
+        var matrix = Problem.get_grid(); bool cached = Evaluator.IsPartiallyAdaptive(); double score = 0, candidateQuality = 0;
         // When no candidate is accepted, target still holds the last one tried. It stays
         // uint.MaxValue only if the loop never runs.
         result.clear(); selection.clear(); target = uint.MaxValue;
@@ -242,7 +242,7 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
             dynamic neighbor = neighbors.getAt(index);
 
             // methodology
-            if (cached) score = Evaluator.jjj(new Edge<T1>(node, neighbor), false);
+            if (cached) score = Evaluator.EvaluateAdaptive(new Edge<T1>(node, neighbor), false);
             else score = Edge<T1>.jid(matrix, node, neighbor);
 
             // Re-read the neighbour, so the id stored next to its score is the entry at index.

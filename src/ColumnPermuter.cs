@@ -54,7 +54,7 @@ internal sealed class ColumnPermuter<T> where T : new()
                 // Aux entries holding MaxValue are left unchanged. All other entries are
                 // renumbered to the new column order.
                 if (target != INDEPENDENT)
-                    AuxMatrix.setAt(index, (dynamic)positions[target]);
+                    AuxMatrix.insert(index, (dynamic)positions[target]);
                 ++index;
             }
         }
@@ -201,7 +201,7 @@ internal sealed class ColumnPermuter<T> where T : new()
                 // swap of the matrix data.
                 positions[columns[from]] = current;
                 positions[columns[to]] = index;
-                DenseAlgorithms.swap(columns[from], columns[to]);
+                DenseAlgorithms.SwapElements(from, to, columns);
             }
         }
         // This closes the last group; its boundary is entryCount, the number of kept columns.
@@ -216,7 +216,7 @@ internal sealed class ColumnPermuter<T> where T : new()
         for (index = 0, position = positions.begin(); index < colCount; ++index, ++position)
         {
             if (position >= entryCount)
-                positions.setAt(position, (dynamic)UInt32.MaxValue); // independent index
+                positions.insert(position, (dynamic)UInt32.MaxValue); // independent index
         }
     }
     #endregion

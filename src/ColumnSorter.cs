@@ -42,7 +42,7 @@ where V : new()
         dynamic index = k;
 
         // This inverts the ordering: inverse[order[k]] = k.
-        inverse.setAt( pos + entry, index );
+        inverse.insert( pos + entry, index );
         it++;
     }
 
@@ -61,7 +61,7 @@ where V : new()
                 dynamic index = k;
 
                 order.push_back( index );
-                inverse.setAt( pos, next++ );
+                inverse.insert( pos, next++ );
             }
             pos++;
         }
@@ -105,7 +105,7 @@ where V : new()
             {
                 dynamic unset = uint.MaxValue;
 
-                marks.getAt( pos, unset );
+                marks.insert( pos, unset );
                 remaining--;
             }
             pos++;

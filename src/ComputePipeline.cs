@@ -130,14 +130,14 @@ internal sealed class ComputePipeline
 		// Only the first character of each flag is compared, and an empty string throws here.
 		jobType = jobType.Substring(0, 1);
 		jobSide = jobSide.Substring(0, 1);
-		wantVectors = connectivity.jsr(jobType, BinderNames.itd(-100406444));
-		upper = connectivity.jsr(jobSide, BinderNames.itd(-100406465));
+		wantVectors = connectivity.Matches(jobType, BinderNames.itd(-100406444));
+		upper = connectivity.Matches(jobSide, BinderNames.itd(-100406465));
 		info = 0;
 		// A negative info names the failing argument by its position. -info goes to the reporter
 		// and nothing else runs.
-		if (!(wantVectors) && !connectivity.jsr(jobType, BinderNames.itd(-100406489)))
+		if (!(wantVectors) && !connectivity.Matches(jobType, BinderNames.itd(-100406489)))
 			info = -1;
-		else if (!(upper) && !connectivity.jsr(jobSide, BinderNames.itd(-100406473)))
+		else if (!(upper) && !connectivity.Matches(jobSide, BinderNames.itd(-100406473)))
 			info = -2;
 		else if (count < 0)
 			info = -3;

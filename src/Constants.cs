@@ -46,6 +46,26 @@ partial class Constants : DenseMathBase
     {
         return Constants.exw(first, second, third, fourth, matrix);
     }
+    /// <summary>
+    /// Signed volume of the tetrahedron whose corners are the columns first, second, third and
+    /// fourth of matrix: the triple product of the edges from first, times one sixth. For the
+    /// corners (0,0,0), (1,0,0), (0,1,0), (0,0,1) it is 1/6; swapping two corners flips the sign.
+    /// </summary>
+    static internal double exw<T>(uint first, uint second, uint third, uint fourth, dense2D<T> matrix) where T : new()
+    {
+        double[] edges = new double[9];
+        for (uint row = 0u; row < 3u; row++)
+        {
+            double origin = (dynamic)matrix.getAt(row, first);
+            edges[row] = (dynamic)matrix.getAt(row, second) - origin;
+            edges[row + 3u] = (dynamic)matrix.getAt(row, third) - origin;
+            edges[row + 6u] = (dynamic)matrix.getAt(row, fourth) - origin;
+        }
+        double determinant = edges[0] * (edges[4] * edges[8] - edges[5] * edges[7])
+            - edges[3] * (edges[1] * edges[8] - edges[2] * edges[7])
+            + edges[6] * (edges[1] * edges[5] - edges[2] * edges[4]);
+        return determinant * InverseSix();
+    }
     public enum Dimensions
         : int
     {

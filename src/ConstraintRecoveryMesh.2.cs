@@ -21,7 +21,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         uint iter, nd_est;
         MutableScalar fcn;
         bool done;
-        uint added_nodes = AddedElements.NodeCount();
+        uint added_nodes = AddedElements.GetSetCount();
         uint free_nodes = Count() - CountColoredNodes();
         fcn = new MutableScalar(Settings.target_metric);	// Target mesh size
 
@@ -41,7 +41,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         // Node estimate is iterations times the tetrahedron reference ratio plus half the nodes
         // already added, rounded up. Only this first estimate uses Ceil; the retry below
         // truncates.
-        nd_est = (uint)Domain.Ceil(iter * TetrahedronElement<T1>.GetReferenceRatio() + 0.5 * added_nodes);
+        nd_est = (uint)Math.Ceiling(iter * TetrahedronElement<T1>.GetReferenceRatio() + 0.5 * added_nodes);
         // The estimate is capped at the node limit, and iter is then recomputed from the cap so
         // both figures stay consistent.
         if (nd_est > Settings.nodes_limit)
@@ -78,7 +78,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string str = "" +
                 sf.GetFileName() + "" +
                 line.ToString() + "";
-            Context.make_message(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, "", str);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, "", str);
         }
     }
 
@@ -131,11 +131,11 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         // with progress reported through the callback.
         if (fcn.IsPositiveFinite())
         {
-            GetMetricField().Scale<T1>(newConnectC, (double)fcn);
-            ElementAssembler.Assemble<T0, T1>(GetNodes(), GetElements(), element_type.CM2_TETRA4, newConnectC, false, 0, Settings.max_gradation, GetMetricField());
+            get_weights().Scale<T1>(newConnectC, (double)fcn);
+            ElementAssembler.Assemble<T0, T1>(get_grid(), get_connectivity(), element_type.CM2_TETRA4, newConnectC, false, 0, Settings.max_gradation, get_weights());
             return iter;
         }
-        ParallelRunner.save_nodes_and_edges_constrained<T0, T1>(newConnectC, this, prgCallback);
+        ParallelRunner.SimplifyMesh<T0, T1>(newConnectC, this, prgCallback);
         return iter;
     }
 
@@ -186,7 +186,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         MeshRefiner2<T0, T1> smoother;
         dense1D<T1> newNodeGuesses;
         dense1D<T1> rejected = new dense1D<T1>();
-        smoother = new MeshRefiner2<T0, T1>(this, Context.CreateOption(0d, 0u), false, false, false);
+        smoother = new MeshRefiner2<T0, T1>(this, Context.StartBatch(0d, 0u), false, false, false);
         ContourMeshBuilder<T0, T1> polish = new ContourMeshBuilder<T0, T1>(this, Context.GetOption(Convert.ToInt32(OptionKind.Quality)));
         newNodeGuesses = new dense1D<T1>();
         double curr_quality;
@@ -202,7 +202,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             fb = new DynamicPredicates<T1>(Mesh.connectB.data_col(b), Mesh.connectB);
             // Only boundary faces not found in the mesh contribute seed nodes.
             if (!is_in_mesh(fb, ref hint, newNodeGuesses))
-                Domain.ForEach<T1>(0u, fb.nodes().end(), fb.nodes(), new DynamicAlgorithms.FilteredCollector<T1>(seeds, Flags2));
+                Domain.VisitVectorRange<T1>(0u, fb.nodes().end(), fb.nodes(), new DynamicAlgorithms.FilteredCollector<T1>(seeds, Flags2));
         }
         smoother.SetMetricTolerance(1d);
         // The shells around the seed nodes are gathered again on every pass, and smoothing repeats
@@ -268,14 +268,14 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 continue;
             if (!MarkElementNodes(fb, isolated_nodes))
             {
-                Mesh.unenforced_boundary_IDs.Add((dynamic)b);
+                Mesh.unenforced_boundary_IDs.push_back((dynamic)b);
                 // A face counts as open only when it is unenforced, left no isolated nodes and was
                 // not deliberately removed.
                 if (isolated_nodes.empty() && !RemovedElements.contains(fb))
                     ++open_faces;
             }
             if (RemovedElements.contains(fb))
-                Mesh.pathological_boundary_IDs.Add((dynamic)b);
+                Mesh.pathological_boundary_IDs.push_back((dynamic)b);
         }
 
         for (e = 0; e < nedges; e++)
@@ -283,22 +283,21 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             eb = new Edge<T1>(Mesh.connectE.data_col(e), (dense1D<T1>)Mesh.connectE);
             // Only degenerate edges are checked; the others are never reported as unenforced.
             if (eb.IsDegenerate() && !MarkPairNodes(eb, isolated_nodes))
-                Mesh.unenforced_edge_IDs.Add((dynamic)e);
+                Mesh.unenforced_edge_IDs.push_back((dynamic)e);
         }
 
-        for (uint nnodes = GetInputNodes().Size(), i = 0; i < nnodes; i++)
+        for (uint nnodes = AddedElements.GetTrimmedLength(), i = 0; i < nnodes; i++)
         {
-            object value = Values.getAt(i);
             // An input node is reported when its stored value was never assigned in the mesh.
-            if (GetInputNodes().contains(i) && !IsNodeAssigned((dynamic)value))
-                Mesh.unenforced_node_IDs.Add((dynamic)i);
+            if (AddedElements.contains(i) && !is_in_mesh(i))
+                Mesh.unenforced_node_IDs.push_back((dynamic)i);
         }
 
         // Strict constraints turn removed nodes, edges or faces into errors. The warnings below
         // are raised regardless, so strict mode reports both.
         if (Settings.strict_constraints_flag)
         {
-            if (RemovedElements.NodeCount() > 0)
+            if (RemovedElements.GetSetCount() > 0)
             {
                 var st = new System.Diagnostics.StackTrace(true);
                 var sf = st.GetFrame(0);
@@ -306,9 +305,9 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 string str = "" +
                     sf.GetFileName() + "" +
                     line.ToString() + "";
-                Context.make_message(data_type<T0, T1>.error_type.CM2_NODE_ERROR, "", str);
+                Context.ReportError(data_type<T0, T1>.error_type.CM2_NODE_ERROR, "", str);
             }
-            if (RemovedElements.EdgeList().Count != 0)
+            if (RemovedElements.GetHardNodes().Count != 0)
             {
                 var st = new System.Diagnostics.StackTrace(true);
                 var sf = st.GetFrame(0);
@@ -316,9 +315,9 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 string str = "" +
                     sf.GetFileName() + "" +
                     line.ToString() + "";
-                Context.make_message(data_type<T0, T1>.error_type.CM2_EDGE_ERROR, "", str);
+                Context.ReportError(data_type<T0, T1>.error_type.CM2_EDGE_ERROR, "", str);
             }
-            if (RemovedElements.FaceList().Count != 0)
+            if (RemovedElements.GetFaces().Count != 0)
             {
                 var st = new System.Diagnostics.StackTrace(true);
                 var sf = st.GetFrame(0);
@@ -326,11 +325,11 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 string str = "" +
                     sf.GetFileName() + "" +
                     line.ToString() + "";
-                Context.make_message(data_type<T0, T1>.error_type.CM2_FACE_ERROR, "", str);
+                Context.ReportError(data_type<T0, T1>.error_type.CM2_FACE_ERROR, "", str);
             }
         }
 
-        if (RemovedElements.NodeCount() > 0)
+        if (RemovedElements.GetSetCount() > 0)
         {
             var st = new System.Diagnostics.StackTrace(true);
             var sf = st.GetFrame(0);
@@ -340,7 +339,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 line.ToString() + "";
             Context.make_warning(data_type<T0, T1>.warning_type.CM2_NODE_DISCARDED, "", str);
         }
-        if (RemovedElements.EdgeList().Count != 0)
+        if (RemovedElements.GetHardNodes().Count != 0)
         {
             var st = new System.Diagnostics.StackTrace(true);
             var sf = st.GetFrame(0);
@@ -350,7 +349,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 line.ToString() + "";
             Context.make_warning(data_type<T0, T1>.warning_type.CM2_EDGE_DISCARDED, "", str);
         }
-        if (RemovedElements.FaceList().Count != 0)
+        if (RemovedElements.GetFaces().Count != 0)
         {
             // This warning carries no source position, unlike the other warnings.
             Context.make_warning(data_type<T0, T1>.warning_type.CM2_FACE_DISCARDED, "", "");

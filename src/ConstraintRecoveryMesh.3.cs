@@ -49,9 +49,9 @@ public void OptimizeShells(uint a)
         lastIter = false;
         // Each successful remesh sets lastIter, so the whole sweep over Residuals repeats until
         // one full pass applies no change.
-        for (tNode = 0u; tNode < Residuals.size(); tNode++) {
+        for (tNode = 0u; tNode < Residuals.GetRowCount(); tNode++) {
             shell_node = Residuals.getAt(tNode);
-            edge.pushAt(0, shell_node);
+            edge.SetNode(0, shell_node);
             node = shell_node;
             get_node_shell(node, node_shell, ref shell_flag, uint.MaxValue);
             Flags2.reset(1u);
@@ -68,11 +68,11 @@ public void OptimizeShells(uint a)
                 comp_value = affected_comp.getAt
                     (affected_comp_it);
                 above_level = (affected_comp_it >= a);
-                if (above_level && !contains(comp_value)) {
+                if (above_level && !is_constrained(comp_value)) {
                 }
                 comp_node = affected_comp.getAt
                     (affected_comp_it);
-                edge.pushAt(1, comp_node);
+                edge.SetNode(1, comp_node);
                 quality = edge.ComputeNorm<T0>(Grid);
                 // The norm is stored negated so that sorting with CandidateComparer can put the
                 // worst edges first, and the sign is flipped back when the candidate is tested.
@@ -122,7 +122,7 @@ public void OptimizeShells(uint a)
                     improved = quality < 0.999999999999 *
                         -quality_comps[(int)comp].Item1;
                 }
-                if (improved && apply_remesh(node_shell, new_cells,
+                if (improved && ReplaceElements(node_shell, new_cells,
                     newNodes, replaced))
                 {
                     lastIter = true;
@@ -135,7 +135,7 @@ public void OptimizeShells(uint a)
 public void OptimizeNodes(bool a, double i)
 {
     MeshRefiner2<T0, T1> A;
-    A = new MeshRefiner2<T0, T1>(this, Context.vec_map1d(
+    A = new MeshRefiner2<T0, T1>(this, Context.GetOption(
         Convert.ToInt32(MetricSource.Volume)), true, a, true);
     uint nodesLimit;
     nodesLimit = ExcessOver(Settings.nodes_limit);
@@ -155,7 +155,7 @@ public void OptimizeNodes(bool a, double i)
         Settings.no_clamped_edges_flag, 1u);
 
     double qual;
-    qual = surface_mesh_quality();
+    qual = min_quality();
     bool normalSurf;
     // The deeper pass runs only when surface quality is below 0.01 and also below a tenth of i;
     // with i = 0.05 the cut-off is 0.005.
@@ -183,7 +183,7 @@ public void RunSmoothing(uint level)
     // Plain smoothing uses a uniform metric with a metric tolerance of 1 and a zero node budget;
     // of the flags passed to Refine only shell remeshing is on.
     MeshRefiner2<T0, T1> A = new MeshRefiner2<T0, T1>(this,
-        Context.uniform_map(0d, 0u), false, false,
+        Context.StartBatch(0d, 0u), false, false,
         false);
     uint nodesLimit = 0u;
     A.SetMetricTolerance(1d);

@@ -36,11 +36,11 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             // Compacts the ID list in place: readPos visits every entry and writePos only advances
             // past the kept ones, so writePos never passes readPos.
             readPos=writePos=data.unenforced_edge_IDs.begin();
-            for(count=0;count<data.unenforced_edge_IDs.size();count++){
+            for(count=0;count<data.unenforced_edge_IDs.GetRowCount();count++){
                 dynamic edgeId=data.unenforced_edge_IDs.getAt(readPos);
-                edge=new Edge<T1>(data.connectE.izv(edgeId),data.connectE);
+                edge=new Edge<T1>(data.connectE.data_col(Convert.ToUInt32(edgeId)),data.connectE);
                 if(!TryMergeSegments(edge,collected,pathStarts,pathSums)){
-                    AddedElements.nlg(edge);
+                    AddedElements.AddCell(edge);
                     data.unenforced_edge_IDs.insert(writePos,data.unenforced_edge_IDs.getAt(readPos));
                     writePos++;
                 }
@@ -56,17 +56,17 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             // gathered on top of the edge ones.
             BuildPathSums(collected,0,pathStarts,pathSums);
             readPos=writePos=data.unenforced_boundary_IDs.begin();
-            for(count=0;count<data.unenforced_boundary_IDs.size();count++){
+            for(count=0;count<data.unenforced_boundary_IDs.GetRowCount();count++){
                 dynamic boundaryId=data.unenforced_boundary_IDs.getAt(readPos);
-                leaf=new DynamicPredicates<T1>(data.connectB.htm(boundaryId),data.connectB);
+                leaf=new DynamicPredicates<T1>(data.connectB.data_col(Convert.ToUInt32(boundaryId)),data.connectB);
                 if(!TryLocate(leaf,collected,pathStarts,pathSums)){
-                    AddedElements.nlm(leaf);
+                    AddedElements.add(leaf);
                     // An unlocated face still gets each of its boundaryCount boundary edges tried
                     // on its own, and only the ones that fail are added.
                     for(index=0;index<boundaryCount;index++){
                         boundaryEdge=leaf.ExtractBoundary(index);
                         if(!TryMergeSegments(boundaryEdge,collected,pathStarts,pathSums)){
-                            AddedElements.nlg(boundaryEdge);
+                            AddedElements.AddCell(boundaryEdge);
                         }
                     }
                     data.unenforced_boundary_IDs.insert(writePos,data.unenforced_boundary_IDs.getAt(readPos));
@@ -77,8 +77,8 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             data.unenforced_boundary_IDs.resize(writePos-data.unenforced_boundary_IDs.begin());
         }
         // Node IDs that were still unenforced are subtracted from the added node count.
-        data.hard_nodes_out=AddedElements.khy()-data.unenforced_node_IDs.size();
-        data.hard_edges_out=AddedElements.kig();
-        data.hard_faces_out=AddedElements.nlj();
+        data.hard_nodes_out=AddedElements.GetSetCount()-data.unenforced_node_IDs.GetRowCount();
+        data.hard_edges_out=AddedElements.GetTotalCount();
+        data.hard_faces_out=AddedElements.Count();
     }
 }

@@ -5,7 +5,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0,T1>:DynamicVectorOps<T0,
       dynamic node, value;bool found=false;
       dynamic invalid=uint.MaxValue;
       for(uint t=0;t<2;++t){
-        index=(uint)edge.GetNode(t);
+        index=System.Convert.ToUInt32(edge.GetNode(t));
         // An end node beyond the row count, or whose stored value is uint.MaxValue, ends the check
         // with false before any lookup.
         if(index>=Values.GetRowCount()|| Values.getAt(index)==invalid)
@@ -13,7 +13,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0,T1>:DynamicVectorOps<T0,
       }
       node=edge.GetNode(0u);
 
-      index=(uint)lookup.hic(node);
+      index=(uint)lookup.index(node);
       if(index==invalid)
         return false;
       value=offsets.getAt(index);
@@ -23,7 +23,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0,T1>:DynamicVectorOps<T0,
       value=offsets.getAt(index+1);
       firstEnd=(uint)(entries.begin()+value);
       node=edge.GetNode(1u);
-      index=(uint)lookup.hic(node);
+      index=(uint)lookup.index(node);
       if(index==invalid)
         return false;
       value=offsets.getAt(index);
@@ -42,7 +42,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0,T1>:DynamicVectorOps<T0,
           ++secondBegin;
         else{
           // Only the first shared entry is recorded, because found stops the loop.
-          TetrahedronElement<T1>.high(edge,this.LookupNode(value),Connectivity,entries);
+          TetrahedronElement<T1>.FindFaceMatch(edge,this.get_nodes(value),Connectivity,entries);
           found=true;
         }
       }

@@ -35,7 +35,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             // The +2 offset points the report past the reporting lines, toward the failing call.
             int line = new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileLineNumber() + 2;
             string msg = "FILE: " + file + "\nLINE: " + line + "\n";
-            ErrorReporter3.store(Tetramesh.data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, "SOLVERS", msg);
+            Context.ReportError(Tetramesh.data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, "SOLVERS", msg);
             return;
         }
 
@@ -45,21 +45,21 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string file = new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileName();
             int line = new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileLineNumber() + 2;
             string msg = "FILE: " + file + "\nLINE: " + line + "\n";
-            ErrorReporter3.store(Tetramesh.data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, "SOLVERS", msg);
+            Context.ReportError(Tetramesh.data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, "SOLVERS", msg);
             return;
         }
 
         m2_connect.adjacent_segments(ind0, connect);
 
-        sorter.sort_columns<T1>(m2_connect, ind, false);
+        sorter.BuildStructure<T1>(m2_connect, ind, false);
 
         nn = ind.GetRowCount();
         ind0_sz = uint.MaxValue;
 
         // uint.MaxValue marks a node that has no rank yet; every later pass tests for it, so it
         // must be filled in before any ranks are written.
-        ind.set_functor(ns, (dynamic)ind0_sz);
-        cof.set_functor(ns, (dynamic)ind0_sz);
+        ind.resize(ns, (dynamic)ind0_sz);
+        cof.resize(ns, (dynamic)ind0_sz);
 
         in_pos = ind.begin();
         cof_pos = cof.begin();
@@ -67,7 +67,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         {
             dynamic interNodes = ind.getAt(in_pos);
             // Inverts ind into cof: if ind[e] == k, then cof[k] = e.
-            cof.functorMethod(cof_pos + interNodes, (dynamic)e);
+            cof.insert(cof_pos + interNodes, (dynamic)e);
             in_pos++;
         }
 
@@ -83,8 +83,8 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 // connected is never numbered twice.
                 if (f0 == uint.MaxValue)
                 {
-                    cof.functorMethod(cof_pos + inter0, (dynamic)nn);
-                    ind.functorMethod(in_pos + nn, (dynamic)inter0);
+                    cof.insert(cof_pos + inter0, (dynamic)nn);
+                    ind.insert(in_pos + nn, (dynamic)inter0);
                     nn++;
                 }
                 dynamic index_2 = m1.connectE.functorMethod(1u, (uint)i);
@@ -92,8 +92,8 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 dynamic f1 = cof.getAt(cof_pos + inter1);
                 if (f1 == uint.MaxValue)
                 {
-                    cof.functorMethod(cof_pos + inter1, (dynamic)nn);
-                    ind.functorMethod(in_pos + nn, (dynamic)inter1);
+                    cof.insert(cof_pos + inter1, (dynamic)nn);
+                    ind.insert(in_pos + nn, (dynamic)inter1);
                     nn++;
                 }
             }
@@ -110,8 +110,8 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 dynamic f0 = cof.getAt(cof_pos + inter0);
                 if (f0 == uint.MaxValue)
                 {
-                    cof.functorMethod(cof_pos + inter0, (dynamic)nn);
-                    ind.functorMethod(in_pos + nn, (dynamic)inter0);
+                    cof.insert(cof_pos + inter0, (dynamic)nn);
+                    ind.insert(in_pos + nn, (dynamic)inter0);
                     nn++;
                 }
                 iso_pos++;
@@ -131,8 +131,8 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 dynamic f = cof.getAt(cof_pos + i);
                 if (f == uint.MaxValue)
                 {
-                    cof.functorMethod(cof_pos + i, (dynamic)nn);
-                    ind.functorMethod(in_pos + nn, (dynamic)i);
+                    cof.insert(cof_pos + i, (dynamic)nn);
+                    ind.insert(in_pos + nn, (dynamic)i);
                     nn++;
                 }
                 else
@@ -141,7 +141,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                     // Existing ranks move up by the number of missing nodes. For example, with ns
                     // = 10 and nn = 7, num_missing is 3, so rank 0 becomes 3 and the missing nodes
                     // take ranks 0 to 2.
-                    cof.functorMethod(cof_pos + i, tmp + num_missing);
+                    cof.insert(cof_pos + i, tmp + num_missing);
                 }
                 i++;
             }

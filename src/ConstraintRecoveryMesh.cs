@@ -211,6 +211,62 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
     }
 
     /// <summary>
+    /// Gives the progress tree one child per ProgressStage, in stage order, weighted by the share
+    /// of the run each stage takes. A stage the settings switch off gets no weight, so the
+    /// progress is spread over the stages that run.
+    /// </summary>
+    private void BuildSmoothingWeights(WeightedTree progress)
+    {
+        dense1D<double> weights = new dense1D<double>(5u, 0.0);
+        double total;
+        weights.insert(Convert.ToUInt32(ProgressStage.Start), 0.05);
+        weights.insert(Convert.ToUInt32(ProgressStage.Front), 0.35);
+        weights.insert(Convert.ToUInt32(ProgressStage.Recovery), 0.15);
+        weights.insert(Convert.ToUInt32(ProgressStage.Refinement), Settings.refine_flag ? 0.25 : 0.0);
+        weights.insert(Convert.ToUInt32(ProgressStage.Optimization), Settings.optim_level > 0 ? 0.20 : 0.0);
+        total = 0.0;
+        for (uint k = 0; k < weights.GetRowCount(); k++)
+            total += weights.getAt(k);
+        for (uint k = 0; k < weights.GetRowCount(); k++)
+            weights.insert(k, weights.getAt(k) / total);
+        progress.AddChildren(weights);
+    }
+
+    /// <summary>
+    /// Maps every node number held in the node tables of z through lookup. A number at or past
+    /// the end of lookup, such as a node created by the run, is kept.
+    /// </summary>
+    public void RegisterMeshSets(data_type<T0, T1> z, dense1D<T1> lookup)
+    {
+        DynamicAlgorithms.ScatterRows<T1, T1>(z.connectB, lookup);
+        DynamicAlgorithms.ScatterRows<T1, T1>(z.connectE, lookup);
+        DynamicAlgorithms.ScatterRows<T1, T1>(z.connectM, lookup);
+        DynamicAlgorithms.ScatterRows<T1, T1>(z.background_mesh, lookup);
+        DynamicAlgorithms.CopySelected<T1>(z.isolated_nodes, lookup);
+        DynamicAlgorithms.CopySelected<T1>(z.repulsive_points, lookup);
+        DynamicAlgorithms.CopySelected<T1>(z.unenforced_node_IDs, lookup);
+    }
+
+    /// <summary>
+    /// Reorders the per-node values: entry i takes the value that was at lookup[i], for every i
+    /// below both sizes. Later entries, and those whose lookup is out of range, are kept.
+    /// </summary>
+    public void ValidateInputs(dense1D<T0> values, dense1D<T1> lookup)
+    {
+        uint count = Math.Min(values.GetRowCount(), lookup.GetRowCount());
+        dense1D<T0> source = new dense1D<T0>();
+        // The values are read from a copy, so an entry already moved is never read again.
+        if (count == 0 || !source.copy(values))
+            return;
+        for (uint i = 0; i < count; i++)
+        {
+            dynamic from = lookup.getAt(i);
+            if (from < source.GetRowCount())
+                values.insert(i, source.getAt((uint)from));
+        }
+    }
+
+    /// <summary>
     /// Meshes the volume bounded by z.connectB. The stages are front, recovery, refinement and
     /// optimization, each closed by a progress checkpoint even when skipped or cancelled, so the
     /// progress bar always reaches the end.
@@ -292,7 +348,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             evaluator.lrb(false);
             // Runs the initial front meshing over the bounding box, with the factors 3.0 and 0.01
             // passed as given.
-            Refine(z.min_box, z.max_box, 3.0, 0.01, Context.nzi(1));
+            Refine(z.min_box, z.max_box, 3.0, 0.01, Context.GetOption(1));
 
             if (Options.iko())
             {
@@ -301,7 +357,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 // With that option set, a smoothing pass runs with color 0 cleared first, and the
                 // default color is restored after.
                 RunSmoothing(6);
-                ClearColor((uint)ElementTable<T0, T1>.hqn());
+                ClearColor((uint)ElementTable<T0, T1>.invalid_marker());
             }
         }
 
@@ -323,7 +379,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         // boundary optimization and a new split. The volume is then recomputed below.
         if (Settings.strict_constraints_flag == false)
         {
-            if (z.subdomains == 0 || RemovedElements.nlh().Count != 0)
+            if (z.subdomains == 0 || RemovedElements.GetFaces().Count != 0)
             {
                 modif2Input = true;
                 OptimizeBoundary(z);
@@ -361,8 +417,9 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         }
 
         CompactColoredNodes(new_point_indices);
-        // Reduces new_point_indices in place before its length becomes the Steiner node count.
-        Connectivity2.kdn(new_point_indices.begin(), new_point_indices.end(), new_point_indices);
+        // The new points go into the node index of Connectivity2 before their count becomes the
+        // Steiner node count.
+        Connectivity2.CountTrue(new_point_indices.begin(), new_point_indices.end(), new_point_indices);
         z.Steiner_nodes = new_point_indices.GetRowCount();
         AddUniqueIndices(z.repulsive_points);
 
@@ -386,7 +443,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 Context.oai(progressTexts[2]);
 
             // The argument is the input point count minus the elements already added.
-            GenerateMesh(numberOfPoints - AddedElements.khy());
+            GenerateMesh(numberOfPoints - AddedElements.GetSetCount());
 
             // Level 1 when there are no constraint edges, otherwise 2.
             level = Convert.ToUInt32(z.connectE.empty() ? 1 : 2);
@@ -423,7 +480,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
 
         if (z.volume > 0)
         {
-            z.Qmin = htj();
+            z.Qmin = min_quality();
             // Below 1e-12 an element counts as degenerate and raises an error. Below 1e-2 it
             // raises a quality warning. A Qmin under 1e-12 triggers both.
             if (z.Qmin < 1e-12)
@@ -433,7 +490,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 // The message names this file and line plus 2, which points at the report call.
                 int lastLineNumber = myDebug.GetFileLineNumber() + 2;
                 string msg1 = BinderNames.itd(-100408843) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-                Context.nzy(data_type<T0, T1>.error_type.CM2_DEGENERATED_ELEMENT, BinderNames.itd(-100408867), msg1);
+                Context.ReportError(data_type<T0, T1>.error_type.CM2_DEGENERATED_ELEMENT, BinderNames.itd(-100408867), msg1);
             }
 
             if (z.Qmin < 1e-2)
@@ -442,7 +499,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 string lastFileName2 = myDebug2.GetFileName();
                 int lastLineNumber2 = myDebug2.GetFileLineNumber() + 2;
                 string msg2 = BinderNames.itd(-100408843) + lastFileName2 + BinderNames.itd(-100408858) + lastLineNumber2.ToString() + BinderNames.itd(-100408874);
-                Context.nzz(data_type<T0, T1>.warning_type.CM2_SHAPE_QUALITY_WARNING, BinderNames.itd(-100409285), msg2);
+                Context.make_warning(data_type<T0, T1>.warning_type.CM2_SHAPE_QUALITY_WARNING, BinderNames.itd(-100409285), msg2);
             }
         }
 
@@ -467,13 +524,13 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         }
 
         // The result is copied into z. A false return is treated as an allocation failure.
-        if (!htm(z, numberOfPoints))
+        if (!appendTetraMeshTo(z, numberOfPoints))
         {
             var myDebug = new StackTrace(true).GetFrame(0);
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
         }
 
         // Must run after the copy into z. The restore below then undoes the renumbering done at
@@ -530,7 +587,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg1 = BinderNames.itd(-100409262) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_DATA_ERROR, BinderNames.itd(-100409166), msg1);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_DATA_ERROR, BinderNames.itd(-100409166), msg1);
         }
 
         CheckNodesLimit(z, false);
@@ -554,7 +611,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 CollectShellNodes(z.connectB);
             }
 
-            AddedElements.nlp(z);
+            AddedElements.WriteHardFacesIn(z);
         }
 
         BuildMetricFieldFromCache(z);
@@ -590,7 +647,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             ReportStage(0, BinderNames.itd(-100408920));
         }
 
-        z.Qmin = htj();
+        z.Qmin = min_quality();
 
         if (z.Qmin < 1e-12)
         {
@@ -598,7 +655,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg1 = BinderNames.itd(-100408843) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_DEGENERATED_ELEMENT, BinderNames.itd(-100408867), msg1);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_DEGENERATED_ELEMENT, BinderNames.itd(-100408867), msg1);
         }
 
         if (z.Qmin < 1e-2)
@@ -607,7 +664,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName2 = myDebug2.GetFileName();
             int lastLineNumber2 = myDebug2.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100408843) + lastFileName2 + BinderNames.itd(-100408858) + lastLineNumber2.ToString() + BinderNames.itd(-100408874);
-            Context.nzz(data_type<T0, T1>.warning_type.CM2_SHAPE_QUALITY_WARNING, BinderNames.itd(-100409285), msg2);
+            Context.make_warning(data_type<T0, T1>.warning_type.CM2_SHAPE_QUALITY_WARNING, BinderNames.itd(-100409285), msg2);
         }
 
         ResetRegion(numberOfPoints, true, true);
@@ -625,13 +682,13 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         }
 
         // Passes 0 as the point count, unlike the other modes.
-        if (!htm(z, 0))
+        if (!appendTetraMeshTo(z, 0))
         {
             var myDebug = new StackTrace(true).GetFrame(0);
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
         }
     }
 
@@ -651,7 +708,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         CheckNodesLimit(z, false);
 
         Context.nzm(Convert.ToInt32(ProgressStage.Start), true);
-        Refine(z.min_box, z.max_box, 10.0, 0.0, Context.nzi(Convert.ToInt32(ProgressStage.Front)));
+        Refine(z.min_box, z.max_box, 10.0, 0.0, Context.GetOption(Convert.ToInt32(ProgressStage.Front)));
 
         if (Settings.strict_constraints_flag == true && !IsCancelled())
         {
@@ -701,39 +758,39 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
 
         ResetRegion(numberOfPoints, true, true);
 
-        z.Qmin = htj();
+        z.Qmin = min_quality();
 
-        if (!htm(z, numberOfPoints))
+        if (!appendTetraMeshTo(z, numberOfPoints))
         {
             var myDebug = new StackTrace(true).GetFrame(0);
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
         }
     }
 
     public void ValidatePositions(dense2D<T0> pos)
     {
-        if (!hrc(pos))
+        if (!push_back_nodes(pos))
         {
             var myDebug = new StackTrace(true).GetFrame(0);
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg1 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg1);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg1);
         }
     }
 
     public void ApplyNodeMetrics(dense2D<T0> pos, dense1D<T1> node_indices)
     {
-        if (!hrd(pos, new ResizableVector<T0>(), node_indices))
+        if (!push_back_nodes(pos, new ResizableVector<T0>(), node_indices))
         {
             var myDebug = new StackTrace(true).GetFrame(0);
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg1 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg1);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg1);
         }
     }
 
@@ -745,7 +802,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg1 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg1);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg1);
         }
     }
 
@@ -760,7 +817,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             return;
         }
 
-        hqy(z, do_TetGen);
+        push_added_element(z, do_TetGen);
 
         if (z.hard_nodes_in > Settings.nodes_limit)
         {
@@ -768,7 +825,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg1 = BinderNames.itd(-100408843) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_NODES_LIMIT_ERROR, BinderNames.itd(-100409197), msg1);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_NODES_LIMIT_ERROR, BinderNames.itd(-100409197), msg1);
         }
     }
 
@@ -794,7 +851,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
             return;
         }
 
@@ -832,7 +889,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
             return;
         }
 
@@ -855,7 +912,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
     public void BuildMetricFieldFromCache(data_type<T0, T1> z)
     {
         dense1D<T0> metrics_from_targetmetric;
-        PairEnumerator<T0, T1> pairs = htk(true);
+        PairEnumerator<T0, T1> pairs = mesh(true);
         metrics_from_targetmetric = new dense1D<T0>();
 
         if (IsCancelled())
@@ -870,7 +927,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100409321) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzy(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
+            Context.ReportError(data_type<T0, T1>.error_type.CM2_SYSTEM_MEMORY_ERROR, BinderNames.itd(-100409228), msg2);
             return;
         }
 
@@ -892,7 +949,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         mesher.SetNodesLimit(ExcessOver(Settings.nodes_limit));
         mesher.CollectUniqueObjects(new_point_indices);
 
-        RunRefinementLoop(mesher, Context.nzi(Convert.ToInt32(ProgressStage.Refinement)));
+        RunRefinementLoop(mesher, Context.GetOption(Convert.ToInt32(ProgressStage.Refinement)));
 
         if (mesher.GetNodesLimit() == 0)
         {
@@ -900,7 +957,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             string lastFileName = myDebug.GetFileName();
             int lastLineNumber = myDebug.GetFileLineNumber() + 2;
             string msg2 = BinderNames.itd(-100409204) + lastFileName + BinderNames.itd(-100408858) + lastLineNumber.ToString() + BinderNames.itd(-100408874);
-            Context.nzz(data_type<T0, T1>.warning_type.CM2_NODES_LIMIT_WARNING, BinderNames.itd(-100409135), msg2);
+            Context.make_warning(data_type<T0, T1>.warning_type.CM2_NODES_LIMIT_WARNING, BinderNames.itd(-100409135), msg2);
         }
     }
 
@@ -917,7 +974,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         {
             dynamic from1 = Connectivity.getAt(i + 1);
             dynamic to1 = Connectivity.getAt(i + 2);
-            DenseAlgorithms.trans(from1, to1, Connectivity);
+            DenseAlgorithms.SwapElements(i + 1, i + 2, Connectivity);
 
             i = i + 4;
         }
@@ -926,7 +983,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         {
             dynamic from2 = Buffer.getAt(j + 1);
             dynamic to2 = Buffer.getAt(j + 2);
-            DenseAlgorithms.trans(from2, to2, Buffer);
+            DenseAlgorithms.SwapElements(j + 1, j + 2, Buffer);
 
             j = j + 4;
         }

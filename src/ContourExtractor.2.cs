@@ -229,11 +229,11 @@ internal static partial class ContourExtractor
         if ( res > 0 )
         {
             InterpolateMeshValues<T, V>( mesh2, res, num_nodes, ref1_re_map, ccc_m );
-            klo<V>( ref1_re_map, res, coo, predicates );
+            SweepGrid<V>( ref1_re_map, res, coo, predicates );
         }
 
         if ( ref_map > 0 ) {
-            klq<T, V>( mesh2, coo3, res, ref_map, tmp, ccc_m );
+            ProcessColumns<T, V>( mesh2, coo3, res, ref_map, tmp, ccc_m );
         }
 
         if ( refine > 0 ) {

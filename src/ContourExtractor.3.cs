@@ -40,8 +40,8 @@ internal static partial class ContourExtractor
 		// writes nothing.
 		if (isEdge)
 		{
-			nodesPerElement = Convert.ToUInt32((Edge<V>.nu)1);
-			indexOffset = Convert.ToUInt32((Edge<V>.nu)2);
+			nodesPerElement = Convert.ToUInt32((Edge<V>.SideCount)1);
+			indexOffset = Convert.ToUInt32((Edge<V>.SideCount)2);
 		}
 		else
 		{

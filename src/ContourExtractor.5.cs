@@ -14,7 +14,7 @@ internal static partial class ContourExtractor
         uint di, ei, fi, gi;
         double dv, ev, fv, gv;
         MutableScalar dd, ee, ff, gg;
-        uint sz = nb.size();
+        uint sz = nb.GetRowCount();
         uint u, vc, cc;
         vector_fixed<T> dd3, ee3, ff3, cd3;
         double rb, pb, zb, eb;
@@ -71,7 +71,7 @@ internal static partial class ContourExtractor
             for (vc = 0; vc < n; ++vc)
             {
                 // pick a grid point
-                coord.stdcout(bo, (dynamic)cr);
+                coord.insert(bo, (dynamic)cr);
                 ++bo;
                 ++cr; // move pointer
 
@@ -102,16 +102,16 @@ internal static partial class ContourExtractor
                 // corner.
                 eb = (1.0 - dv) * (1.0 - ev);
 
-                VectorMath.exh((dynamic)eb, di, @in, cc, @in, bin);
+                VectorMath.AddScaledDenseRun((dynamic)eb, di, @in, cc, @in, bin);
                 eb = dv * (1.0 - ev);
 
-                VectorMath.exh((dynamic)eb, ei, @in, cc, @in, bin);
+                VectorMath.AddScaledDenseRun((dynamic)eb, ei, @in, cc, @in, bin);
                 eb = dv * ev;
 
-                VectorMath.exh((dynamic)eb, fi, @in, cc, @in, bin);
+                VectorMath.AddScaledDenseRun((dynamic)eb, fi, @in, cc, @in, bin);
                 eb = (1.0 - dv) * ev;
 
-                VectorMath.exh((dynamic)eb, gi, @in, cc, @in, bin);
+                VectorMath.AddScaledDenseRun((dynamic)eb, gi, @in, cc, @in, bin);
 
                 // Advances to the next coordinate column, nl being the leading dimension of @in.
                 cc += nl;  // move pointer
@@ -128,7 +128,7 @@ internal static partial class ContourExtractor
         for (uint dind = 0; dind < stop; ++dind)
         {
             das = coord.data_col(dind);
-            InterpolateQuadAt<T, V>(@in, das, coord, stride, dim, n, tmp);
+            InterpolateQuad<T, V>(@in, das, coord, stride, dim, n, tmp);
         }
     }
 }

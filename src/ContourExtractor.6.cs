@@ -12,7 +12,7 @@ internal static partial class ContourExtractor
         MutableScalar temp1, temp2;
         bool usouCotas;
         dynamic t1, t2, t3;
-        uint binCount = Nbin.size();
+        uint binCount = Nbin.GetRowCount();
         uint t1h, t2h, t3h;
         uint lda = A.ld();
         // The element's three corner node indices sit at positions i, i+1 and i+2 of the
@@ -54,7 +54,7 @@ internal static partial class ContourExtractor
         if (n == 1)
         {
             t1 = k;
-            conn.setAt(i, t1);
+            conn.insert(i, t1);
             i++;
             k++;
             alfa1 = alfa2 = 1.0 / 3.0;
@@ -68,14 +68,14 @@ internal static partial class ContourExtractor
             // Each new node starts at corner 3's coordinates.
             VectorMath.CopyDense2DRange<T>(Pt3, A, destCol, A, Nd);
 
-            VectorMath.id(t2, 0, x1, destCol, A, Nd);
-            VectorMath.id(t3, 0, x2, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t2, 0, x1, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t3, 0, x2, destCol, A, Nd);
             return;
         }
         if (n == 3)
         {
             t1 = k;
-            conn.setAt(i, t1);
+            conn.insert(i, t1);
             i++;
             k++;
             // With n == 3, the nodes go at (1/6, 1/6), (1/3, 1/6) and (1/6, 1/3).
@@ -89,11 +89,11 @@ internal static partial class ContourExtractor
             t3 = alfa2;
             VectorMath.CopyDense2DRange<T>(Pt3, A, destCol, A, Nd);
 
-            VectorMath.id(t2, 0, x1, destCol, A, Nd);
-            VectorMath.id(t3, 0, x2, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t2, 0, x1, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t3, 0, x2, destCol, A, Nd);
 
             t1 = k;
-            conn.setAt(i, t1);
+            conn.insert(i, t1);
             i++;
             k++;
             // This assumes node k's column sits one lda past the previous node's column.
@@ -109,11 +109,11 @@ internal static partial class ContourExtractor
             t3 = alfa2;
             VectorMath.CopyDense2DRange<T>(Pt3, A, destCol, A, Nd);
 
-            VectorMath.id(t2, 0, x1, destCol, A, Nd);
-            VectorMath.id(t3, 0, x2, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t2, 0, x1, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t3, 0, x2, destCol, A, Nd);
 
             t1 = k;
-            conn.setAt(i, t1);
+            conn.insert(i, t1);
             i++;
             k++;
             destCol = destCol + lda;
@@ -128,8 +128,8 @@ internal static partial class ContourExtractor
             t3 = alfa2;
             VectorMath.CopyDense2DRange<T>(Pt3, A, destCol, A, Nd);
 
-            VectorMath.id(t2, 0, x1, destCol, A, Nd);
-            VectorMath.id(t3, 0, x2, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t2, 0, x1, destCol, A, Nd);
+            VectorMath.AddScaledBlock(t3, 0, x2, destCol, A, Nd);
         }
     }
 }

@@ -38,12 +38,12 @@ internal static partial class ContourExtractor
       return -199;
     // Builds the node mapping from the edge connectivity; the element and coordinate builders
     // below both depend on it, so it must run first.
-    EdgeMeshBuilder.jdm(edges, nodeCount, nodeMap);
-    result = EdgeMeshBuilder.jdm(edges, nodeMap, layerCount, mode, elements);
+    EdgeMeshBuilder.AssignIndices(edges, nodeCount, nodeMap);
+    result = EdgeMeshBuilder.BuildConnectivity(edges, nodeMap, layerCount, mode, elements);
     // Coordinates are generated only when element generation succeeded, so a failing mode never
     // leaves new nodes behind.
     if (result == 0)
-      result = EdgeMeshBuilder.jdm<double>(nodeMap, axis, layerCount, 0.0, 0.0, coords);
+      result = EdgeMeshBuilder.AssembleContributions<double>(nodeMap, axis, layerCount, 0.0, 0.0, coords);
     if (result != 0)
     {
       // On failure both arrays are cut back to the column counts captured on entry, dropping
@@ -84,10 +84,10 @@ internal static partial class ContourExtractor
       return -7;
     if (!coords.resize(3U, nodeCount, 0.0))
       return -199;
-    EdgeMeshBuilder.jdm(edges, nodeCount, nodeMap);
-    result = EdgeMeshBuilder.jdm(edges, nodeMap, layerCount, mode, elements);
+    EdgeMeshBuilder.AssignIndices(edges, nodeCount, nodeMap);
+    result = EdgeMeshBuilder.BuildConnectivity(edges, nodeMap, layerCount, mode, elements);
     if (result == 0)
-      result = EdgeMeshBuilder.jdn<double>(nodeMap, axis, vector, layerCount, 0.0, 0.0, coords);
+      result = EdgeMeshBuilder.AssembleSourceTerms<double>(nodeMap, axis, vector, layerCount, 0.0, 0.0, coords);
     if (result != 0)
     {
       elements.resize(elements.rows(), elementCols);

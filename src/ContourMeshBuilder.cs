@@ -152,7 +152,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         Report((uint)(2), "There are: " + BoundaryNodes.Count + " tris in the cavity.");
         // The surface count minus the missing-facet count gives the number of surface triangles
         // already found in the mesh.
-        Report((uint)(2), "There are: " + (surface.cols() - Mesh.hqo().nlh().Count) + " surface tris before any layering.");
+        Report((uint)(2), "There are: " + (surface.cols() - Mesh.get_added_elements().nlh().Count) + " surface tris before any layering.");
         FillSeedSet(seeds);
         // Every result entry is first looked up in the value table, and the value found there is
         // the column queued as a starting cell.
@@ -264,10 +264,10 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
             // missing facets; only those facets are counted and bounded below.
             if (!Mesh.is_in_mesh(triangle, ref position, found))
             {
-                Mesh.hqo().nlm(triangle);
+                Mesh.get_added_elements().nlm(triangle);
             }
         }
-        activeFacets = Mesh.hqo().nlh();
+        activeFacets = Mesh.get_added_elements().nlh();
         foreach (DynamicPredicates<T1> active in activeFacets)
         {
             // Every surface facet starts with a count of 2, one per side; each adjacent column
@@ -309,12 +309,12 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
             }
         }
         facets.clear();
-        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(Mesh.hqp().nlh(), facets);
+        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(Mesh.get_removed_elements().nlh(), facets);
         DynamicMeshOps.WriteColumnsTo<T1>(facets, DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes), new DynamicPredicates<T1>());
         facets.clear();
-        DynamicMeshOps.ReserveFromNodeSets<T0, T1>(Mesh.hqp().kif(), facets);
+        DynamicMeshOps.ReserveFromNodeSets<T0, T1>(Mesh.get_removed_elements().kif(), facets);
         DynamicMeshOps.WriteColumnsTo<T1>(facets, DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes), new Edge<T1>());
-        Mesh.hqp().kie(DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes));
+        Mesh.get_removed_elements().kie(DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes));
     }
 
     /// <summary>
@@ -336,12 +336,12 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         seeds.Clear();
         foreach (dynamic node in PendingNodes)
         {
-            Mesh.his(Convert.ToUInt32(node), found, ref flag);
+            Mesh.get_node_shell(Convert.ToUInt32(node), found, ref flag);
             Domain.eyu<T1>(found.begin(), found.end(), found, DynamicAlgorithms.HashSetBuilder.Wrap(seeds));
         }
         foreach (dynamic node in BoundaryNodes)
         {
-            Mesh.htt(Convert.ToUInt32(node), found, ref flag);
+            Mesh.get_node_shell(Convert.ToUInt32(node), found, ref flag);
             Domain.eyu<T1>(found.begin(), found.end(), found, DynamicAlgorithms.HashSetBuilder.Wrap(seeds));
         }
     }
@@ -480,7 +480,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
                 if (facetCounts.ContainsKey(facet))
                 {
                     dynamic neighbor = neighbors.functorMethod(side, column);
-                    if (DenseAlgorithms.hsf(loop.begin(), loop.end(), loop, neighbor)) { closed = false; }
+                    if (DenseAlgorithms.ContainsSorted(loop.begin(), loop.end(), loop, neighbor)) { closed = false; }
                     else
                     {
                         dynamic zero = (uint)(0);
@@ -554,7 +554,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
             for (side = (uint)(0); side < sideCount; ++side)
             {
                 dynamic neighbor = neighbors.functorMethod(side, column);
-                if (!DenseAlgorithms.hsf(loop.begin(), loop.end(), loop, neighbor))
+                if (!DenseAlgorithms.ContainsSorted(loop.begin(), loop.end(), loop, neighbor))
                 {
                     facet = new DynamicPredicates<T1>();
                     TetrahedronElement<T1>.CopyFaceIndices(side, start, ElementData, (uint)(0), facet.nodes());
@@ -635,7 +635,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
 
     public void FinalizeResult()
     {
-        Mesh.hqo().nle(Output);
+        Mesh.get_added_elements().nle(Output);
         Output.nld();
     }
 
@@ -661,12 +661,12 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
 
             if (open[(int)column])
             {
-                keptValue = column; kept.setAt(write, keptValue);
+                keptValue = column; kept.insert(write, keptValue);
                 ++write;
             }
             else
             {
-                removedValue = column; removed.setAt(removedValue);
+                removedValue = column; removed.push_back(removedValue);
             }
         }
         // The kept range is cut to the number of open columns written, then both lists are sorted
@@ -759,9 +759,9 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
             ++position;
         }
         pairs.Sort(new TupleComparer());
-        // After the sort, the pair list is trimmed at the position returned for its range, with a
-        // (0, 0) pair passed as the fill value.
-        ListInsertHelper.dpe<Tuple<uint, uint>>(pairs, (int)Domain.ezn((uint)(0), (uint)(pairs.Count), pairs), new Tuple<uint, uint>((uint)(0), (uint)(0)));
+        // After the sort, the pair list is trimmed at the position returned for its range.
+        int unique = (int)Domain.ezn((uint)(0), (uint)(pairs.Count), pairs);
+        pairs.RemoveRange(unique, pairs.Count - unique);
         edges.Clear();
         total = (uint)(pairs.Count);
         pairIndex = (uint)(0);

@@ -111,7 +111,7 @@ internal sealed class CuckooTable<T0>
             mmask = maxcap - 1; // mask is maxcap - 1
 
             // reset it
-            Slots.assign(2 * msize, (dynamic)CuckooTable<T0>.EmptyMarker());
+            Slots.reinit(2 * msize, (dynamic)CuckooTable<T0>.EmptyMarker());
         }
         return b;
     }
@@ -123,7 +123,7 @@ internal sealed class CuckooTable<T0>
     {
         mcount = 0;
         Slots.clear();
-        Slots.assign(2 * msize, (dynamic)CuckooTable<T0>.EmptyMarker());
+        Slots.reinit(2 * msize, (dynamic)CuckooTable<T0>.EmptyMarker());
     }
 
     /// <summary>
@@ -144,13 +144,13 @@ internal sealed class CuckooTable<T0>
 
         if (cell == CuckooTable<T0>.EmptyMarker())
         {
-            Slots.setAt(itbase, (dynamic)value);
+            Slots.insert(itbase, (dynamic)value);
         }
         else
         {
             // An occupied first cell makes the table grow by one pair at the end; the chain shift
             // below then moves cells to make room after the bucket.
-            retcode = Slots.insert((dynamic)value, (dynamic)CuckooTable<T0>.EmptyMarker());
+            retcode = Slots.push_back((dynamic)value, (dynamic)CuckooTable<T0>.EmptyMarker());
             if (retcode)
             {
                 ShiftBack(Slots.begin() + hashval, Slots, Slots.end() - 2);
@@ -211,7 +211,7 @@ internal sealed class CuckooTable<T0>
         // Everything from the chain's last link up to itlast is moved, so itlast has to be the
         // start of the pair just appended.
         dynamic len = itlast - it;
-        table.move(it + 1, len);
+        table.insert(it + 1, len);
     }
 
     /// <summary>

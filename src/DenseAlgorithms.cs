@@ -199,7 +199,7 @@ internal static class DenseAlgorithms
       // ElementAt follows the set's enumeration order and walks from the start on every call, so
       // the loop costs quadratic time. d_first only counts the elements inserted.
       dynamic k0 = src.ElementAt((int)i);
-      val.insert(k0);
+      val.insert(d_first, k0);
       d_first++;
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 internal static partial class DenseMatrixKernels
 {
@@ -38,7 +39,7 @@ internal static partial class DenseMatrixKernels
         }
 
         dynamic zero = 0d;
-        if (VectorMath2.IsZero(offset, zero))
+        if (VectorMath2.ContainsValue(offset, zero))
         {
             return 0;
         }
@@ -106,7 +107,7 @@ internal static partial class DenseMatrixKernels
         }
 
         dynamic zero = 0d;
-        if (VectorMath2.IsZero(rotation, zero))
+        if (VectorMath2.ContainsValue(rotation, zero))
         {
             return 0;
         }
@@ -286,7 +287,7 @@ internal static partial class DenseMatrixKernels
             dynamic at = v + old;
             dynamic next = nv + num;
             V value = Convert.ToUInt32(next);
-            ki.setAt(at, value);
+            ki.insert(at, value);
             i1++;
         }
 
@@ -337,14 +338,112 @@ internal static partial class DenseMatrixKernels
         {
             devDept.Meshing.vector_fixed<T> tv = new devDept.Meshing.vector_fixed<T>(2);
 
-            return izm<T, V>(points, inputMesh, outputMesh, selected, tolerance, strategy, tv);
+            return MergePoints<T, V>(points, inputMesh, outputMesh, selected, tolerance, strategy, tv);
         }
         else
         {
             devDept.Meshing.vector_fixed<T> tv = new devDept.Meshing.vector_fixed<T>(3);
 
-            return izm<T, V>(points, inputMesh, outputMesh, selected, tolerance, strategy, tv);
+            return MergePoints<T, V>(points, inputMesh, outputMesh, selected, tolerance, strategy, tv);
         }
+    }
+
+    /// <summary>
+    /// Merges the points referenced by inputMesh that lie within tolerance of one another: each
+    /// group keeps its lowest index, every entry of outputMesh naming another member of the group
+    /// is rewritten to it, and selected receives the merged-away indices. tv only gives the
+    /// dimension; strategy is range-checked by the caller and does not change the result. Returns
+    /// the number of merged-away points, or -2 / -3 when inputMesh / outputMesh fails the column
+    /// check.
+    /// </summary>
+    private static int MergePoints<T, V>(devDept.Meshing.dense2D<T> points, devDept.Meshing.dense2D<V> inputMesh, devDept.Meshing.dense2D<V> outputMesh, devDept.Meshing.dense1D<V> selected, double tolerance, uint strategy, devDept.Meshing.vector_fixed<T> tv)
+        where T : new() where V : new()
+    {
+        uint s = points.cols();
+        uint dim = tv.size();
+        double Coord(uint point, uint row) => (double)(dynamic)points.functorMethod(row, point);
+
+        if (!MeshArrayHelpers.CheckColumnsValid<V>(inputMesh, s))
+        {
+            return -2;
+        }
+        if (!MeshArrayHelpers.CheckColumnsValid<V>(outputMesh, s))
+        {
+            return -3;
+        }
+
+        devDept.Meshing.dense1D<V> verts = new devDept.Meshing.dense1D<V>();
+        AppendUniqueFromMatrix<V>(verts, inputMesh, verts);
+        List<uint> order = new List<uint>();
+        for (uint idx = verts.begin(); idx != verts.end(); idx++)
+        {
+            dynamic v = verts.getAt(idx);
+            order.Add((uint)v);
+        }
+        // Sorted on the first coordinate, a sweep only compares points whose first coordinates
+        // differ by at most tolerance.
+        order.Sort((a, b) => Coord(a, 0).CompareTo(Coord(b, 0)) != 0 ? Coord(a, 0).CompareTo(Coord(b, 0)) : a.CompareTo(b));
+
+        Dictionary<uint, uint> target = new Dictionary<uint, uint>();
+        List<uint> group = new List<uint>();
+        for (int first = 0; first < order.Count; first++)
+        {
+            uint p = order[first];
+            if (target.ContainsKey(p))
+            {
+                continue;
+            }
+            group.Clear();
+            group.Add(p);
+            for (int next = first + 1; next < order.Count && Coord(order[next], 0) - Coord(p, 0) <= tolerance; next++)
+            {
+                uint q = order[next];
+                double d2 = 0.0;
+                for (uint row = 0; row < dim; row++)
+                {
+                    double e = Coord(q, row) - Coord(p, row);
+                    d2 += e * e;
+                }
+                if (!target.ContainsKey(q) && d2 <= tolerance * tolerance)
+                {
+                    group.Add(q);
+                }
+            }
+            if (group.Count > 1)
+            {
+                uint keep = group.Min();
+                foreach (uint q in group)
+                {
+                    target[q] = keep;
+                }
+            }
+        }
+
+        int merged = 0;
+        foreach (KeyValuePair<uint, uint> pair in target)
+        {
+            if (pair.Key != pair.Value)
+            {
+                dynamic id = pair.Key;
+                selected.push_back(id);
+                merged++;
+            }
+        }
+        for (uint col = 0; col < outputMesh.cols(); col++)
+        {
+            for (uint row = 0; row < outputMesh.rows(); row++)
+            {
+                dynamic entry = outputMesh.functorMethod(row, col);
+                uint keep = 0;
+                if (entry != UInt32.MaxValue && target.TryGetValue((uint)entry, out keep))
+                {
+                    dynamic value = keep;
+                    outputMesh.insertAt(row, col, value);
+                }
+            }
+        }
+
+        return merged;
     }
 
     /// <summary>
@@ -492,7 +591,7 @@ internal static partial class DenseMatrixKernels
             return 0;
         }
 
-        map.assign(s, None);
+        map.reinit(s, None);
 
         // ivalid needs one flag per point so that any mesh index can be marked without a range
         // check.
@@ -550,7 +649,7 @@ internal static partial class DenseMatrixKernels
                     VectorMath.CopyDense2DRange<T>(q, points, tri, points, add);
 
                     dynamic target = y;
-                    map.setAt(x, target);
+                    map.insert(x, target);
                 }
 
                 y++;
@@ -559,7 +658,7 @@ internal static partial class DenseMatrixKernels
             else
             {
                 // The vertex at position x is removed, so point it to None
-                map.setAt(x, None);
+                map.insert(x, None);
             }
 
             x++;
@@ -644,7 +743,7 @@ internal static partial class DenseMatrixKernels
             {
                 dp++;
                 dynamic row = dp;
-                map.setAt(tri, row);
+                map.insert(tri, row);
             }
 
             tri++;

@@ -57,7 +57,7 @@ internal sealed class DenseSolver3 {
     point = new vector_fixed<T>(3);
     weights = new vector_fixed<T>(3);
     dynamic zero = 0d;
-    weights.set_val(zero);
+    weights.CopyFrom(zero);
     ConvergenceFlag flag = new ConvergenceFlag(new UnsignedCounter(1), 4);
     invalid = uint.MaxValue;
     index.ComputeSeedRange();
@@ -81,7 +81,7 @@ internal sealed class DenseSolver3 {
         VectorMath.CopyDenseToVector3<T>(nodes.data_col(node), nodes, 0, point);
         found = index.FindElementContaining(point, ref element, weights, 0.000001, true, flag);
         if (found) {
-          found = Domain.eyj<T, V>(weights, new TetrahedronElement<V>(elements.data_col(element), elements), value, values);
+          found = Domain.ProcessTetrahedronByIndex<T, V>(weights, new TetrahedronElement<V>(elements.data_col(element), elements), value, values);
         } else {
           nearest = index.FindClosestNode(point);
           found = nearest != invalid;
@@ -374,12 +374,12 @@ internal sealed class NormCalculator2 {
     diagonal = diagonal.Substring(0, 1);
     if (Math.Min(rows, columns) == 0) {
       value = 0;
-    } else if (connectivity.jsr(norm, "GMw")) {
+    } else if (connectivity.Matches(norm, "GMw")) {
       // With a unit diagonal the diagonal entries are never read and count as 1, so the maximum
       // starts at 1.
-      if (connectivity.jsr(diagonal, "U")) {
+      if (connectivity.Matches(diagonal, "U")) {
         value = 1;
-        if (connectivity.jsr(upper, "U")) {
+        if (connectivity.Matches(upper, "U")) {
           j = 1;
           for (; j <= columns; j++) {
             i = 1;
@@ -398,7 +398,7 @@ internal sealed class NormCalculator2 {
         }
       } else {
         value = 0;
-        if (connectivity.jsr(upper, "U")) {
+        if (connectivity.Matches(upper, "U")) {
           j = 1;
           for (; j <= columns; j++) {
             i = 1;
@@ -416,10 +416,10 @@ internal sealed class NormCalculator2 {
           }
         }
       }
-    } else if (connectivity.jsr(norm, "O") || norm == "0") {
+    } else if (connectivity.Matches(norm, "O") || norm == "0") {
       value = 0;
-      unitDiagonal = connectivity.jsr(diagonal, "U");
-      if (connectivity.jsr(upper, "U")) {
+      unitDiagonal = connectivity.Matches(diagonal, "U");
+      if (connectivity.Matches(upper, "U")) {
         j = 1;
         for (; j <= columns; j++) {
           // The implicit 1 applies only when column j has a diagonal entry, that is j <= rows.
@@ -457,9 +457,9 @@ internal sealed class NormCalculator2 {
           value = Math.Max(value, sum);
         }
       }
-    } else if (connectivity.jsr(norm, "I")) {
-      if (connectivity.jsr(upper, "U")) {
-        if (connectivity.jsr(diagonal, "U")) {
+    } else if (connectivity.Matches(norm, "I")) {
+      if (connectivity.Matches(upper, "U")) {
+        if (connectivity.Matches(diagonal, "U")) {
           // work collects the absolute row sums, starting at workOffset.
           i = 1;
           for (; i <= rows; i++) {
@@ -485,7 +485,7 @@ internal sealed class NormCalculator2 {
             }
           }
         }
-      } else if (connectivity.jsr(diagonal, "U")) {
+      } else if (connectivity.Matches(diagonal, "U")) {
         i = 1;
         for (; i <= columns; i++) {
           work[i + workBase] = 1;
@@ -519,9 +519,9 @@ internal sealed class NormCalculator2 {
       for (; i <= rows; i++) {
         value = Math.Max(value, work[i + workBase]);
       }
-    } else if (connectivity.jsr(norm, "F") || connectivity.jsr(norm, "E")) {
-      if (connectivity.jsr(upper, "U")) {
-        if (connectivity.jsr(diagonal, "U")) {
+    } else if (connectivity.Matches(norm, "F") || connectivity.Matches(norm, "E")) {
+      if (connectivity.Matches(upper, "U")) {
+        if (connectivity.Matches(diagonal, "U")) {
           // The result is scale * sqrt(sum). Starting at scale 1 with sum = min(rows, columns)
           // counts the implicit unit diagonal ones.
           scale = 1;
@@ -538,7 +538,7 @@ internal sealed class NormCalculator2 {
             normAccumulator.AccumulateNorm(Math.Min(rows, j), matrix, 1 + j * leadingDimension + matrixBase, 1, ref scale, ref sum);
           }
         }
-      } else if (connectivity.jsr(diagonal, "U")) {
+      } else if (connectivity.Matches(diagonal, "U")) {
         scale = 1;
         sum = Math.Min(rows, columns);
         j = 1;

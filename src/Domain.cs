@@ -903,7 +903,7 @@ internal static class Domain
 			}
 			else
 			{
-				DenseAlgorithms.FillIndexed<V>(elements, 0u, elements.size());
+				DenseAlgorithms.FillIndexed<V>(elements, 0u, elements.entries());
 			}
 		}
 		// The cleanup tolerance is 5% of the square root of the smallest quality, so a minimum of
@@ -1020,7 +1020,7 @@ internal static class Domain
 			}
 			else
 			{
-				DenseAlgorithms.FillIndexed<V>(elements, 0u, elements.size());
+				DenseAlgorithms.FillIndexed<V>(elements, 0u, elements.entries());
 			}
 		}
 		if (status == 0 && minQuality > 0.0 && minQuality < 1.7976931348623157E+308)

@@ -23,6 +23,13 @@ internal static partial class DynamicMatrixMath {
         }
     }
 
+    /// <summary>
+    /// The extent of a matrix is the length of its columns.
+    /// </summary>
+    public static uint MeasureExtent<T>(devDept.Meshing.dense2D<T> a) where T : new() {
+        return a.rows();
+    }
+
     public static T Determinant2x2<T>(dynamic a) where T : new() {
         return a(0, 0) * a(1, 1) - a(1, 0) * a(0, 1);
     }
@@ -35,9 +42,9 @@ internal static partial class DynamicMatrixMath {
         if (b == 1)
             c = a.MIN_RADIUS(0, 0);
         else if (b == 2)
-            c = MIN_WEIGHT(a);
+            c = Determinant2x2<T>(a);
         else if (b == 3)
-            c = MIN_VALUE(a);
+            c = Determinant3x3<T>(a);
 
         return c;
     }

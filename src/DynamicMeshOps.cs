@@ -102,7 +102,7 @@ internal static class DynamicMeshOps
     // must reach end by increments, or the loop indexes past the list.
     for( ; start!=end; ++start )
     {
-      Domain.ForEachNode<V>( 0u, ne[start].nodes().end(), ne[start].nodes(), see );
+      Domain.VisitVectorRange<V>( 0u, ne[start].nodes().end(), ne[start].nodes(), see );
     }
   }
 
@@ -630,8 +630,8 @@ internal static class DynamicMeshOps
   {
     var cellsNb   = (uint)all_elemsC1.Count;
 
-    // The column height comes from the builder's maximum node count.
-    var nnC0 = Convert.ToUInt32(ContourMeshBuilder<T,V>.NodeCount.max_nr_nodes) ;
+    // The column height is the node count of an edge.
+    var nnC0 = Convert.ToUInt32(Edge<V>.SideCount.Vertices) ;
     // Reserves for the existing columns plus one per node set.
     if( ! flat_grid.reserve( nnC0,
                                flat_grid.cols() + cellsNb,

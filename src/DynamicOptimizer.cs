@@ -18,9 +18,9 @@ internal sealed class DynamicOptimizer
     /// <param name="localExtremum">Receives the best sampled value.</param>
     public static void DispatchSampleSearch(ref double input_lo, ref double input, ref double input_hi, object functionObject, uint sampleCount, ref double localExtremum)
     {
-        // The cast to dynamic picks the overload at run time: a Functors.Functor<T> goes to the
-        // generic RunSampleSearch<T>, and any other object goes to the late-bound one. An object
-        // without functionMethod fails only when it is first evaluated.
+        // The cast to dynamic picks the overload at run time: a MeshSearch.ObjectiveEvaluator<T>
+        // goes to the generic RunSampleSearch<T>, and any other object goes to the late-bound one.
+        // An object without functionMethod fails only when it is first evaluated.
         RunSampleSearch(ref input_lo, ref input, ref input_hi, (dynamic)functionObject, "MIN", sampleCount, ref localExtremum);
     }
 
@@ -100,7 +100,7 @@ internal sealed class DynamicOptimizer
     /// <param name="currentFunction">"MIN" or "MAX".</param>
     /// <param name="sampleCount">The number of steps across the interval.</param>
     /// <param name="localExtremum">Receives the best sampled value.</param>
-    public static void SampleSearch<T>(ref double input_lo, ref double input, ref double input_hi, Functors.Functor<T> functionObject, string currentFunction, uint sampleCount, ref double localExtremum) where T : new()
+    public static void SampleSearch<T>(ref double input_lo, ref double input, ref double input_hi, MeshSearch.ObjectiveEvaluator<T> functionObject, string currentFunction, uint sampleCount, ref double localExtremum) where T : new()
     {
         double start = input_lo;
         // This has the same step rule as the late-bound overload. A zero sampleCount gives an
@@ -276,7 +276,7 @@ internal sealed class DynamicOptimizer
     /// <param name="epsilon">Tolerance on the function values.</param>
     /// <param name="t2">Tolerance on the interval widths.</param>
     /// <param name="localExtremum">Receives the value of the extremum found.</param>
-    private static void BracketedFunctorSearch<T>(ref double input_lo, ref double input, ref double input_hi, Functors.Functor<T> functionObject, string currentFunction, double epsilon, double t2, ref double localExtremum) where T : new()
+    private static void BracketedFunctorSearch<T>(ref double input_lo, ref double input, ref double input_hi, MeshSearch.ObjectiveEvaluator<T> functionObject, string currentFunction, double epsilon, double t2, ref double localExtremum) where T : new()
     {
         // As in the late-bound version, both limits are evaluated before the degenerate check. An
         // empty or reversed interval returns f(input_lo) at input_lo.
@@ -379,8 +379,8 @@ internal sealed class DynamicOptimizer
     /// <param name="localExtremum">Receives the value of the extremum found.</param>
     public static void DispatchBracketedSearch(ref double input_lo, ref double input, ref double input_hi, object functionObject, double epsilon, double t2, ref double localExtremum)
     {
-        // The dynamic cast selects RunBracketedSearch<T> for a Functors.Functor<T> and the object
-        // overload otherwise. Both overloads take the mode string.
+        // The dynamic cast selects RunBracketedSearch<T> for a MeshSearch.ObjectiveEvaluator<T> and
+        // the object overload otherwise. Both overloads take the mode string.
         RunBracketedSearch(ref input_lo, ref input, ref input_hi, (dynamic)functionObject, "MAX", epsilon, t2, ref localExtremum);
     }
 
@@ -389,7 +389,7 @@ internal sealed class DynamicOptimizer
         BracketedSearch(ref input_lo, ref input, ref input_hi, functionObject, currentFunction, epsilon, t2, ref localExtremum);
     }
 
-    private static void RunBracketedSearch<T>(ref double input_lo, ref double input, ref double input_hi, Functors.Functor<T> functionObject, string currentFunction, double epsilon, double t2, ref double localExtremum) where T : new()
+    private static void RunBracketedSearch<T>(ref double input_lo, ref double input, ref double input_hi, MeshSearch.ObjectiveEvaluator<T> functionObject, string currentFunction, double epsilon, double t2, ref double localExtremum) where T : new()
     {
         BracketedFunctorSearch<T>(ref input_lo, ref input, ref input_hi, functionObject, currentFunction, epsilon, t2, ref localExtremum);
     }
@@ -419,7 +419,7 @@ internal sealed class DynamicOptimizer
         SampleSearch(ref input_lo, ref input, ref input_hi, functionObject, currentFunction, sampleCount, ref localExtremum);
     }
 
-    private static void RunSampleSearch<T>(ref double input_lo, ref double input, ref double input_hi, Functors.Functor<T> functionObject, string currentFunction, uint sampleCount, ref double localExtremum) where T : new()
+    private static void RunSampleSearch<T>(ref double input_lo, ref double input, ref double input_hi, MeshSearch.ObjectiveEvaluator<T> functionObject, string currentFunction, uint sampleCount, ref double localExtremum) where T : new()
     {
         SampleSearch<T>(ref input_lo, ref input, ref input_hi, functionObject, currentFunction, sampleCount, ref localExtremum);
     }

@@ -78,15 +78,15 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     {
         dynamic vIndex = triVertices[nodeIndex];
 
-        uint r = nodes.ColumnIndex(vIndex);
+        uint r = nodes.data_col(vIndex);
 
         dynamic v2Index = triVertices[nodeIndex + 1];
 
-        uint s = nodes.ColumnIndex(v2Index);
+        uint s = nodes.data_col(v2Index);
 
         dynamic v3Index = triVertices[nodeIndex + 2];
 
-        uint t = nodes.ColumnIndex(v3Index);
+        uint t = nodes.data_col(v3Index);
 
         vector_fixed<T> p0 = new vector_fixed<T>(3u);
 

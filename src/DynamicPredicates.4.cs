@@ -6,9 +6,9 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
 
     public static void ChooseTriangleVertex<T>(dense2D<T> elements, uint element, vector_fixed<T0> vertices, ref vector_fixed<T> maxNormal) where T : new()
     {
-        uint p1 = elements.getAt(vertices[element]);
-        uint p2 = elements.getAt(vertices[element + 1]);
-        uint p3 = elements.getAt(vertices[element + 2]);
+        uint p1 = elements.data_col(Convert.ToUInt32(vertices[element]));
+        uint p2 = elements.data_col(Convert.ToUInt32(vertices[element + 1]));
+        uint p3 = elements.data_col(Convert.ToUInt32(vertices[element + 2]));
         vector_fixed<T> vec1 = new vector_fixed<T>(3);
         vector_fixed<T> vec2 = new vector_fixed<T>(3);
         // Both edge vectors run from p3 toward p1 and toward p2, giving them a shared origin for
@@ -55,6 +55,28 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
         return Math.Sqrt(norm1v) + Math.Sqrt(norm2v) + Math.Sqrt(norm3v);
     }
 
+    /// <summary>
+    /// Squared lengths of the three sides of the triangle whose node ids start at element in
+    /// vertices: side i is the one opposite node i.
+    /// </summary>
+    private static void compute_norm<T>(dense2D<T> elements, uint element, vector_fixed<T0> vertices, ref double norm1v, ref double norm2v, ref double norm3v) where T : new()
+    {
+        double[] side = new double[3];
+        for (uint i = 0; i < 3; i++)
+        {
+            uint first = Convert.ToUInt32(vertices[element + (i + 1) % 3]);
+            uint second = Convert.ToUInt32(vertices[element + (i + 2) % 3]);
+            for (uint r = 0; r < elements.rows(); r++)
+            {
+                double d = Convert.ToDouble(elements.getAt(r, second)) - Convert.ToDouble(elements.getAt(r, first));
+                side[i] += d * d;
+            }
+        }
+        norm1v = side[0];
+        norm2v = side[1];
+        norm3v = side[2];
+    }
+
     public static void ScatterTriangleColumns<T>(dense2D<T> elements, uint element, dense2D<T0> g, matrix_fixed<T> grad) where T : new()
     {
 
@@ -63,8 +85,8 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
         dynamic p3 = g.getAt(element + 2);
 
 
-        VectorMath.plus(elements.getAt(p1), elements, elements.getAt(p3), elements, grad.data_col(0), grad, grad.rows());
-        VectorMath.plus(elements.getAt(p2), elements, elements.getAt(p3), elements, grad.data_col(1), grad, grad.rows());
+        VectorMath.SubtractDenseRows(elements.data_col(p1), elements, elements.data_col(p3), elements, grad.data_col(0), grad, grad.rows());
+        VectorMath.SubtractDenseRows(elements.data_col(p2), elements, elements.data_col(p3), elements, grad.data_col(1), grad, grad.rows());
     }
 
 }

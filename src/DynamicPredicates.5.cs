@@ -3,6 +3,7 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp;
 using Microsoft.CSharp.RuntimeBinder;
+using devDept.Meshing;
 
 internal sealed partial class DynamicPredicates<T0> : IMeshContext 
     where T0 : new()
@@ -295,6 +296,90 @@ public static double geometric_quality<T> (devDept.Meshing.dense2D <T> a, uint i
      
 
     return m1;
+}
+
+/// <summary>
+/// Signed determinant of a 2x2 edge matrix: twice the signed area of the triangle.
+/// </summary>
+public static double Determinant2D<T> (devDept.Meshing.matrix_fixed <T> a)
+    where T : new()
+{
+    return System.Convert.ToDouble(a.functorMethod(0u, 0u)) * System.Convert.ToDouble(a.functorMethod(1u, 1u))
+         - System.Convert.ToDouble(a.functorMethod(1u, 0u)) * System.Convert.ToDouble(a.functorMethod(0u, 1u));
+}
+
+/// <summary>
+/// Measure of a 3x2 edge matrix: the length of the cross product of its two columns, twice the
+/// area of the triangle. It has no sign.
+/// </summary>
+public static double Determinant3D<T> (devDept.Meshing.matrix_fixed <T> a)
+    where T : new()
+{
+    double[] u = new double[3], v = new double[3];
+    for (uint r = 0u; r < 3u; r++) {
+        u[r] = System.Convert.ToDouble(a.functorMethod(r, 0u));
+        v[r] = System.Convert.ToDouble(a.functorMethod(r, 1u));
+    }
+    double x = u[1] * v[2] - u[2] * v[1];
+    double y = u[2] * v[0] - u[0] * v[2];
+    double z = u[0] * v[1] - u[1] * v[0];
+    return Math.Sqrt(x * x + y * y + z * z);
+}
+
+/// <summary>
+/// Angle, in radians, at the vertex whose coordinates start at s, between the edges toward the
+/// vertices at v and x of the planar table a. It is signed: negative when v, x turn clockwise.
+/// </summary>
+public static double CornerAngle2D<T> (uint s, uint v, uint x, devDept.Meshing.dense2D <T> a)
+    where T : new()
+{
+    double ux = System.Convert.ToDouble(a.getAt(v)) - System.Convert.ToDouble(a.getAt(s));
+    double uy = System.Convert.ToDouble(a.getAt(v + 1u)) - System.Convert.ToDouble(a.getAt(s + 1u));
+    double wx = System.Convert.ToDouble(a.getAt(x)) - System.Convert.ToDouble(a.getAt(s));
+    double wy = System.Convert.ToDouble(a.getAt(x + 1u)) - System.Convert.ToDouble(a.getAt(s + 1u));
+    return Math.Atan2(ux * wy - uy * wx, ux * wx + uy * wy);
+}
+
+/// <summary>
+/// Angle, in radians and without sign, at the vertex whose coordinates start at s, between the
+/// edges toward the vertices at v and x of the spatial table a.
+/// </summary>
+public static double CornerAngle3D<T> (uint s, uint v, uint x, devDept.Meshing.dense2D <T> a)
+    where T : new()
+{
+    double[] u = new double[3], w = new double[3];
+    for (uint r = 0u; r < 3u; r++) {
+        u[r] = System.Convert.ToDouble(a.getAt(v + r)) - System.Convert.ToDouble(a.getAt(s + r));
+        w[r] = System.Convert.ToDouble(a.getAt(x + r)) - System.Convert.ToDouble(a.getAt(s + r));
+    }
+    double cx = u[1] * w[2] - u[2] * w[1];
+    double cy = u[2] * w[0] - u[0] * w[2];
+    double cz = u[0] * w[1] - u[1] * w[0];
+    return Math.Atan2(Math.Sqrt(cx * cx + cy * cy + cz * cz), u[0] * w[0] + u[1] * w[1] + u[2] * w[2]);
+}
+
+/// <summary>
+/// Side lengths of the triangle whose edge matrix a holds two edges from a common vertex: n gets
+/// the longest, p and m the other two. Returns twice the area (signed for a 2x2 matrix), the
+/// numerator of GetShapeQuality.
+/// </summary>
+public static double ComputeEdgeTerms<T> (devDept.Meshing.matrix_fixed <T> a, ref double n, ref double p, ref double m)
+    where T : new()
+{
+    double first = 0d, second = 0d, third = 0d;
+    for (uint r = 0u; r < a.rows(); r++) {
+        double u = System.Convert.ToDouble(a.functorMethod(r, 0u));
+        double w = System.Convert.ToDouble(a.functorMethod(r, 1u));
+        first += u * u;
+        second += w * w;
+        third += (u - w) * (u - w);
+    }
+    double[] sides = { Math.Sqrt(first), Math.Sqrt(second), Math.Sqrt(third) };
+    Array.Sort(sides);
+    n = sides[2];
+    p = sides[1];
+    m = sides[0];
+    return a.rows() == 2u ? DynamicPredicates<T0>.Determinant2D <T>(a) : DynamicPredicates<T0>.Determinant3D <T>(a);
 }
 
 /// <summary>

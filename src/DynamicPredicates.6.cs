@@ -68,9 +68,11 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
         var dx = 1 / dt;
         VectorMath.SubtractDenseRowsIntoVector<T>(0, point, kj, points, 0, v);
 
-        dynamic s1 = s[0]; dynamic s2 = s[1]; dynamic t1 = t[0]; dynamic t2 = t[1]; dynamic v1 = v[0]; dynamic v2 = v[1]; dynamic n0 = result[0]; dynamic n1 = result[1];
+        dynamic s1 = s[0]; dynamic s2 = s[1]; dynamic t1 = t[0]; dynamic t2 = t[1]; dynamic v1 = v[0]; dynamic v2 = v[1]; dynamic n0; double r0 = 0, r1 = 0;
 
-        MeshSolver.SeeMe(s1, s2, t1, t2, dx, v1, v2, n0, n1, 2);
+        // The solution (s,t coefficients of the point) is written back into result.
+        MeshSolver.SolveLinearPair(s1, s2, t1, t2, dx, v1, v2, ref r0, ref r1, 2);
+        result[0] = (dynamic)r0; result[1] = (dynamic)r1;
 
         if (vt == true)
         {

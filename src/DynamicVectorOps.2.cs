@@ -11,7 +11,7 @@ internal partial class DynamicVectorOps<T0, T1>: ElementTable<T0, T1> where T0: 
     public int CountRegion()
     {
         uint ul = Connectivity.cols();
-        dynamic m = hqn();
+        dynamic m = invalid_marker();
         DynamicPredicates<T1> face = new DynamicPredicates<T1>();
         uint mark = Flags.begin();
         uint sy = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
@@ -25,9 +25,9 @@ internal partial class DynamicVectorOps<T0, T1>: ElementTable<T0, T1> where T0: 
             if (!is_valid_elfe(x))
                 Flags2.tag(x);
         dynamic seed = Residuals.getAt(0u);
-        uint uk = Values.getDenseIDFromSparseID(seed);
+        uint uk = Values.getAt(seed);
         dynamic start = uk;
-        Scratch.pushRange(start);
+        Scratch.push_back(start);
         uint r;
         do
         {
@@ -40,7 +40,7 @@ internal partial class DynamicVectorOps<T0, T1>: ElementTable<T0, T1> where T0: 
                 Scratch.pop_back();
                 uint o = get_nodes(t);
                 dynamic label = m;
-                Flags.setAt(t, label);
+                Flags.insert(t, label);
                 Flags2.tag(t);
                 for (uint x = 0; x < sy; x++)
                 {
@@ -51,7 +51,7 @@ internal partial class DynamicVectorOps<T0, T1>: ElementTable<T0, T1> where T0: 
                         if (!is_constrained(face))
                         {
                             dynamic next = n;
-                            Scratch.pushRange(next);
+                            Scratch.push_back(next);
                         }
                     }
                 }
@@ -67,7 +67,7 @@ internal partial class DynamicVectorOps<T0, T1>: ElementTable<T0, T1> where T0: 
                 m++;
                 mark = Flags.begin() + r;
                 dynamic restart = r;
-                Scratch.pushRange(restart);
+                Scratch.push_back(restart);
             }
         } while (r < ul);
         // Region numbers start at zero, so the count is the last number plus one.

@@ -28,8 +28,8 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
             missing = neighbor == none;
             // A neighbour is added only when it exists, is not flagged, and the nearest-node
             // search returns -1.
-            if (!(missing || IsFlagged(neighbor)) && NearestNodeFinder.FindNearest<T0, T1>(Grid, point, get_nodes(neighbor), Connectivity, 1e-12, Metric, 0U) == -1)
-                elements.insert(adjacent);
+            if (!(missing || IsFlagged(neighbor)) && NearestNodeFinder.jki<T0, T1>(Grid, point, get_nodes(neighbor), Connectivity, 1e-12, Metric, 0U) == -1)
+                elements.push_back(adjacent);
         }
 
         // The containing element goes last. It is skipped when flagged, which can leave the list
@@ -78,7 +78,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
         uint neighbor, face, current;
         uint faceCount = Convert.ToUInt32(ElementTable<T0, T1>.ElementSize.Faces);
         tracker.Reset();
-        tracker.Origin = node;
+        tracker.PointIndex = node;
         tracker.insert(front.begin(), front.end(), front);
         // Clears the visit tags from the previous call, then tags the seed elements so the
         // expansion never re-enters them.
@@ -109,7 +109,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
     }
 
     public bool CheckCandidate(EventTracker<T0, T1> tracker, dense1D<T1> elements) {
-        return ValidateCavity(tracker.GetElements(), tracker.GetNeighbors(), tracker.Origin, tracker.GetBoundary(), elements);
+        return htu(tracker.GetElements(), tracker.GetFrontFaces(), tracker.PointIndex, tracker.GetFrontValues(), elements);
     }
 
     public int SplitRange(int limit, ref int count) {
@@ -138,7 +138,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
             entry = Residuals.getAt(index);
             node = entry;
             get_node_shell(node, shell, ref found, uint.MaxValue);
-            set_color(shell, ElementTable<T0, T1>.DefaultColor());
+            set_colors(shell, (int)ElementTable<T0, T1>.DefaultColor());
         }
     }
 }

@@ -45,7 +45,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		object boxedTet011;
 		object boxedTet000;
 		// The point starts as a copy of minCorner, so this is corner 000.
-		uint corner000 = AddPoint(point, weight);
+		uint corner000 = push_back_nodes(point, weight);
 		uint centralTet;
 		uint tet000;
 		uint tet101;
@@ -65,7 +65,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		// 001, 101, 111, 011 relies on the values left by the step before. Reordering these steps
 		// without rewriting every axis would place corners at the wrong positions.
 		point[0u] = maxCorner[0u];
-		corner100 = AddPoint(point, weight);
+		corner100 = push_back_nodes(point, weight);
 		boxed100 = corner100;
 		if (ElementCallSites.ElementSet02 == null)
 		{
@@ -77,7 +77,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		}
 		ElementCallSites.ElementSet02.Target(ElementCallSites.ElementSet02, Residuals, boxed100);
 		point[1u] = maxCorner[1u];
-		corner110 = AddPoint(point, weight);
+		corner110 = push_back_nodes(point, weight);
 		boxed110 = corner110;
 		if (ElementCallSites.ElementSet03 == null)
 		{
@@ -89,7 +89,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		}
 		ElementCallSites.ElementSet03.Target(ElementCallSites.ElementSet03, Residuals, boxed110);
 		point[0u] = minCorner[0u];
-		corner010 = AddPoint(point, weight);
+		corner010 = push_back_nodes(point, weight);
 		boxed010 = corner010;
 		if (ElementCallSites.ElementSet04 == null)
 		{
@@ -103,7 +103,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		// Going from 010 to 001 needs two changes, y back to min and z to max.
 		point[1u] = minCorner[1u];
 		point[2u] = maxCorner[2u];
-		corner001 = AddPoint(point, weight);
+		corner001 = push_back_nodes(point, weight);
 		boxed001 = corner001;
 		if (ElementCallSites.ElementSet05 == null)
 		{
@@ -115,7 +115,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		}
 		ElementCallSites.ElementSet05.Target(ElementCallSites.ElementSet05, Residuals, boxed001);
 		point[0u] = maxCorner[0u];
-		corner101 = AddPoint(point, weight);
+		corner101 = push_back_nodes(point, weight);
 		boxed101 = corner101;
 		if (ElementCallSites.ElementSet06 == null)
 		{
@@ -127,7 +127,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		}
 		ElementCallSites.ElementSet06.Target(ElementCallSites.ElementSet06, Residuals, boxed101);
 		point[1u] = maxCorner[1u];
-		corner111 = AddPoint(point, weight);
+		corner111 = push_back_nodes(point, weight);
 		boxed111 = corner111;
 		if (ElementCallSites.ElementSet07 == null)
 		{
@@ -139,7 +139,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		}
 		ElementCallSites.ElementSet07.Target(ElementCallSites.ElementSet07, Residuals, boxed111);
 		point[0u] = minCorner[0u];
-		corner011 = AddPoint(point, weight);
+		corner011 = push_back_nodes(point, weight);
 		boxed011 = corner011;
 		if (ElementCallSites.ElementSet08 == null)
 		{
@@ -201,7 +201,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 		}
 		// The result is converted to uint and kept as the central cell's index. Buffer.__construct
 		// uses that index to attach the cell's neighbour list.
-		centralTet = ElementCallSites.ToUnsigned01.Target(ElementCallSites.ToUnsigned01, ElementCallSites.VectorIndexOp01.Target(ElementCallSites.VectorIndexOp01, this, 0, tetra, ElementTable<T0, T1>.DefaultMarker()));
+		centralTet = ElementCallSites.ToUnsigned01.Target(ElementCallSites.ToUnsigned01, ElementCallSites.VectorIndexOp01.Target(ElementCallSites.VectorIndexOp01, this, 0, tetra, ElementTable<T0, T1>.DefaultColor()));
 
 		if (ElementCallSites.ToElement05 == null)
 		{
@@ -239,7 +239,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 				CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
 			}));
 		}
-		tet000 = ElementCallSites.ToUnsigned02.Target(ElementCallSites.ToUnsigned02, ElementCallSites.VectorIndexOp02.Target(ElementCallSites.VectorIndexOp02, this, 0, tetra, ElementTable<T0, T1>.DefaultMarker()));
+		tet000 = ElementCallSites.ToUnsigned02.Target(ElementCallSites.ToUnsigned02, ElementCallSites.VectorIndexOp02.Target(ElementCallSites.VectorIndexOp02, this, 0, tetra, ElementTable<T0, T1>.DefaultColor()));
 
 		if (ElementCallSites.ToElement09 == null)
 		{
@@ -276,7 +276,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 				CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
 			}));
 		}
-		tet101 = ElementCallSites.ToUnsigned03.Target(ElementCallSites.ToUnsigned03, ElementCallSites.VectorIndexOp03.Target(ElementCallSites.VectorIndexOp03, this, 0, tetra, ElementTable<T0, T1>.DefaultMarker()));
+		tet101 = ElementCallSites.ToUnsigned03.Target(ElementCallSites.ToUnsigned03, ElementCallSites.VectorIndexOp03.Target(ElementCallSites.VectorIndexOp03, this, 0, tetra, ElementTable<T0, T1>.DefaultColor()));
 
 		if (ElementCallSites.ToElement13 == null)
 		{
@@ -313,7 +313,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 				CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
 			}));
 		}
-		tet110 = ElementCallSites.ToUnsigned04.Target(ElementCallSites.ToUnsigned04, ElementCallSites.VectorIndexOp04.Target(ElementCallSites.VectorIndexOp04, this, 0, tetra, ElementTable<T0, T1>.DefaultMarker()));
+		tet110 = ElementCallSites.ToUnsigned04.Target(ElementCallSites.ToUnsigned04, ElementCallSites.VectorIndexOp04.Target(ElementCallSites.VectorIndexOp04, this, 0, tetra, ElementTable<T0, T1>.DefaultColor()));
 
 		if (ElementCallSites.ToElement17 == null)
 		{
@@ -350,7 +350,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 				CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)
 			}));
 		}
-		tet011 = ElementCallSites.ToUnsigned05.Target(ElementCallSites.ToUnsigned05, ElementCallSites.VectorIndexOp05.Target(ElementCallSites.VectorIndexOp05, this, 0, tetra, ElementTable<T0, T1>.DefaultMarker()));
+		tet011 = ElementCallSites.ToUnsigned05.Target(ElementCallSites.ToUnsigned05, ElementCallSites.VectorIndexOp05.Target(ElementCallSites.VectorIndexOp05, this, 0, tetra, ElementTable<T0, T1>.DefaultColor()));
 
 		boxedTet011 = tet011;
 		object boxedTet110 = tet110;

@@ -78,8 +78,8 @@ internal sealed class ElementAssembler2
 		orientation = orientation.Substring(0, 1);
 		face = face.Substring(0, 1);
 		error = 0;
-		spanwise = this.connectivity.jsr(type, BinderNames.itd(-100406465));
-		transposed = this.connectivity.jsr(orientation, BinderNames.itd(-100406473));
+		spanwise = this.connectivity.Matches(type, BinderNames.itd(-100406465));
+		transposed = this.connectivity.Matches(orientation, BinderNames.itd(-100406473));
 		sizeQuery = start_mesh == -1;
 		if (spanwise)
 		{
@@ -93,15 +93,15 @@ internal sealed class ElementAssembler2
 		}
 		// Checks stop at the first failure with a negative code. LogError receives it as a
 		// positive value.
-		if (!spanwise && !this.connectivity.jsr(type, BinderNames.itd(-100406364)))
+		if (!spanwise && !this.connectivity.Matches(type, BinderNames.itd(-100406364)))
 		{
 			error = -1;
 		}
-		else if (!transposed && !this.connectivity.jsr(orientation, BinderNames.itd(-100406465)))
+		else if (!transposed && !this.connectivity.Matches(orientation, BinderNames.itd(-100406465)))
 		{
 			error = -2;
 		}
-		else if (!this.connectivity.jsr(face, BinderNames.itd(-100406489)) && !this.connectivity.jsr(face, BinderNames.itd(-100406757)))
+		else if (!this.connectivity.Matches(face, BinderNames.itd(-100406489)) && !this.connectivity.Matches(face, BinderNames.itd(-100406757)))
 		{
 			error = -3;
 		}
@@ -131,20 +131,20 @@ internal sealed class ElementAssembler2
 			{
 				if (spanwise)
 				{
-					blockSize = this.blockSizer.hhe(1, BinderNames.itd(-100406148), type + face, n_nodes_spanwise - 1, n_nodes_chordwise, n_nodes_spanwise - 1, -1);
+					blockSize = this.blockSizer.GetBlockSize(1, BinderNames.itd(-100406148), type + face, n_nodes_spanwise - 1, n_nodes_chordwise, n_nodes_spanwise - 1, -1);
 				}
 				else
 				{
-					blockSize = this.blockSizer.hhe(1, BinderNames.itd(-100406148), type + face, n_nodes_spanwise, n_nodes_chordwise - 1, n_nodes_chordwise - 1, -1);
+					blockSize = this.blockSizer.GetBlockSize(1, BinderNames.itd(-100406148), type + face, n_nodes_spanwise, n_nodes_chordwise - 1, n_nodes_chordwise - 1, -1);
 				}
 			}
 			else if (spanwise)
 			{
-				blockSize = this.blockSizer.hhe(1, BinderNames.itd(-100407029), type + face, n_nodes_spanwise - 1, n_nodes_chordwise, n_nodes_spanwise - 1, -1);
+				blockSize = this.blockSizer.GetBlockSize(1, BinderNames.itd(-100407029), type + face, n_nodes_spanwise - 1, n_nodes_chordwise, n_nodes_spanwise - 1, -1);
 			}
 			else
 			{
-				blockSize = this.blockSizer.hhe(1, BinderNames.itd(-100407029), type + face, n_nodes_spanwise, n_nodes_chordwise - 1, n_nodes_chordwise - 1, -1);
+				blockSize = this.blockSizer.GetBlockSize(1, BinderNames.itd(-100407029), type + face, n_nodes_spanwise, n_nodes_chordwise - 1, n_nodes_chordwise - 1, -1);
 			}
 			// Example: 5 secondary nodes with a block size of 32 need 160.
 			requiredSize = Math.Max(1, secondaryNodes) * blockSize;

@@ -28,7 +28,7 @@ partial class ElementTable<T0, T1> where T0 : new()
                 m = k;
                 if (m != n)
                 {
-                    this.Flags.setAt(m, this.Flags.getAt(j));
+                    this.Flags.insert(m, this.Flags.getAt(j));
                 }
             };
             j = 0u;
@@ -65,17 +65,17 @@ partial class ElementTable<T0, T1> where T0 : new()
     }
     public bool TryRelax(Edge<T1> a, vector_fixed<T0> i, MutableScalar j)
     {
-        var m = a.GetNode(0u);
-        var n = a.GetNode(1u);
+        uint m = Convert.ToUInt32(a.GetNode(0u));
+        uint n = Convert.ToUInt32(a.GetNode(1u));
         // The 0.5 factor targets the edge midpoint.
-        return Weights.hqm(Grid, m, n, 0.5, i, j);
+        return Weights.subdivide(Grid, m, n, 0.5, i, j);
     }
     public void ApplyUpdate(Edge<T1> a, vector_fixed<T0> i)
     {
-        var j = a.GetNode(0u);
-        var m = a.GetNode(1u);
+        uint j = Convert.ToUInt32(a.GetNode(0u));
+        uint m = Convert.ToUInt32(a.GetNode(1u));
         var n = 0.5;
-        VectorMath.hql(n, this.Grid.get(m), Grid, this.Grid.get(j), Grid, 0, i, (uint)3);
+        VectorMath.AccumulateScaledDifference((dynamic)n, this.Grid.data_col(m), Grid, this.Grid.data_col(j), Grid, 0, i, (uint)3);
     }
     public bool TryAppend()
     {

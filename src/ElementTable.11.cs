@@ -9,8 +9,8 @@ internal partial class ElementTable<T0, T1>           where T0 : new()    where 
         dense2D<T1> rowBlock, colBlock;
         uint facesPerElement, colPos, facePos, sourcePos, element, adjacent, commonCount;
         object invalid;
-        uint sourceCount = a.size();
-        faceCount = i.size();
+        uint sourceCount = a.GetRowCount();
+        faceCount = i.GetRowCount();
         // Reusable indices in a are paired with faces in order; only the shorter of the two lists
         // gets paired.
         commonCount = System.Math.Min(sourceCount, faceCount);
@@ -24,8 +24,8 @@ internal partial class ElementTable<T0, T1>           where T0 : new()    where 
         RowBuffer<T1> rowBuffer = new RowBuffer<T1>(colBlock, SparseMatrix);
         Tally tally = new Tally();
         invalid = uint.MaxValue;
-        facesPerElement = (uint)abs.Tetrahedron;
-        rowStride = (uint)abs.Tetrahedron;
+        facesPerElement = (uint)ElementSize.Faces;
+        rowStride = (uint)ElementSize.Nodes;
         // n is the output list of element indices, one per face, in face order.
         n.clear();
         // With no faces and no indices there is nothing to rebuild, which counts as success.
@@ -79,8 +79,8 @@ internal partial class ElementTable<T0, T1>           where T0 : new()    where 
         }
         // The row block holds faceCount * (facesPerElement - 1) node entries, one per node of each
         // triangular face.
-        SparseMatrix.jfj(rowBlock, faceCount * (facesPerElement - 1U));
-        SparseMatrix.jfn(faceCount, 1u);
+        SparseMatrix.ContainsCell(rowBlock, faceCount * (facesPerElement - 1U));
+        SparseMatrix.FillCells(faceCount, 1u);
         // If the solve fails, both scratch blocks are cleared and false is returned; n may already
         // hold reserved space but no elements yet.
         if (!NearestNodeFinder.jkm<T1>(SparseMatrix, rowBuffer, tally, 2)) {

@@ -6,8 +6,8 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
     public int CollectShellNodes(dense2D<T1> a)
     {
         a.clear();
-        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(NodeGroups().Primary(), a);
-        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(NodeGroups().Secondary(), a);
+        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(AddedElements.GetFaces(), a);
+        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(AddedElements.GetHardFaces(), a);
         return 1;
     }
     public BitColumnCursor<T0, T1> GetInsertedIndices()
@@ -144,7 +144,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
         {
             dynamic t = i.getAt(r);
             UInt32 u = (UInt32)t;
-            UInt32 v = Connectivity[u];
+            UInt32 v = get_nodes(u);
             // Elements matching all face nodes of the triangle are dropped; only those matching
             // fewer remain.
             Boolean w = TetrahedronElement<T1>.FaceMatchCount(a, v, Connectivity) < p;
@@ -176,7 +176,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
         DynamicPredicates<T1> q = new DynamicPredicates<T1>
         ();
         UInt32 r = UInt32.MaxValue;
-        UInt32 s = Convert.ToUInt32(Counts.Faces);
+        UInt32 s = Convert.ToUInt32(ElementSize.Faces);
         UInt32 x;
         i = j = r;
         FilterCandidates(a, n);

@@ -52,12 +52,12 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
         ref uint ret
         )
     {
-        uint nn1 = xf_nodes.GetNode(0u);
-        uint nn2 = xf_nodes.GetNode(1u);
+        uint nn1 = Convert.ToUInt32(xf_nodes.GetNode(0u));
+        uint nn2 = Convert.ToUInt32(xf_nodes.GetNode(1u));
         // uint.MaxValue marks "not found", so it stays the answer when either node index is
         // outside Values.
         ret = uint.MaxValue;
-        if (nn1 < Values.size() && nn2 < Values.size())
+        if (nn1 < Values.GetRowCount() && nn2 < Values.GetRowCount())
         {
             ret = ResolveShellTarget(xf_nodes);
         }
@@ -87,14 +87,14 @@ dense1D<T1> curve)
         f = uint.MaxValue;
         // check that all nodes are instanciated
         for (uint i = 0; i < nbr_nodes; i++)
-            if (xf_nodes.GetNode(i) >= Values.size())
+            if (xf_nodes.GetNode(i) >= Values.GetRowCount())
                 return false;
         //
 
         if (nbr_nodes == 1) // single node interpolation : copy
         {
             // One node: the answer is read straight from Values, without searching any shell.
-            f = Values.getAt(xf_nodes.GetNode(0));
+            f = Convert.ToUInt32(Values.getAt(xf_nodes.GetNode(0)));
         }
         else if (nbr_nodes == 2) // single segment interpolation
         {
@@ -116,7 +116,7 @@ dense1D<T1> curve)
             for (var s = b; s != _xf_curve.end() && f == uint.MaxValue; s++)
             {
                 var t = _xf_curve.getAt(s);
-                uint intma = t;
+                uint intma = Convert.ToUInt32(t);
                 var n = get_nodes(intma);
                 uint i;
                 for (i = 2; i < nbr_nodes; i++)

@@ -42,7 +42,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
         dynamic invalid = uint.MaxValue;
         DynamicPredicates<T1> first = new DynamicPredicates<T1>(invalid);
         DynamicPredicates<T1> second = new DynamicPredicates<T1>(invalid);
-        uint faceCount = Convert.ToUInt32(Sizes.NodeCount);
+        uint faceCount = Convert.ToUInt32(ElementSize.Nodes);
 
         // Buffer holds one neighbour slot per face for each element, so its column count must
         // match Connectivity before slots are read.
@@ -96,7 +96,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
     public bool HasConsistentSizes()
     {
         return Grid.cols() == Values.GetRowCount()
-            && Grid.cols() == Weights.size()
+            && Grid.cols() == Weights.GetRowCount()
             && Connectivity.cols() == Buffer.cols()
             && Connectivity.cols() == Values2.GetRowCount()
             && Connectivity.cols() == Flags.GetRowCount();
@@ -200,7 +200,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
         // Values is indexed by node, so its size must match Grid before the loops below read it.
         bool valid = Grid.cols() == Values.GetRowCount();
         dynamic invalid = uint.MaxValue;
-        uint nodesPerElement = Convert.ToUInt32(Sizes.NodeCount);
+        uint nodesPerElement = Convert.ToUInt32(ElementSize.Nodes);
 
         if (!valid)
         {

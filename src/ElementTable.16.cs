@@ -25,7 +25,7 @@ internal partial class ElementTable<T0, T1>
         p = new dense1D<T1>();
         uint @do;
         dynamic @if = uint.MaxValue;
-        x = Convert.ToUInt32(abs.Dimension);
+        x = Convert.ToUInt32(ElementSize.Dimension);
         for (m = 0u;m < @as;m++)
         {
             dynamic @in = this.Values.getAt(m);
@@ -35,7 +35,7 @@ internal partial class ElementTable<T0, T1>
             {
                 s = m;
                 // Columns whose index appears in a are excluded from the check.
-                if (!(DenseAlgorithms.typeMin(a,(int)a.begin(),(int)a.end(),s) != a.end()))
+                if (!(DenseAlgorithms.FindFirstEqual(a,(int)a.begin(),(int)a.end(),s) != a.end()))
                 {
                     this.get_node_shell(m,p,ref by,uint.MaxValue);
                     j = by;
@@ -108,14 +108,14 @@ internal partial class ElementTable<T0, T1>
         }
         public bool HasValueAt(uint a)
         {
-            ElementTable<T0,T1>.hqm();
+            ElementTable<T0,T1>.removed_marker();
             bool m = a < this.Items.GetRowCount();
             if (m)
             {
                 dynamic item = this.Items.getAt(a);
-                // An entry counts only if it is above hqm() and is not -1; an index past the end
+                // An entry counts only if it is above removed_marker() and is not -1; an index past the end
                 // gives false.
-                m = item > ElementTable<T0,T1>.hqm() && item != -1;
+                m = item > ElementTable<T0,T1>.removed_marker() && item != -1;
             }
             return m;
         }

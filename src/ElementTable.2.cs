@@ -11,11 +11,11 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
     }
 
     public void SetCoordinates(uint mid, vector_fixed<T0> val) {
-        DenseAlgorithms.AssignFixed<T0>(Grid.data_col(mid), (Grid.data_col(mid) + Convert.ToUInt32(Sizes.Dimension)), Grid, 0, val);
+        DenseAlgorithms.AssignFixed<T0>(Grid.data_col(mid), (Grid.data_col(mid) + Convert.ToUInt32(ElementSize.Dimension)), Grid, 0, val);
     }
 
     public void GetCoordinates(uint mid, vector_fixed<T0> val) {
-        DenseAlgorithms.AppendFixed<T0>(0, Convert.ToUInt32(Sizes.Dimension), val, Grid.data_col(mid), Grid);
+        DenseAlgorithms.AppendFixed<T0>(0, Convert.ToUInt32(ElementSize.Dimension), val, Grid.data_col(mid), Grid);
     }
 
     public void GetValue(uint mid, MutableScalar val) {
@@ -28,7 +28,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
 
     public bool is_in_mesh(uint mid) {
         dynamic tn_mid = this.Values.getAt(mid);
-        return mid < this.Values.size() && tn_mid != uint.MaxValue;
+        return mid < this.Values.GetRowCount() && tn_mid != uint.MaxValue;
     }
 
     public bool MatchesValue(uint mid, bool in_value) {
@@ -41,7 +41,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
 
             if (!is_in_mesh(m)) continue;
 
-            cs_1.substitute((dynamic)m);
+            cs_1.push_back((dynamic)m);
         }
     }
 
@@ -51,7 +51,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
 
             if (!MatchesValue(m, in_value)) continue;
 
-            cs_1.base_insert((dynamic)m);
+            cs_1.push_back((dynamic)m);
             ++idx_start;
         }
     }
@@ -68,7 +68,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
 
             if (!MatchesValue(idx, in_value)) continue;
 
-            cs_1.insert_sorted(idx_pos, (dynamic)idx);
+            cs_1.insert(idx_pos, (dynamic)idx);
             ++idx_pos;
         }
 
@@ -91,7 +91,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
             uint idx_tn = (dynamic)this.Values.getAt(idx);
 
             if (idx_tn != uint.MaxValue && is_colored_elfe(idx_tn)) {
-                cs_1.insert_sorted(first, (dynamic)idx);
+                cs_1.insert(first, (dynamic)idx);
                 ++first;
             }
         }
@@ -102,21 +102,21 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         return;
     }
 
-    public static void RebuildNodeLists(arx<T1> conn_col_1, dense1D<dynamic> tn_1, dense1D<T1> cs_1) {
+    public static void RebuildNodeLists(FreeColumnMatrix<T1> conn_col_1, dense1D<dynamic> tn_1, dense1D<T1> cs_1) {
 
         uint first, C, P, it = tn_1.begin();
         first = conn_col_1.begin();
         var N = conn_col_1.cols();
-        var xc_bottom_types_dumop_idx_0 = Convert.ToUInt32(Sizes.NodesPerElement);
+        var xc_bottom_types_dumop_idx_0 = Convert.ToUInt32(ElementSize.Nodes);
 
         for (uint i = 0; i < N; ++i) {
 
             dynamic flag = tn_1.getAt(it);
-            // Elements with flag -1 are skipped, and so are those not above BaseFlag.
-            if (flag > BaseFlag() && flag != -1) {
+            // Elements with flag -1 are skipped, and so are those not above removed_marker().
+            if (flag > removed_marker() && flag != -1) {
                 for (C = TetrahedronElement<T1>.GetNodeCountFor(first), P = 0; P < C; ++P) {
                     dynamic idx = conn_col_1.getAt(first + P);
-                    cs_1.base_insert(idx, i);
+                    cs_1.insert(idx, (dynamic)i);
                 }
             }
             ++it;
@@ -140,19 +140,19 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         var N = this.Connectivity.cols();
         var p = this.Grid.cols();
         dynamic MAX = uint.MaxValue;
-        var xc_bottom_types_dumop_idx_0 = Convert.ToUInt32(Sizes.NodesPerElement);
+        var xc_bottom_types_dumop_idx_0 = Convert.ToUInt32(ElementSize.Nodes);
 
         // Every node is reset to uint.MaxValue first. Nodes that no flagged element touches
         // therefore keep that value, and is_in_mesh reports them as outside the mesh.
         this.Values.clear();
-        this.Values.assign(p, MAX);
+        this.Values.reinit(p, MAX);
         for (uint i = 0; i < N; ++i) {
 
             dynamic flag = this.Flags.getAt(it);
-            if (flag != BaseFlag()) {
+            if (flag != removed_marker()) {
                 for (C = TetrahedronElement<T1>.GetNodeCountFor(first), P = 0; P < C; ++P) {
                     dynamic idx = this.Connectivity.getAt(first + P);
-                    this.Values.base_insert(idx, i);
+                    this.Values.insert(idx, (dynamic)i);
                 }
             }
             ++it;
@@ -171,7 +171,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
 
             dynamic a = Connectivity.getAt(nds);
             dynamic b = idx_cell;
-            this.Values.insert_sorted(a, b);
+            this.Values.insert(a, b);
 
             ++nds;
         }

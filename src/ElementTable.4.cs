@@ -19,7 +19,7 @@ partial class ElementTable<T0, T1> where T0 : new()
         if (index != npos)
         {
             sides = new vector_fixed<T1>(Convert.ToUInt32(4));
-            sides.tm(npos);
+            sides.CopyFrom(npos);
             uint bufferIndex = this.Buffer.AcquireColumnIndex(sides);
             if (bufferIndex == npos)
             {
@@ -34,8 +34,8 @@ partial class ElementTable<T0, T1> where T0 : new()
             // index at the end appends.
             if (index < size)
             {
-                this.Flags.setAt(index, tag);
-                this.Values2.setAt(index, (dynamic)value);
+                this.Flags.insert(index, tag);
+                this.Values2.insert(index, (dynamic)value);
             }
             else
             {

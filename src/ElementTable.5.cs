@@ -3,15 +3,15 @@ using devDept.Meshing;
 
 internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
   /// <summary>
-  /// Destroying releases both columns, marks the element with the hqm() flag and links it to
+  /// Destroying releases both columns, marks the element with the removed_marker() flag and links it to
   /// uint.MaxValue; is_valid_elfe tests that flag and Compact tests that link, so all four steps
   /// must stay together.
   /// </summary>
   public void destroy_elfe(uint element) {
     this.Connectivity.ReleaseColumn(element);
     this.Buffer.ReleaseColumn(element);
-    dynamic flag = hqm();
-    this.Flags.set(element, flag);
+    dynamic flag = removed_marker();
+    this.Flags.insert(element, flag);
     this.Links.insert(element, uint.MaxValue);
   }
   public void ProcessRange(uint first, uint last, dense1D<T1> elements) {
@@ -28,7 +28,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
     this.Flags.clear_hard();
     this.Links.clear_hard();
     dynamic invalid = uint.MaxValue;
-    this.Values.set(invalid);
+    this.Values.CopyFrom(invalid);
   }
   public void Compact(dense1D<T1> list) {
     uint end = list.end();
@@ -43,7 +43,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
       read++;
       if (this.Links.getAt(id) != uint.MaxValue) {
         dynamic kept = id;
-        list.set(write, kept);
+        list.insert(write, kept);
         write++;
       }
     }
@@ -57,7 +57,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
     flag = Convert.ToInt32(this.Flags[element]);
     // Ids at or past the column count fail the bounds test, and outputs are left unchanged when
     // invalid.
-    if ((element < this.Connectivity.cols()) && (flag != hqm())) {
+    if ((element < this.Connectivity.cols()) && (flag != (int)removed_marker())) {
       valid = true;
       first = this.Connectivity.getAt(element);
       second = this.Buffer.getAt(element);

@@ -1,7 +1,7 @@
 internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
     public bool is_valid_elfe(dynamic a) {
         int i = 0;
-        return this.is_valid(a, i);
+        return this.is_valid_elfe(a, i);
     }
 
     public uint get_nodes(uint a) {
@@ -57,15 +57,15 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
     }
 
     public uint CountColoredNodes() {
-        uint a = DenseAlgorithms.count(this.Flags.begin(), this.Flags.end(), this.Flags, ElementTable<T0, T1>.hqm());
+        uint a = DenseAlgorithms.CountEqual(this.Flags.begin(), this.Flags.end(), this.Flags, ElementTable<T0, T1>.removed_marker());
         return a;
     }
 
     public bool is_colored_elfe(uint a) {
         if (a < this.Flags.GetRowCount()) {
             dynamic i = this.Flags.getAt(a);
-            if (i > ElementTable<T0, T1>.hqm() && i != -1) {
-                // A flag counts as coloured only if it exceeds hqm() and is not -1; indices at or
+            if (i > ElementTable<T0, T1>.removed_marker() && i != -1) {
+                // A flag counts as coloured only if it exceeds removed_marker() and is not -1; indices at or
                 // past the flag row count are reported uncoloured rather than read.
                 return true;
             }
@@ -87,13 +87,13 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         uint j = this.Flags.begin();
         uint m = (global::System.UInt32)0U;
         while (m < i) {
-            // Entries equal to hqm() are left untouched, so only coloured or otherwise marked
+            // Entries equal to removed_marker() are left untouched, so only coloured or otherwise marked
             // nodes are overwritten; the walk covers one flag per connectivity column, starting at
             // Flags.begin().
-            bool p = this.Flags.getAt((global::System.UInt32)j) != ElementTable<T0, T1>.hqm();
+            bool p = this.Flags.getAt((global::System.UInt32)j) != ElementTable<T0, T1>.removed_marker();
             if (p) {
                 dynamic n = a;
-                this.Flags.set((global::System.UInt32)j, n);
+                this.Flags.insert((global::System.UInt32)j, n);
             }
 
             m = (global::System.UInt32)(m + 1);
@@ -117,7 +117,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         while (s < j) {
             dynamic v = a.getAt((global::System.UInt32)n);
             dynamic u = i.getAt((global::System.UInt32)p);
-            this.Flags.set(v, u);
+            this.Flags.insert(v, u);
             s = (global::System.UInt32)(s + 1);
             n = (global::System.UInt32)(n + 1);
             p = (global::System.UInt32)(p + 1);
@@ -136,7 +136,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         while (p < j) {
             dynamic s = a.getAt((global::System.UInt32)n);
             dynamic v = i;
-            this.Flags.set(s, v);
+            this.Flags.insert(s, v);
             p = (global::System.UInt32)(p + 1);
             n = (global::System.UInt32)(n + 1);
         }
@@ -148,9 +148,9 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         }
 
         dynamic m = j.getAt(a);
-        // Advances a one step at a time while hsp rejects the entry; the result is true only if
+        // Advances a one step at a time while is_colored_elfe rejects the entry; the result is true only if
         // the walk lands exactly on i, so a start above i never reaches it and indexes j past i.
-        while (a != i && !this.hsp(m)) {
+        while (a != i && !this.is_colored_elfe(m)) {
             a = (global::System.UInt32)(a + 1);
             m = j.getAt(a);
         }

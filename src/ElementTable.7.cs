@@ -99,7 +99,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
     // resumen:
     //     cuante elem. hay restrigidos, en la parte inferior o superior
     public uint GetNearestLimit(dense2D<T1> map, bool lower) {
-        return AddedElements.nlt(map, lower);
+        return AddedElements.AddFromDense(map, lower);
     }
 
     //
@@ -146,7 +146,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         dynamic item = items.getAt(start);
         while (start != end && InvokeByName(ref matrixScanSite, -100423523, this, item)) {
             start++;
-            if (start < items.size()) {
+            if (start < items.entries()) {
                 item = items.getAt(start);
             }
         }

@@ -15,7 +15,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
             // unconditionally.
             bool isSmall = !(p > 1e-12);
             bool isChanged = !(this.EvaluateNode(s) == p);
-            Values2.setValue(s, i.getAt(j));
+            Values2.insert(s, i.getAt(j));
             n++;
             m++;
             j++;
@@ -38,13 +38,13 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         j = Values2.data();
         i = 0u;
         while (i < p) {
-            Values2.setAt(j, s);
+            Values2.insert(j, s);
             // With a set to true, only colored elements are evaluated; every other slot keeps the
             // default 0 written just above.
             if (is_valid_elfe(i, ref v)) if (!a || is_colored_elfe(i)) {
                 n = Evaluator.val<T0>(Grid, Weights, new TetrahedronElement<T1>(v, Connectivity));
                 dynamic x = n;
-                Values2.setAt(j, x);
+                Values2.insert(j, x);
                 if (n < m) m = n;
                 else if (!DenseAlgorithms.IsNonNegative(n)) {
                     m = 0d;
@@ -60,7 +60,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         uint i = get_nodes(a);
         double j = Evaluator.val<T0>(Grid, Weights, new TetrahedronElement<T1>(i, Connectivity));
         dynamic m = j;
-        Values2.setValue(a, m);
+        Values2.insert(a, m);
         return j;
     }
     /// <summary>

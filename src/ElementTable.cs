@@ -71,6 +71,42 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
         return -1;
     }
 
+    /// <summary>
+    /// Colour of a new element, and the one restored after a colouring pass: no colour, the
+    /// invalid marker.
+    /// </summary>
+    public static object DefaultColor()
+    {
+        return invalid_marker();
+    }
+
+    /// <summary>
+    /// Label of the first region grown, the one the outside of the domain belongs to: the
+    /// uncoloured label, so it stays apart from the subdomains numbered from 0.
+    /// </summary>
+    public static object FirstLabel()
+    {
+        return invalid_marker();
+    }
+
+    /// <summary>
+    /// Value of a region slot not yet mapped; no region label takes it.
+    /// </summary>
+    public static object Unset()
+    {
+        return removed_marker();
+    }
+
+    /// <summary>
+    /// Sizes of a tetrahedral element table: coordinates per node, nodes and faces per element.
+    /// </summary>
+    public enum ElementSize
+    {
+        Dimension = 3,
+        Nodes = 4,
+        Faces = 4
+    }
+
     public ActiveSet<T0, T1> get_added_elements() => AddedElements;
     public ActiveSet<T0, T1> get_removed_elements() => RemovedElements;
     public FreeColumnMatrix<T0> get_grid() => Grid;
@@ -81,8 +117,8 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
 
     public void destroy()
     {
-        AddedElements.Clear();
-        RemovedElements.Clear();
+        AddedElements.ResetSets();
+        RemovedElements.ResetSets();
 
         // purge empties node and element storage; Adjacency is rebuilt only afterwards, so it sees
         // the emptied grid.
@@ -141,8 +177,8 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
     {
         // The element is committed right after being added, so it is recorded in the added set in
         // one step.
-        AddedElements.Add(element, flag);
-        AddedElements.Commit(element);
+        AddedElements.BuildFromTetramesh(element, flag);
+        AddedElements.WriteHardFacesIn(element);
     }
 
     // 
@@ -160,7 +196,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
     // Push a node, returning its column index
     public uint push_back_nodes(vector_fixed<T0> vec_, MutableScalar weight)
     {
-        uint n = Values.size();
+        uint n = Values.GetRowCount();
         uint next = Grid.AcquireColumnIndex(vec_);
         dynamic invalid = uint.MaxValue;
         // uint.MaxValue from the grid means no column could be acquired; it is passed through
@@ -172,7 +208,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
             if (next < n)
             {
                 // a released column is reused
-                Values.set_val(next, invalid);
+                Values.insert(next, invalid);
                 Weights.set_val(next, (double)weight);
             }
             else
@@ -221,7 +257,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
         {
             // input_weights is created empty just above, so this loop never runs and every node in
             // the batch is pushed with weight 0.
-            for (l_size = 0; l_size < input_weights.size(); ++l_size)
+            for (l_size = 0; l_size < input_weights.GetRowCount(); ++l_size)
             {
                 input_weights.get_val(l_size, weight);
                 vector_fixed<T0> l_vector = new vector_fixed<T0>(vec_input1.data_col(l_size), vec_input1, 3u);
@@ -267,7 +303,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
             {
                 id = darr_.getAt(i);
                 // An index outside vec_casted gets weight 0 instead of a lookup.
-                if (id < vec_casted.size())
+                if (id < vec_casted.GetRowCount())
                 {
                     id = darr_.getAt(i);
                     vec_casted.get_val(id, weight);
@@ -279,7 +315,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
 
                 id = darr_.getAt(i);
                 vfix = new vector_fixed<T0>(dim);
-                VectorMath.copy(vec_.data_col(id), vec_, 0, vfix, vfix.size());
+                VectorMath.CopyDense1DToVector(vec_.data_col(id), vec_, 0, vfix, vfix.size());
                 push_back_nodes(vfix, weight);
 
                 col++;
@@ -294,7 +330,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
     public void purge_node_data(uint nid_)
     {
         dynamic invalid = uint.MaxValue;
-        Values.set_val(nid_, invalid);
+        Values.insert(nid_, invalid);
     }
 
     // mark the map entries of the referenced nodes as unused
@@ -310,7 +346,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
             if (vec_.getAt(i_) != invalid)
             {
                 dynamic id = vec_.getAt(i_);
-                Values.set_val(id, invalid);
+                Values.insert(id, invalid);
             }
         }
     }

@@ -3,7 +3,7 @@ using devDept.Meshing;
 /// Keeps two hashed sets of faces: every accepted face and those also marked hard. It also keeps a
 /// hash-to-bucket index used by FindMatchingFace.
 /// </summary>
-class FaceSetBuilder<T0,T1> : HardConstraintTracker<T0,T1>
+class ActiveSet<T0,T1> : HardConstraintTracker<T0,T1>
   where T0 : new()
   where T1 : new()
 {
@@ -13,7 +13,7 @@ class FaceSetBuilder<T0,T1> : HardConstraintTracker<T0,T1>
   System.Collections.Generic.Dictionary<int,System.Collections.Generic.List<DynamicPredicates<T1>>> facesByHash = new System.Collections.Generic.Dictionary<int,System.Collections.Generic.List<DynamicPredicates<T1>>>();
   DynamicPredicates<T1>.HashTableComparer hardFaceComparer = new DynamicPredicates<T1>.HashTableComparer(8);
   System.Collections.Generic.HashSet<DynamicPredicates<T1>> hardFaces = new System.Collections.Generic.HashSet<DynamicPredicates<T1>>();
-  public FaceSetBuilder(TetrahedronElement<T1> tetrahedron,bool useDynamicComparison)
+  public ActiveSet(TetrahedronElement<T1> tetrahedron,bool useDynamicComparison)
       : base(useDynamicComparison)
   {
     element = tetrahedron;
@@ -31,7 +31,7 @@ class FaceSetBuilder<T0,T1> : HardConstraintTracker<T0,T1>
     ResetSets ();
     // Sizing hint: element columns plus 1.5 times boundary columns. For example, 100 elements and
     // 40 boundary columns give 160.
-    NodeComparer.euw((int)(elements.cols() + boundary.cols() * 1.5));
+    NodeComparer.Resize((int)(elements.cols() + boundary.cols() * 1.5));
     faceComparer.Reinitialize((int)boundary.cols());
     // The sets are recreated after Reinitialize so no entry stays hashed under the comparer's
     // earlier state.
@@ -76,7 +76,7 @@ class FaceSetBuilder<T0,T1> : HardConstraintTracker<T0,T1>
   {
     MergeFrom(other);
 {
-      var faceEnumerator = other.nkw.GetEnumerator();
+      var faceEnumerator = other.faces.GetEnumerator();
       while (faceEnumerator.MoveNext())
       {
 {
@@ -108,7 +108,7 @@ class FaceSetBuilder<T0,T1> : HardConstraintTracker<T0,T1>
       }
     }
     {
-      var hardFaceEnumerator = other.nkz.GetEnumerator();
+      var hardFaceEnumerator = other.hardFaces.GetEnumerator();
       while (hardFaceEnumerator.MoveNext())
       {
 {

@@ -154,8 +154,8 @@ sealed class FftRunner
                 rightSize = iwork[rightBase + subproblem + iworkShift];
                 leftStart = center - leftSize;
                 rightStart = center + 1;
-                gemm.nyk(BinderNames.itd(-100406757), BinderNames.itd(-100406489), leftSize, rhsCount, leftSize, 1.00000000000000e+000, u, leftStart + ldu + uShift, ldu, b, leftStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, leftStart + ldbx + bxShift, ldbx);
-                gemm.nyk(BinderNames.itd(-100406757), BinderNames.itd(-100406489), rightSize, rhsCount, rightSize, 1.00000000000000e+000, u, rightStart + ldu + uShift, ldu, b, rightStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, rightStart + ldbx + bxShift, ldbx);
+                gemm.Multiply(BinderNames.itd(-100406757), BinderNames.itd(-100406489), leftSize, rhsCount, leftSize, 1.00000000000000e+000, u, leftStart + ldu + uShift, ldu, b, leftStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, leftStart + ldbx + bxShift, ldbx);
+                gemm.Multiply(BinderNames.itd(-100406757), BinderNames.itd(-100406489), rightSize, rhsCount, rightSize, 1.00000000000000e+000, u, rightStart + ldu + uShift, ldu, b, rightStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, rightStart + ldbx + bxShift, ldbx);
             }
             // The leaf products skip each center row, so it is copied from b to bx separately.
             node = 1;
@@ -260,8 +260,8 @@ sealed class FftRunner
             }
             leftStart = center - leftSize;
             rightStart = center + 1;
-            gemm.nyk(BinderNames.itd(-100406757), BinderNames.itd(-100406489), leftRows, rhsCount, leftRows, 1.00000000000000e+000, vt, leftStart + ldu + vtShift, ldu, b, leftStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, leftStart + ldbx + bxShift, ldbx);
-            gemm.nyk(BinderNames.itd(-100406757), BinderNames.itd(-100406489), rightRows, rhsCount, rightRows, 1.00000000000000e+000, vt, rightStart + ldu + vtShift, ldu, b, rightStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, rightStart + ldbx + bxShift, ldbx);
+            gemm.Multiply(BinderNames.itd(-100406757), BinderNames.itd(-100406489), leftRows, rhsCount, leftRows, 1.00000000000000e+000, vt, leftStart + ldu + vtShift, ldu, b, leftStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, leftStart + ldbx + bxShift, ldbx);
+            gemm.Multiply(BinderNames.itd(-100406757), BinderNames.itd(-100406489), rightRows, rhsCount, rightRows, 1.00000000000000e+000, vt, rightStart + ldu + vtShift, ldu, b, rightStart + ldb + bShift, ldb, 0.00000000000000e+000, ref bx, rightStart + ldbx + bxShift, ldbx);
         }
     }
 }

@@ -38,7 +38,7 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 		double limit;
 		vector_fixed<T1> pair;
 		uint sideCount;
-		uint count = mesh.hpv.cols();
+		uint count = mesh.Connectivity.cols();
 		elements = new ElementList<T1>();
 		queue = new List<Tuple<double, vector_fixed<T1>>>();
 		ratio = 0;
@@ -57,11 +57,11 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 			size = GradationRefiner<T0, T1>.ConvertCallSites.ConvertToDoubleA.Target(GradationRefiner<T0, T1>.ConvertCallSites.ConvertToDoubleA, sizeValue);
 			if (size != 0)
 			{
-				column = mesh.hpv.data_col(row);
-				weight = elements.AccumulateWeighted(mesh.hpu, column, mesh.hpv);
+				column = mesh.Connectivity.data_col(row);
+				weight = elements.AccumulateWeighted(mesh.Grid, column, mesh.Connectivity);
 				for (side = 0; side < sideCount; side++)
 				{
-					object neighborValue = mesh.hpw.functorMethod(side, row);
+					object neighborValue = mesh.Buffer.functorMethod(side, row);
 					if (GradationRefiner<T0, T1>.ConvertCallSites.ConvertToUIntA == null)
 					{
 						GradationRefiner<T0, T1>.ConvertCallSites.ConvertToUIntA = CallSite<Func<CallSite, object, uint>>.Create(Binder.Convert(CSharpBinderFlags.None, typeof(uint), typeof(GradationRefiner<T0, T1>)));
@@ -80,8 +80,8 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 						neighborSize = GradationRefiner<T0, T1>.ConvertCallSites.ConvertToDoubleB.Target(GradationRefiner<T0, T1>.ConvertCallSites.ConvertToDoubleB, neighborSizeValue);
 						if (neighborSize != 0)
 						{
-							neighborColumn = mesh.hpv.data_col(neighbor);
-							neighborWeight = elements.AccumulateWeighted(mesh.hpu, neighborColumn, mesh.hpv);
+							neighborColumn = mesh.Connectivity.data_col(neighbor);
+							neighborWeight = elements.AccumulateWeighted(mesh.Grid, neighborColumn, mesh.Connectivity);
 							// For example, size 4, weight 1, neighbour size 1 and neighbour weight
 							// 1 give ratio 4.
 							ratio = GradationRefiner<T0, T1>.ComputeRatio(size, weight, neighborSize, neighborWeight);
@@ -143,10 +143,10 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 				GradationRefiner<T0, T1>.ConvertCallSites.ConvertToUIntC = CallSite<Func<CallSite, object, uint>>.Create(Binder.Convert(CSharpBinderFlags.None, typeof(uint), typeof(GradationRefiner<T0, T1>)));
 			}
 			neighbor = GradationRefiner<T0, T1>.ConvertCallSites.ConvertToUIntC.Target(GradationRefiner<T0, T1>.ConvertCallSites.ConvertToUIntC, secondValue);
-			column = mesh.hpv.data_col(row);
-			neighborColumn = mesh.hpv.data_col(neighbor);
-			weight = elements.AccumulateWeighted(mesh.hpu, column, mesh.hpv);
-			neighborWeight = elements.AccumulateWeighted(mesh.hpu, neighborColumn, mesh.hpv);
+			column = mesh.Connectivity.data_col(row);
+			neighborColumn = mesh.Connectivity.data_col(neighbor);
+			weight = elements.AccumulateWeighted(mesh.Grid, column, mesh.Connectivity);
+			neighborWeight = elements.AccumulateWeighted(mesh.Grid, neighborColumn, mesh.Connectivity);
 			object sizeObject = sizes.getAt(row);
 			if (GradationRefiner<T0, T1>.ConvertCallSites.ConvertToDoubleC == null)
 			{
@@ -177,7 +177,7 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 				size = limit;
 				for (adjacentSide = 0; adjacentSide < sideCount; adjacentSide++)
 				{
-					object adjacentValue = mesh.hpw.functorMethod(adjacentSide, row);
+					object adjacentValue = mesh.Buffer.functorMethod(adjacentSide, row);
 					if (GradationRefiner<T0, T1>.ConvertCallSites.ConvertToUIntD == null)
 					{
 						GradationRefiner<T0, T1>.ConvertCallSites.ConvertToUIntD = CallSite<Func<CallSite, object, uint>>.Create(Binder.Convert(CSharpBinderFlags.None, typeof(uint), typeof(GradationRefiner<T0, T1>)));
@@ -195,8 +195,8 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 						neighborSize = GradationRefiner<T0, T1>.ConvertCallSites.ConvertToDoubleE.Target(GradationRefiner<T0, T1>.ConvertCallSites.ConvertToDoubleE, adjacentSizeValue);
 						if (neighborSize != 0)
 						{
-							neighborColumn = mesh.hpv.data_col(adjacent);
-							neighborWeight = elements.AccumulateWeighted(mesh.hpu, neighborColumn, mesh.hpv);
+							neighborColumn = mesh.Connectivity.data_col(adjacent);
+							neighborWeight = elements.AccumulateWeighted(mesh.Grid, neighborColumn, mesh.Connectivity);
 							// After row shrinks, only an adjacent node can now be too large
 							// relative to it. Such a node is queued to shrink as (adjacent, row).
 							ratio = GradationRefiner<T0, T1>.ComputeRatio(neighborSize, neighborWeight, size, weight);

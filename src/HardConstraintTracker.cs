@@ -37,6 +37,17 @@ internal partial class HardConstraintTracker<T0, T1> where T0 : new() where T1 :
 		hardNodes = new HashSet<Edge<T1>>(NodeComparer);
 		hardEdges = new HashSet<Edge<T1>>(EdgeComparer);
 	}
+	/// <summary>
+	/// add the hard nodes of a and one edge per column of i
+	/// </summary>
+	/// <param name="a"></param>
+	/// <param name="i"></param>
+	/// <param name="j"></param>
+	/// <returns></returns>
+	public uint khu(dense1D<T1> a, dense2D<T1> i, bool j)
+	{
+		return AddVector(a) + AddMatrix(i, j);
+	}
 	public void ApplyData(data_type<T0, T1> a, bool i)
 	{
 		khu(a.isolated_nodes, a.connectB, i);
@@ -62,8 +73,8 @@ internal partial class HardConstraintTracker<T0, T1> where T0 : new() where T1 :
 	public void MergeFrom(ActiveSet<T0, T1> a)
 	{
 		OrFlags(a);
-		Domain.eyw<T1>(a.hardNodes, new Domain.ol<T1>(hardNodes));
-		Domain.eyw<T1>(a.hardEdges, new Domain.ol<T1>(hardEdges));
+		Domain.VisitHashSet<T1>(a.hardNodes, new Domain.HashSetCollector<T1>(hardNodes));
+		Domain.VisitHashSet<T1>(a.hardEdges, new Domain.HashSetCollector<T1>(hardEdges));
 	}
 	/// <summary>
 	///  clear all node flags
@@ -319,7 +330,7 @@ internal partial class HardConstraintTracker<T0, T1> where T0 : new() where T1 :
 		// insertion so that NeedsRehash sees the set's size.
 		if (j.Item2)
 		{
-			NodeComparer.count = Convert.ToUInt32(NodeComparer.count + 1);
+			NodeComparer.count = Convert.ToInt32(NodeComparer.count + 1);
 
 			if (NodeComparer.NeedsRehash()) // rehash
 			{
@@ -334,7 +345,7 @@ internal partial class HardConstraintTracker<T0, T1> where T0 : new() where T1 :
 		// comparer's last item starts at this edge's second node.
 		if (i == true && j.Item2 == false && EqualityComparer<T1>.Default.Equals(NodeComparer.lastItem.GetNode(0), a.GetNode(1)) && hardEdges.Add(a))
 		{
-			EdgeComparer.count = Convert.ToUInt32(EdgeComparer.count + 1);
+			EdgeComparer.count = Convert.ToInt32(EdgeComparer.count + 1);
 
 			if (EdgeComparer.NeedsRehash()) // rehash
 			{

@@ -53,8 +53,8 @@ sealed partial class IterativeSolver2
         dynamic a11 = matrix[offset];
         dynamic a12 = matrix[offset + 1];
         dynamic a22 = matrix[offset + 2];
-        dynamic firstValue = rhs[0];
-        dynamic secondValue = rhs[1];
+        double firstValue = (dynamic)rhs[0];
+        double secondValue = (dynamic)rhs[1];
         SolveIterative(a11, a12, a22, inverseDeterminant, firstIndex, secondIndex, ref firstValue, ref secondValue, iterations);
     }
     /// <summary>
@@ -142,10 +142,10 @@ sealed partial class IterativeSolver2
         uint offset = 0;
         dynamic start = 0;
         offset = start;
-        dynamic rhsX, rhsY, rhsZ;
-        rhsX = rhs[0];
-        rhsY = rhs[1];
-        rhsZ = rhs[2];
+        double rhsX, rhsY, rhsZ;
+        rhsX = (dynamic)rhs[0];
+        rhsY = (dynamic)rhs[1];
+        rhsZ = (dynamic)rhs[2];
         double x, y, z;
         // The right-hand side is copied into doubles first because rhsX, rhsY and rhsZ are also
         // passed by ref as outputs.

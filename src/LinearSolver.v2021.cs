@@ -38,15 +38,15 @@ internal sealed partial class LinearSolver<T0> where T0 : new()
         bool succeeded;
         uint maxAttempts = 6u;
         attempt = 0u;
-        columnCount = Convert.ToUInt32(Sizes.NodeCount);
-        coordinates = new devDept.Meshing.matrix_fixed<T>(Convert.ToUInt32(Sizes.Dimension), columnCount);
+        columnCount = Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Vertices);
+        coordinates = new devDept.Meshing.matrix_fixed<T>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM), columnCount);
         nodeValues = new devDept.Meshing.vector_fixed<MutableScalar>(columnCount);
-        point = new devDept.Meshing.vector_fixed<T>(Convert.ToUInt32(Sizes.Dimension));
+        point = new devDept.Meshing.vector_fixed<T>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
         // Every location starts as uint.MaxValue, the marker FindIndex returns for an unknown
         // node.
         dynamic invalid = uint.MaxValue;
         locations = new devDept.Meshing.vector_fixed<T0>(columnCount);
-        locations.data_col_set(invalid);
+        locations.initialize(invalid);
         lastColumn = 3u;
         location = uint.MaxValue;
         stepSize = 1;
@@ -56,7 +56,7 @@ internal sealed partial class LinearSolver<T0> where T0 : new()
         dynamic lastLocation;
         // Only the first Dimension corners (three) are gathered here; column 3 is the moving
         // corner.
-        for (count = Convert.ToUInt32(Sizes.Dimension), index = 0u; index < count; index++)
+        for (count = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM), index = 0u; index < count; index++)
         {
             node = nodes.GetNode(index);
             VectorMath.CopySegmentToVector<T, T>(points.seg(node), point);

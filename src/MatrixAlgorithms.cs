@@ -144,7 +144,7 @@ internal static partial class MatrixAlgorithms
 
 	public static void SolveDenseBlock<T>(T scale, dense2D<T> matrix, uint startRow, vector_fixed<T> input, uint position, dense1D<T> output, int increment) where T : new()
 	{
-		lup(scale, matrix, startRow, input, position, output, increment);
+		MultiplyDenseColumns(scale, matrix, startRow, input, position, output);
 	}
 
 	/// <summary>
@@ -185,7 +185,7 @@ internal static partial class MatrixAlgorithms
 
 			dynamic total = sum;
 			// This accumulates into the existing output entry rather than overwriting it.
-			output[(int)position] = output.getAt(position) + scale * total;
+			output[position] = output.getAt(position) + scale * total;
 			col += 1U;
 			position += 1U;
 		}
@@ -236,21 +236,21 @@ internal static partial class MatrixAlgorithms
 		// entry (1,0).
 		dynamic entry01 = matrix.functorMethod(0U, 1U);
 		dynamic component = vector[2U];
-		matrix.luu(0, 1, entry01 - component);
+		matrix.insertAt(0, 1, entry01 - component);
 		dynamic entry10 = matrix.functorMethod(1U, 0U);
-		matrix.luv(1, 0, entry10 + component);
+		matrix.insertAt(1, 0, entry10 + component);
 		dynamic entry02 = matrix.functorMethod(0U, 2U);
 		// Each component is read once and applied with opposite signs to a symmetric pair of
 		// entries.
 		component = vector[1U];
-		matrix.luw(0, 2, entry02 + component);
+		matrix.insertAt(0, 2, entry02 + component);
 		dynamic entry20 = matrix.functorMethod(2U, 0U);
-		matrix.lux(2, 0, entry20 - component);
+		matrix.insertAt(2, 0, entry20 - component);
 		dynamic entry12 = matrix.functorMethod(1U, 2U);
 		component = vector[0U];
-		matrix.luy(1, 2, entry12 - component);
+		matrix.insertAt(1, 2, entry12 - component);
 		dynamic entry21 = matrix.functorMethod(2U, 1U);
-		matrix.luz(2, 1, entry21 + component);
+		matrix.insertAt(2, 1, entry21 + component);
 	}
 
 	private static void SolveFixed<T>(T scale, matrix_fixed<double> matrix, vector_fixed<T> input, vector_fixed<T> output, int increment = 1) where T : new()

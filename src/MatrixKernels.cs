@@ -91,7 +91,7 @@ internal static class MatrixKernels
                 // Each entry of i names a column of a. The offset of that index gives the start of
                 // the column to copy.
                 dynamic index = i[col];
-                VectorMath.CopyDense2DRange<T>((uint)a.offset(index), a, jStart, j, nrows);
+                VectorMath.CopyDense2DRange<T>((uint)a.data_col(index), a, jStart, j, nrows);
                 jStart += pDim;
             }
         }
@@ -185,7 +185,7 @@ internal static class MatrixKernels
                     sum += (dynamic)s.functorMethod(row, k) *
                         (dynamic)op2.functorMethod(k, col);
                 // Adds op times the product to the current value of m instead of overwriting it.
-                m.assign(row, col, m.functorMethod(row, col) + (dynamic)op * sum);
+                m.insertAt(row, col, m.functorMethod(row, col) + (dynamic)op * sum);
             }
         }
     }
@@ -205,7 +205,7 @@ internal static class MatrixKernels
                 for (uint k = 0; k < dim; k++)
                     sum += (dynamic)s.functorMethod(row, k) *
                         (dynamic)op2.functorMethod(k, col);
-                m.assign(row, col, m.functorMethod(row, col) + (dynamic)op * sum);
+                m.insertAt(row, col, m.functorMethod(row, col) + (dynamic)op * sum);
             }
 
     }

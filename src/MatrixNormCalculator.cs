@@ -45,7 +45,7 @@ internal sealed class MatrixNormCalculator
 		{
 			value = 0;
 		}
-		else if (map.jsr(norm, "M"))
+		else if (map.Matches(norm, "M"))
 		{
 			value = 0;
 			col = 1;
@@ -59,7 +59,7 @@ internal sealed class MatrixNormCalculator
 				}
 			}
 		}
-		else if (map.jsr(norm, ("1")) || norm == ("O"))
+		else if (map.Matches(norm, ("1")) || norm == ("O"))
 		{
 			value = 0;
 			col = 1;
@@ -75,7 +75,7 @@ internal sealed class MatrixNormCalculator
 				value = System.Math.Max(value, sum);
 			}
 		}
-		else if (map.jsr(norm, ("I")))
+		else if (map.Matches(norm, ("I")))
 		{
 			// Only this branch uses work, and it needs rows slots starting at workOffset. Row sums
 			// are built up column by column, and then the largest is taken.
@@ -100,7 +100,7 @@ internal sealed class MatrixNormCalculator
 				value = System.Math.Max(value, work[row + workBase]);
 			}
 		}
-		else if (map.jsr(norm, ("F")) || map.jsr(norm, ("E")))
+		else if (map.Matches(norm, ("F")) || map.Matches(norm, ("E")))
 		{
 			// Starts the running pair at scale 0 and sum 1. Each column updates both in place, and
 			// the result is scale times the square root of sum. For example, scale 2 and sum 4

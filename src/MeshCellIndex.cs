@@ -90,23 +90,23 @@ internal sealed partial class MeshCellIndex<KeyType> where KeyType : new()
 
     public void boundary_comp_first(uint a)
     {
-        bool found = this.key4boundaries(a, m_C.@null());
+        bool found = this.MatchesAt(a, m_C.@null());
     }
 
     public int boundary_comp_second(uint a)
     {
         dynamic cell = CreateCell();
         int result = 0;
-        if (key4boundaries(a, cell.@null()))
+        if (MatchesAt(a, cell.@null()))
         {
             Type type = m_C.@null();
             if (type == typeof(Edge<KeyType>))
             {
-                result = Edge<KeyType>.EdgeOrder.det_2dim_equal_to_less(m_C, cell);
+                result = Edge<KeyType>.EdgeOrder.functorMethod(m_C, cell);
             }
             else if (type == typeof(DynamicPredicates<KeyType>))
             {
-                result = DynamicPredicates<KeyType>.TriangleOrder.ami_2dim_equal_to_less(m_C, cell);
+                result = DynamicPredicates<KeyType>.TriangleOrder.functorMethod(m_C, cell);
             }
         }
         return result;

@@ -59,7 +59,7 @@ internal static class MeshConnectivityChecks
       {
          for (row = 0u; row < num_rows; row++)
          {
-            v = a[shifted_j + (dynamic)row] == element_type.CM2_NONE;
+            v = a[shifted_j + (dynamic)row] == unchecked((uint)element_type.CM2_NONE);
             // An unset fourth row marks a three-node face in a four-row table. It ends the checks
             // for that column.
             if (v && row == 3u)
@@ -67,7 +67,7 @@ internal static class MeshConnectivityChecks
                break;
             }
          
-            seems_ok &= (shifted_j + row < i);
+            seems_ok &= (a[shifted_j + (dynamic)row] < i);
          }
          col++;
          shifted_j += lda;
@@ -98,19 +98,19 @@ internal static class MeshConnectivityChecks
       {
          for (row = 0u; row < num_rows; row++)
          {
-            v = a[shifted_j + (dynamic)row] == element_type.CM2_NONE;
+            v = a[shifted_j + (dynamic)row] == unchecked((uint)element_type.CM2_NONE);
             // An unset entry in row 4, 5 or 6 marks a smaller element. Every row after it must
             // also be unset.
             if (v && (row == 4u || row == 5u || row == 6u))
             {
                while (++row < num_rows)
                {
-                  seems_ok &= a[shifted_j + (dynamic)row] == element_type.CM2_NONE;
+                  seems_ok &= a[shifted_j + (dynamic)row] == unchecked((uint)element_type.CM2_NONE);
                }
                break;
             }
 
-            seems_ok &= (shifted_j + row < i);
+            seems_ok &= (a[shifted_j + (dynamic)row] < i);
          }
          col++;
          shifted_j += lda;

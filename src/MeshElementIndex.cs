@@ -91,10 +91,10 @@ internal sealed class MeshElementIndex<T0, T1> where T0 : new() where T1 : new()
         // The default box is 0 to 1 in every dimension. It is kept only when there are no
         // elements. Otherwise it is replaced by the bounds of the collected nodes.
         dynamic lower = 0.0;
-        p_min.set(lower);
+        p_min.CopyFrom(lower);
         vector_fixed<T0> p_max = new vector_fixed<T0>(System.Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
         dynamic upper = 1.0;
-        p_max.set(upper);
+        p_max.CopyFrom(upper);
 
         if (!_T.empty())
         {
@@ -162,7 +162,7 @@ internal sealed class MeshElementIndex<T0, T1> where T0 : new() where T1 : new()
     public uint FindClosestNodeWith(vector_fixed<T0> p, dynamic check)
     {
         double dist = double.MaxValue;
-        return _tree.Propagate(p, ref dist, new Domain.ox("check", _TE_Index, check));
+        return _tree.Propagate(p, ref dist, new Domain.TripleSelector("check", _TE_Index, check));
     }
 
     public uint copy_in_box(vector_fixed<T0> p_min, vector_fixed<T0> p_max, uint element_max, dense1D<T1> to) { return _tree.Evaluate(p_min, p_max, element_max, to, _TE_Index); }

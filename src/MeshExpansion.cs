@@ -70,7 +70,7 @@ internal static class MeshExpansion
             return -199; // unable to reserve memory fail
 
         // S receives one entry for the selected column plus one per added column, hence N + 1.
-        if (!S.reserve(S.size() + N + 1u, 1u))
+        if (!S.reserve(S.GetRowCount() + N + 1u, 1u))
             return -199; // unable to reserve memory fail
 
         vector_fixed<SO_t> u, w;
@@ -132,7 +132,7 @@ internal static class MeshExpansion
     where SI_t : new()
     {
 
-        uint ntp = scale.size();
+        uint ntp = scale.GetRowCount();
         dense1D<SO_t> ivscale = new dense1D<SO_t>();
         MutableScalar res = new MutableScalar();
         int r;
@@ -194,7 +194,7 @@ internal static class MeshExpansion
     {
         uint tag = center.DefaultTag;
         uint cols = X.cols();
-        uint ntp = scale.size();
+        uint ntp = scale.GetRowCount();
         dense2D<SO_t> work = new dense2D<SO_t>();
         dense2D<SO_t> added = new dense2D<SO_t>();
         SegmentSampler outerSampler = new SegmentSampler(tag);
@@ -246,9 +246,9 @@ internal static class MeshExpansion
             index.resize(added.cols() + 2u);
             DenseAlgorithms.FillIndexed<SI_t>(index, ntp - 1u, index.end());
             dynamic first = 0u;
-            index.setAt(0, first);
+            index.insert(0, first);
             dynamic lastIndex = ntp - 1u;
-            index.setAt(index.end() - 1u, lastIndex);
+            index.insert(index.end() - 1u, lastIndex);
 
             steps.resize(1u);
             steps.push_back(newSteps, true);
@@ -286,9 +286,9 @@ internal static class MeshExpansion
         // and the ends are mapped back to the caller's first and last scale entries.
         DenseAlgorithms.FillIndexed<SI_t>(index, cols - 1u, index.end());
         dynamic front = scale.front();
-        index.setAt(index.begin(), front);
+        index.insert(index.begin(), front);
         dynamic backIndex = scale.back();
-        index.setAt(index.end() - 1u, backIndex);
+        index.insert(index.end() - 1u, backIndex);
 
         S.push_back(index, true);
         F.push_back(steps, true);

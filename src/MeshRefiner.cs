@@ -6,7 +6,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
 {
   public MeshRefiner() {}
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  public uint GetMaxDepth() { return System.Convert.ToUInt32(ane.MaxRingSize); }
+  public uint GetMaxDepth() { return System.Convert.ToUInt32(ElementTables.xf.MAX_RING_NODES); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public static uint GetRowCount(uint a) { return ElementTables.hev(a); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -67,7 +67,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
     candidateElements = new dense2D<T0>();
     candidateEdges = new dense2D<T0>();
     invalid = uint.MaxValue;
-    nodesPerElement = System.Convert.ToUInt32(ane.ElementNodes);
+    nodesPerElement = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Vertices);
     // If nothing is accepted, the outputs stay empty, bestIndex stays uint.MaxValue and
     // bestQuality stays 0.
     bestIndex = invalid;
@@ -76,7 +76,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
     qualities.clear();
     bestQuality = 0.0;
     // Rings larger than the table limit return with those empty results.
-    if(ringSize > System.Convert.ToUInt32(ane.MaxRingSize)) { return; }
+    if(ringSize > System.Convert.ToUInt32(ElementTables.xf.MAX_RING_NODES)) { return; }
     dynamic zero = 0.0;
     // Buffers are double width: the candidate is written at offset elementCount and the
     // best-so-far is kept at the front.
@@ -193,13 +193,13 @@ sealed partial class MeshRefiner<T0>  where T0: new()
     candidateElements = new dense2D<T0>();
     candidateEdges = new dense2D<T0>();
     invalid = uint.MaxValue;
-    nodesPerElement = System.Convert.ToUInt32(ane.ElementNodes);
+    nodesPerElement = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Vertices);
     bestIndex = invalid;
     elements.clear();
     edges.clear();
     qualities.clear();
     bestQuality = 0.0;
-    if(ringSize > System.Convert.ToUInt32(ane.MaxRingSize)) { return; }
+    if(ringSize > System.Convert.ToUInt32(ElementTables.xf.MAX_RING_NODES)) { return; }
     dynamic zero = 0.0;
     qualities.resize(2u * elementCount, zero);
     elements.resize(nodesPerElement, 2u * elementCount, invalid);
@@ -301,7 +301,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
 
     nodeIndex = 0u;
     invalid = uint.MaxValue;
-    stride = System.Convert.ToUInt32(ane.ElementNodes);
+    stride = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Vertices);
 
     elements.clear();
     edges.clear();

@@ -6,9 +6,9 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     public ConstraintRecoveryMesh<T0, T1> Mesh;
     public BatchControl<T0, T1> Driver;
     public CellCache<T0, T1> Metric;
-    public ain<T0, T1> Journal;
-    public at<T0> Weights;
-    public amf<T0, T1> Penalty;
+    public MeshSource<T0, T1> Journal;
+    public WindowedSeries<T0> Weights;
+    public MeshWeightTracker<T0, T1> Penalty;
     public PowerWeighting<T0, T1> Damping;
     public ValueWeighting<T0, T1> Topology;
     public List<bool> SeedMask = new List<bool>();
@@ -46,9 +46,9 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         Mesh = desc;
         Driver = mesh;
         Metric = new CellCache<T0, T1>(desc, 1.0, false);
-        Journal = new ain<T0, T1>();
-        Weights = new at<T0>(1.0, 0u);
-        Penalty = new amf<T0, T1>(Journal);
+        Journal = new MeshSource<T0, T1>();
+        Weights = new WindowedSeries<T0>(1.0, 0u);
+        Penalty = new MeshWeightTracker<T0, T1>(Journal);
         Damping = new PowerWeighting<T0, T1>(desc, 1.0);
         Topology = new ValueWeighting<T0, T1>(Weights, Penalty, Damping);
         SeedMask = null;
@@ -63,7 +63,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         PreRefine = boundary;
     }
     public void SetMetricTolerance(double policy) {
-        Metric.jjb(policy);
+        Metric.SetMixRatio(policy);
     }
     public void ApplySeedMask(List<bool> f) {
         SeedMask = f;
@@ -73,7 +73,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         uint max_level = Math.Min(10u, qual);
         uint passes = 3u;
         uint n_elements = Mesh.CountColoredNodes();
-        double target = Metric.jjf();
+        double target = Metric.GetMixRatio();
         dense1D<T1> upper = new dense1D<T1>();
         dense1D<T1> pool = new dense1D<T1>();
         dense1D<T1> pool1 = new dense1D<T1>();
@@ -229,7 +229,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 culling_pool = modif_pool;
                 modif_pool = swap_dense1D;
 
-                quality = Mesh.htj();
+                quality = Mesh.min_quality();
                 m = Math.Max(pairs, size_diff);
                 batch.nzn(1u);
 
@@ -330,7 +330,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
             is_rolling = false;
             delta_dir = 1;
         }
-        Projector.CollectCandidates(selection, Metric.jjg(), is_rolling, delta_dir, exclude_nbr, candidates);
+        Projector.CollectCandidates(selection, Metric.IsPartiallyAdaptive(), is_rolling, delta_dir, exclude_nbr, candidates);
         double result = EvaluateCandidates(candidates, smooth_limit, refine_limit, max_points_, swap, evol, scales, tolerance, ref budget, ref moved, modified);
         // Selection entries whose link stamp predates the current counter are kept, which drops
         // the ones touched during evaluation.
@@ -340,7 +340,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     public double EvaluateCandidates(dense1D<T1> candidates, double smooth_limit, double refine_limit, uint max_points_, bool swap, bool evol, double scales, double tolerance, ref uint budget, ref uint moved, dense1D<T1> modified) {
         uint i = 0u;
         uint j = 0u;
-        ElementTable<T0, T1>.ColumnLinks links = Mesh.hqu();
+        ElementTable<T0, T1>.ColumnLinks links = Mesh.get_links();
         double result = 1.0;
         double d = 0.0;
         uint edge_count = 0u;
@@ -406,7 +406,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     {
         bool is_block = false;
         for (uint i = nodes.begin(); (!is_block) && (i != nodes.end()); i++)
-            is_block = IsColored( nodes.getAt( i ) );
+            is_block = IsColored( (dynamic)nodes.getAt( i ) );
         return is_block;
     }
     public bool TryRelocateNode(uint element, uint edge, double smooth_limit, double refine_limit, uint max_points_, bool swap, bool evol, double scales, double tolerance, ref uint budget, dense1D<T1> modified, ref double gain)
@@ -426,8 +426,8 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         // The two edge endpoints are captured before any changes, because later steps may remove
         // them from the mesh.
         tet.CopyFaceNodesTo(edge, 0u, edge_nodes.nodes());
-        uint first = edge_nodes.GetNode(0u);
-        uint second = edge_nodes.GetNode(1u);
+        uint first = (dynamic)edge_nodes.GetNode(0u);
+        uint second = (dynamic)edge_nodes.GetNode(1u);
         // Gain starts at the tolerance, so a move is accepted only when a later step raises the
         // gain strictly above it.
         gain = tolerance;
@@ -442,7 +442,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
             return false;
         }
         extent = Mesh.AccumulateExtremum(NodeBuffer.begin(), NodeBuffer.end(), NodeBuffer);
-        if (Metric.jjg())
+        if (Metric.IsPartiallyAdaptive())
         {
             ratio = Mesh.length_metric(edge_nodes, false);
         }
@@ -458,7 +458,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         }
         // Balance is always at most 1. Ratios of 4 and 0.25 both give 0.25.
         balance = Math.Min(ratio, 1.0 / ratio);
-        scale = Metric.jjk(balance, extent);
+        scale = Metric.BlendValue(balance, extent);
         best = Math.Max(tolerance * scale, 1E-12);
         min_gain = Math.Max(scales * extent, 1E-12);
         CurrentMesh.clear();
@@ -503,7 +503,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 CurrentMesh.push_back(PendingMesh);
                 NodeBuffer.push_back(AltNodes, true);
             }
-            accepted = Mesh.htt(NodeBuffer, CandidateMesh, CellIndices, TempNodes);
+            accepted = Mesh.ReplaceElements(NodeBuffer, CandidateMesh, CellIndices, TempNodes);
             if (accepted)
             {
                 Topology.replace_mesh(CurrentMesh, CandidateMesh);
@@ -552,11 +552,278 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         }
         return accepted;
     }
+    /// <summary>
+    /// Edge removal: every triangulation of the ring around the edge is joined to both edge ends,
+    /// and the best one whose elements all beat threshold replaces elements and qualities when its
+    /// weighted value beats best.
+    /// </summary>
+    private void naw(Edge<T1> edge, dense1D<T1> ring, double threshold, dense2D<T1> elements, dense1D<T0> qualities, ref double best)
+    {
+        uint first = (dynamic)edge.GetNode(0u);
+        uint second = (dynamic)edge.GetNode(1u);
+        uint config = uint.MaxValue;
+        double quality = threshold;
+        Candidates.Refine<T0>(first, second, ring, Metric, Topology, ref config, ScratchMesh, BackupMesh, SpareIndices, ref quality);
+        if (config == uint.MaxValue || !(quality > best))
+        {
+            return;
+        }
+        best = quality;
+        elements.clear();
+        elements.push_back(ScratchMesh);
+        qualities.clear();
+        qualities.push_back(SpareIndices, true);
+    }
+
+    /// <summary>
+    /// Edge split: a node is created on the edge and every shell element is cut in two, one half
+    /// per edge end. The split replaces elements and qualities when all halves beat threshold and
+    /// its weighted value beats best. The node is always returned in node, so that the caller
+    /// removes it when the split is not kept.
+    /// </summary>
+    private void nax(Edge<T1> edge, double threshold, dense2D<T1> shell, dense2D<T1> elements, dense1D<T0> qualities, ref double best, ref uint node)
+    {
+        vector_fixed<T0> point = new vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+        MutableScalar size = new MutableScalar();
+        uint first = (dynamic)edge.GetNode(0u);
+        uint second = (dynamic)edge.GetNode(1u);
+        double quality = double.MaxValue;
+        double edge_quality = 1.0;
+        double value;
+        if (Metric.IsPartiallyAdaptive())
+        {
+            if (!Mesh.TryRelax(edge, point, size))
+            {
+                return;
+            }
+        }
+        else
+        {
+            Mesh.ApplyUpdate(edge, point);
+            size.CopyFrom(0.0);
+        }
+        node = Mesh.push_back_nodes(point, size);
+        if (node == uint.MaxValue)
+        {
+            return;
+        }
+        Topology.add_node(node);
+        ScratchMesh.clear();
+        SpareIndices.clear();
+        for (uint c = 0u; c < shell.cols() && quality > threshold; c++)
+        {
+            for (uint end = 0u; end < 2u && quality > threshold; end++)
+            {
+                // The half next to one end keeps that end and takes the new node in place of the
+                // other one.
+                TetrahedronElement<T1> half = new TetrahedronElement<T1>(shell.data_col(c), shell);
+                half.SetNodeValue(half.local_node_ID(end == 0u ? second : first), node);
+                double element_quality = Mesh.EvaluateAt(half);
+                ScratchMesh.__push_back(half.nodes(), 1u);
+                SpareIndices.push_back((dynamic)element_quality);
+                quality = Math.Min(quality, element_quality);
+            }
+        }
+        if (!(quality > threshold))
+        {
+            return;
+        }
+        if (Metric.IsPartiallyAdaptive())
+        {
+            edge_quality = Math.Min(Metric.EvaluateAdaptive(new Edge<T1>(first, node), true), Metric.EvaluateAdaptive(new Edge<T1>(node, second), true));
+        }
+        value = Metric.BlendValue(edge_quality, quality) * Topology.val(ScratchMesh);
+        if (!(value > best))
+        {
+            return;
+        }
+        best = value;
+        elements.clear();
+        elements.push_back(ScratchMesh);
+        qualities.clear();
+        qualities.push_back(SpareIndices, true);
+    }
+
+    /// <summary>
+    /// Edge collapse: the two ends of edge `edge` of element are merged into one node placed at
+    /// one of splits + 1 even steps from the first end to the second. The ends themselves are
+    /// reused; the inner steps need a new node and are tried only with evol. The cavity is the
+    /// union of the shells of both ends (cavity, with its elements in cavity_mesh), so its
+    /// boundary stays as it is. The best collapse whose elements all beat scales times the
+    /// cavity's worst quality replaces elements and qualities when its value, relative to the
+    /// cavity, beats gain. Returns true when it did; node gets the new node kept, if any.
+    /// </summary>
+    private bool nay(uint element, uint edge, double balance, double scales, uint splits, bool evol, dense1D<T1> cavity, dense2D<T1> cavity_mesh, dense2D<T1> elements, dense1D<T0> qualities, ref double gain, ref uint node)
+    {
+        Edge<T1> edge_nodes = new Edge<T1>();
+        Mesh.GetRow(element).CopyFaceNodesFrom(edge, edge_nodes);
+        uint first = (dynamic)edge_nodes.GetNode(0u);
+        uint second = (dynamic)edge_nodes.GetNode(1u);
+        vector_fixed<T0> from = Mesh.coordinates(first);
+        vector_fixed<T0> to = Mesh.coordinates(second);
+        vector_fixed<T0> point = new vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+        MutableScalar size = new MutableScalar();
+        bool valid = false;
+        bool found = false;
+        double extent, scale, threshold;
+        cavity.clear();
+        Mesh.get_node_shell(first, cavity, ref valid, uint.MaxValue);
+        if (!valid)
+        {
+            return false;
+        }
+        Mesh.get_node_shell(second, TempNodes, ref valid, uint.MaxValue);
+        if (!valid)
+        {
+            return false;
+        }
+        cavity.push_back(TempNodes, true);
+        DenseAlgorithms.SortRange<T1>(cavity.begin(), cavity.end(), cavity);
+        cavity.resize(DenseAlgorithms.RemoveConsecutive<T1>(cavity.begin(), cavity.end(), cavity) - cavity.begin());
+        if (AnyFrozen(cavity))
+        {
+            return false;
+        }
+        extent = Mesh.AccumulateExtremum(cavity.begin(), cavity.end(), cavity);
+        scale = Metric.BlendValue(balance, extent);
+        threshold = Math.Max(scales * extent, 1E-12);
+        if (scale < 1E-12)
+        {
+            return false;
+        }
+        cavity_mesh.clear();
+        Mesh.PushBack(cavity, cavity_mesh);
+        Topology.set_ref(cavity_mesh);
+        for (uint step = 0u; step <= splits; step++)
+        {
+            uint kept = step == 0u ? first : step == splits ? second : uint.MaxValue;
+            // A collapse onto an end removes the other end, and an inner step removes both; a
+            // constrained or coloured node is never removed.
+            if ((kept != first && (Mesh.is_constrained(first) || IsColored(first))) || (kept != second && (Mesh.is_constrained(second) || IsColored(second))))
+            {
+                continue;
+            }
+            if (kept == uint.MaxValue)
+            {
+                if (!evol)
+                {
+                    continue;
+                }
+                double t = (double)step / splits;
+                for (uint d = 0u; d < point.size(); d++)
+                {
+                    point[d] = (dynamic)((1.0 - t) * (dynamic)from[d] + t * (dynamic)to[d]);
+                }
+                if (!(ExtendedCheck && Mesh.TryLocate(point, size)))
+                {
+                    size.CopyFrom(0.0);
+                }
+                kept = Mesh.push_back_nodes(point, size);
+                if (kept == uint.MaxValue)
+                {
+                    continue;
+                }
+                Topology.add_node(kept);
+            }
+            double quality = double.MaxValue;
+            ScratchMesh.clear();
+            SpareIndices.clear();
+            for (uint c = 0u; c < cavity_mesh.cols() && quality > threshold; c++)
+            {
+                TetrahedronElement<T1> tet = new TetrahedronElement<T1>(cavity_mesh.data_col(c), cavity_mesh);
+                uint a = tet.local_node_ID(first);
+                uint b = tet.local_node_ID(second);
+                // Elements holding the whole edge vanish with it.
+                if (a != uint.MaxValue && b != uint.MaxValue)
+                {
+                    continue;
+                }
+                if (a != uint.MaxValue)
+                {
+                    tet.SetNodeValue(a, kept);
+                }
+                if (b != uint.MaxValue)
+                {
+                    tet.SetNodeValue(b, kept);
+                }
+                double element_quality = Mesh.EvaluateAt(tet);
+                ScratchMesh.__push_back(tet.nodes(), 1u);
+                SpareIndices.push_back((dynamic)element_quality);
+                quality = Math.Min(quality, element_quality);
+            }
+            double value = quality > threshold ? Metric.BlendValue(1.0, quality) * Topology.val(ScratchMesh) / scale : 0.0;
+            if (value > gain)
+            {
+                gain = value;
+                found = true;
+                elements.clear();
+                elements.push_back(ScratchMesh);
+                qualities.clear();
+                qualities.push_back(SpareIndices, true);
+                if (node != uint.MaxValue && node != kept)
+                {
+                    Topology.remove_node(node);
+                    Mesh.destroy_node(node);
+                }
+                node = kept != first && kept != second ? kept : uint.MaxValue;
+            }
+            else if (kept != first && kept != second)
+            {
+                Topology.remove_node(kept);
+                Mesh.destroy_node(kept);
+            }
+        }
+        return found;
+    }
+
+    /// <summary>
+    /// Smooths every node of the elements once, coloured nodes excepted, and returns the largest
+    /// relocation factor (at least 1); moved counts the nodes whose factor exceeds 1 + tolerance.
+    /// </summary>
+    private double naz(dense1D<T1> elements, double offset, double tolerance, ref uint moved)
+    {
+        double factor = 1.0;
+        uint node_count = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
+        moved = 0u;
+        ScratchNodesA.clear();
+        for (uint k = elements.begin(); k != elements.end(); k++)
+        {
+            uint first = Mesh.get_nodes((dynamic)elements.getAt(k));
+            for (uint v = 0u; v < node_count; v++)
+            {
+                ScratchNodesA.push_back(Mesh.Connectivity.getAt(first + v));
+            }
+        }
+        // Each node is smoothed once, however many of the elements share it.
+        DenseAlgorithms.SortRange<T1>(ScratchNodesA.begin(), ScratchNodesA.end(), ScratchNodesA);
+        ScratchNodesA.resize(DenseAlgorithms.RemoveConsecutive<T1>(ScratchNodesA.begin(), ScratchNodesA.end(), ScratchNodesA) - ScratchNodesA.begin());
+        for (uint k = ScratchNodesA.begin(); k != ScratchNodesA.end(); k++)
+        {
+            uint node = (dynamic)ScratchNodesA.getAt(k);
+            if (IsCancelled())
+            {
+                break;
+            }
+            if (IsColored(node) || !Mesh.is_in_mesh(node))
+            {
+                continue;
+            }
+            Scorer.FillNodeShell(node, ScratchNodesB);
+            double f = Scorer.smooth_node(node, offset, ScratchNodesB);
+            if (f > 1.0 + tolerance)
+            {
+                moved++;
+            }
+            factor = Math.Max(factor, f);
+        }
+        return factor;
+    }
+
     private bool AnyFrozen(dense1D<T1> elements)
     {
         bool is_block = false;
         for (uint i = elements.begin(); (!is_block) && (i != elements.end()); i++)
-            is_block = __is_frozen( elements.getAt( i ) );
+            is_block = __is_frozen( (dynamic)elements.getAt( i ) );
         return is_block;
     }
     private bool __is_frozen(uint element)
@@ -652,13 +919,13 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         }
         for (uint k = elements.begin(); k != elements.end(); k++)
         {
-            uint element = elements.getAt(k);
+            uint element = (dynamic)elements.getAt(k);
             uint nodes = Mesh.get_nodes(element);
             for (uint s = 0u; s < edge_count; s++)
             {
                 edge = new Edge<T1>();
                 TetrahedronElement<T1>.CopyEdgeNodesFromDense<T1>(s, nodes, Mesh.Connectivity, 0u, edge.nodes());
-                if (Metric.jjg())
+                if (Metric.IsPartiallyAdaptive())
                 {
                     lengths[s] = (dynamic)Mesh.length_metric(edge, false);
                 }
@@ -672,7 +939,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 // Without force, an edge must be longer than a fraction of the last length: half
                 // of it with a metric, a quarter without.
                 limit = (dynamic)VectorMath2.LastElement<T0>(lengths);
-                if (Metric.jjg())
+                if (Metric.IsPartiallyAdaptive())
                 {
                     limit *= 0.5;
                 }
@@ -710,9 +977,9 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     }
     public void CommitMoves(List<Tuple<uint, uint>> moves, ref uint budget, dense1D<T1> modified)
     {
-        ElementTable<T0, T1>.ColumnLinks links = Mesh.hqu();
+        ElementTable<T0, T1>.ColumnLinks links = Mesh.get_links();
         vector_fixed<T0> weights = new vector_fixed<T0>(3u);
-        weights.fill((dynamic)0.25);
+        weights.initialize((dynamic)0.25);
         TetrahedronElement<T1> tet = new TetrahedronElement<T1>();
         Edge<T1> edge = new Edge<T1>();
         vector_fixed<T0> point = new vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
@@ -751,7 +1018,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 if (edge_index != uint.MaxValue)
                 {
                     tet.CopyFaceNodesFrom(edge_index, edge);
-                    if (Metric.jjg())
+                    if (Metric.IsPartiallyAdaptive())
                     {
                         valid = Mesh.TryRelax(edge, point, size);
                     }
@@ -764,16 +1031,16 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 }
                 else
                 {
-                    DynamicMeshOps.ComputeCentroidOfNodes<T0, T1>(Mesh.hqq(), tet, point);
-                    if (Metric.jjg())
+                    DynamicMeshOps.ComputeCentroidOfNodes<T0, T1>(Mesh.get_grid(), tet, point);
+                    if (Metric.IsPartiallyAdaptive())
                     {
                         if (weights.size() == 3u)
                         {
-                            valid = Mesh.hqs().bjc(weights, tet.GetNodeId(0u), tet.GetNodeId(1u), tet.GetNodeId(2u), tet.GetNodeId(3u), size);
+                            valid = Mesh.get_weights().TestQuad(weights, tet.GetNodeId(0u), tet.GetNodeId(1u), tet.GetNodeId(2u), tet.GetNodeId(3u), size);
                         }
                         else
                         {
-                            valid = Mesh.hqs().bjb(weights, tet.GetNodeId(0u), tet.GetNodeId(1u), tet.GetNodeId(2u), tet.GetNodeId(3u), size);
+                            valid = Mesh.get_weights().TestTriangle(weights, tet.GetNodeId(0u), tet.GetNodeId(1u), tet.GetNodeId(2u), tet.GetNodeId(3u), size);
                         }
                     }
                     NodeBuffer.clear();
@@ -785,7 +1052,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                     {
                         size.CopyFrom(located);
                     }
-                    uint node = Mesh.hrb(point, size);
+                    uint node = Mesh.push_back_nodes(point, size);
                     if (node == uint.MaxValue)
                     {
                         // If node creation fails, the whole batch stops.
@@ -816,7 +1083,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         DynamicPredicates<T1> face = new DynamicPredicates<T1>();
         uint begin = 0u;
         uint cursor = 0u;
-        uint face_count = Convert.ToUInt32(aut.NodesPerCell);
+        uint face_count = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
         if (budget == 0u)
         {
             return;
@@ -827,11 +1094,11 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         }
         for (uint k = elements.begin(); k != elements.end(); k++)
         {
-            uint element = elements.getAt(k);
+            uint element = (dynamic)elements.getAt(k);
             Mesh.GetRowRange(element, ref begin, ref cursor);
             for (uint s = 0u; s < face_count; s++, cursor++)
             {
-                uint neighbor = Mesh.Buffer.getAt(cursor);
+                uint neighbor = (dynamic)Mesh.Buffer.getAt(cursor);
                 if (neighbor != uint.MaxValue)
                 {
                     // Neighbors outside the mask are treated as not frozen. Only neighbors at or
@@ -856,35 +1123,35 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     }
     public void SetSmoothing(bool c, double m) {
         if (c) {
-            Weights.bky(0.9, 4u);
-            Penalty.kqu(m, 2.5 * m);
+            Weights.Initialize(0.9, 4u);
+            Penalty.SetExponents(m, 2.5 * m);
             Damping.SetRate(0.4);
         } else {
-            Weights.bky(1.0, 0u);
-            Penalty.kqu(0.0, 0.0);
+            Weights.Initialize(1.0, 0u);
+            Penalty.SetExponents(0.0, 0.0);
             Damping.SetRate(1.0);
         }
     }
     public double ComputeWeight(uint p) {
-        return Weights.val(p) * (Penalty.kqv() * Damping.ReferenceWeight());
+        return Weights.ValueAt(p) * (Penalty.CurrentRatio() * Damping.ReferenceWeight());
     }
     public void CompactSelection(double e, dense1D<T1> h) {
         uint i, j;
         for (i = j = h.begin(); i < h.end(); i++) {
             // Only elements whose ick value is below e are kept, and their order is preserved.
-            if (Mesh.ick(h.getAt(i)) < e) {
-                h.assign(j, h.getAt(i));
+            if (Mesh.quality((dynamic)h.getAt(i)) < e) {
+                h.insert(j, h.getAt(i));
                 j++;
             }
         }
         h.resize(j - h.begin());
     }
     public void CompactNodes(dense1D<T1> p) {
-        ElementTable<T0, T1>.ColumnLinks zz = Mesh.hqu();
+        ElementTable<T0, T1>.ColumnLinks zz = Mesh.get_links();
         uint zx = zz.GetCounter();
         uint read, write;
         for (read = write = p.begin(); read < p.end(); read++) {
-            if (zz.hxk(p.getAt(read)) < zx) {
+            if (zz.getAt((dynamic)p.getAt(read)) < zx) {
                 p.insert(write, p.getAt(read));
                 write++;
             }
@@ -892,11 +1159,11 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         p.resize(write - p.begin());
     }
     public void FilterNodes(dense1D<T1> nodes) {
-        uint cell_size = Convert.ToUInt32(aut.NodesPerCell);
+        uint cell_size = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
         uint read, write;
 
         for (read = write = nodes.begin(); read < nodes.end(); read++) {
-            uint first = Mesh.kcj(nodes.getAt(read));
+            uint first = Mesh.get_nodes((dynamic)nodes.getAt(read));
 
             // Elements whose connectivity row passes ScanMatrixForward are kept; the others are
             // dropped in place.
@@ -935,10 +1202,10 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         uint node_count = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
         SyncFrozenMask(FrozenMask);
         ColoredMask.Clear();
-        while (ColoredMask.Count > Mesh.hqz()) {
+        while (ColoredMask.Count > Mesh.num_nodes()) {
             ColoredMask.RemoveAt(ColoredMask.Count - 1);
         }
-        while (ColoredMask.Count < Mesh.hqz()) {
+        while (ColoredMask.Count < Mesh.num_nodes()) {
             ColoredMask.Add(item: false);
         }
         if (ReferenceMask != null) {
@@ -955,15 +1222,15 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 }
             }
         }
-        Mesh.hqo().kib(ColoredMask);
+        Mesh.get_added_elements().CopyFlagsTo(ColoredMask);
     }
     public void MarkColored(dense1D<T1> oui54)
     {
         // The colored mask is kept sized to the current node count, because insertions may have
         // added nodes since the last resize.
-        while (ColoredMask.Count > Mesh.hqz())
+        while (ColoredMask.Count > Mesh.num_nodes())
             ColoredMask.RemoveAt( ColoredMask.Count - 1 );
-        while (ColoredMask.Count < Mesh.hqz())
+        while (ColoredMask.Count < Mesh.num_nodes())
             ColoredMask.Add( item: false );
         for (uint i = oui54.begin(); i != oui54.end(); i++)
         {
@@ -973,9 +1240,9 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     }
     public void ClearColored(dense1D<T1> req03_7115)
     {
-        while (ColoredMask.Count > Mesh.hqz())
+        while (ColoredMask.Count > Mesh.num_nodes())
             ColoredMask.RemoveAt( ColoredMask.Count - 1 );
-        while (ColoredMask.Count < Mesh.hqz())
+        while (ColoredMask.Count < Mesh.num_nodes())
             ColoredMask.Insert( ColoredMask.Count, item: false );
         for (uint i = req03_7115.begin(); i != req03_7115.end(); i++)
         {

@@ -20,7 +20,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		elems = tracker.GetElements();
 		can_split = true;
 		// Edge selection is enabled only when mode is 2 and the second shape check holds.
-		can_swap = mode == 2u && System.Convert.ToInt32(ElementShape.Triangle) == 3;
+		can_swap = mode == 2u && System.Convert.ToInt32(DynamicPredicates<T0>.VertexCount2.Triangle) == 3;
 		if (elems.empty())
 		{
 			return;
@@ -86,7 +86,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		bool changed;
 		dense1D<T> quality = tracker.GetFrontValues();
 		uint end;
-		int node_count = System.Convert.ToInt32(ElementShape.Tetrahedron);
+		int node_count = System.Convert.ToInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		// Dropping elements exposes new front faces with their own scores, so the pass repeats
 		// until a sweep drops nothing or the front is empty.
 		do
@@ -170,7 +170,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		e = elems.begin();
 		k = faces.begin();
 		q = quality.begin();
-		node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		put = k;
 		put_value = q;
 		uint local;
@@ -229,11 +229,11 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 						// The local slot is where the removed element appears in the neighbour's
 						// adjacency column. For example, neighbour 5 with the removed element in
 						// slot 2 gives face 5 * 4 + 2 = 22.
-						local = (uint)DenseAlgorithms.find(neighbors, System.Convert.ToInt32(neighbor_col), System.Convert.ToInt32(neighbor_col) + System.Convert.ToInt32(ElementShape.Tetrahedron), item) - neighbor_col;
+						local = (uint)DenseAlgorithms.FindFirstEqual(neighbors, System.Convert.ToInt32(neighbor_col), System.Convert.ToInt32(neighbor_col) + System.Convert.ToInt32(TetrahedronElement<T0>.SideCount.Tetrahedron), item) - neighbor_col;
 						face = neighbor * node_count + local;
 						value = face;
 						// Faces already listed in pending are not added to the front again.
-						if (!(DenseAlgorithms.find(pending, System.Convert.ToInt32(pending.begin()), System.Convert.ToInt32(pending.end()), value) != pending.end()))
+						if (!(DenseAlgorithms.FindFirstEqual(pending, System.Convert.ToInt32(pending.begin()), System.Convert.ToInt32(pending.end()), value) != pending.end()))
 						{
 							double face_quality = get_face_qual<T>(coords, nodes, sizes, evaluator, face, tracker.PointIndex);
 							value = face;
@@ -257,7 +257,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		dense1D<T0> pending = tracker.Pending;
 		uint elem, neighbor, node_count;
 		uint end = elems.end();
-		node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		faces.clear();
 		pending.clear();
 		for (k = elems.begin(); k < end; k++)
@@ -315,7 +315,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 	/// </summary>
 	private static double get_face_qual<T>(FreeColumnMatrix<T> coords, FreeColumnMatrix<T0> nodes, ResizableVector<T> sizes, Evaluator<T0> evaluator, uint face, uint point) where T : new()
 	{
-		uint node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		vector_fixed<T0> corners = new vector_fixed<T0>(4u);
 		uint elem = face / node_count;
 		uint local = face % node_count;
@@ -354,8 +354,8 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		marked = new vector_fixed<T0>(4u);
 		face = new DynamicPredicates<T0>();
 		uint neighbor;
-		uint elem_nodes = System.Convert.ToUInt32(ElementShape.Tetrahedron);
-		node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint elem_nodes = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
+		node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		// Returns early when the front holds too many faces for the element count, before any
 		// candidate edge is collected.
 		if (4u * elem_count < face_count + 4u)
@@ -369,7 +369,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 			col = nodes.data_col(elem);
 			zero = 0u;
 			count = 0u;
-			on_boundary.fill(zero);
+			on_boundary.initialize(zero);
 			for (k = 0u; k < elem_nodes; k++)
 			{
 				dynamic node = nodes.getAt(col + k);
@@ -383,7 +383,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 			if (count >= 2u)
 			{
 				zero = 0u;
-				marked.fill(zero);
+				marked.initialize(zero);
 				neighbor_col = neighbors.data_col(elem);
 				for (l = 0u; l < node_count; l++)
 				{
@@ -465,7 +465,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		elem_count = elems.GetRowCount();
 		face_count = faces.GetRowCount();
 		result = uint.MaxValue;
-		uint node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		// Returns uint.MaxValue or 4294967294u as two distinct codes for failing the size checks;
 		// callers need to tell them apart.
 		if (3u * elem_count < face_count + 4u)
@@ -574,7 +574,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		uint k, col, count, l, node;
 		uint end = elems.end();
 		count = 0u;
-		uint node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		for (k = elems.begin(); k < end; k++)
 		{
 			dynamic item = elems.getAt(k);
@@ -596,10 +596,10 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 	private static uint tag_face_nodes<T>(dense1D<T0> faces, FreeColumnMatrix<T> nodes, EpochTagSet tags) where T : new()
 	{
 		uint k, l, col, count;
-		uint node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		dynamic item;
 		uint node;
-		uint row_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint row_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		uint end = faces.end();
 		count = 0u;
 		for (k = faces.begin() + 1u; k < end; k++)
@@ -627,10 +627,10 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 	private static uint untag_face_nodes<T>(dense1D<T0> faces, FreeColumnMatrix<T> nodes, EpochTagSet tags) where T : new()
 	{
 		uint k, l, col, count;
-		uint node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		dynamic item;
 		uint node;
-		uint row_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint row_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		uint end = faces.end();
 		count = 0u;
 		for (k = faces.begin() + 1u; k < end; k++)
@@ -660,7 +660,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 	{
 		uint end = faces.end();
 		uint count = 0u;
-		uint node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		uint node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		for (uint k = faces.begin(); k < end; k++)
 		{
 			dynamic face = faces.getAt(k);
@@ -681,7 +681,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		dynamic item;
 		uint end = faces.end();
 		face = new DynamicPredicates<T0>();
-		node_count = System.Convert.ToUInt32(ElementShape.Tetrahedron);
+		node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		for (k = faces.begin() + 1u; k < end; k++)
 		{
 			item = faces.getAt(k);

@@ -101,9 +101,9 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                             // Quality restarts for every node so one node's best score does not
                             // carry into the next.
                             quality = 1e-12;
-                            // SelectBest runs first, and the shell rebuild through htt is tried
+                            // SelectBest runs first, and the shell rebuild through ReplaceElements is tried
                             // only when a candidate was selected.
-                            corrected = ElementSolver.SelectBest(node, candidates, candidateCount, minSize, candidatePoints, bounds, weights, ref quality, ref selected) && Mesh.htt(shell, bounds, weights, targets);
+                            corrected = ElementSolver.SelectBest(node, candidates, candidateCount, minSize, candidatePoints, bounds, weights, ref quality, ref selected) && Mesh.ReplaceElements(shell, bounds, weights, targets);
                         }
                         if (corrected) {
                             if (destroyCorrected)
@@ -159,7 +159,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         uint index = default;
         double extremum = default;
         bool shellFlag = false;
-        uint nodesPerElement = System.Convert.ToUInt32(RefineMode.Tetrahedral);
+        uint nodesPerElement = System.Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
         Mesh.get_node_shell(node, shell, ref shellFlag, uint.MaxValue);
         // The extremum is measured before the node moves, so the acceptance bound refers to the
         // shell as it was.
@@ -200,7 +200,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         DynamicPredicates<T1> permuted = new DynamicPredicates<T1>();
         dense1D<T0> values = valueBuffer;
         bool shellFlag = false;
-        uint nodesPerElement = System.Convert.ToUInt32(RefineMode.Tetrahedral);
+        uint nodesPerElement = System.Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
         Mesh.get_node_shell(node, shell, ref shellFlag, uint.MaxValue);
         // The node is refused when its shell fails MatchesFrom or contains a frozen element, and
         // nothing is changed in that case.

@@ -198,7 +198,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         bool found = false;
         // Used as the stride when packing an element and a local node index into one value,
         // element * nodesPerElement + localIndex.
-        nodesPerElement = Convert.ToUInt32((object)(RefineMode)4);
+        nodesPerElement = Convert.ToUInt32((object)TetrahedronElement<T1>.SideCount.Vertices);
         // Fills elements with the shell of tetrahedra around the node; the same list is passed to
         // the quality check.
         Mesh.get_node_shell(node, elements, ref found, uint.MaxValue);
@@ -250,6 +250,50 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         // it was.
         Mesh.GetCoordinates(node, original);
         return false;
+    }
+
+    /// <summary>
+    /// Largest factor t for which the node at position, moved by t times target, stays on the
+    /// inner side of every face opposite it in the elements of entries (element * 4 + local
+    /// node). 0 when a face is already crossed or no face limits the move.
+    /// </summary>
+    private double ffy(devDept.Meshing.vector_fixed<T0> position, devDept.Meshing.dense1D<T1> entries, devDept.Meshing.vector_fixed<T0> target) {
+        uint sides = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
+        DynamicPredicates<T1> face = new DynamicPredicates<T1>();
+        double step = double.MaxValue;
+        for (uint index = entries.begin(); index != entries.end(); index++) {
+            uint code = (dynamic)entries.getAt(index);
+            Mesh.GetRow(code / sides).CopyPermutedNodesFromAlt(code % sides, face);
+            // The volume over the face is linear in t: start + t * slope.
+            double start = FaceVolume(face, position, false);
+            double slope = FaceVolume(face, target, true);
+            if (start <= 0d) {
+                return 0d;
+            }
+            if (slope < 0d) {
+                step = Math.Min(step, -start / slope);
+            }
+        }
+        return step == double.MaxValue ? 0d : step;
+    }
+
+    /// <summary>
+    /// det(f1 - f0, f2 - f0, w) over the nodes f0, f1, f2 of face, with w = point - f0, or w =
+    /// point when point is a direction: six times the signed volume of the face with point, which
+    /// is positive on the side of the element's own node.
+    /// </summary>
+    private double FaceVolume(DynamicPredicates<T1> face, devDept.Meshing.vector_fixed<T0> point, bool direction) {
+        double[] u = new double[3], v = new double[3], w = new double[3];
+        devDept.Meshing.vector_fixed<T0> f0 = Mesh.coordinates(face.GetNode(0u));
+        devDept.Meshing.vector_fixed<T0> f1 = Mesh.coordinates(face.GetNode(1u));
+        devDept.Meshing.vector_fixed<T0> f2 = Mesh.coordinates(face.GetNode(2u));
+        for (uint k = 0u; k < 3u; k++) {
+            double o = Convert.ToDouble((object)f0[k]);
+            u[k] = Convert.ToDouble((object)f1[k]) - o;
+            v[k] = Convert.ToDouble((object)f2[k]) - o;
+            w[k] = Convert.ToDouble((object)point[k]) - (direction ? 0d : o);
+        }
+        return u[0] * (v[1] * w[2] - v[2] * w[1]) - u[1] * (v[0] * w[2] - v[2] * w[0]) + u[2] * (v[0] * w[1] - v[1] * w[0]);
     }
 
     private static class VectorSites

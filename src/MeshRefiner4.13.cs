@@ -48,26 +48,26 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 Domain.eyh( frontEdges, edgeSet );
                 Domain.eyv( 0, ( uint ) backEdges.Count, backEdges, new Domain.ol<T1>( edgeSet ) );
                 value = node;
-                frontNodes.pop_front( value );
+                frontNodes.push_back( value );
             }
             else if ( __move_node( node, backTarget, shellBuffer, coordinateBuffer, elementBuffer ) )
             {
                 Domain.eyh( backEdges, edgeSet );
                 Domain.eyv( 0, ( uint ) frontEdges.Count, frontEdges, new Domain.ol<T1>( edgeSet ) );
                 value = node;
-                backNodes.pop_front( value );
+                backNodes.push_back( value );
             }
             else if ( !preferFront && __move_node( node, frontTarget, shellBuffer, coordinateBuffer, elementBuffer ) )
             {
                 Domain.eyh( frontEdges, edgeSet );
                 Domain.eyv( 0, ( uint ) backEdges.Count, backEdges, new Domain.ol<T1>( edgeSet ) );
                 value = node;
-                frontNodes.pop_front( value );
+                frontNodes.push_back( value );
             }
             else
             {
                 value = node;
-                nodes.push_back( write, value );
+                nodes.insert( write, value );
                 write++;
             }
         }
@@ -187,7 +187,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         uint position, side, localNode, code, boundary;
         dynamic entry, step;
         bool flag = false;
-        sideCount = System.Convert.ToUInt32( RefineMode.Faces );
+        sideCount = System.Convert.ToUInt32( TetrahedronElement<T1>.SideCount.Faces );
         region.clear();
         Mesh.get_node_shell( startNode, shell, ref flag, uint.MaxValue );
         for ( position = shell.begin(); position != shell.end(); position++ )
@@ -266,5 +266,47 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         if ( accepted )
             accepted = TryAddTriangles( firstElement, firstSide, secondElement, secondSide, triangles, values );
         return accepted;
+    }
+    /// <summary>
+    /// Two-to-three flip: the face shared by firstElement (its side firstSide) and secondElement
+    /// is replaced by the edge joining their opposite nodes, with one element per side of the
+    /// face. The elements go to triangles and their qualities to values; on a non-positive quality,
+    /// or when the two elements share a second face, false is returned and both are left as they
+    /// were.
+    /// </summary>
+    private bool TryAddTriangles( uint firstElement, uint firstSide, uint secondElement, uint secondSide, ann.dense2D<T1> triangles, ann.dense1D<T0> values )
+    {
+        uint cols = triangles.cols(), count = values.GetRowCount();
+        TetrahedronElement<T1> first = Mesh.GetRow( firstElement ), second = Mesh.GetRow( secondElement );
+        uint firstNode = first.GetNodeId( firstSide ), secondNode = second.GetNodeId( secondSide );
+        TetrahedronElement<T1> candidate = new TetrahedronElement<T1>();
+        DynamicPredicates<T1> face = new DynamicPredicates<T1>();
+        bool valid = true;
+        for ( uint side = 0u; valid && side < 4u; side++ )
+        {
+            if ( side != firstSide )
+            {
+                uint neighbor = Mesh.neighbor( firstElement, side );
+                valid = neighbor == uint.MaxValue || !( Mesh.find_boundary( secondElement, neighbor ) < 4u );
+            }
+        }
+        first.CopyPermutedNodesFromAlt( firstSide, face );
+        for ( uint k = 0u; valid && k < 3u; k++ )
+        {
+            candidate.SetNodeValue( 0u, firstNode );
+            candidate.SetNodeValue( 1u, secondNode );
+            candidate.SetNodeValue( 2u, face.GetNode( k ) );
+            candidate.SetNodeValue( 3u, face.GetNode( ( k + 1u ) % 3u ) );
+            double quality = Mesh.EvaluateAt( candidate );
+            triangles.__push_back( candidate.nodes(), 1u );
+            values.push_back( ( dynamic )quality );
+            valid = quality > 1e-12;
+        }
+        if ( !valid )
+        {
+            triangles.resize( triangles.rows(), cols );
+            values.resize( count );
+        }
+        return valid;
     }
 }

@@ -18,7 +18,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         // offset by this count to keep every element index distinct.
         uint triangleCount = triangleList.cols();
         uint segmentCount = segmentList.cols();
-        uint nodeCount = nodeList.size();
+        uint nodeCount = nodeList.GetRowCount();
         // uint.MaxValue marks a node with no owner yet; a real element index must never reach it,
         // or that node would be treated as still free and overwritten.
         object unassigned = uint.MaxValue;

@@ -25,6 +25,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         //Initialization
         new_nodes.clear();
         Mesh.RemovedElements.Clear();
+        firstNewNode = Mesh.num_nodes();
 
         CollectMeshElements(connectivity, neighbors, indices, true, list_boundary, list_vedges, boundaries);
         // Nothing to refine: return before any batch is started or the level is changed.
@@ -139,7 +140,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 List<Edge<T1>> edges_list = new List<Edge<T1>>(); HashSet<Edge<T1>> edge_set = new HashSet<Edge<T1>>(new Edge<T1>.EdgeHashTable(8)); Edge<T1> edge = new Edge<T1>();
                 uint moved = 0, found_count = 0;
                 bool shell_changed = false, overlap = false;
-                dynamic mode = Convert.ToUInt32(RefineMode.Front);
+                dynamic mode = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
                 // On every fifth improvement (4, 9, 14, ...) the new nodes are reordered and
                 // smoothed over up to four passes, stopping once fewer than a tenth of the shell
                 // changed.
@@ -166,9 +167,9 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                             edge = new Edge<T1>();
                             list_boundary[i].FillBoundary(side, edge);
                             dynamic front = edge.FrontEntry(), back = edge.BackEntry();
-                            // Only edges whose both ends pass foc are flooded, and edge_set
+                            // Only edges with both ends in the mesh are flooded, and edge_set
                             // ensures each shared edge is flooded once.
-                            if (!(!Mesh.foc(front) || !Mesh.foc(back)) && edge_set.Add(edge))
+                            if (!(!Mesh.is_in_mesh(front) || !Mesh.is_in_mesh(back)) && edge_set.Add(edge))
                             {
                                 FloodRegion(edge, scale * edge.ComputeNormSquared<T0>(Criterion), shell2, true);
                                 VectorMath2.put_typedef(mode, shell2);
@@ -186,7 +187,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 for (int k = (int)vedges_done; k < list_vedges.Count; ++k)
                 {
                     dynamic first = list_vedges[k].GetNode(0), second = list_vedges[k].GetNode(1);
-                    if (!(!Mesh.foc(first) || !Mesh.foc(second)))
+                    if (!(!Mesh.is_in_mesh(first) || !Mesh.is_in_mesh(second)))
                     {
                         FloodRegion(list_vedges[k], scale * list_vedges[k].ComputeNormSquared<T0>(Criterion), shell2, true);
                         VectorMath2.put_typedef(mode, shell2);
@@ -198,11 +199,11 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 {
                     TetrahedronElement<T1> element = new TetrahedronElement<T1>();
                     dynamic node = boundaries.getAt(it);
-                    // Boundary nodes for which pex fails are located by point search, and the
+                    // Boundary nodes that are not in the mesh are located by point search, and the
                     // shells of all four corners of the containing cell are added.
-                    if (!Mesh.pex(node))
+                    if (!Mesh.is_in_mesh(node))
                     {
-                        uint found = Mesh.Connectivity2.neighbor_found(Mesh.get_point(node), 1e-12, false, Mesh.Controller);
+                        uint found = Mesh.Connectivity2.FindElementIndex(Mesh.coordinates(node), 1e-12, false, Mesh.Controller);
                         if (found != uint.MaxValue)
                         {
                             element = Mesh.GetRow(found);
@@ -291,7 +292,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 uint reference_dim = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
                 for (uint c = 0; c < points.cols(); c++)
                 {
-                    uint node_id = Mesh.CreateNode(new vector_fixed<T0>(points.data_col(c), points, reference_dim), new MutableScalar());
+                    uint node_id = Mesh.push_back_nodes(new vector_fixed<T0>(points.data_col(c), points, reference_dim), new MutableScalar());
                     // uint.MaxValue means no further node could be created, so the remaining
                     // points are dropped.
                     if (node_id == uint.MaxValue) break;
@@ -342,17 +343,10 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             if (30 * removed <= new_nodes.GetRowCount()) break;
         }
 
-        RenumberNodes();
+        PropagateRemovedElements();
 
+        // Compact renumbers elements only, so the collected node ids stay valid.
         Mesh.Compact();
-
-        // Compaction renumbers nodes, so the collected ids are translated through the node map to
-        // stay valid.
-        if (!new_nodes.empty())
-        {
-            dense1D<T1> node_map = new dense1D<T1>(); Mesh.GetNodeMap(node_map);
-            DynamicAlgorithms.CopySelected(new_nodes, node_map);
-        }
 
         Mesh.level = saved_level;
         Progress.EndStage(2);

@@ -57,8 +57,8 @@ internal sealed partial class MeshRefiner4<T0, T1>
 
     public uint FillRegion(dense1D<T1> phi, dense1D<T1> speed, ref int inside)
     {
-        uint saved = Mesh.lbm;
-        MeshElementIndex<T0, T1> patch = Mesh.lcn();
+        uint saved = Mesh.level;
+        MeshElementIndex<T0, T1> patch = Mesh.GetConnectivity();
         NodeValueSource<T1> values = new NodeValueSource<T1>(speed);
         dense1D<T1> heap = new dense1D<T1>();
         dense1D<T1> neigh = new dense1D<T1>();
@@ -107,7 +107,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
                 if (Mesh.is_in_mesh(trial))
                 {
                     Mesh.get_node_shell(trial, neigh, ref col, uint.MaxValue);
-                    if (col && ElementSolver.kfr(trial, neigh, uint.MaxValue, 1e-12, desired_neigh))
+                    if (col && ElementSolver.TrySolve(trial, neigh, uint.MaxValue, 1e-12, desired_neigh))
                     {
                         InvokeNamedMember(phi, -100401215, trial);
                         patched++;
@@ -130,7 +130,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
             }
             heap.resize(listindex2 - heap.begin());
         }
-        Mesh.lbm = 0u;
+        Mesh.level = 0u;
         distancesCenterShellNode.Capacity = (int)phi.GetRowCount();
         trialindex = phi.begin();
         for (listindex = 0; listindex < phi.GetRowCount(); ++listindex)
@@ -155,18 +155,18 @@ internal sealed partial class MeshRefiner4<T0, T1>
                 InvokeNamedMember(phi, -100401605, par);
             }
         }
-        Mesh.hpt.khx();
+        Mesh.RemovedElements.ClearFlags();
         trialindex = phi.begin();
         for (listindex = 0; listindex < phi.GetRowCount(); ++listindex)
         {
             uint par = (dynamic)phi.getAt(trialindex);
             trialindex++;
-            Mesh.hpt.add(par);
+            Mesh.RemovedElements.SetFlag(par);
             uint center = patch.FindClosestNode(Mesh.coordinates(par));
             if (center != invalid && Mesh.is_constrained(center))
-                Mesh.hpt.add(center);
+                Mesh.RemovedElements.SetFlag(center);
         }
-        Mesh.lbm = saved;
+        Mesh.level = saved;
         return patched;
     }
 }

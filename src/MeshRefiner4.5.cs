@@ -66,8 +66,8 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         Edge<T1> edge;
         uint i, j;
         DynamicPredicates<T1> triangle;
-        HashSet<Edge<T1>> edges = Mesh.hqo().kif();
-        HashSet<DynamicPredicates<T1>> triangles = Mesh.hqo().nlh();
+        HashSet<Edge<T1>> edges = Mesh.get_added_elements().kif();
+        HashSet<DynamicPredicates<T1>> triangles = Mesh.get_added_elements().nlh();
         triangle = new DynamicPredicates<T1>();
         edge = new Edge<T1>();
 
@@ -80,10 +80,10 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 edge = current;
                 for (i = 0u; i < 2u; i++)
                 {
-                    uint node = edge.GetNode(i);
+                    uint node = (dynamic)edge.GetNode(i);
                     if (Mesh.RemovedElements.contains(node))
                     {
-                        Mesh.RemovedElements.add(edge, true);
+                        Mesh.RemovedElements.AddConstraint(edge, true);
                         break;
                     }
                 }
@@ -145,7 +145,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         DynamicMeshOps.ProcessNodeRange<T1>(0, candidates.Count, candidates, DynamicAlgorithms.FilteredCollector<T1>.Create(buffer, tags));
 
         read = write = buffer.begin();
-        count = buffer.size();
+        count = buffer.GetRowCount();
         for (uint k = 0u; k < count; k++, read++)
         {
             dynamic entry = buffer.getAt(read);
@@ -214,7 +214,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         // ends the loop, which makes it finish at most once per buffered node.
         while (!buffer.empty())
         {
-            count = buffer.size();
+            count = buffer.GetRowCount();
             read = write = buffer.begin();
             for (uint k = 0u; k < count; k++, read++)
             {
@@ -230,7 +230,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
             // Stops when the pass removed nothing, because another pass over the same entries
             // would give the same result.
-            if (buffer.size() >= count)
+            if (buffer.GetRowCount() >= count)
                 break;
 
             shrunk = true;

@@ -11,8 +11,8 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         bool passed;
         uint b;
 
-        uint lnode4_a = node_a.FrontEntry();
-        uint lnode4_b = node_a.BackEntry();
+        uint lnode4_a = (dynamic)node_a.FrontEntry();
+        uint lnode4_b = (dynamic)node_a.BackEntry();
 
         dense1D<T1> inc_aa_list = a_elements;
         dense1D<T1> inc_bb_list = b_elements; dense1D<T1> out_list = d_elements;
@@ -25,7 +25,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
         dynamic boundary = uint.MaxValue;
 
-        uint num4 = System.Convert.ToUInt32(RefineMode.NumNodes);
+        uint num4 = System.Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
 
         // If node_b already references either end of node_a, no node is inserted and uint.MaxValue
         // is returned.
@@ -39,7 +39,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
         node_a.BuildMatrixRows<T0>(Criterion, xcoords);
 
-        new_node = Mesh.CreateNode(xcoords, new MutableScalar());
+        new_node = Mesh.push_back_nodes(xcoords, new MutableScalar());
 
         if (new_node == boundary) return boundary;
 
@@ -53,7 +53,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
         for (b = 0; b < n_b; b++)
         {
-            uint plex_type = inc_aa_list.getAt(b);
+            uint plex_type = (dynamic)inc_aa_list.getAt(b);
             node = Mesh.GetRow(plex_type);
 
             uint local_node_a = node.local_node_ID(lnode4_a);
@@ -61,11 +61,11 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             // example, row 7 with 4 nodes per element and slot 2 gives 30. FindBoundaryNode
             // recovers the row by dividing by NumNodes.
             dynamic index = plex_type * num4 + local_node_a;
-            out_list.insert(index);
+            out_list.push_back(index);
 
             uint local_node_b = node.local_node_ID(lnode4_b);
             dynamic index1 = plex_type * num4 + local_node_b;
-            out_list.insert(index1);
+            out_list.push_back(index1);
         }
 
         dynamic first_node = lnode4_a;
@@ -76,7 +76,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         passed = __correct_node(new_node, out_list, inc_bb_list, node_b, threshold, Bounds, cache_nodes_new);
 
         if (passed)
-            passed = Mesh.CommitElements(inc_aa_list, Bounds, cache_nodes_new, LabelBuffer);
+            passed = Mesh.ReplaceElements(inc_aa_list, Bounds, cache_nodes_new, LabelBuffer);
 
         // On any failure the new node is destroyed, so callers only ever see a committed node or
         // uint.MaxValue.
@@ -95,7 +95,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         uint n_b = a_elements.GetRowCount();
         dynamic invalid = uint.MaxValue;
 
-        num4 = System.Convert.ToUInt32(RefineMode.NumNodes);
+        num4 = System.Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
 
         boundary_node = invalid;
 
@@ -103,17 +103,17 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         // and 0 is returned.
         if (n_b < 2) return 0;
 
-        uint first_type = a_elements.front() / num4;
-        plex_type = a_elements.getAt(1) / num4;
+        uint first_type = (dynamic)a_elements.front() / num4;
+        plex_type = (dynamic)a_elements.getAt(1) / num4;
 
         uint local_boundary = Mesh.find_boundary(plex_type, first_type);
         nodes = Mesh.get_nodes(plex_type);
 
-        boundary_node = Mesh.Connectivity.getAt(nodes + local_boundary);
+        boundary_node = (dynamic)Mesh.Connectivity.getAt(nodes + local_boundary);
 
         for (b = 3; b < n_b; b++)
         {
-            plex_type = a_elements.getAt(b) / num4;
+            plex_type = (dynamic)a_elements.getAt(b) / num4;
             nodes = Mesh.get_nodes(plex_type);
 
             if (TetrahedronElement<T1>.local_node_ID(boundary_node, nodes, Mesh.Connectivity) == invalid) break;
@@ -148,7 +148,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
             last_size = inc_aa_list.GetRowCount();
 
-            error = ProcessEdges(node_a, inc_aa_list);
+            error = RecoverFaces(node_a, inc_aa_list);
 
             if (error != 0) break;
 
@@ -158,7 +158,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             SweepCells(inc_aa_list);
             swapped = !swapped;
 
-            error = ProcessEdges(node_a, inc_aa_list);
+            error = RecoverFaces(node_a, inc_aa_list);
 
             // A full pass that leaves the list the same size means the front has settled.
             if (inc_aa_list.GetRowCount() == last_size) break;

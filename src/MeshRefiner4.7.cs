@@ -15,7 +15,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
         dynamic s;
         uint v = a.GetRowCount();
         i = a.begin();
-        j = Convert.ToUInt32((object)RefineMode.FacesPerCell);
+        j = Convert.ToUInt32((object)TetrahedronElement<T1>.SideCount.Faces);
         for (m = 0; m < v; m++)
         {
             s = a.getAt(i);
@@ -25,7 +25,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
             p = Mesh.neighbor(n, x);
             uint boundary = Mesh.find_boundary(p, n);
             s = p * j + boundary;
-            a.setAt(i, s);
+            a.insert(i, s);
             i++;
         }
 

@@ -28,18 +28,18 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             {
                 uint nextCode = (dynamic)front.getAt(pos + 1u);
                 uint nextSide = nextCode % sides;
-                uint nextNode = (dynamic)Mesh.hpv.getAt(neighborNodes + nextSide);
+                uint nextNode = (dynamic)Mesh.Connectivity.getAt(neighborNodes + nextSide);
                 uint previousCode = (dynamic)front.getAt(pos - 1u);
                 uint previousElement = previousCode / sides;
                 uint previousSide = Mesh.find_boundary(element, previousElement);
-                if (nextNode != (dynamic)Mesh.hpv.getAt(elementNodes + previousSide))
+                if (nextNode != (dynamic)Mesh.Connectivity.getAt(elementNodes + previousSide))
                 {
                     pos++;
                     continue;
                 }
             }
             Inserted.clear();
-            Inserted.npv((dynamic)element, (dynamic)neighbor);
+            Inserted.push_back((dynamic)element, (dynamic)neighbor);
             Bounds.clear();
             Weights.clear();
             if (!IsEdgeAcceptable(element, side, neighbor, backSide, edge, tolerance, Bounds, Weights))
@@ -58,7 +58,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                     neighbor = Mesh.neighbor(element, side);
                     backSide = Mesh.find_boundary(neighbor, element);
                 }
-                if (Mesh.htt(Inserted, Bounds, Weights, LabelBuffer))
+                if (Mesh.ReplaceElements(Inserted, Bounds, Weights, LabelBuffer))
                 {
                     if (pos + 1u < front.end())
                     {
@@ -66,7 +66,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                         side = Mesh.find_boundary(element, neighbor);
                         // Re-encodes the element across the new face so the next entry stays
                         // consistent with the rebuilt cells.
-                        front.setAt(pos + 1u, (dynamic)(element * sides + side));
+                        front.insert(pos + 1u, (dynamic)(element * sides + side));
                     }
                     // Moves the entry at pos to the back so pop_back drops it and keeps the order
                     // of the others.

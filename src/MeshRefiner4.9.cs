@@ -39,7 +39,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 		invalid = uint.MaxValue;
 		node = (uint)(invalid);
 		found = false;
-		stride = System.Convert.ToUInt32(RefineMode.ui32_element_size);
+		stride = System.Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
 		faceNodes.clear();
 
 		faceNodes.resize(3u, faceCount);
@@ -103,7 +103,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 			// used for the input.
 			newCode = (element * stride + localFace);
 
-			faces.pushBack(faceIndex, newCode);
+			faces.insert(faceIndex, newCode);
 			// Rotates the leading faceIndex faces to the end and pops them, so the consumed block
 			// leaves both arrays together.
 			DenseAlgorithms.ReverseThreeRanges<T1>(faceNodes.begin(), faceNodes.begin() + 3u * faceIndex, faceNodes.end(), faceNodes);
@@ -155,7 +155,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 					Mesh.SearchShell(triangle, ref element, ref adjacentElement, labels);
 					localFace = Mesh.find_boundary(element, adjacentElement);
 					newCode = (stride * element + localFace);
-					faces.replace(slot, newCode);
+					faces.insert(slot, newCode);
 				}
 
 				for (slot = rangeBegin; slot < rangeEnd; slot++) {
@@ -203,7 +203,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 		invalid = uint.MaxValue;
 		edge = new Edge<T1>(invalid);
 		closed = false;
-		stride = System.Convert.ToUInt32(RefineMode.ui32_element_size);
+		stride = System.Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
 		
 		if (!IsSplittable(node)) {
 			return false;
@@ -261,6 +261,6 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
 		res = ElementSolver.TryEvaluate(node, frontNode, frontNode, scratch, 1e-12, candidates, bounds, weights, ref measure);
 
-		return  res && Mesh.htt(shell, bounds, weights, labels);
+		return  res && Mesh.ReplaceElements(shell, bounds, weights, labels);
 	}
 }

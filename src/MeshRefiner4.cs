@@ -12,6 +12,8 @@ internal sealed partial class MeshRefiner4<T0, T1>
   public FreeColumnMatrix<T0> Criterion;
   FreeColumnMatrix<T1> faces;
   public uint resolution;
+  // nodes from this index on were created by the refinement
+  uint firstNewNode;
   BoundsBox bounds;
   CellCache<T0, T1> cache;
   public CandidateSearch<T0, T1> ElementSolver;
@@ -76,11 +78,11 @@ internal sealed partial class MeshRefiner4<T0, T1>
       // placed; a retry that still fails becomes 0.
       if (stat < 0 && stat > -8) {
         var stat2 = TryInsert(
-                      ees_item, 1e-11, N - sil0.size(), sil0,
+                      ees_item, 1e-11, N - sil0.GetRowCount(), sil0,
                       sil1, pts0, @is);
         if (stat2 < 0 && stat2 > -8) {
           stat2 = TryInsert(
-                    ees_item, 1e-10, N - sil0.size(), sil0,
+                    ees_item, 1e-10, N - sil0.GetRowCount(), sil0,
                     sil1, pts0, @is);
         }
         sil1.clear();
@@ -98,10 +100,10 @@ internal sealed partial class MeshRefiner4<T0, T1>
       } else {
         // we could not cut the edge: defer it
         deferred.Add(ees_item);
-        Mesh.RemovedElements.add(sil1);
+        Mesh.RemovedElements.AddVector(sil1);
         Mesh.RemovedElements.add(pts0, true);
         Mesh.RemovedElements.add(@is, true);
-        Mesh.RemovedElements.add(ees_item, true);
+        Mesh.RemovedElements.AddConstraint(ees_item, true);
       }
       // Node cleanup only runs when a point was placed or the edge was deferred.
       if (stat >= 1 || stat <= -9) {
@@ -134,8 +136,8 @@ internal sealed partial class MeshRefiner4<T0, T1>
     // The tolerance scales with the squared edge length, so a longer edge gets a proportionally
     // larger distance bound.
     double dist = ee.ComputeNormSquared<T0>(Criterion) * eps;
-    uint id0 = ee.FrontEntry();
-    uint id1 = ee.BackEntry();
+    uint id0 = (dynamic)ee.FrontEntry();
+    uint id1 = (dynamic)ee.BackEntry();
     List<Edge<T1>> neighbors = new List<Edge<T1>>();
     dense1D<T1> srl = new dense1D<T1>();
     dense1D<T1> irl = new dense1D<T1>();
@@ -162,7 +164,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
     if (stat < 0) {
       return stat;
     }
-    stat = fgt(
+    stat = ProcessEdge(
         ee, dist, neighbors, ref N, new_sil_pts, new_direct_samples,
         new_other_pts, srl, irl, drd, drt, ebf);
     if (stat == 1) {
@@ -171,7 +173,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
           ee, dist, ref N, new_sil_pts, sec, overlay, srl, irl);
       // An overlay of 32 or more entries caps the status at -8, which rules out the reversed retry
       // below.
-      if (overlay.size() >= 32) {
+      if (overlay.GetRowCount() >= 32) {
         stat = Math.Min(stat, -8);
       }
       // The reversed edge is tried only for the retryable codes -1 to -8.
@@ -180,11 +182,76 @@ internal sealed partial class MeshRefiner4<T0, T1>
         stat = fgw(
             ee1, dist, ref N, new_sil_pts, sec, overlay, srl, irl);
       }
-      if (overlay.size() >= 32) {
+      if (overlay.GetRowCount() >= 32) {
         stat = Math.Min(stat, -8);
       }
     }
     return stat;
+  }
+
+  /// <summary>
+  /// Recovers the edge through the faces it crosses, which overlay holds as element * 4 + face:
+  /// RefineLoop walks them and flips them away, gathering the crossed triangles in sec. Returns 1
+  /// when the edge is in the mesh afterwards, 2 when it already was, 0 when the faces could not be
+  /// cleared and a negative code on failure. The face walk inserts no node, so N, new_sil_pts and
+  /// irl are left as they are.
+  /// </summary>
+  public int fgw(
+      Edge<T1> ee, double dist, ref uint N, dense1D<T1> new_sil_pts,
+      List<DynamicPredicates<T1>> sec, dense1D<T1> overlay, dense1D<T1> srl,
+      dense1D<T1> irl)                   {
+    int stat = RefineLoop(ee, dist, overlay, sec, true, srl);
+    if (stat == 0 && Mesh.HasNodePair(ee)) {
+      stat = 1;
+    }
+    return stat;
+  }
+
+  /// <summary>
+  /// Tries to recover the triangles from k0 on: the mesh edges crossing a triangle are removed
+  /// by ExpandAll, and a triangle found in the mesh afterwards leaves the list. Triangles crossed
+  /// by more than N edges are not tried in this pass. The triangles left are kept from k0 on, and
+  /// k0 moves past them, so the caller sees them as tried. No node is inserted, so new_surf_pts
+  /// is left as it is.
+  /// </summary>
+  public void RefineTriangles(
+      List<DynamicPredicates<T1>> tris, ref uint k0, uint N,
+      dense1D<T1> new_surf_pts)                             {
+    List<Edge<T1>> crossing = new List<Edge<T1>>();
+    dense1D<T1> shell = new dense1D<T1>();
+    uint element = uint.MaxValue;
+    uint dest = k0;
+    uint n = System.Convert.ToUInt32(tris.Count);
+    uint k = k0;
+    for (; k < n; k++) {
+      // Like InsertPoints, every 500th triangle polls Progress and a stop keeps the untried tail.
+      if ((k % 500) == 499 && ShouldYield()) {
+        break;
+      }
+      var tri = tris[System.Convert.ToInt32(k)];
+      double tolerance = 1e-12 * tri.MeasureDistance<T0>(Criterion);
+      // 2 means a vertex of the triangle closes the shell of one of its sides, so the triangle
+      // is already there.
+      bool recovered = CollectBoundary(tri, tolerance, crossing) == 2 || Mesh.is_in_mesh(tri, ref element, shell);
+      if (!recovered && crossing.Count <= N) {
+        ExpandAll(crossing, tri, tolerance, true);
+        recovered = Mesh.is_in_mesh(tri, ref element, shell);
+      }
+      if (!recovered) {
+        tris[System.Convert.ToInt32(dest)] = tri;
+        dest++;
+      }
+    }
+    uint tried = dest;
+    // The untried tail, if any, follows the triangles left.
+    for (; k < n; k++) {
+      tris[System.Convert.ToInt32(dest)] = tris[System.Convert.ToInt32(k)];
+      dest++;
+    }
+    for (var ii = tris.Count - 1; ii >= dest; ii--) {
+      tris.RemoveAt(ii);
+    }
+    k0 = tried;
   }
 
   public void SortByDistance(List<Edge<T1>> new_sil_pts, bool axis_dir) {
@@ -206,7 +273,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
       sortKeys.Add(new Tuple<float, uint>((float)(sgn * val), (uint)n + i));
       new_sil_pts.Add(e);
     }
-    sortKeys.Sort(new pb());
+    sortKeys.Sort(new CandidateComparer());
     // and record the final values in final spots
     uint src = 0;
     // Writing to slot i never overwrites a source, since every source index is at least n; this is

@@ -41,13 +41,13 @@ internal class MeshResampler
         dynamic sumN = sums.getAt(n);
         // Both end nodes get the same length and one count each, so later dividing sum by count
         // gives each node the mean length of the edges touching it.
-        sums.SetAt(n, sumN + length);
+        sums.insert(n, sumN + length);
         dynamic sumP = sums.getAt(p);
-        sums.SetAt(p, sumP + length);
+        sums.insert(p, sumP + length);
         dynamic countN = counts.getAt(n);
-        counts.SetAt(n, ++countN);
+        counts.insert(n, ++countN);
         dynamic countP = counts.getAt(p);
-        counts.SetAt(p, ++countP);
+        counts.insert(p, ++countP);
       }
       ++column;
     }
@@ -74,13 +74,13 @@ internal class MeshResampler
       {
         double length = Edge<V>.ComputeLength<T>(points, n, p);
         dynamic sumN = sums.getAt(n);
-        sums.SetAt(n, sumN + length);
+        sums.insert(n, sumN + length);
         dynamic sumP = sums.getAt(p);
-        sums.SetAt(p, sumP + length);
+        sums.insert(p, sumP + length);
         dynamic countN = counts.getAt(n);
-        counts.SetAt(n, ++countN);
+        counts.insert(n, ++countN);
         dynamic countP = counts.getAt(p);
-        counts.SetAt(p, ++countP);
+        counts.insert(p, ++countP);
       }
     }
   }
@@ -98,7 +98,7 @@ internal class MeshResampler
       dynamic divider = counts.getAt(countIndex);
       // A node touched by no edge keeps its sum unchanged instead of dividing by zero.
       if (divider != 0)
-        values.SetAt(valueIndex, values.getAt(valueIndex) / divider);
+        values.insert(valueIndex, values.getAt(valueIndex) / divider);
       ++k;
       ++valueIndex;
       ++countIndex;

@@ -42,7 +42,7 @@ internal sealed class MeshSearch {
                         xnew = x;
                         // This runs at every improvement, not only for the row that ends up as the
                         // minimum.
-                        VectorMath.bor((xic.getAt(xicRow) * l10) * gev, rchol.data_col(l11), rchol, 0, xmin);
+                        VectorMath.ScaleDenseTriple((xic.getAt(xicRow) * l10) * gev, rchol.data_col(l11), rchol, 0, xmin);
                     }
 
                 }

@@ -20,10 +20,10 @@ static class MeshWriter
         object offset;
         uint count;
 
-        uint size = cells.size();
+        uint size = cells.entries();
         // Number of nodes per element for this kind. Only the general branch below uses it,
         // because pyramids and wedges always write eight nodes.
-        uint nodesPerElement = MatrixDimensions.miu(elementType);
+        uint nodesPerElement = MatrixDimensions.miu((uint)elementType);
         count = 0u;
         index = 0u;
         // First pass: only counts, so the count can be written before any element line.

@@ -20,8 +20,8 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
             Tally tally = new Tally();
             dynamic fail = uint.MaxValue;
             uint mxcn = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Sides);
-            uint nsn = Convert.ToUInt32(abs.Nodes);
-            uint nnpe = Convert.ToUInt32(abs.Nodes);
+            uint nsn = Convert.ToUInt32(ElementSize.Nodes);
+            uint nnpe = Convert.ToUInt32(ElementSize.Nodes);
             order.clear();
             // An empty cavity with no new elements is a no-op and counts as success.
             if ((rows + cols == 0))
@@ -75,7 +75,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                {
                   fpt = find_boundary(m, nn_row);
                   dynamic px9 = ((m * mxcn) + fpt);
-                  cnodes.setAt(dst, px9);
+                  cnodes.insert(dst, px9);
                   dst++;
                }
 
@@ -106,7 +106,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                // Rebases the packed entry so its element part is the column just appended to
                // clists, after the new elements.
                dynamic px11 = (clists.cols() - 1 - m) * mxcn;
-               cnodes.setAt(pos, cnodes.getAt(pos) + px11);
+               cnodes.insert(pos, cnodes.getAt(pos) + px11);
                from++;
                pos++;
             }
@@ -152,7 +152,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                dynamic px14 = nn_row;
                order.push_back(px14);
                addr = Connectivity.data_col(nn_row);
-               hrf(addr, addr + nsn, Connectivity);
+               purge_node_map(addr, addr + nsn, Connectivity);
                dynamic px15 = merge_data.getAt(from);
                set_element(ld, clists, nn_row, px15);
                from++;
@@ -176,7 +176,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                dynamic px18 = cavity.getAt(from);
                nn_row = px18;
                addr = Connectivity.data_col(nn_row);
-               hrf(addr, addr + nsn, Connectivity);
+               purge_node_map(addr, addr + nsn, Connectivity);
                destroy_elfe(nn_row);
             }
 
@@ -190,7 +190,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                if ((nnel.getAt(cpt) != fail))
                {
                   dynamic pez = nnel.getAt(cpt);
-                  nnel.setAt(cpt, order.getAt(pez));
+                  nnel.insert(cpt, order.getAt(pez));
                }
 
                from++;

@@ -74,7 +74,7 @@ internal sealed partial class NodeSmoother<TNode, TFace> where TNode : new() whe
     * when the boundary check does not allow the new position.
     */
     public double smooth_node(uint n, double node_offset, dense1D<TFace> LNodes) {
-        uint L = LNodes.size();
+        uint L = LNodes.GetRowCount();
         double factor;
         BitColumnCursor<TNode, TFace> feParam = Mesh.GetInsertedIndices();
         vector_fixed<TNode> normal0;

@@ -35,8 +35,8 @@ internal sealed class NodeWalker<T0> where T0 : new() {
     }
 
     public bool evaluate_and_continue(uint node, uint previous) {
-        uint value = candidates.getAt(node);
-        uint score = primaryValues.getAt(node) - value;
+        uint value = System.Convert.ToUInt32(candidates.getAt(node));
+        uint score = System.Convert.ToUInt32(primaryValues.getAt(node)) - value;
         // Lower score wins. On an equal score the higher count wins, and full equality keeps the
         // earlier node.
         if (score < bestScore) {
@@ -59,10 +59,10 @@ internal sealed class NodeWalker<T0> where T0 : new() {
         source.lro(node, frontier);
         for (uint index = frontier.begin(); index != frontier.end(); index++) {
             dynamic neighbor = frontier.getAt(index);
-            dynamic count = candidates.ppp(neighbor);
+            dynamic count = candidates.getAt(neighbor);
             count++;
             // A neighbor listed twice is counted twice.
-            candidates.setAt(neighbor, count);
+            candidates.insert(neighbor, count);
         }
     }
 }

@@ -42,7 +42,7 @@ internal sealed class NormCalculator
 		else
 		{
 			// Largest absolute entry: with diagonal [1, 2] and off-diagonal [3], this gives 3.
-			if (connectivityMap.jsr(norm, BinderNames.itd(-100406406)))
+			if (connectivityMap.Matches(norm, BinderNames.itd(-100406406)))
 			{
 				result = System.Math.Abs(diagonal[size + diagonalBase]);
 				index = 1;
@@ -57,7 +57,7 @@ internal sealed class NormCalculator
 			{
 				// Largest absolute row sum, which equals the column sum by symmetry. For the same
 				// example, max(1+3, 3+2) = 5.
-				if (connectivityMap.jsr(norm, BinderNames.itd(-100406385)) || norm == BinderNames.itd(-100405388) || connectivityMap.jsr(norm, BinderNames.itd(-100406505)))
+				if (connectivityMap.Matches(norm, BinderNames.itd(-100406385)) || norm == BinderNames.itd(-100405388) || connectivityMap.Matches(norm, BinderNames.itd(-100406505)))
 				{
 					if (size == 1)
 					{
@@ -78,7 +78,7 @@ internal sealed class NormCalculator
 				{
 					// Root of the sum of squares, with each off-diagonal entry counted twice. For
 					// the same example, sqrt(1 + 4 + 2*9) = sqrt(23).
-					if (connectivityMap.jsr(norm, BinderNames.itd(-100406356)) || connectivityMap.jsr(norm, BinderNames.itd(-100406380)))
+					if (connectivityMap.Matches(norm, BinderNames.itd(-100406356)) || connectivityMap.Matches(norm, BinderNames.itd(-100406380)))
 					{
 						scale = 0d;
 						sum = 1d;

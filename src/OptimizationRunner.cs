@@ -209,7 +209,7 @@ internal sealed class OptimizationRunner
 			return;
 		}
 		// True only when both inquiries report 1; the value is passed on to each step.
-		ieee = blockSizer.Inquire(10, BinderNames.GetString(-100405870), BinderNames.GetString(-100406489), 1, 2, 3, 4) == 1 && blockSizer.Inquire(11, BinderNames.GetString(-100405870), BinderNames.GetString(-100406489), 1, 2, 3, 4) == 1;
+		ieee = blockSizer.GetBlockSize(10, BinderNames.GetString(-100405870), BinderNames.GetString(-100406489), 1, 2, 3, 4) == 1 && blockSizer.GetBlockSize(11, BinderNames.GetString(-100405870), BinderNames.GetString(-100406489), 1, 2, 3, 4) == 1;
 		// Spreads the 2n layout to 4n so each pair gains a second slot for the pp copy; position p
 		// moves to 2p-1. It runs backwards so no value is overwritten before it is read.
 		for (k = 2 * n; k >= 2; k -= 2)

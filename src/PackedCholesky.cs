@@ -48,9 +48,9 @@ sealed class PackedCholesky
         mode = mode.Substring(0, 1);
         side = side.Substring(0, 1);
         info = 0;
-        if (!this.connectivity.jsr(mode, "gi"))
+        if (!this.connectivity.Matches(mode, "gi"))
             info = -1;
-        else if (!this.connectivity.jsr(side, "o"))
+        else if (!this.connectivity.Matches(side, "o"))
             info = -2;
         if (info != 0)
         {

@@ -144,8 +144,8 @@ internal sealed class PairEnumerator<TGeometry, TVertex>
         var p = Convert.ToUInt32(TetrahedronElement<TVertex>.SideCount.Count);
 
         // Three or more counted faces produce no pairs at all.
-        if (_countIdx.size() >= 3u) return;
-        if (_countIdx.size() == 2u)
+        if (_countIdx.GetRowCount() >= 3u) return;
+        if (_countIdx.GetRowCount() == 2u)
         {
             var tmp = new Edge<TVertex>();
             uint i0 = (dynamic)_countIdx.getAt(0u);
@@ -154,7 +154,7 @@ internal sealed class PairEnumerator<TGeometry, TVertex>
             tmp.SetNode(1u, _geometry.getAt(rowCols + i1));
             if (IsOpenPair(row, i0, i1, element)) _dependentPairs.push_back(tmp);
         }
-        else if (_countIdx.size() == 1u)
+        else if (_countIdx.GetRowCount() == 1u)
         {
             uint i0 = (dynamic)_countIdx.getAt(0u);
             // With one counted face, pairs join its corner to every other corner; with p = 4 and

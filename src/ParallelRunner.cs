@@ -10,14 +10,14 @@ sealed class ParallelRunner
 		{
 			return;
 		}
-		FreeColumnMatrix<T> positions = mesh.hqq();
-		ResizableVector<T> targets = mesh.hqs();
+		FreeColumnMatrix<T> positions = mesh.get_grid();
+		ResizableVector<T> targets = mesh.get_weights();
 		dense1D<V> shellNodes = new dense1D<V>();
 		dense1D<V> shell = new dense1D<V>();
 		bool shellFlag = false;
 		// hrp returns an end position within nodes. Everything past it is dropped, and an empty
 		// result returns early.
-		uint last = mesh.hrp(nodes.begin(), nodes.end(), nodes, false);
+		uint last = mesh.CompactMatching(nodes.begin(), nodes.end(), nodes, false);
 		nodes.resize(last - nodes.begin());
 		if (nodes.empty())
 		{
@@ -26,17 +26,17 @@ sealed class ParallelRunner
 		uint count = nodes.GetRowCount();
 		for (uint index = 0; index < count; index++)
 		{
-			uint node = nodes.getAt(index);
+			uint node = Convert.ToUInt32(nodes.getAt(index));
 			mesh.get_node_shell(node, shell, ref shellFlag, uint.MaxValue);
 			// Each node's shell is appended after start. Only that new range is sorted,
 			// deduplicated and filtered, so duplicates can remain between shells until the full
 			// pass further down.
 			uint start = shellNodes.GetRowCount();
-			mesh.hsf(shell, shellNodes.begin(), shellNodes);
+			mesh.ScatterDense(shell, shellNodes.begin(), shellNodes);
 			last = shellNodes.begin() + start;
 			DenseAlgorithms.SortRange(last, shellNodes.end() - last, shellNodes);
 			shellNodes.resize(DenseAlgorithms.RemoveConsecutive(last, shellNodes.end(), shellNodes) - last);
-			last = mesh.hrp(last, shellNodes.end(), shellNodes, true);
+			last = mesh.CompactMatching(last, shellNodes.end(), shellNodes, true);
 			shellNodes.resize(last - shellNodes.begin());
 		}
 		// The hull is only built when there are more shell nodes than REFERENCE_DIM.
@@ -54,7 +54,7 @@ sealed class ParallelRunner
 				DynamicBindingSites.SiteHolders.ikq(data.pos, data.connectM, data.neighbors, data.ancestors, targets, nodes);
 			}
 			// nodes is filtered again even when the hull step raised an error.
-			last = mesh.hrp(nodes.begin(), nodes.end(), nodes, false);
+			last = mesh.CompactMatching(nodes.begin(), nodes.end(), nodes, false);
 			nodes.resize(last - nodes.begin());
 			count = nodes.GetRowCount();
 			if (count == 0)
@@ -71,7 +71,7 @@ sealed class ParallelRunner
 		builder.AssignVector(positions, shellNodes);
 		for (uint index = 0; index < count; index++)
 		{
-			uint node = nodes.getAt(index);
+			uint node = Convert.ToUInt32(nodes.getAt(index));
 			uint mapped = builder.FindIndex(node);
 			targets.set_val(node, targets, mapped);
 		}

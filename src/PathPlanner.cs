@@ -246,7 +246,7 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 		MutableScalar value = new MutableScalar();
 		uint current = element;
 		bool found = true;
-		uint dimension = Convert.ToUInt32(PathDimension.SPACE_DIM);
+		uint dimension = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
 		this.ClearPath();
 		this.AppendPoint(start, startValue);
 		this.AppendPoint(end, endValue);
@@ -270,7 +270,7 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 		for (uint step = 1u; found && step < steps && length <= limit; step++)
 		{
 			dynamic t = (double)step * increment;
-			VectorMath.lerp(t, 0, start, 0, end, 0, point, dimension);
+			VectorMath.ButterflyStages(t, 0, start, 0, end, 0, point, dimension);
 			// Passing current by reference lets each sample reuse the element found for the
 			// previous one as its starting guess.
 			found = this.TryFind(point, ref current, value);

@@ -99,7 +99,7 @@ internal sealed class PathSearch<T0> where T0 : new()
                     entryCell = cellIndex;
                     entryNeighbor = other;
                     queue.Add(Tuple.Create<float, vector_fixed<V>>((float)cost, new vector_fixed<V>(entryStamp, entryCell, entryNeighbor)));
-                    Domain.eyr<V>(0, queue.Count, queue);
+                    Domain.ReinsertLastHeapItem<V>(0, queue.Count, queue);
                     // queued mirrors queue.Count; any mismatch after a push means the heap
                     // operation lost or added an entry, and the search stops with -199.
                     if (queue.Count != ++queued)
@@ -114,9 +114,9 @@ internal sealed class PathSearch<T0> where T0 : new()
         while (queue.Count > 0)
         {
             cost = queue[0].Item1; pair = queue[0].Item2;
-            Domain.eyp<V>(0, queue.Count, queue);
-            // eyp is called before RemoveAt on the last element, so the smallest entry, already
-            // read from queue[0], is expected at the end of the list by then.
+            Domain.ShrinkHeap<V>(0, queue.Count, queue);
+            // ShrinkHeap re-places the last entry from the root over the entry already read from
+            // queue[0], and leaves that last entry's old copy at the end for RemoveAt.
             queue.RemoveAt(queue.Count - 1);
             queued--;
             pairStamp = (uint)(dynamic)pair[0u];
@@ -212,7 +212,7 @@ internal sealed class PathSearch<T0> where T0 : new()
                         entryCell = cellIndex;
                         entryNeighbor = neighbor;
                         queue.Add(Tuple.Create<float, vector_fixed<V>>((float)cost, new vector_fixed<V>(entryStamp, entryCell, entryNeighbor)));
-                        Domain.eyr<V>(0, queue.Count, queue);
+                        Domain.ReinsertLastHeapItem<V>(0, queue.Count, queue);
                         if (queue.Count != ++queued)
                         {
                             return -199;
@@ -228,7 +228,7 @@ internal sealed class PathSearch<T0> where T0 : new()
                             // skipped when its flag is UInt32.MaxValue, because such cells are
                             // passed over in the first pass.
                             queue.Add(Tuple.Create<float, vector_fixed<V>>((float)cost, new vector_fixed<V>(entryStamp, entryNeighbor, entryCell)));
-                            Domain.eyr<V>(0, queue.Count, queue);
+                            Domain.ReinsertLastHeapItem<V>(0, queue.Count, queue);
                             if (queue.Count != ++queued)
                             {
                                 return -199;

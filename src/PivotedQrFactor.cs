@@ -136,13 +136,13 @@ ref double[] aux, int auxOffset, ref double[] f, int fOffset, int ldf )
         // On the last row the reflector has length one.
         if ( rk < rows )
         {
-            reflectorApplier.dkm( rows - rk + 1, ref matrix[ rk + k * lda + matrixBase ], ref matrix, rk + 1 + k * lda
+            reflectorApplier.GenerateReflector( rows - rk + 1, ref matrix[ rk + k * lda + matrixBase ], ref matrix, rk + 1 + k * lda
                 + matrixBase, 1, ref tau[ k + tauBase ] );
 
         }
         else
         {
-            reflectorApplier.dkm( 1, ref matrix[ rk + k * lda + matrixBase ], ref matrix, rk + k * lda + matrixBase, 1, ref
+            reflectorApplier.GenerateReflector( 1, ref matrix[ rk + k * lda + matrixBase ], ref matrix, rk + k * lda + matrixBase, 1, ref
                 tau[ k + tauBase ] );
         }
         // The diagonal is held aside and set to 1, so the column stores the full reflector vector
@@ -222,7 +222,7 @@ ref double[] aux, int auxOffset, ref double[] f, int fOffset, int ldf )
     // Applies the deferred update to rows below rk for the unfactored columns.
     if ( factored < Math.Min( cols, rows - offset ) )
     {
-        gemmKernel.nyk( BinderNames.itd(-100406294), BinderNames.itd(-100406701), rows - rk, cols - factored, factored, -1D, matrix,
+        gemmKernel.Multiply( BinderNames.itd(-100406294), BinderNames.itd(-100406701), rows - rk, cols - factored, factored, -1D, matrix,
             rk + 1 + lda + matrixBase, lda, f, factored + 1 + ldf + fBase, ldf, 1D, ref matrix, rk + 1 + (factored
             + 1) * lda + matrixBase, lda );
 

@@ -95,13 +95,13 @@ sealed internal class PivotedQrFactorizer
 			}
 			if (row < rowCount)
 			{
-				reflectorApplier.dkm(rowCount - row + 1, ref matrix[row + column * leadingDim + matrixBase], ref matrix, row + 1 + column * leadingDim + matrixBase, 1, ref tau[column + tauBase]);
+				reflectorApplier.GenerateReflector(rowCount - row + 1, ref matrix[row + column * leadingDim + matrixBase], ref matrix, row + 1 + column * leadingDim + matrixBase, 1, ref tau[column + tauBase]);
 			}
 			else
 			{
 				// On the last row the reflector has length 1, so the vector argument just points
 				// back at the diagonal.
-				reflectorApplier.dkm(1, ref matrix[rowCount + column * leadingDim + matrixBase], ref matrix, rowCount + column * leadingDim + matrixBase, 1, ref tau[column + tauBase]);
+				reflectorApplier.GenerateReflector(1, ref matrix[rowCount + column * leadingDim + matrixBase], ref matrix, rowCount + column * leadingDim + matrixBase, 1, ref tau[column + tauBase]);
 			}
 			if (column < columnCount)
 			{
@@ -109,7 +109,7 @@ sealed internal class PivotedQrFactorizer
 				// The diagonal is set to 1 for the update so the stored column reads as the full
 				// Householder vector, then put back.
 				matrix[row + column * leadingDim + matrixBase] = 1.0;
-				blockFactorizer.mip("u", rowCount - row + 1, columnCount - column, matrix, row + column * leadingDim + matrixBase, 1, tau[column + tauBase], ref matrix, row + (column + 1) * leadingDim + matrixBase, leadingDim, ref work, 1 + workBase);
+				blockFactorizer.ApplyReflector("u", rowCount - row + 1, columnCount - column, matrix, row + column * leadingDim + matrixBase, 1, tau[column + tauBase], ref matrix, row + (column + 1) * leadingDim + matrixBase, leadingDim, ref work, 1 + workBase);
 				matrix[row + column * leadingDim + matrixBase] = diagonal;
 			}
 			other = column + 1;

@@ -93,7 +93,7 @@ internal sealed class ProblemSolver {
             info = -16;
         }
         if (info != 0) {
-            errorReporter.mxy(BinderNames.itd(-100405920), -info);
+            errorReporter.LogError(BinderNames.itd(-100405920), -info);
             return;
         }
         // Work is split into consecutive blocks: A holds total entries, then B, C and D hold
@@ -125,12 +125,12 @@ internal sealed class ProblemSolver {
         lowerBound = lowerBound / scale;
         upperBound = upperBound / scale;
         stepper.jui(mode, lowerCount, upperCount, extraFlag, ref rank, ref values, valuesOffset, ref weights, weightsOffset, ref work, workB + workBase, ref first, firstOffset, ref work, workC + workBase, ref second, secondOffset, ref work, workD + workBase, lowerBound, upperBound, ref work, workA + workBase, ref integerWork, integerWorkA + integerWorkBase, ref integerWork, integerWorkB + integerWorkBase, ref indices, indicesOffset, ref flags, flagsOffset, ref count, ref pivots, pivotsOffset, pivotsLength, ref matrix, matrixOffset, leadingDimension, ref residual, ref tolerance, ref info);
-        finalizer.myx(mode, rank, ref values, valuesOffset, ref weights, weightsOffset, ref first, firstOffset, ref second, secondOffset, ref third, thirdOffset, ref fourth, fourthOffset, leadingDimension, ref work, workA + workBase, ref work, workB + workBase, ref info);
+        finalizer.SolvePolynomialBasis(mode, rank, ref values, valuesOffset, ref weights, weightsOffset, ref first, firstOffset, ref second, secondOffset, ref third, thirdOffset, ref fourth, fourthOffset, leadingDimension, ref work, workA + workBase, ref work, workB + workBase, ref info);
         // Only mode 1 copies results out: the first rank values go to output column 1 and work
         // block A to column 2.
         if (mode == 1) {
-            auxiliary.enf(rank, values, valuesOffset, 1, ref output, 1 + leadingDimension + outputBase, 1);
-            auxiliary.enf(rank, work, workA + workBase, 1, ref output, 1 + 2 * leadingDimension + outputBase, 1);
+            auxiliary.CopyStrided(rank, values, valuesOffset, 1, ref output, 1 + leadingDimension + outputBase, 1);
+            auxiliary.CopyStrided(rank, work, workA + workBase, 1, ref output, 1 + 2 * leadingDimension + outputBase, 1);
         }
         // This undoes the earlier scaling, so the values come back at their original magnitude.
         scaler.kzm(BinderNames.itd(-100406430), 0, 0, 1d, scale, total, 1, ref values, valuesOffset, total, ref info);
@@ -138,6 +138,6 @@ internal sealed class ProblemSolver {
         trailing = total - rank;
         // The split counts for the final ordering come from the rank set by the solving phase: the
         // first rank entries, then the remaining total - rank.
-        resultWriter.bkk(leading, trailing, values, valuesOffset, 1, -1, ref indices, indicesOffset);
+        resultWriter.MergeIndices(leading, trailing, values, valuesOffset, 1, -1, ref indices, indicesOffset);
     }
 }

@@ -135,7 +135,7 @@ internal sealed class ProblemSolver2 {
         if (n == 0) {
             return;
         }
-        smlsiz = blockSizer.hhe(9, BinderNames.itd(-100405334), BinderNames.itd(-100406518), 0, 0, 0, 0);
+        smlsiz = blockSizer.GetBlockSize(9, BinderNames.itd(-100405334), BinderNames.itd(-100406518), 0, 0, 0, 0);
         iwork[1 + iworkOff] = n;
         subpbs = 1;
         tlvls = 0;
@@ -217,7 +217,7 @@ internal sealed class ProblemSolver2 {
                     return;
                 }
                 if (icompq == 1) {
-                    gemm.nyk(BinderNames.itd(-100406489), BinderNames.itd(-100406489), qsiz, matsiz, matsiz, 1.0, q, 1 + submat * ldq + qOff, ldq, work, iq - 1 + iwork[iqptr + curr + iworkOff] + workOff, matsiz, 0.0, ref qstore, 1 + submat * ldqs + qstoreOff, ldqs);
+                    gemm.Multiply(BinderNames.itd(-100406489), BinderNames.itd(-100406489), qsiz, matsiz, matsiz, 1.0, q, 1 + submat * ldq + qOff, ldq, work, iq - 1 + iwork[iqptr + curr + iworkOff] + workOff, matsiz, 0.0, ref qstore, 1 + submat * ldqs + qstoreOff, ldqs);
                 }
                 // Leaf eigenvector blocks are packed back to back in work. For 25-sized leaves,
                 // the pointers are 1, 626 and 1251.
@@ -284,7 +284,7 @@ internal sealed class ProblemSolver2 {
                 auxiliary.CopyStrided(n, q, 1 + j * ldq + qOff, 1, ref work, n * i + 1 + workOff, 1);
             }
             auxiliary.CopyStrided(n, work, workStart, 1, ref d, dStart, 1);
-            multiplier.nhz(BinderNames.itd(-100406414), n, n, work, n + 1 + workOff, n, ref q, qStart, ldq);
+            multiplier.CopyMatrix(BinderNames.itd(-100406414), n, n, work, n + 1 + workOff, n, ref q, qStart, ldq);
             return;
         }
         for (i = 1; i <= n; i++) {

@@ -61,8 +61,8 @@ internal sealed class ProductDriver
 		side = side.Substring(0, 1);
 		diag = diag.Substring(0, 1);
 		info = 0;
-		left = map.jsr(side, "L");
-		unit = map.jsr(diag, "U");
+		left = map.Matches(side, "L");
+		unit = map.Matches(diag, "U");
 		if (left)
 		{
 			limit = rows;
@@ -71,11 +71,11 @@ internal sealed class ProductDriver
 		{
 			limit = cols;
 		}
-		if (!left && !map.jsr(side, "R"))
+		if (!left && !map.Matches(side, "R"))
 		{
 			info =  - 1;
 		}
-		else if (!unit && !map.jsr(diag, "N"))
+		else if (!unit && !map.Matches(diag, "N"))
 		{
 			info =  - 2;
 		}

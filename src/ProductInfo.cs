@@ -17,6 +17,12 @@ internal static class ProductInfo
 
 	private static string suffix = "";
 
+	/// <summary>
+	/// The link line that save writes into the file header. Its text is not part of this source,
+	/// so the line is left empty.
+	/// </summary>
+	public static string WEBLink = "";
+
 	public static string GetTitle()
 	{
 		return ProductInfo.title;
@@ -39,13 +45,13 @@ internal static class ProductInfo
 	public static void WriteReport<T, V>(devDept.Meshing.Tetramesh.data_type<T, V> a, StreamWriter writer) where T : new() where V : new()
 	{
 		string text = new string('\0', 256);
-		BannerPrinter.WriteBannerLine(writer, "The devDept version written in C++ (dd3 v.2021).", Domain.eyf(), 40);
-		Console.Write("Number of hard nodes:      " + a.hard_nodes_out.ToString() + " + " + a.hard_nodes_in.ToString() + " = " + ProductInfo.suffix);
-		Console.Write("Number of hard edges:      " + a.hard_edges_out.ToString() + " + " + a.hard_edges_in.ToString() + " = " + ProductInfo.suffix);
-		Console.Write("Number of hard faces:      " + a.hard_faces_out.ToString() + " + " + a.hard_faces_in.ToString() + " = " + ProductInfo.suffix);
+		BannerPrinter.WriteBannerLine(writer, "The devDept version written in C++ (dd3 v.2021).", Domain.GetDefaultLabel(), 40);
+		Console.Write("Number of hard nodes:      " + a.hard_nodes_out.ToString() + " + " + a.hard_nodes_in.ToString() + " = " + (a.hard_nodes_out + a.hard_nodes_in).ToString() + ProductInfo.suffix);
+		Console.Write("Number of hard edges:      " + a.hard_edges_out.ToString() + " + " + a.hard_edges_in.ToString() + " = " + (a.hard_edges_out + a.hard_edges_in).ToString() + ProductInfo.suffix);
+		Console.Write("Number of hard faces:      " + a.hard_faces_out.ToString() + " + " + a.hard_faces_in.ToString() + " = " + (a.hard_faces_out + a.hard_faces_in).ToString() + ProductInfo.suffix);
 		Console.Write("Number of nodes:           " + a.nods.ToString() + ProductInfo.Prefix);
 		Console.Write("Number of faces:           " + a.nefs.ToString() + ProductInfo.Prefix);
-		Console.Write("Number of unenforced IDs:  " + a.unenforced_boundary_IDs.size().ToString() + ProductInfo.Prefix);
+		Console.Write("Number of unenforced IDs:  " + a.unenforced_boundary_IDs.GetRowCount().ToString() + ProductInfo.Prefix);
 		Console.Write("Number of subdomains:      " + a.subdomains.ToString() + ProductInfo.Prefix);
 		// F8 keeps eight decimals, so a volume of 2.5 prints as 2.50000000, using the current
 		// culture's decimal separator.
@@ -59,12 +65,12 @@ internal static class ProductInfo
 		Console.Write("Front progression time:    " + ((float)a.front_time).ToString() + " seconds.");
 		Console.Write("Refinement time:           " + ((float)a.refine_time).ToString() + " seconds.");
 		Console.Write("Elastic smoothing time:    " + ((float)a.optim_time).ToString() + " seconds.");
-		writer.Write("Number of hard nodes:      " + a.hard_nodes_out.ToString() + " + " + a.hard_nodes_in.ToString() + " = " + ProductInfo.suffix);
-		writer.Write("Number of hard edges:      " + a.hard_edges_out.ToString() + " + " + a.hard_edges_in.ToString() + " = " + ProductInfo.suffix);
-		writer.Write("Number of hard faces:      " + a.hard_faces_out.ToString() + " + " + a.hard_faces_in.ToString() + " = " + ProductInfo.suffix);
+		writer.Write("Number of hard nodes:      " + a.hard_nodes_out.ToString() + " + " + a.hard_nodes_in.ToString() + " = " + (a.hard_nodes_out + a.hard_nodes_in).ToString() + ProductInfo.suffix);
+		writer.Write("Number of hard edges:      " + a.hard_edges_out.ToString() + " + " + a.hard_edges_in.ToString() + " = " + (a.hard_edges_out + a.hard_edges_in).ToString() + ProductInfo.suffix);
+		writer.Write("Number of hard faces:      " + a.hard_faces_out.ToString() + " + " + a.hard_faces_in.ToString() + " = " + (a.hard_faces_out + a.hard_faces_in).ToString() + ProductInfo.suffix);
 		writer.Write("Number of nodes:           " + a.nods.ToString() + ProductInfo.Prefix);
 		writer.Write("Number of faces:           " + a.nefs.ToString() + ProductInfo.Prefix);
-		writer.Write("Number of unenforced IDs:  " + a.unenforced_boundary_IDs.size().ToString() + ProductInfo.Prefix);
+		writer.Write("Number of unenforced IDs:  " + a.unenforced_boundary_IDs.GetRowCount().ToString() + ProductInfo.Prefix);
 		writer.Write("Number of subdomains:      " + a.subdomains.ToString() + ProductInfo.Prefix);
 		text = string.Format("Sum of element volumes:   {0}", a.volume.ToString("F8"));
 		writer.WriteLine(text);
@@ -89,7 +95,7 @@ internal static class ProductInfo
 			writer.Write("Total meshing time:         " + ((float)a.total_time).ToString() + " seconds. ");
 		}
 		// An error ends the report here, so a warning set alongside it is never printed.
-		if (a.error_code != data_type_aux.tetra_error_type.no_error)
+		if (a.error_code != data_type<T, V>.error_type.CM2_NO_ERROR)
 		{
 			// The cast prints the numeric code instead of the enum member name.
 			int errorCode = (int)a.error_code;
@@ -99,7 +105,7 @@ internal static class ProductInfo
 			writer.Write(a.msg2 + ProductInfo.Prefix);
 			return;
 		}
-		if (a.warning_code != data_type_aux.tetra_error_type.no_error)
+		if (a.warning_code != data_type<T, V>.warning_type.CM2_NO_WARNING)
 		{
 			int warningCode = (int)a.warning_code;
 			Console.Write("Warning Code " + warningCode.ToString() + " in subroutine " + a.msg1 + " : ");
@@ -114,13 +120,13 @@ internal static class ProductInfo
 	/// </summary>
 	public static void PrintReport<T, V>(devDept.Meshing.Tetramesh.data_type<T, V> a) where T : new() where V : new()
 	{
-		BannerPrinter.WriteFrame("The devDept version written in C++ (dd3 v.2021).", Domain.eyf(), 40);
-		Console.Write("Number of hard nodes:      " + a.hard_nodes_out.ToString() + " + " + a.hard_nodes_in.ToString() + " = " + ProductInfo.suffix);
-		Console.Write("Number of hard edges:      " + a.hard_edges_out.ToString() + " + " + a.hard_edges_in.ToString() + " = " + ProductInfo.suffix);
-		Console.Write("Number of hard faces:      " + a.hard_faces_out.ToString() + " + " + a.hard_faces_in.ToString() + " = " + ProductInfo.suffix);
+		BannerPrinter.WriteFrame("The devDept version written in C++ (dd3 v.2021).", Domain.GetDefaultLabel(), 40);
+		Console.Write("Number of hard nodes:      " + a.hard_nodes_out.ToString() + " + " + a.hard_nodes_in.ToString() + " = " + (a.hard_nodes_out + a.hard_nodes_in).ToString() + ProductInfo.suffix);
+		Console.Write("Number of hard edges:      " + a.hard_edges_out.ToString() + " + " + a.hard_edges_in.ToString() + " = " + (a.hard_edges_out + a.hard_edges_in).ToString() + ProductInfo.suffix);
+		Console.Write("Number of hard faces:      " + a.hard_faces_out.ToString() + " + " + a.hard_faces_in.ToString() + " = " + (a.hard_faces_out + a.hard_faces_in).ToString() + ProductInfo.suffix);
 		Console.Write("Number of nodes:           " + a.nods.ToString() + ProductInfo.Prefix);
 		Console.Write("Number of faces:           " + a.nefs.ToString() + ProductInfo.Prefix);
-		Console.Write("Number of unenforced IDs:  " + a.unenforced_boundary_IDs.size().ToString() + ProductInfo.Prefix);
+		Console.Write("Number of unenforced IDs:  " + a.unenforced_boundary_IDs.GetRowCount().ToString() + ProductInfo.Prefix);
 		Console.Write("Number of subdomains:      " + a.subdomains.ToString() + ProductInfo.Prefix);
 		Console.Write("Sum of element volumes:   " + a.volume.ToString() + ProductInfo.Prefix);
 		Console.Write("The minimum tetra quality:  " + a.Qmin.ToString() + " (best achievable:  " + a.best_achievable_min_quality.ToString() + ProductInfo.Prefix);
@@ -136,14 +142,14 @@ internal static class ProductInfo
 		{
 			Console.Write("Total meshing time:         " + ((float)a.total_time).ToString() + " seconds. ");
 		}
-		if (a.error_code != data_type_aux.tetra_error_type.no_error)
+		if (a.error_code != data_type<T, V>.error_type.CM2_NO_ERROR)
 		{
 			int errorCode = (int)a.error_code;
 			Console.Write("***Error Code: " + errorCode.ToString() + " in subroutine " + a.msg1 + " : ");
 			Console.Write(a.msg2 + ProductInfo.Prefix);
 			return;
 		}
-		if (a.warning_code != data_type_aux.tetra_error_type.no_error)
+		if (a.warning_code != data_type<T, V>.warning_type.CM2_NO_WARNING)
 		{
 			int warningCode = (int)a.warning_code;
 			Console.Write("Warning Code " + warningCode.ToString() + " in subroutine " + a.msg1 + " : ");

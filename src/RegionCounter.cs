@@ -24,7 +24,7 @@ internal sealed class RegionCounter
 		var c = new Tuple<uint, uint>(0u, 0u);
 		var queue = new Queue<uint>();
 		queue.Enqueue(n);
-		j.gat(n);
+		j.Assign(n);
 		p++;
 		s++;
 		// The start node is counted and marked before the loop, so the result is at least 1.
@@ -44,7 +44,7 @@ internal sealed class RegionCounter
 					// Any unvisited neighbour makes the walker supply another node; the scan stops
 					// at the first unvisited neighbour the walker rejects.
 					x |= Convert.ToBoolean(!vs[Convert.ToInt32(item)]);
-					if (!vs[Convert.ToInt32(item)] && !j.IsAllowed(item, s))
+					if (!vs[Convert.ToInt32(item)] && !j.evaluate_and_continue(item, s))
 					{
 						break;
 					}
@@ -52,8 +52,8 @@ internal sealed class RegionCounter
 				}
 				if (x)
 				{
-					var num4 = j.gau();
-					j.gat(num4);
+					var num4 = j.GetBestIndex();
+					j.Assign(num4);
 					p++;
 					vs[Convert.ToInt32(num4)] = true;
 					queue.Enqueue(num4);
@@ -104,7 +104,7 @@ internal sealed class RegionCounter
 				{
 					dynamic item = list.getAt(num3);
 					x |= Convert.ToBoolean(!vs[Convert.ToInt32(item)]);
-					if (!vs[Convert.ToInt32(item)] && !j.InRange(item, s))
+					if (!vs[Convert.ToInt32(item)] && !j.evaluate_and_continue(item, s))
 					{
 						break;
 					}

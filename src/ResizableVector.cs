@@ -30,7 +30,7 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
     public bool resize(uint count) {
         // New entries are filled with a boxed double zero, so T0 must accept a double at runtime.
         dynamic zero = 0d;
-        return resize_at(count, zero);
+        return base.resize(count, (T0)zero);
     }
 
     public ResizableVector<T0> Slice(uint from, uint to) {
@@ -44,12 +44,12 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
 
     public void set_val(uint index, double value) {
         dynamic boxed = value;
-        setAt(index, boxed);
+        insert(index, boxed);
     }
 
     public void set_val(uint index, ResizableVector<T0> source, uint sourceIndex) {
         dynamic item = source[sourceIndex];
-        setAt(index, item);
+        insert(index, item);
     }
 
     public void Fill<V>(devDept.Meshing.dense1D<V> indices, double value) where V : new() {
@@ -57,7 +57,7 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
             dynamic index = indices.getAt(position);
             // Each listed index is overwritten with the same value, so a repeated index is simply
             // written twice.
-            setAt(index, value);
+            insert(index, (dynamic)value);
         }
     }
 
@@ -133,7 +133,7 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
                 // existing entry at this position unchanged.
                 if ((weight = rawWeight) > 0) {
                     dynamic boxed = weight;
-                    setAt(position, boxed);
+                    insert(position, boxed);
                 }
             }
             position++;
@@ -151,7 +151,7 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
         devDept.Meshing.vector_fixed<T0> end = new devDept.Meshing.vector_fixed<T0>(points.data_col(second), points, SegmentSampler.DefaultSize);
         dynamic startSize = this[first];
         dynamic endSize = this[second];
-        return SegmentSampler.compute_length(start, end, startSize, endSize, flag);
+        return SegmentSampler.EvaluatePair<T0>(start, end, startSize, endSize, flag);
     }
 
     public double compute_length(devDept.Meshing.vector_fixed<T0> start, devDept.Meshing.vector_fixed<T0> end, double startSize, double endSize, bool flag) {
@@ -163,7 +163,7 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
         dynamic secondSize = this[second];
         // This overload views points with a length of 3u instead of DefaultSize, so it assumes
         // three coordinates per point.
-        Kernel.subdivide(new devDept.Meshing.vector_fixed<T0>(points.data_col(first), points, 3u), new devDept.Meshing.vector_fixed<T0>(points.data_col(second), points, 3u), firstSize, secondSize, ratio, flag, start, end, outPoints, outSizes);
+        Kernel.FillSamplePoints(new devDept.Meshing.vector_fixed<T0>(points.data_col(first), points, 3u), new devDept.Meshing.vector_fixed<T0>(points.data_col(second), points, 3u), firstSize, secondSize, ratio, flag, start, end, outPoints, outSizes);
     }
 
     public double SubdivideWith<V>(devDept.Meshing.dense2D<T0> points, devDept.Meshing.dense1D<V> indices, devDept.Meshing.dense1D<T0> weights, ResizableVector<T0> sizes, double ratio, bool flag, uint start, uint end, devDept.Meshing.dense2D<T0> outPoints, ResizableVector<T0> outSizes, devDept.Meshing.dense1D<T0> outWeights) where V : new() {
@@ -230,7 +230,7 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
             // index needs no move, so both are skipped.
             if (mapped != uint.MaxValue && mapped != index) {
                 dynamic target = map.getAt(mapPosition);
-                setAt(target, getAt(position));
+                insert(target, getAt(position));
             }
             position++;
             index++;

@@ -77,17 +77,17 @@ internal sealed class RuleBuilder
             t = 0.0;
             v = 1.0;
             u = 2.0;
-            _columns.ekw(ref nsr, ref nwr, ref what, ref extra);
+            _columns.ProbeMachineParameters(ref nsr, ref nwr, ref what, ref extra);
             s = nsr;
             r = Math.Pow(s, -nwr);
             gamma = r;
 
             s = u / 3.0;
             x = v / 2.0;
-            p1 = _context.kpy(s, -x);
-            p2 = _context.kpy(p1, p1);
-            s = _context.kpy(p2, -x);
-            s = _context.kpy(s, p1);
+            p1 = _context.Add(s, -x);
+            p2 = _context.Add(p1, p1);
+            s = _context.Add(p2, -x);
+            s = _context.Add(s, p1);
             s = Math.Abs(s);
             // gamma must not fall below nsr to the power -nwr, so that value is the floor for s.
             if (s < gamma)
@@ -102,11 +102,11 @@ internal sealed class RuleBuilder
             while (gamma > s && s > t)
             {
                 gamma = s;
-                q = _context.kpy(x * gamma, Math.Pow(u, 5.0) * Math.Pow(gamma, 2.0));
-                q = _context.kpy(x, -q);
-                s = _context.kpy(x, q);
-                q = _context.kpy(x, -s);
-                s = _context.kpy(x, q);
+                q = _context.Add(x * gamma, Math.Pow(u, 5.0) * Math.Pow(gamma, 2.0));
+                q = _context.Add(x, -q);
+                s = _context.Add(x, q);
+                q = _context.Add(x, -s);
+                s = _context.Add(x, q);
             }
 
             if (r < gamma)
@@ -121,15 +121,15 @@ internal sealed class RuleBuilder
             // to the power -3.
             for (n = 1; n <= 3; ++n)
             {
-                acc = _context.kpy(acc * inv, t);
+                acc = _context.Add(acc * inv, t);
             }
-            r = _context.kpy(v, acc);
+            r = _context.Add(v, acc);
 
 
-            _buffer.jef(ref bb, v, nsr);
-            _buffer.jef(ref b, -v, nsr);
-            _buffer.jef(ref c1, r, nsr);
-            _buffer.jef(ref c2, -r, nsr);
+            _buffer.RefineSolution(ref bb, v, nsr);
+            _buffer.RefineSolution(ref b, -v, nsr);
+            _buffer.RefineSolution(ref c1, r, nsr);
+            _buffer.RefineSolution(ref c2, -r, nsr);
             y = false;
             // The four jef results are compared as two pairs; kbot's value depends on which pairs
             // agree and how far apart they are.
@@ -193,9 +193,9 @@ internal sealed class RuleBuilder
             // Runs 1 - kbot times, so safmax stays 1.0 whenever kbot is 1 or more.
             for (n = 1; n <= 1 - kbot; ++n)
             {
-                safmax = _context.kpy(safmax * inv, t);
+                safmax = _context.Add(safmax * inv, t);
             }
-            _indices.mcy(nsr, nwr, kbot, y, ref lwork, ref zscale);
+            _indices.EstimateParameters(nsr, nwr, kbot, y, ref lwork, ref zscale);
         } // if nw
 
 

@@ -107,8 +107,8 @@ internal sealed class SolverFacade
 		side = side.Substring(0, 1);
 		trans = trans.Substring(0, 1);
 		info = 0;
-		left = connectivityMap.jsr(side, BinderNames.itd(-100406465));
-		notran = connectivityMap.jsr(trans, BinderNames.itd(-100406489));
+		left = connectivityMap.Matches(side, BinderNames.itd(-100406465));
+		notran = connectivityMap.Matches(trans, BinderNames.itd(-100406489));
 		queryOnly = workLength == -1;
 		if (left)
 		{
@@ -120,13 +120,13 @@ internal sealed class SolverFacade
 			reflectorLimit = columnCount;
 			workColumns = System.Math.Max(1, rowCount);
 		}
-		if (!left && !connectivityMap.jsr(side, BinderNames.itd(-100406364)))
+		if (!left && !connectivityMap.Matches(side, BinderNames.itd(-100406364)))
 		{
 			info = -1;
 		}
 		else
 		{
-			if (!notran && !connectivityMap.jsr(trans, BinderNames.itd(-100406757)))
+			if (!notran && !connectivityMap.Matches(trans, BinderNames.itd(-100406757)))
 			{
 				info = -2;
 			}
@@ -182,7 +182,7 @@ internal sealed class SolverFacade
 			else
 			{
 				// The block size is capped at 64 so a block's factor always fits in workspace.
-				blockSize = System.Math.Min(64, blockSizer.hhe(1, BinderNames.itd(-100406900), side + trans, rowCount, columnCount, reflectorCount, -1));
+				blockSize = System.Math.Min(64, blockSizer.GetBlockSize(1, BinderNames.itd(-100406900), side + trans, rowCount, columnCount, reflectorCount, -1));
 				optimalWork = workColumns * blockSize;
 			}
 			// This is written before the length check so that a workspace query still returns the
@@ -217,7 +217,7 @@ internal sealed class SolverFacade
 			if (workLength < requiredWork)
 			{
 				blockSize = workLength / workLeading;
-				minimumBlock = System.Math.Max(2, blockSizer.hhe(2, BinderNames.itd(-100406900), side + trans, rowCount, columnCount, reflectorCount, -1));
+				minimumBlock = System.Math.Max(2, blockSizer.GetBlockSize(2, BinderNames.itd(-100406900), side + trans, rowCount, columnCount, reflectorCount, -1));
 			}
 		}
 		else

@@ -55,7 +55,7 @@ ref double[] matrix, int matrixOffset, int lda )
 
     // info is the position of the bad argument, counting arrays without their offsets: uplo is 1,
     // incX is 5, lda is 9.
-    if ( !connectivity.jsr( uplo, BinderNames.itd(-100406473) ) && !connectivity.jsr( uplo, BinderNames.itd(-100406465) ) )
+    if ( !connectivity.Matches( uplo, BinderNames.itd(-100406473) ) && !connectivity.Matches( uplo, BinderNames.itd(-100406465) ) )
     {
         info = 1;
     }
@@ -118,7 +118,7 @@ ref double[] matrix, int matrixOffset, int lda )
 
     // This branch writes rows 1 through column. The later branches write rows column through
     // order.
-    if ( connectivity.jsr( uplo, BinderNames.itd(-100406473) ) )
+    if ( connectivity.Matches( uplo, BinderNames.itd(-100406473) ) )
     {
 
         if ( incX == 1 && incY == 1 )

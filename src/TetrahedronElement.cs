@@ -8,6 +8,25 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     /// exactly four.
     /// </summary>
     public vector_fixed<T> Nodes = new vector_fixed<T>(4);
+    /// <summary>
+    /// Sizes of a tetrahedron, under the names its callers use: every count is 4 (nodes, faces,
+    /// the bound of local node ids) except Edges, which is 6.
+    /// </summary>
+    public enum SideCount
+    {
+        Vertices = 4,
+        Faces = 4,
+        Four = 4,
+        Value = 4,
+        Count = 4,
+        NUM_SIDES = 4,
+        N_SIDES = 4,
+        Sides = 4,
+        Tetrahedron = 4,
+        maximal_PX = 4,
+        ptn_id_sz = 4,
+        Edges = 6
+    }
     public TetrahedronElement()
     {
         Nodes = new vector_fixed<T>(4);
@@ -661,7 +680,7 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
                 st1 = pt.data_col(s);
                 TetrahedronElement<T>.ComputeEdgeIndices(tr, tk, st1, pt, ref st, ref ns, ref r, ref nr);
                 dynamic dl = s;
-                pe.setAt(dl);
+                pe.push_back(dl);
                 n_pt.push_back(pt.getAt(st1 + nr));
                 // On the second pass the walk runs the opposite way, so the roles of the two
                 // opposite nodes are exchanged before choosing the neighbour.
@@ -686,6 +705,75 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
                 s = d;
             }
         }
+    }
+    /// <summary>
+    /// How many of the three nodes of face are among the four nodes that start at s in tet.
+    /// </summary>
+    public static uint FaceMatchCount(DynamicPredicates<T> face, uint s, dense1D<T> tet)
+    {
+        uint count = 0;
+        for (uint k = 0; k < 3; k++)
+        {
+            if (local_node_ID(Convert.ToUInt32(face.GetNode(k)), s, tet) != uint.MaxValue)
+            {
+                count++;
+            }
+        }
+        return count;
+    }
+    /// <summary>
+    /// Local index of face among the faces of the element whose four nodes start at s in tet:
+    /// face t is the one opposite node t. uint.MaxValue when face is not a face of the element.
+    /// </summary>
+    public static uint Locate(DynamicPredicates<T> face, uint s, dense1D<T> tet)
+    {
+        if (FaceMatchCount(face, s, tet) != 3)
+        {
+            return uint.MaxValue;
+        }
+        dynamic d = tet;
+        for (uint t = 0; t < 4; t++)
+        {
+            uint node = Convert.ToUInt32(d[s + t]);
+            if (node != Convert.ToUInt32(face.GetNode(0)) && node != Convert.ToUInt32(face.GetNode(1)) && node != Convert.ToUInt32(face.GetNode(2)))
+            {
+                return t;
+            }
+        }
+        return uint.MaxValue;
+    }
+    /// <summary>
+    /// Determinant of the 3x3 matrix U filled by FillMatrix: proportional to the signed volume.
+    /// </summary>
+    private static double ComputeDeterminant<T1>(matrix_fixed<T1> U) where T1 : new()
+    {
+        return Convert.ToDouble(DynamicMatrixMath.Determinant3x3(U));
+    }
+    /// <summary>
+    /// Same determinant; invalid_det is set when it is not a finite number.
+    /// </summary>
+    private static double ComputeDeterminantChecked<T1>(matrix_fixed<T1> U, ref bool invalid_det) where T1 : new()
+    {
+        double det = ComputeDeterminant(U);
+        invalid_det = double.IsNaN(det) || double.IsInfinity(det);
+        return det;
+    }
+    /// <summary>
+    /// Determinant of the three edges from the point at storage position p0 to the points at
+    /// p1, p2 and p3 of tri (three coordinates each): six times the signed volume of that
+    /// tetrahedron.
+    /// </summary>
+    public static double ComputeDeterminant<T1>(uint p0, uint p1, uint p2, uint p3, dense2D<T1> tri) where T1 : new()
+    {
+        double[] u = new double[3], v = new double[3], w = new double[3];
+        for (uint k = 0; k < 3; k++)
+        {
+            double o = Convert.ToDouble(tri.getAt(p0 + k));
+            u[k] = Convert.ToDouble(tri.getAt(p1 + k)) - o;
+            v[k] = Convert.ToDouble(tri.getAt(p2 + k)) - o;
+            w[k] = Convert.ToDouble(tri.getAt(p3 + k)) - o;
+        }
+        return u[0] * (v[1] * w[2] - v[2] * w[1]) - u[1] * (v[0] * w[2] - v[2] * w[0]) + u[2] * (v[0] * w[1] - v[1] * w[0]);
     }
     private static void FillMatrix<T1>(dense2D<T1> tri, uint s, dense2D<T> tet, matrix_fixed<T1> U) where T1 : new()
     {

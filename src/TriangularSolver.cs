@@ -61,7 +61,7 @@ internal sealed class TriangularSolver {
         for (i = rows; i >= 1; i += -1) {
             // Rows go last to first, so each reflector is applied only to the rows above it. It
             // spans the diagonal entry plus the last `trailing` columns.
-            reflectorApplier.dkm(trailing + 1, ref a[i + i * lda + shiftA], ref a, i + (columns - trailing + 1) * lda + shiftA, lda, ref tau[i + shiftTau]);
+            reflectorApplier.GenerateReflector(trailing + 1, ref a[i + i * lda + shiftA], ref a, i + (columns - trailing + 1) * lda + shiftA, lda, ref tau[i + shiftTau]);
             // Updates rows 1 to i-1 over columns i to `columns`. When i is 1 the row count is
             // zero.
             kernel.nyq(BinderNames.itd(-100406620), i - 1, columns - i + 1, trailing, a, i + (columns - trailing + 1) * lda + shiftA, lda, tau[i + shiftTau], ref a, 1 + i * lda + shiftA, lda, ref work, offsetWork);

@@ -30,17 +30,17 @@ internal static partial class VectorMath
 	}
 
 	/// <summary>
-	/// Writes through push_back with an explicit index rather than the indexer, so results land at
-	/// n, n + 1 and n + 2 as given.
+	/// Writes through insert with an explicit index rather than the indexer, so results land at n,
+	/// n + 1 and n + 2 as given.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static void SubtractSegmentToDense1D<T>(uint a, dense2D<T>.segment_type i, uint j, dense2D<T>.segment_type m, uint n, dense1D<T> p)
 		where T : new()
 	{
 		dynamic s = m.at_Index(j), v = m.at_Index(j + 1u), x = m.at_Index(j + 2u);
-		p.push_back(n, i.at_Index(a) - s);
-		p.push_back(n + 1u, i.at_Index(a + 1u) - v);
-		p.push_back(n + 2u, i.at_Index(a + 2u) - x);
+		p.insert(n, i.at_Index(a) - s);
+		p.insert(n + 1u, i.at_Index(a + 1u) - v);
+		p.insert(n + 2u, i.at_Index(a + 2u) - x);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -121,9 +121,9 @@ internal static partial class VectorMath
 
 	private static class DenseVectorCache<T> where T : new()
 	{
-		public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dense1D<T>, uint, object>> DenseVectorSite2;
+		public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, devDept.Meshing.dense1D<T>, uint, object>> DenseVectorSite2;
 		public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T, object, object>> DenseVectorSite1;
-		public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dense1D<T>, uint, object>> DenseVectorSite4;
+		public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, devDept.Meshing.dense1D<T>, uint, object>> DenseVectorSite4;
 		public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, T, object, object>> DenseVectorSite3;
 	}
 }

@@ -110,4 +110,16 @@ internal static partial class VectorMath
 		target[targetIndex + 1u] = value * source[sourceIndex + 1u];
 		target[targetIndex + 2u] = value * source[sourceIndex + 2u];
 	}
+
+	/// <summary>
+	/// As ScaleVectorTriple, with the three source entries read from dense storage at sourceIndex.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	public static void ScaleDenseTriple<T>(T factor, uint sourceIndex, devDept.Meshing.dense2D<T> source, uint targetIndex, devDept.Meshing.vector_fixed<T> target) where T : new()
+	{
+		dynamic value = factor;
+		target[targetIndex] = value * source[sourceIndex];
+		target[targetIndex + 1u] = value * source[sourceIndex + 1u];
+		target[targetIndex + 2u] = value * source[sourceIndex + 2u];
+	}
 }

@@ -114,6 +114,23 @@ internal static partial class VectorMath
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static T SumDenseProducts<T>(uint firstOffset, dense2D<T> first, uint secondOffset, dense2D<T> second) where T : new()
+    {
+        // Two-term dot product of the entries of first and second starting at their offsets.
+        dynamic result = (dynamic)first.getAt(firstOffset) * second.getAt(secondOffset) + (dynamic)first.getAt(firstOffset + 1u) * second.getAt(secondOffset + 1u);
+        return result;
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static T SumVectorDenseProducts<T>(uint vectorOffset, vector_fixed<T> vector, uint denseOffset, dense2D<T> dense) where T : new()
+    {
+        // Two-term dot product of the vector entries starting at vectorOffset with the dense
+        // entries starting at denseOffset.
+        dynamic result = (dynamic)vector[vectorOffset] * dense.getAt(denseOffset) + (dynamic)vector[vectorOffset + 1u] * dense.getAt(denseOffset + 1u);
+        return result;
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static T SegmentDotProduct<T>(uint segmentOffset, dense2D<T>.segment_type segment, uint vectorOffset, vector_fixed<T> vector) where T : new()
     {
         // Two-term dot product of the segment entries starting at segmentOffset with the vector

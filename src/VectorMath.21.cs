@@ -36,7 +36,7 @@ internal static partial class VectorMath{
                 // The index is dynamic so any index element type can be added to the unsigned
                 // base; each index is relative to the source's begin, not absolute.
                 index = indices.getAt(indexPos);
-                target.setAt(writePos, source.getAt(sourceBegin + index));
+                target.insert(writePos, source.getAt(sourceBegin + index));
                 indexPos++;
                 writePos++;
             }
@@ -131,7 +131,7 @@ internal static partial class VectorMath{
         where T : new()
     {
         // Passes read's size as the element count, so write and res must hold at least that many.
-        AccumulateScaledDifference<T>(coeff, read.begin(), read, write.begin(), write, 0, res, read.size());
+        AccumulateScaledDifference<T>(coeff, read.begin(), read, write.begin(), write, 0, res, read.entries());
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -8,13 +8,15 @@ internal static partial class VectorMath
     {
         // The element count is taken from first.size(), so second and third must hold at least
         // that many elements.
-        bpo(0u, first, 0u, second, 0u, third, first.size());
+        AddBlock(0u, first, 0u, second, 0u, third, first.size());
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static void MultiplyScalarVectors<T>(T scalar, vector_fixed<T> first, vector_fixed<T> second, vector_fixed<T> third) where T : new()
     {
-        bps(scalar, 0u, first, 0u, second, 0u, third, first.size());
+        // third := scalar * (first + second): the sum first, then the scaling in place.
+        AddBlock(0u, first, 0u, second, 0u, third, first.size());
+        ScaleVector(scalar, third, third, first.size());
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

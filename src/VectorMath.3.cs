@@ -56,4 +56,19 @@ internal static partial class VectorMath
             AccumulateScaledVector<T>(factor, sourceIndex, source, targetIndex, target);
         }
     }
+
+    /// <summary>
+    /// Same update as AddScaledRun on dense storage: target[targetIndex + k] += factor *
+    /// source[sourceIndex + k] for k below count. Positions index the storage as data_col gives
+    /// them.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void AddScaledDenseRun<T>(T factor, uint sourceIndex, dense1D<T> source, uint targetIndex, dense1D<T> target, uint count) where T : new()
+    {
+        dynamic scale = factor;
+        for (uint k = 0u; k < count; k++)
+        {
+            target[targetIndex + k] = target[targetIndex + k] + scale * source[sourceIndex + k];
+        }
+    }
 }

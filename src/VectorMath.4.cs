@@ -105,19 +105,19 @@ internal static partial class VectorMath
 
     private static class CallSiteCache5<T> where T : new()
     {
-        public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> cwh;
+        public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> cwh;
         public static CallSite<Func<CallSite, T, object, object>> cwg;
         public static CallSite<Func<CallSite, object, T, object>> cwf;
-        public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> cwk;
+        public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> cwk;
         public static CallSite<Func<CallSite, T, object, object>> cwj;
         public static CallSite<Func<CallSite, object, T, object>> cwi;
-        public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> cwn;
+        public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> cwn;
         public static CallSite<Func<CallSite, T, object, object>> cwm;
         public static CallSite<Func<CallSite, object, T, object>> cwl;
-        public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> cwq;
+        public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> cwq;
         public static CallSite<Func<CallSite, T, object, object>> cwp;
         public static CallSite<Func<CallSite, object, T, object>> cwo;
-        public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> cwt;
+        public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> cwt;
         public static CallSite<Func<CallSite, T, object, object>> cws;
         public static CallSite<Func<CallSite, object, T, object>> cwr;
     }

@@ -100,4 +100,16 @@ internal static partial class VectorMath
         result[resultIndex + 1] = scale * (y - subtrahend.getAt(subtrahendIndex + 1));
         result[resultIndex + 2] = scale * (z - subtrahend.getAt(subtrahendIndex + 2));
     }
+
+    /// <summary>
+    /// The same as ScaleDenseDifference for count consecutive entries instead of three.
+    /// </summary>
+    public static void ScaleDenseBlocks<T>(T scale, uint minuendIndex, dense2D<T> minuend, uint subtrahendIndex, dense2D<T> subtrahend, uint resultIndex, vector_fixed<T> result, uint count) where T : new()
+    {
+        for (uint k = 0; k < count; k++)
+        {
+            dynamic x = minuend.getAt(minuendIndex + k);
+            result[resultIndex + k] = scale * (x - subtrahend.getAt(subtrahendIndex + k));
+        }
+    }
 }

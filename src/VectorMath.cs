@@ -201,14 +201,14 @@ internal static partial class VectorMath
     }
 	
 	/// <summary>
-	/// Inlined wrapper that covers every element of a, from index 0 of both vectors, by passing
-	/// a.size() as the count to AccumulateBlock; i must hold at least that many elements.
+	/// Inlined wrapper that adds every element of a into i, from index 0 of both vectors, by
+	/// passing a.size() as the count to AddBlock; i must hold at least that many elements.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static void CopyAllElements<T>(devDept.Meshing.vector_fixed<T> a,devDept.Meshing.vector_fixed<T> i)
 	where T:new()
 	{
-		VectorMath.AccumulateBlock(0u,a,0u,i,(uint)a.size());
+		VectorMath.AddBlock(0u,a,0u,i,0u,i,(uint)a.size());
 	}
 	
 	/// <summary>
@@ -249,27 +249,27 @@ internal static partial class VectorMath
 
 	private static class Dense2DSetSites<T, V> where T : new() where V : new()
 	{
-		public static CallSite<Action<CallSite, dense2D<V>, uint, object>> SetSite;
+		public static CallSite<Action<CallSite, devDept.Meshing.dense2D<V>, uint, object>> SetSite;
 	}
 
 	private static class Dense2DSegmentSumSites<T> where T : new()
 	{
-		public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> SetDenseElement_1;
-		public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> SetDenseElement_2;
+		public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> SetDenseElement_1;
+		public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> SetDenseElement_2;
 	}
 
 	private static class Dense2DSegmentStoreSites<T> where T : new()
 	{
-		public static CallSite<Action<CallSite, dense2D<T>.segment_type, uint, object>> SegmentAssignSite;
+		public static CallSite<Action<CallSite, devDept.Meshing.dense2D<T>.segment_type, uint, object>> SegmentAssignSite;
 	}
 
 	private static class Dense1DStoreSites<T> where T : new()
 	{
-		public static CallSite<Action<CallSite, dense1D<T>, uint, object>> IndexSetCall;
+		public static CallSite<Action<CallSite, devDept.Meshing.dense1D<T>, uint, object>> IndexSetCall;
 	}
 
 	private static class Dense1DSetSites<T, V> where T : new() where V : new()
 	{
-		public static CallSite<Action<CallSite, dense1D<V>, uint, object>> SetSite;
+		public static CallSite<Action<CallSite, devDept.Meshing.dense1D<V>, uint, object>> SetSite;
 	}
 }

@@ -39,7 +39,7 @@ static partial class VectorMath2
 			dynamic v1 = v;
 			// A dot product of 4 gives v = 2, and the entry is then scaled by 1 / 2.
 			v = Math.Sqrt(v1);
-			ScaleAt(one / v, 0, a, i);
+			ScaleFixedRange(one / v, 0, a, i);
 		}
 		return v;
 	}

@@ -17,9 +17,9 @@ internal static partial class VectorMath2
     public static void ScaleVectorPair<T>(T a, uint i, devDept.Meshing.dense1D<T> j) where T : new()
     {
         dynamic m = a;
-        // The product is dynamic, so enq receives a value converted back to T at run time.
-        j.enq(i, j.getAt(i) * m);
-        j.enq(i + 1, j.getAt(i + 1) * m);
+        // The product is dynamic, so insert receives a value converted back to T at run time.
+        j.insert(i, j.getAt(i) * m);
+        j.insert(i + 1, j.getAt(i + 1) * m);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -45,8 +45,8 @@ internal static partial class VectorMath2
         dynamic ti2 = j.at_Index(i + 2);
         ti2 *= m;
 
-        j.at_Index(i, ti);
-        j.at_Index(i + 1, ti1);
-        j.at_Index(i + 2, ti2);
+        j.insert_at(i, ti);
+        j.insert_at(i + 1, ti1);
+        j.insert_at(i + 2, ti2);
     }
 }

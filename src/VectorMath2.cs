@@ -16,8 +16,8 @@ internal static partial class VectorMath2
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static void AddScalarToPair<T>(T a, uint i, vector_fixed<T> j) where T : new()
     {
-        j[i] = j[i] + a;
-        j[i + 1] = j[i + 1] + a;
+        j[i] = (dynamic)j[i] + a;
+        j[i + 1] = (dynamic)j[i + 1] + a;
     }
 
     /// <summary>
@@ -26,11 +26,11 @@ internal static partial class VectorMath2
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static void AddScalarToTriple<T>(T a, uint i, vector_fixed<T> j) where T : new()
     {
-        var v = j[i] + a;
+        var v = (dynamic)j[i] + a;
         j[i] = v;
-        var u = j[i + 1] + a;
+        var u = (dynamic)j[i + 1] + a;
         j[i + 1] = u;
-        var w = j[i + 2] + a;
+        var w = (dynamic)j[i + 2] + a;
         j[i + 2] = w;
     }
 
@@ -46,13 +46,13 @@ internal static partial class VectorMath2
             j &= 3;
             for (uint m = 0; m < l; m++)
             {
-                var v = i[k] + a;
+                var v = (dynamic)i[k] + a;
                 i[k] = v;
-                var u = i[k + 1] + a;
+                var u = (dynamic)i[k + 1] + a;
                 i[k + 1] = u;
-                var h = i[k + 2] + a;
+                var h = (dynamic)i[k + 2] + a;
                 i[k + 2] = h;
-                var g = i[k + 3] + a;
+                var g = (dynamic)i[k + 3] + a;
                 i[k + 3] = g;
                 k += 4;
             }
@@ -61,7 +61,7 @@ internal static partial class VectorMath2
         // is 0, or a multiple of 4, nothing is done here.
         if (j == 1)
         {
-            var f = i[k] + a;
+            var f = (dynamic)i[k] + a;
             i[k] = f;
             return;
         }
@@ -88,7 +88,7 @@ internal static partial class VectorMath2
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static void DivideScalarToPair<T>(T a, uint i, dense1D<T> j) where T : new()
     {
-        j.setAt(i, j.getAt(i) / a);
-        j.setAt(i + 1, j.getAt(i + 1) / a);
+        j.insert(i, (dynamic)j.getAt(i) / a);
+        j.insert(i + 1, (dynamic)j.getAt(i + 1) / a);
     }
 }

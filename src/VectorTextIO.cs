@@ -30,6 +30,7 @@ internal static class VectorTextIO {
                         rows = Convert.ToInt32(tokens[0]);
                         // An empty field after " x " counts as zero columns.
                         if (tokens[1] == string.Empty) cols = 0;
+                        else cols = Convert.ToInt32(tokens[1].Split(' ')[0]);
                         // A header that also holds "[]]" ends reading at once.
                         if (line.Contains("[]]"))
                         {
@@ -55,6 +56,10 @@ internal static class VectorTextIO {
                     }
                     if (data.Count == (cols * rows)) break;
                 }
+            }
+            foreach (T _data in data)
+            {
+                vector.push_back(_data);
             }
         }
         if (data.Count == (cols * rows)) return 0;
@@ -188,6 +193,8 @@ internal static class VectorTextIO {
     }
 
     /// <summary>
+    /// Writes type as a line of its own, then the "N x 1 [[]" header, the values rowSpan to a line
+    /// and "]" on the last line, as ReadVector and ReadIndexedRows read them back.
     /// rowSpan must be above zero; with 0, size &gt;= rowSpan stays true and size never shrinks.
     /// </summary>
     public static void WriteMatrix<V>(StreamWriter writer, dense1D<V> vector, string type, uint rowSpan) where V : new()
@@ -196,7 +203,8 @@ internal static class VectorTextIO {
         uint it = vector.begin();
 
         // START
-        writer.Write(size.ToString() + " x ");
+        writer.Write("\n" + type + "\n");
+        writer.Write(size.ToString() + " x 1 [[]\n");
         if (type == "color3d")
         {
             // Full rows end with "\r" and the rest goes on the last line: 7 values with rowSpan 3
@@ -235,7 +243,7 @@ internal static class VectorTextIO {
                 it++;
             }
         }
-        writer.Write("]");
+        writer.Write("\n]\n");
         // END
     }
 

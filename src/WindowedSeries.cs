@@ -6,6 +6,12 @@ internal sealed partial class WindowedSeries<T0> : BoundsBox where T0 : new()
 
 	protected uint offset;
 
+	internal enum ax
+	{
+		// weights on each side of the centre index 8
+		MaxOffset = 8
+	}
+
 	/// <summary>
 	/// Holds 2*MaxOffset+1 weights centred on index 8. Entry 8+k is the weight k steps to the right
 	/// and entry 8-k the weight k steps to the left.

@@ -18,7 +18,7 @@ internal sealed partial class Solver<T> where T : new()
 
     /// <summary>
     /// Returns false at once when oln yields a non-positive scale. Otherwise the result is true
-    /// only if efc has set step to a positive value.
+    /// only if TryMinimize has set step to a positive value.
     /// </summary>
     public bool Solve<V>(dense2D<T> source, System.Collections.Generic.List<DynamicPredicates<V>> predicates, ref vector_fixed<T> position, ref double step) where V : new()
     {
@@ -26,7 +26,7 @@ internal sealed partial class Solver<T> where T : new()
         double stepLength;
         double norm;
         double initialNorm;
-        Functors functors;
+        MeshSearch functors;
         vector_fixed<T> start;
         uint iteration;
         // The loop test uses the count from before the increment, so the body runs at most
@@ -36,14 +36,14 @@ internal sealed partial class Solver<T> where T : new()
         // With the default tolerance of 0.001, the loop stops once norm falls to 1e-6 times
         // initialNorm.
         double toleranceSquared = tolerance * tolerance;
-        functors = new Functors();
+        functors = new MeshSearch();
         direction = new vector_fixed<T>(3u);
         start = new vector_fixed<T>(3u);
         stepLength = 0;
         initialNorm = 0;
         iteration = 0u;
         // double.MinValue is the most negative double, not the smallest positive one, so step > 0
-        // stays false unless efc raises it.
+        // stays false unless TryMinimize raises it.
         step = double.MinValue;
         oln(source, predicates, ref start, ref scale);
         if (scale <= 0)
@@ -59,10 +59,10 @@ internal sealed partial class Solver<T> where T : new()
         do
         {
             ComputeResidual(position, residual);
-            bool converged = functors.efc<T>(matrix, weights, residual, scale, direction, ref step);
+            bool converged = functors.TryMinimize<T>(matrix, weights, residual, scale, direction, ref step);
             norm = VectorMath2.VectorNorm(direction);
-            // initialNorm is captured once, on the first pass where efc returns true. Until then
-            // it is 0, and the loop stops only when norm reaches 0 or the cap is hit.
+            // initialNorm is captured once, on the first pass where TryMinimize returns true. Until
+            // then it is 0, and the loop stops only when norm reaches 0 or the cap is hit.
             if (converged && initialNorm == 0)
             {
                 initialNorm = norm;
@@ -243,9 +243,9 @@ internal sealed partial class Solver<T> where T : new()
         return limit;
     }
 
-    private double LineSearch(Functors functors, vector_fixed<T> direction, vector_fixed<T> position, ref double upper)
+    private double LineSearch(MeshSearch functors, vector_fixed<T> direction, vector_fixed<T> position, ref double upper)
     {
-        Functors.Functor<T> functor;
+        MeshSearch.ObjectiveEvaluator<T> functor;
         // Search precision is 5% of the upper bound, floored at 1e-12 so it stays positive when
         // upper is 0. An upper bound of 2 gives 0.1.
         double precision = System.Math.Max(0.05 * upper, 1E-12);
@@ -254,7 +254,7 @@ internal sealed partial class Solver<T> where T : new()
         // middle starts at the full allowed step.
         double middle = upper;
         minimum = 0;
-        functor = new Functors.Functor<T>(matrix, weights, offset, residual, scale, direction, position);
+        functor = new MeshSearch.ObjectiveEvaluator<T>(matrix, weights, offset, residual, scale, direction, position);
         // The six-sample pass runs first and narrows lower, middle and upper in place; the
         // bracketed search then refines inside that bracket. upper is ref, so the caller's
         // stepLength receives its final value.
@@ -417,7 +417,7 @@ internal sealed class BandedDriver
 
         // This branch walks the last blockSize columns from right to left. The other branch walks
         // the first blockSize columns from left to right.
-        if (connectivity.jsr(part, BinderNames.itd(-100406473)))
+        if (connectivity.Matches(part, BinderNames.itd(-100406473)))
         {
             k = order;
             while (k >= order - blockSize + 1)
@@ -439,7 +439,7 @@ internal sealed class BandedDriver
                 // Column 1 has nothing above its diagonal entry, so no reflector is made for it.
                 if (k > 1)
                 {
-                    reflector.dkm(k - 1, ref matrix[k - 1 + k * leadingDim + matrixBase], ref matrix, 1 + k * leadingDim + matrixBase, 1, ref tau[k - 1 + tauBase]);
+                    reflector.GenerateReflector(k - 1, ref matrix[k - 1 + k * leadingDim + matrixBase], ref matrix, 1 + k * leadingDim + matrixBase, 1, ref tau[k - 1 + tauBase]);
                     // The entry next to the diagonal is saved in offDiagonal before being set to
                     // 1. The top k-1 entries of the column then act as a vector with a unit last
                     // entry in the products that follow.
@@ -481,7 +481,7 @@ internal sealed class BandedDriver
             {
                 // Math.Min keeps the start index inside the column when k = order - 1. With order
                 // 5 and k 4, k + 2 would be 6, so 5 is used and the vector has one element.
-                reflector.dkm(order - k, ref matrix[k + 1 + k * leadingDim + matrixBase], ref matrix, System.Math.Min(k + 2, order) + k * leadingDim + matrixBase, 1, ref tau[k + tauBase]);
+                reflector.GenerateReflector(order - k, ref matrix[k + 1 + k * leadingDim + matrixBase], ref matrix, System.Math.Min(k + 2, order) + k * leadingDim + matrixBase, 1, ref tau[k + tauBase]);
                 // Same save-then-set-to-1 step as the upper branch, one row below the diagonal.
                 offDiagonal[k + offDiagonalBase] = matrix[k + 1 + k * leadingDim + matrixBase];
                 matrix[k + 1 + k * leadingDim + matrixBase] = 1;

@@ -209,7 +209,7 @@ internal sealed class RevisedSimplexDriver
                     // q (qSize by k) = q2 (leading dimension q2Leading) times the k-by-k qStore
                     // block. Because beta is 0, the previous contents of q in that range are
                     // overwritten.
-                    gemmKernel.nyk(BinderNames.itd(-100406489), BinderNames.itd(-100406489), qSize, deflatedCount, deflatedCount, 1d, work, q2Start + workAdjust, q2Leading, qStore, qPointers[problemPointer + qPointersAdjust] + qStoreAdjust, deflatedCount, 0d, ref q, qOffset, leadingDimQ);
+                    gemmKernel.Multiply(BinderNames.itd(-100406489), BinderNames.itd(-100406489), qSize, deflatedCount, deflatedCount, 1d, work, q2Start + workAdjust, q2Leading, qStore, qPointers[problemPointer + qPointersAdjust] + qStoreAdjust, deflatedCount, 0d, ref q, qOffset, leadingDimQ);
                 }
 
                 // The next qStore block starts k*k entries later; with k = 3 it advances by 9.

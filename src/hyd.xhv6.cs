@@ -99,7 +99,7 @@ internal sealed class ScalingKernel
         // untouched. For example, reducedSize 2 with blockSize 32 gives 64.
         if (info == 0)
         {
-            blockSize = blockSizer.hhe(1, BinderNames.itd(-100407171), BinderNames.itd(-100406518), reducedSize, reducedSize, reducedSize, (-1));
+            blockSize = blockSizer.GetBlockSize(1, BinderNames.itd(-100407171), BinderNames.itd(-100406518), reducedSize, reducedSize, reducedSize, (-1));
             optimalWork = System.Math.Max(1, reducedSize) * blockSize;
             work[1 + workAdjust] = optimalWork;
         }

@@ -54,6 +54,70 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
             }
         }
     }
+    /// <summary>
+    /// Crossing of the segment from p0 to p1 with the triangle whose node ids start at i in j
+    /// (coordinates in a, three rows). local gets the coordinates of the crossing point along the
+    /// triangle's edges from its first node, t its parameter on the segment and point the point
+    /// itself; distance is the distance from p0 to the triangle's plane. crosses is set when the
+    /// segment meets the plane, within when the point lies inside both the segment and the
+    /// triangle (ends and sides included only when inclusive, each with the tolerance), and
+    /// parallel when the segment runs along the plane; then nothing else is computed.
+    /// </summary>
+    private static void EvaluateCandidate<T>(dense2D<T> a, uint i, vector_fixed<T0> j, vector_fixed<T> p0, vector_fixed<T> p1, ref vector_fixed<T> local, ref double t, ref vector_fixed<T> point, double tolerance, bool inclusive, ref double distance, ref bool crosses, ref bool within, ref bool parallel) where T : new()
+    {
+        double[] o = new double[3], e1 = new double[3], e2 = new double[3], d = new double[3], w = new double[3];
+        uint n0 = System.Convert.ToUInt32(j[i]), n1 = System.Convert.ToUInt32(j[i + 1u]), n2 = System.Convert.ToUInt32(j[i + 2u]);
+        for (uint r = 0u; r < 3u; r++)
+        {
+            o[r] = System.Convert.ToDouble(a.getAt(r, n0));
+            e1[r] = System.Convert.ToDouble(a.getAt(r, n1)) - o[r];
+            e2[r] = System.Convert.ToDouble(a.getAt(r, n2)) - o[r];
+            d[r] = System.Convert.ToDouble(p1[r]) - System.Convert.ToDouble(p0[r]);
+            w[r] = System.Convert.ToDouble(p0[r]) - o[r];
+        }
+        double[] normal = { e1[1] * e2[2] - e1[2] * e2[1], e1[2] * e2[0] - e1[0] * e2[2], e1[0] * e2[1] - e1[1] * e2[0] };
+        double area = Math.Sqrt(normal[0] * normal[0] + normal[1] * normal[1] + normal[2] * normal[2]);
+        double length = Math.Sqrt(d[0] * d[0] + d[1] * d[1] + d[2] * d[2]);
+        double denominator = normal[0] * d[0] + normal[1] * d[1] + normal[2] * d[2];
+        double height = normal[0] * w[0] + normal[1] * w[1] + normal[2] * w[2];
+        distance = area > 0.0 ? Math.Abs(height) / area : 0.0;
+        parallel = Math.Abs(denominator) <= 1e-12 * area * length;
+        if (parallel)
+        {
+            crosses = within = false;
+            t = 0.0;
+            return;
+        }
+        crosses = true;
+        t = -height / denominator;
+        double[] x = new double[3];
+        for (uint r = 0u; r < 3u; r++)
+        {
+            x[r] = w[r] + t * d[r];
+            dynamic coordinate = o[r] + x[r];
+            point[r] = (T)coordinate;
+        }
+        // x = u e1 + v e2, solved on the normal equations of the two edges.
+        double a11 = e1[0] * e1[0] + e1[1] * e1[1] + e1[2] * e1[2];
+        double a12 = e1[0] * e2[0] + e1[1] * e2[1] + e1[2] * e2[2];
+        double a22 = e2[0] * e2[0] + e2[1] * e2[1] + e2[2] * e2[2];
+        double b1 = e1[0] * x[0] + e1[1] * x[1] + e1[2] * x[2];
+        double b2 = e2[0] * x[0] + e2[1] * x[1] + e2[2] * x[2];
+        double det = a11 * a22 - a12 * a12;
+        double u = (a22 * b1 - a12 * b2) / det;
+        double v = (a11 * b2 - a12 * b1) / det;
+        dynamic first = u, second = v;
+        local[0] = (T)first;
+        local[1] = (T)second;
+        if (inclusive)
+        {
+            within = t >= -tolerance && t <= 1.0 + tolerance && u >= -tolerance && v >= -tolerance && u + v <= 1.0 + tolerance;
+        }
+        else
+        {
+            within = t > tolerance && t < 1.0 - tolerance && u > tolerance && v > tolerance && u + v < 1.0 - tolerance;
+        }
+    }
     public static bool SolveAndCheck<T>(dense2D<T> a, uint i, vector_fixed<T0> j, Edge<T0> m, double n, bool p) where T : new()
     {
         vector_fixed<T> x = new vector_fixed<T>(2u);
@@ -93,7 +157,7 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     }
     private static void StoreObjectAt<T>(object a, uint i, vector_fixed<T0> j, ref vector_fixed<T> m) where T : new()
     {
-        ChooseObjectVertex<T>(a, i, j, ref m);
+        ChooseTriangleVertex<T>((dense2D<T>)a, i, j, ref m);
     }
     private uint ResolveOffset(uint a)
         => FindNodeIndex(a);
@@ -225,7 +289,7 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
         {
             // The hash covers every row of NodeVector and is then masked to the current capacity,
             // so hashes taken before a Grow do not match the new mask.
-            return (int)DynamicAlgorithms.HashRange<T0>(0u, a.NodeVector, a.NodeVector.GetRowCount()) & Mask;
+            return (int)DynamicAlgorithms.HashRange<T0>(0u, a.NodeVector, a.NodeVector.size()) & Mask;
         }
         public bool Grow()
         {

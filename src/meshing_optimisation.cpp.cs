@@ -50,7 +50,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
         double alpha = 0.5;
         // The loop pre-decrements this count, so at most 39 candidates are tried.
         uint iter = (uint)number_of_dims;
-        uint faces_per_element = Convert.ToUInt32(RefineMode.Tetrahedron);
+        uint faces_per_element = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Tetrahedron);
 
         /** @step 3. Compute the global minimum over the boundary faces */
         ProjectPoint(boundary_nodes, ref new_node_value, ref old_objective_value);
@@ -86,7 +86,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
                     if (!(front_node == adjacent_node || back_node == adjacent_node))
                     {
                         /** 4.a.ii.2# Get the proposed value and update the minimum */
-                        node_policy.set(1, adjacent_node);
+                        node_policy.SetNode(1, adjacent_node);
                         proposed_objective_value = node_policy.ComputeSegmentParameters<T0>(Criterion, parameter_map, step);
                         minimum_signed_area = Math.Min(minimum_signed_area, proposed_objective_value);
                     }
@@ -104,10 +104,10 @@ internal sealed partial class MeshRefiner4<T0, T1>
                     uint face_id = face_code % faces_per_element;
 
                     /** 4.a.iii.2# Retrieve the face node positions */
-                    Mesh.GetRow(element_id).value(face_id, double_signed_area);
+                    Mesh.GetRow(element_id).CopyPermutedNodesFromAlt(face_id, double_signed_area);
 
                     /** 4.a.iii.3# Retrieve the signed area, square it keeping the sign and update the minimum */
-                    double signed_area = DynamicPredicates<T1>.compute_areas<T0>(Criterion, 0u, double_signed_area.nodes(), new_node_value);
+                    double signed_area = FaceVolume(double_signed_area, new_node_value, false);
                     // Squaring keeps the value in the same units as scaling squared, and the sign
                     // is restored so inverted faces stay negative. For example, an area of -0.3
                     // gives -0.09 and an area of 0.3 gives 0.09.
@@ -137,7 +137,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
 
                 /** 4.a.vi. Compute a random step and the next starting point */
                 dynamic zero = 0.0;
-                ellipsoid.fill(zero);
+                ellipsoid.initialize(zero);
                 dynamic lower = -1.0;
                 dynamic upper = 1.0;
                 Domain.randomize(ellipsoid, lower, upper, Generator);
@@ -192,7 +192,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
         // at once.
         Solver<T0> solver = new Solver<T0>(0.01);
         List<DynamicPredicates<T1>> faces = new List<DynamicPredicates<T1>>();
-        uint faces_per_element = Convert.ToUInt32(RefineMode.Tetrahedron);
+        uint faces_per_element = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Tetrahedron);
         // The list is sized to the face count up front because every face code adds exactly one
         // entry.
         faces.Capacity = Convert.ToInt32(face_count);
@@ -203,12 +203,12 @@ internal sealed partial class MeshRefiner4<T0, T1>
             uint face_code = face_entry;
             uint element_id = face_code / faces_per_element;
             uint face_id = face_code % faces_per_element;
-            Mesh.GetRow(element_id).value(face_id, face);
+            Mesh.GetRow(element_id).CopyPermutedNodesFromAlt(face_id, face);
             faces.Add(face);
         }
 
         /** @step 2. Compute the global minima */
-        solver.compute_global_minima<T1>(Criterion, faces, ref new_node_value, ref global_min);
+        solver.Solve<T1>(Criterion, faces, ref new_node_value, ref global_min);
     }
 
     public int BuildStrip(Edge<T1> edge, dense1D<T1> tri_nodes,

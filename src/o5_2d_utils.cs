@@ -464,14 +464,14 @@ internal sealed class SimilarityWeight<T, U> where T : new() where U : new()
     }
     public double ComputeWeight(uint a, uint i, bool j = true)
     {
-        FreeColumnMatrix<T> m = mesh.hqq();
-        ResizableVector<T> n = mesh.hqs();
+        FreeColumnMatrix<T> m = mesh.Grid;
+        ResizableVector<T> n = mesh.Weights;
         // A zero solver result is treated as no metric and falls back to distance, so a true zero
         // still yields the distance.
         double p = 0d;
         if (useSolverMetric)
         {
-            p = mesh.GetActiveSolver().map(new vector_fixed<T>(m.data_col(a), m, System.Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM)), new vector_fixed<T>(m.data_col(i), m, System.Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM)));
+            p = mesh.GetActiveSolver().ComputeDistance(new vector_fixed<T>(m.data_col(a), m, System.Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM)), new vector_fixed<T>(m.data_col(i), m, System.Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM)));
         }
         if (p == 0d)
         {

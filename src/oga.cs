@@ -103,9 +103,9 @@ internal sealed class EigenSystemSolver
 		SchurKernel schurKernel = new SchurKernel(parameterProvider, auxiliary, scaleNormalizer, rotationKernel, reflectorApplier, blockCounter);
 		Aggregator aggregator = new Aggregator(connectivity);
 		FaceCollector faceCollector = new FaceCollector(hessenbergKernel, blockPartitioner, connectivity);
-		UnblockedOrthogonalGenerator unblockedGenerator = new UnblockedOrthogonalGenerator(blockFactorizer, parameterSet, errorReporter);
-		ScalingKernel scalingKernel = new ScalingKernel(new OrthogonalGenerator(boundaryEnforcer, faceCollector, unblockedGenerator, errorReporter, blockSizer), errorReporter, blockSizer);
-		MatrixNorm matrixNorm = new MatrixNorm(normAccumulator, connectivity);
+		ContextBuilder unblockedGenerator = new ContextBuilder(blockFactorizer, parameterSet, errorReporter);
+		ScalingKernel scalingKernel = new ScalingKernel(new BandedEigenSolver(boundaryEnforcer, faceCollector, unblockedGenerator, errorReporter, blockSizer), errorReporter, blockSizer);
+		MatrixNormCalculator matrixNorm = new MatrixNormCalculator(normAccumulator, connectivity);
 		SmallReflectorApplier smallReflectorApplier = new SmallReflectorApplier(connectivity, hessenbergKernel, patchIndex);
 		RotationGenerator rotationGenerator = new RotationGenerator(parameterProvider);
 		SylvesterSolver sylvesterSolver = new SylvesterSolver(pivotSelector, parameterProvider, auxiliary, intSequencer);
@@ -202,7 +202,7 @@ internal sealed class EigenSystemSolver
 			// work[1]; the window is not touched.
 			qrSolver.FactorBlocked(windowWidth, 1, windowWidth - 1, ref t, tOffset, ldt, ref work, workOffset, ref work, workOffset, -1, ref info);
 			work1 = System.Convert.ToInt32(System.Math.Truncate(work[1 + workBase]));
-			scalingKernel.GenerateOrthogonal(windowWidth, 1, windowWidth - 1, ref t, tOffset, ldt, work, workOffset, ref work, workOffset, -1, ref info);
+			scalingKernel.ReduceRankStep(windowWidth, 1, windowWidth - 1, ref t, tOffset, ldt, work, workOffset, ref work, workOffset, -1, ref info);
 			work2 = System.Convert.ToInt32(System.Math.Truncate(work[1 + workBase]));
 			// The window itself takes windowWidth slots of work ahead of the factorizer's scratch,
 			// hence windowWidth plus the larger of the two query results.
@@ -269,10 +269,10 @@ internal sealed class EigenSystemSolver
 		matrixMultiplier.CopyMatrix(BinderNames.Get(-100406473), windowWidth, windowWidth, h, windowTop + windowTop * ldh + hBase, ldh, ref t, tOffset, ldt);
 		// The subdiagonal is copied separately from the upper triangle so t holds the full
 		// Hessenberg window.
-		auxiliary.CopyVector(windowWidth - 1, h, windowTop + 1 + windowTop * ldh + hBase, ldh + 1, ref t, 2 + ldt + tBase, ldt + 1);
+		auxiliary.CopyStrided(windowWidth - 1, h, windowTop + 1 + windowTop * ldh + hBase, ldh + 1, ref t, 2 + ldt + tBase, ldt + 1);
 		// v starts as the identity so that after ComputeSchur it holds the Schur vectors of the
 		// window.
-		aggregator.SetMatrix(BinderNames.Get(-100406414), windowWidth, windowWidth, 0d, 1d, ref v, vOffset, ldv);
+		aggregator.FillTriangularBand(BinderNames.Get(-100406414), windowWidth, windowWidth, 0d, 1d, ref v, vOffset, ldv);
 		// failedCount receives the number of leading eigenvalues that did not converge; those rows
 		// are left out of the deflation test below.
 		schurKernel.ComputeSchur(true, true, windowWidth, 1, windowWidth, ref t, tOffset, ldt, ref shiftsReal, windowTop + srBase, ref shiftsImag, windowTop + siBase, 1, windowWidth, ref v, vOffset, ldv, ref failedCount);
@@ -495,13 +495,13 @@ internal sealed class EigenSystemSolver
 			// one reflector, which must then be applied to t and v on both sides.
 			if (shiftCount > 1 && spike != 0d)
 			{
-				auxiliary.CopyVector(shiftCount, v, vOffset, ldv, ref work, workOffset, 1);
+				auxiliary.CopyStrided(shiftCount, v, vOffset, ldv, ref work, workOffset, 1);
 				beta = work[1 + workBase];
 				reflectorApplier.GenerateReflector(shiftCount, ref beta, ref work, 2 + workBase, 1, ref tau);
 				work[1 + workBase] = 1d;
 				// Clearing below the subdiagonal before the two-sided update keeps t
 				// Hessenberg-shaped for the factorization that follows.
-				aggregator.SetMatrix(BinderNames.Get(-100406465), windowWidth - 2, windowWidth - 2, 0d, 0d, ref t, 3 + ldt + tBase, ldt);
+				aggregator.FillTriangularBand(BinderNames.Get(-100406465), windowWidth - 2, windowWidth - 2, 0d, 0d, ref t, 3 + ldt + tBase, ldt);
 				blockFactorizer.ApplyReflector(BinderNames.Get(-100406465), shiftCount, windowWidth, work, workOffset, 1, tau, ref t, tOffset, ldt, ref work, windowWidth + 1 + workBase);
 				blockFactorizer.ApplyReflector(BinderNames.Get(-100406364), shiftCount, shiftCount, work, workOffset, 1, tau, ref t, tOffset, ldt, ref work, windowWidth + 1 + workBase);
 				blockFactorizer.ApplyReflector(BinderNames.Get(-100406364), windowWidth, shiftCount, work, workOffset, 1, tau, ref v, vOffset, ldv, ref work, windowWidth + 1 + workBase);
@@ -517,13 +517,13 @@ internal sealed class EigenSystemSolver
 				h[windowTop + (windowTop - 1) * ldh + hBase] = spike * v[1 + ldv + vBase];
 			}
 			matrixMultiplier.CopyMatrix(BinderNames.Get(-100406473), windowWidth, windowWidth, t, tOffset, ldt, ref h, windowTop + windowTop * ldh + hBase, ldh);
-			auxiliary.CopyVector(windowWidth - 1, t, 2 + ldt + tBase, ldt + 1, ref h, windowTop + 1 + windowTop * ldh + hBase, ldh + 1);
+			auxiliary.CopyStrided(windowWidth - 1, t, 2 + ldt + tBase, ldt + 1, ref h, windowTop + 1 + windowTop * ldh + hBase, ldh + 1);
 
 			if (shiftCount > 1 && spike != 0d)
 			{
 				// The Hessenberg reflectors are formed explicitly in t and folded into v, so v
 				// holds the whole window transform for the updates below.
-				scalingKernel.GenerateOrthogonal(windowWidth, 1, shiftCount, ref t, tOffset, ldt, work, workOffset, ref work, windowWidth + 1 + workBase, workLength - windowWidth, ref info);
+				scalingKernel.ReduceRankStep(windowWidth, 1, shiftCount, ref t, tOffset, ldt, work, workOffset, ref work, windowWidth + 1 + workBase, workLength - windowWidth, ref info);
 				gemmKernel.Multiply(BinderNames.Get(-100406489), BinderNames.Get(-100406489), windowWidth, shiftCount, shiftCount, 1d, v, vOffset, ldv, t, tOffset, ldt, 0d, ref wv, wvOffset, ldwv);
 				matrixMultiplier.CopyMatrix(BinderNames.Get(-100406414), windowWidth, shiftCount, wv, wvOffset, ldwv, ref v, vOffset, ldv);
 			}
@@ -702,7 +702,7 @@ internal sealed class LinearSystemDriver
 		//Error.
 		if (info != 0)
 		{
-			errorReporter.Report(BinderNames.Get(-100406035), -info);
+			errorReporter.LogError(BinderNames.Get(-100406035), -info);
 			return;
 		}
 		//Workspace query.
@@ -758,7 +758,7 @@ internal sealed class LinearSystemDriver
 			// reaches the unblocked part.
 			while (-blockSize >= 0 ? blockRow <= unblockedCount + 1 : blockRow >= unblockedCount + 1)
 			{
-				bandedDriver.ReducePanel(uplo, blockRow + blockSize - 1, blockSize, ref matrix, matrixOffset, lda, ref offDiagonal, offDiagonalOffset, ref tau, tauOffset, ref work, workOffset, ldWork);
+				bandedDriver.ApplyUpdate(uplo, blockRow + blockSize - 1, blockSize, ref matrix, matrixOffset, lda, ref offDiagonal, offDiagonalOffset, ref tau, tauOffset, ref work, workOffset, ldWork);
 				// Rank-2k update of the leading submatrix with the panel reflectors and work; it
 				// must run before the panel's off-diagonal entries are put back.
 				givensKernel.MultiplyUpdate(uplo, BinderNames.Get(-100406294), blockRow - 1, blockSize, -1d, matrix, 1 + blockRow * lda + aBase, lda, work, workOffset, ldWork, 1d, ref matrix, matrixOffset, lda);
@@ -781,7 +781,7 @@ internal sealed class LinearSystemDriver
 			// right of each panel.
 			while (blockSize >= 0 ? blockRow <= order - crossover : blockRow >= order - crossover)
 			{
-				bandedDriver.ReducePanel(uplo, order - blockRow + 1, blockSize, ref matrix, blockRow + blockRow * lda + aBase, lda, ref offDiagonal, blockRow + eBase, ref tau, blockRow + tauBase, ref work, workOffset, ldWork);
+				bandedDriver.ApplyUpdate(uplo, order - blockRow + 1, blockSize, ref matrix, blockRow + blockRow * lda + aBase, lda, ref offDiagonal, blockRow + eBase, ref tau, blockRow + tauBase, ref work, workOffset, ldWork);
 				givensKernel.MultiplyUpdate(uplo, BinderNames.Get(-100406294), order - blockRow - blockSize + 1, blockSize, -1d, matrix, blockRow + blockSize + blockRow * lda + aBase, lda, work, blockSize + 1 + workBase, ldWork, 1d, ref matrix, blockRow + blockSize + (blockRow + blockSize) * lda + aBase, lda);
 				column = blockRow;
 				for (; column <= blockRow + blockSize - 1; column++)
@@ -1058,7 +1058,7 @@ internal sealed class BlockedQrSolver
 		// Error.
 		if (info != 0)
 		{
-			errorReporter.Report(BinderNames.Get(-100406653), -info);
+			errorReporter.LogError(BinderNames.Get(-100406653), -info);
 			return;
 		}
 		// Workspace query.
@@ -1144,7 +1144,7 @@ internal sealed class BlockedQrSolver
 				step = 0;
 				for (; step <= blockWidth - 2; step++)
 				{
-					columnUpdater.AddScaled(column, -1d, work, ldWork * step + 1 + workBase, 1, ref matrix, 1 + (column + step + 1) * lda + aBase, 1);
+					columnUpdater.AddScaledVector(column, -1d, work, ldWork * step + 1 + workBase, 1, ref matrix, 1 + (column + step + 1) * lda + aBase, 1);
 				}
 				// The block reflector is applied from the left to the columns right of the panel,
 				// through the last row, not only through iHi.

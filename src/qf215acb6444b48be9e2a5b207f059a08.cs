@@ -231,8 +231,8 @@ internal sealed class ErrorReporter {
     }
 
     public void LogError(string routine, int code) {
-        // routine must be non-null and at least six characters long, or Substring throws.
-        routine = routine.Substring(0, 6);
+        // Keeps at most the first six characters of the routine name; a shorter name stays whole.
+        routine = routine.Substring(0, Math.Min(6, routine.Length));
     }
 }
 
@@ -263,7 +263,7 @@ internal sealed class ElementList<T0> where T0 : new() {
 
     public double ComputeWeight<T>(ResizableVector<T> sizes, uint index, dense2D<T0> nodes) where T : new() {
         var size = new MutableScalar();
-        Domain.eyg<T, T0>(sizes, new TetrahedronElement<T0>(index, nodes), size);
+        Domain.ComputeAverage<T, T0>(sizes, new TetrahedronElement<T0>(index, nodes), size);
         return ComputeScale(size);
     }
 
@@ -423,7 +423,7 @@ internal sealed class TriangularBlockSolver {
         if (rows == 0 || cols == 0) {
             return;
         }
-        block = blockSizer.hhe(1, BinderNames.itd(-100407154), BinderNames.itd(-100406518), rows, cols, -1, -1);
+        block = blockSizer.GetBlockSize(1, BinderNames.itd(-100407154), BinderNames.itd(-100406518), rows, cols, -1, -1);
         // Blocking only applies when the block is larger than 1 and smaller than min(rows, cols).
         // Otherwise one unblocked call factors the whole matrix.
         if (block <= 1 || block >= Math.Min(rows, cols)) {
@@ -455,7 +455,7 @@ internal sealed class TriangularBlockSolver {
                 stepper.kct(cols - start - blockSize + 1, ref matrix, 1 + (start + blockSize) * lda + matrixBase, lda, start, start + blockSize - 1, pivots, pivotsOffset, 1);
                 boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), blockSize, cols - start - blockSize + 1, 1d, matrix, start + start * lda + matrixBase, lda, ref matrix, start + (start + blockSize) * lda + matrixBase, lda);
                 if (start + blockSize <= rows) {
-                    gemm.nyk(BinderNames.itd(-100406294), BinderNames.itd(-100406294), rows - start - blockSize + 1, cols - start - blockSize + 1, blockSize, -1d, matrix, start + blockSize + start * lda + matrixBase, lda, matrix, start + (start + blockSize) * lda + matrixBase, lda, 1d, ref matrix, start + blockSize + (start + blockSize) * lda + matrixBase, lda);
+                    gemm.Multiply(BinderNames.itd(-100406294), BinderNames.itd(-100406294), rows - start - blockSize + 1, cols - start - blockSize + 1, blockSize, -1d, matrix, start + blockSize + start * lda + matrixBase, lda, matrix, start + (start + blockSize) * lda + matrixBase, lda, 1d, ref matrix, start + blockSize + (start + blockSize) * lda + matrixBase, lda);
                 }
             }
             start += block;

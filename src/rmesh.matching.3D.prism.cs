@@ -17,8 +17,8 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
     /// </summary>
     private int TryExpandCell(Edge<T1> a, DynamicPredicates<T1> i, double j)
     {
-        uint first = a.GetNode(0u);
-        uint second = a.GetNode(1u);
+        uint first = (dynamic)a.GetNode(0u);
+        uint second = (dynamic)a.GetNode(1u);
 
         uint cell = 0u;
         var edge = new Edge<T1>();
@@ -59,12 +59,12 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             for (uint p = 0u; done && p < NextGrid.cols(); p++)
             {
                 uint column = NextGrid.data_col(p);
-                edge = new Edge<T1>(NextGrid[column], NextGrid[column + 1u]);
+                edge = new Edge<T1>((uint)(dynamic)NextGrid[column], (uint)(dynamic)NextGrid[column + 1u]);
                 done = !i.TryRefine<T0>(Criterion, edge, j, false);
             }
 
-            // Even with no crossing edge, the cavity must still pass htt before the loop may end.
-            if (done) done = Mesh.htt(inserted, Bounds, Weights, labels);
+            // Even with no crossing edge, the cavity must still pass ReplaceElements before the loop may end.
+            if (done) done = Mesh.ReplaceElements(inserted, Bounds, Weights, labels);
         } while (!done);
 
         return done ? 1 : 0;
@@ -72,8 +72,8 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
     private int TryExpandCellFrom(Edge<T1> a, Edge<T1> i, double j)
     {
-        uint first = a.GetNode(0u);
-        uint second = a.GetNode(1u);
+        uint first = (dynamic)a.GetNode(0u);
+        uint second = (dynamic)a.GetNode(1u);
 
         uint cell = 0u;
         var edge = new Edge<T1>();
@@ -108,11 +108,11 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             for (uint p = 0u; done && p < NextGrid.cols(); p++)
             {
                 uint column = NextGrid.data_col(p);
-                edge = new Edge<T1>(NextGrid[column], NextGrid[column + 1u]);
+                edge = new Edge<T1>((uint)(dynamic)NextGrid[column], (uint)(dynamic)NextGrid[column + 1u]);
                 done = !i.TestContainment<T0>(Criterion, edge, j, false);
             }
 
-            if (done) done = Mesh.htt(inserted, Bounds, Weights, labels);
+            if (done) done = Mesh.ReplaceElements(inserted, Bounds, Weights, labels);
         } while (!done);
 
         return done ? 1 : 0;
@@ -181,7 +181,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
     {
         var seen = seenNodes;
         var triangle = new DynamicPredicates<T1>();
-        uint stride = Convert.ToUInt32(RefineMode.Tetrahedron);
+        uint stride = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Tetrahedron);
 
         dynamic front = a.FrontEntry();
         dynamic back = a.BackEntry();
@@ -199,13 +199,13 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
         for (uint p = 0u; p < m.GetRowCount(); p++)
         {
-            uint packed = m.getAt(p);
+            uint packed = (dynamic)m.getAt(p);
             // Each packed entry holds element * stride + face; with stride 4, a value of 13 is
             // element 3, face 1.
             uint element = packed / stride;
             uint face = packed % stride;
 
-            Mesh.GetRow(element).hhs(face, triangle);
+            Mesh.GetRow(element).CopyPermutedNodesFromAlt(face, triangle);
 
             for (uint s = 0u; s < 3u; s++)
             {
@@ -241,7 +241,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
             // Starting from the last shell node closes the ring, so the first edge pushed links
             // the last node back to the first.
-            prev = shell.back();
+            prev = (dynamic)shell.back();
 
             for (uint x = shell.begin(); x != shell.end(); x++)
             {
@@ -270,7 +270,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 // adds no neighbours.
                 if (closed)
                 {
-                    prev = shell.back();
+                    prev = (dynamic)shell.back();
 
                     for (uint x = shell.begin(); x != shell.end(); x++)
                     {

@@ -86,7 +86,7 @@ using devDept.Meshing;
             {
                 for( var k = 1u; k < arcs; ++k )
                 {
-                    EdgeMeshBuilder.ComputeInteriorPoint(i, k, steps, arcs, cols, contour, points, rows);
+                    EdgeMeshBuilder.AssembleByDimension(i, k, steps, arcs, cols, contour, points, rows);
                 }
             }
 

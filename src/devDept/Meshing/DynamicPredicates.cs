@@ -107,6 +107,18 @@ using devDept.Meshing;
             return -1;
         }
 
+        /// <summary>
+        /// Local coordinates of point in the triangle whose node ids start at state in mesh,
+        /// written into alpha, then the side test of ClassifyFirstSide: -1 when the point is in
+        /// the triangle. With inflow_truth_T the tolerance counts against the point, so a point
+        /// within dt of a side is outside.
+        /// </summary>
+        static private int ClassifyCell<T>(dense2D<T> temp, uint state, vector_fixed<T0> mesh, vector_fixed<T> inflow_truth, vector_fixed<T> alpha, Double dt, bool inflow_truth_T) where T : new()
+        {
+            ComputeSegmentRatio<T>(temp, state, mesh, inflow_truth, ref alpha);
+            return ClassifyFirstSide<T>(alpha, inflow_truth_T ? -dt : dt);
+        }
+
         static public bool IsRejected<T>(dense2D<T> temp, uint state, vector_fixed<T0> mesh, vector_fixed<T> inflow_truth, vector_fixed<T> alpha, Double dt, bool inflow_truth_T) where T : new()
             => ClassifyCell<T>(temp, state, mesh, inflow_truth, alpha, dt, inflow_truth_T) == -1;
     }

@@ -15,12 +15,12 @@ using devDept.Meshing;
         public bool ScanUntilMatch(uint cell, uint end, dense1D<T1> voxel_size)
         {
             bool flag = false;
-            // Stops at the first entry that passes hmm or when num reaches end; if cell equals
+            // Stops at the first entry that passes IsFlagged or when num reaches end; if cell equals
             // end, nothing is tested and the result is false.
             for (uint num = cell; !flag && num != end; num++)
             {
                 dynamic voxel_size2 = voxel_size.getAt(num);
-                flag = hmm(voxel_size2);
+                flag = IsFlagged(voxel_size2);
             }
 
             return flag;
@@ -47,23 +47,23 @@ using devDept.Meshing;
             // x, max y), changing one coordinate per step.
             VectorMath.CopyVectorToVector<T0, T0>(min, vector_fixed2);
             MutableScalar scalar = new MutableScalar(0d);
-            num = hrb(vector_fixed2, scalar);
+            num = push_back_nodes(vector_fixed2, scalar);
             pos0_x = num;
-            Residuals.setAt(pos0_x);
+            Residuals.push_back(pos0_x);
             vector_fixed2[0u] = max[0u];
             dynamic second, first;
-            uint num2 = hrb(vector_fixed2, scalar);
+            uint num2 = push_back_nodes(vector_fixed2, scalar);
             uint num4, num5, num6;
             dynamic pos0_y = num2;
-            Residuals.setAt(pos0_y);
+            Residuals.push_back(pos0_y);
             vector_fixed2[1u] = max[1u];
-            num3 = hrb(vector_fixed2, scalar);
+            num3 = push_back_nodes(vector_fixed2, scalar);
             pos1_x = num3;
-            Residuals.setAt(pos1_x);
+            Residuals.push_back(pos1_x);
             vector_fixed2[0u] = min[0u];
-            num4 = hrb(vector_fixed2, scalar);
+            num4 = push_back_nodes(vector_fixed2, scalar);
             dynamic pos1_y = num4;
-            Residuals.setAt(pos1_y);
+            Residuals.push_back(pos1_y);
 
             pos0_x = num;
             pos0_y = num2;
@@ -73,7 +73,7 @@ using devDept.Meshing;
             vector_fixed[2u] = pos1_x;
             // The first triangle takes corners 0, 1, 2 and the second takes 0, 2, 3, so they share
             // the diagonal from num to num3.
-            num5 = hob(0, vector_fixed, hqn());
+            num5 = create_elfe(0, vector_fixed, invalid_marker());
 
             pos0_x = num;
             pos1_y = num4;
@@ -81,7 +81,7 @@ using devDept.Meshing;
             vector_fixed[0u] = pos0_x;
             vector_fixed[1u] = pos1_x;
             vector_fixed[2u] = pos1_y;
-            num6 = hob(0, vector_fixed, hqn());
+            num6 = create_elfe(0, vector_fixed, invalid_marker());
             second = num6;
 
             // Each triangle records the other at slot 1 or slot 2, and uint.MaxValue fills the
@@ -99,10 +99,10 @@ using devDept.Meshing;
             first = num5;
             second = num6;
             // Corners 0 and 1 map to the first triangle and corners 2 and 3 to the second.
-            Values.setAt(num, first);
-            Values.setAt(num2, first);
-            Values.setAt(num3, second);
-            Values.setAt(num4, second);
+            Values.insert(num, first);
+            Values.insert(num2, first);
+            Values.insert(num3, second);
+            Values.insert(num4, second);
             return FindMinimumCost(false);
         }
     }

@@ -7,7 +7,7 @@ internal partial class DynamicVectorOps<T0,T1>:ElementTable<T0,T1>
 where T0:new()
 where T1:new(){
 protected void ComputeSamples(vector_fixed<T0> a,vector_fixed<T0> i,uint j,double m,dense1D<T1> n){
-uint lbw=Convert.ToUInt32(ElementTable<T0,T1>.abs.Dim3);
+uint lbw=Convert.ToUInt32(ElementTable<T0,T1>.ElementSize.Dimension);
 dynamic lca;
 MutableScalar lcc;
 double lcd;
@@ -35,12 +35,12 @@ lcd=System.Math.Floor(lcd+0.5);
 lcd=2*System.Math.Max(lcd,1);
 uint lcx=Convert.ToUInt32(lcd);
 lcf=(0.5);
-VectorMath.scaled_sum(lcf,i,a,lcv);
+VectorMath.MultiplyScalarVectors(lcf,i,a,lcv);
 //step size
 VectorMath.CrossVectors<T0>(i,a,lcw);
 m=0.5*(m+1);
 lcf=((double)(dynamic)VectorMath2.LastElement<T0>(lcw))*(0.5*m)/lcd;
-lcw.fill(lcf);
+lcw.CopyFrom(lcf);
 for(lci=0;(lci<j);++lci){
 lcu=new vector_fixed<T0>(0, ref lcw);
 for(lcq=0;lcq<lbw;++lcq)
@@ -65,7 +65,7 @@ lcu[lcq]=(T0)( -(dynamic)lca*(dynamic) lcd );
 }
 VectorMath.CopyAllElements<T0>(lcv,lcu);
 lcc=new MutableScalar(0e0);
-lcs=hrb(lcu,lcc);
+lcs=push_back_nodes(lcu,lcc);
 n.push_back(lcs);
 }
 }

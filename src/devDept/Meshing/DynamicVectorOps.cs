@@ -12,9 +12,9 @@ using devDept.Meshing;
 			uint sides = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Value);
 			this.referenceVectorA = new vector_fixed<T0>(dimension);
 			dynamic zero = 0.0;
-			this.referenceVectorA.ajg(zero);
+			this.referenceVectorA.CopyFrom(zero);
 			this.referenceVectorB = new vector_fixed<T0>(dimension);
-			this.referenceVectorB.ajg(zero);
+			this.referenceVectorB.CopyFrom(zero);
 			this.Connectivity2 = new MeshElementIndex<T0, T1>(this.Grid, this.Connectivity, this.Buffer, this.Values);
 			this.Tracker = new EventTracker<T0, T1>();
 			this.Accumulator = new MeshRefiner3<T1>();
@@ -44,9 +44,9 @@ using devDept.Meshing;
 			uint sides = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Value);
 			this.referenceVectorA = new vector_fixed<T0>(dimension);
 			dynamic zero = 0.0;
-			this.referenceVectorA.ajg(zero);
+			this.referenceVectorA.CopyFrom(zero);
 			this.referenceVectorB = new vector_fixed<T0>(dimension);
-			this.referenceVectorB.ajg(zero);
+			this.referenceVectorB.CopyFrom(zero);
 			this.Connectivity2 = new MeshElementIndex<T0, T1>(this.Grid, this.Connectivity, this.Buffer, this.Values);
 			this.Tracker = new EventTracker<T0, T1>();
 			this.Accumulator = new MeshRefiner3<T1>();
@@ -75,7 +75,7 @@ using devDept.Meshing;
 		public void Reset()
 		{
 			this.ClearState();
-			this.hqv();
+			this.destroy();
 		}
 
 		public void ClearState()
@@ -101,7 +101,7 @@ using devDept.Meshing;
 		{
 			// A node counts as insertable only if the base check passes and Connectivity2 also
 			// holds the node.
-			bool insertable = this.hqx(node, element);
+			bool insertable = this.init_memory(node, element);
 			if (insertable)
 			{
 				insertable = this.Connectivity2.HasNode(node);
@@ -112,7 +112,7 @@ using devDept.Meshing;
 		public void RemoveNodeAndNotify(uint node)
 		{
 			this.Connectivity2.remove_node(node);
-			this.hre(node);
+			this.purge_node_data(node);
 		}
 
 		/// <summary>
@@ -128,7 +128,7 @@ using devDept.Meshing;
 		public void SetNodeData(uint node, uint element, dense1D<T1> data)
 		{
 			this.Connectivity2.ApplyEach(node, element, data);
-			this.hrg(node, element, data);
+			this.destroy_nodes_refs(node, element, data);
 		}
 
 		public uint DestroyMarkedNodes(uint start)
@@ -182,7 +182,45 @@ using devDept.Meshing;
 		{
 			this.Compact();
 			dense2D<T1> connectivity = this.Connectivity;
-			this.lcr(connectivity, this.Flags);
+			this.store_surface_mesh(connectivity, this.Flags);
+		}
+
+		/// <summary>
+		/// Makes the tetrahedra of connect, over the current nodes, the background mesh: their
+		/// copy, neighbours and node-to-element map go into the secondary index, and the active
+		/// solver becomes a planner over that index that falls back on the default solver.
+		/// colors gives the colour of each background element. Returns false, with the solver
+		/// left as it was, when the copies or the neighbours cannot be built.
+		/// </summary>
+		public bool store_surface_mesh(dense2D<T1> connect, dense1D<object> colors)
+		{
+			uint nodes = this.Grid.cols();
+			dynamic none = uint.MaxValue;
+			if (!this.WorkDim.copy(this.Grid) || !this.WorkValuesA.copy(connect))
+			{
+				return false;
+			}
+			if (NearestNodeFinder.jko<T1>(this.WorkValuesA, this.WorkValuesB, 0, 5) < 0)
+			{
+				return false;
+			}
+			this.Buffer2.clear();
+			this.Buffer2.resize(nodes, none);
+			for (uint element = 0U; element < connect.cols(); element++)
+			{
+				for (uint corner = 0U; corner < connect.rows(); corner++)
+				{
+					uint node = Convert.ToUInt32(connect.getAt(corner, element));
+					if (node < nodes)
+					{
+						dynamic value = element;
+						this.Buffer2.insert(node, value);
+					}
+				}
+			}
+			this.SecondaryConnectivity.ComputeSeedRange();
+			this.ActiveSolver = new PathPlanner<T0, T1>(this.Weights, this.SecondaryConnectivity, true, new ElementTable<T0, T1>.ColorDataSource(colors), this.DefaultSolver);
+			return true;
 		}
 
 		public bool TryLocateWithIndex(vector_fixed<T0> point, ref uint index, MutableScalar scalar)
@@ -202,26 +240,56 @@ using devDept.Meshing;
 		public void Refine(vector_fixed<T0> lower, vector_fixed<T0> upper, double minSize, double maxSize, BatchControl<T0, T1> control)
 		{
 			dense1D<T1> added = new dense1D<T1>();
-			added.reserve(this.AddedElements.khy(), 1U);
-			this.AddedElements.kid(added);
+			added.reserve(this.AddedElements.GetSetCount(), 1U);
+			this.AddedElements.WriteSetIndices(added);
 			DynamicMeshOps.ComputeMinimum<T0, T1>(this.Grid, added.begin(), added.end(), added, lower, upper);
 			this.lcu(added, lower, upper, minSize, maxSize, control);
+		}
+
+		/// <summary>
+		/// Meshes the box lower to upper grown about its centre by scale, then inserts into it a
+		/// share fraction of the added node count of sample nodes on the faces of the box grown by
+		/// (scale + 1) / 2, and last the added nodes. Nodes that fail to go in are left out of the
+		/// mesh.
+		/// </summary>
+		public void lcu(dense1D<T1> added, vector_fixed<T0> lower, vector_fixed<T0> upper, double scale, double fraction, BatchControl<T0, T1> control)
+		{
+			uint dimension = Convert.ToUInt32(ElementTable<T0, T1>.ElementSize.Dimension);
+			vector_fixed<T0> boxLower = new vector_fixed<T0>(dimension);
+			vector_fixed<T0> boxUpper = new vector_fixed<T0>(dimension);
+			dense1D<T1> samples = new dense1D<T1>();
+			dense1D<T1> failed = new dense1D<T1>();
+			for (uint k = 0U; k < dimension; k++)
+			{
+				double centre = 0.5 * (Convert.ToDouble(lower[k]) + Convert.ToDouble(upper[k]));
+				double half = 0.5 * scale * (Convert.ToDouble(upper[k]) - Convert.ToDouble(lower[k]));
+				dynamic low = centre - half;
+				dynamic high = centre + half;
+				boxLower[k] = low;
+				boxUpper[k] = high;
+			}
+			this.InitializeBoundingBox(boxLower, boxUpper);
+			this.ComputeSamples(lower, upper, Convert.ToUInt32(Math.Floor(fraction * added.GetRowCount())), scale, samples);
+			BatchControl<T0, T1> batch = control.StartBatch(1.0, samples.GetRowCount() + added.GetRowCount());
+			this.ProcessBatch(samples, failed, batch);
+			this.ProcessBatch(added, failed, batch);
+			control.EndStage(1U);
 		}
 
 		public void RunRefinementLoop(AdvancingFrontMesher<T0, T1> mesher, BatchControl<T0, T1> control)
 		{
 			// The free column capacity is split between generation (0.33) and insertion (0.67), so
 			// the two controls together cover the whole remaining capacity.
-			uint capacity = this.hqq().cols_capacity() - this.hqz();
-			BatchControl<T0, T1> generateControl = control.nzh(0.33, capacity);
+			uint capacity = this.get_grid().cols_capacity() - this.num_nodes();
+			BatchControl<T0, T1> generateControl = control.StartBatch(0.33, capacity);
 			dense1D<T1> batch = new dense1D<T1>();
 			dense1D<T1> failed = new dense1D<T1>();
-			BatchControl<T0, T1> insertControl = control.nzh(0.67, capacity);
+			BatchControl<T0, T1> insertControl = control.StartBatch(0.67, capacity);
 			bool more;
 			do
 			{
 				more = mesher.GenerateMesh(this, batch, generateControl);
-				generateControl.nzn(batch.GetRowCount());
+				generateControl.Advance(batch.GetRowCount());
 				// failed is cleared on each pass, so after the loop it holds only the failures
 				// from the last batch.
 				failed.clear();
@@ -229,7 +297,7 @@ using devDept.Meshing;
 			}
 			while (more && !control.oag());
 			this.Tracker.efa();
-			control.nzj(2U);
+			control.EndStage(2U);
 		}
 
 		public void ResetRegion(uint start, bool compactRows, bool compactColumns)
@@ -246,7 +314,7 @@ using devDept.Meshing;
 			}
 			if (compactColumns)
 			{
-				this.htn(mapping);
+				this.remove_extra_connectivities(mapping);
 			}
 		}
 
@@ -283,7 +351,7 @@ using devDept.Meshing;
 				{
 					failed.push_back(node);
 				}
-				control.nzn(1U);
+				control.Advance(1U);
 			}
 		}
 

@@ -11,6 +11,15 @@ namespace devDept.Meshing
         /// </summary>
         private vector_fixed<V> m_nodes;
 
+        /// <summary>
+        /// Sizes of an edge: one edge, two vertices.
+        /// </summary>
+        public enum SideCount
+        {
+            Edges = 1,
+            Vertices = 2
+        }
+
         public Edge()
         {
             this.m_nodes = new vector_fixed<V>(2);
@@ -287,7 +296,7 @@ namespace devDept.Meshing
             uint col1 = vertex.data_col(V1);
             // Weight 0.5 gives the midpoint; for example, endpoints 0 and 4 give 2.
             dynamic weight = 0.5;
-            VectorMath.blend(weight, col0, vertex, col1, vertex, 0, result_v2);
+            VectorMath.InterpolateDenseRow(weight, col0, vertex, col1, vertex, 0, result_v2);
         }
 
         public static void ScatterRowAlt<T>(dense2D<T> vertex, uint vertex_search_off, vector_fixed<V> nodes, vector_fixed<T> result_v2) where T : new()
@@ -297,7 +306,7 @@ namespace devDept.Meshing
             dynamic V1 = nodes[vertex_search_off + 1];
             uint col1 = vertex.data_col(V1);
             dynamic weight = 0.5;
-            VectorMath.blend(weight, col0, vertex, col1, vertex, 0, result_v2);
+            VectorMath.InterpolateDenseRow(weight, col0, vertex, col1, vertex, 0, result_v2);
         }
 
         public static void InterpolateNodes<T>(double t, vector_fixed<T> p0, vector_fixed<T> p1, vector_fixed<T> result_v2) where T : new()
@@ -307,11 +316,11 @@ namespace devDept.Meshing
             if (t < 0.5)
             {
                 dynamic weight = t;
-                VectorMath.blend(weight, p0, p1, result_v2);
+                VectorMath.AddScaledVector(weight, p0, p1, result_v2);
                 return;
             }
             dynamic weight_back = 1.0 - t;
-            VectorMath.blend(weight_back, p1, p0, result_v2);
+            VectorMath.AddScaledVector(weight_back, p1, p0, result_v2);
         }
 
         public static double EvaluateDeterminant<T>(dense2D<T> vertex, uint vertex_search_off, vector_fixed<V> nodes, vector_fixed<T> point) where T : new()

@@ -73,6 +73,26 @@ namespace devDept.Meshing
 
 			int retval = EliminateRows(connect2D, connect_map, ms, connect3D);
 
+			// New nodes: each layer's copy is rotated about C by R scaled with the layer's
+			// fraction, then moved along TT by the same fraction.
+			if (retval == 0)
+			{
+				retval = EdgeMeshBuilder.AssembleSourceTerms<T>(connect_map, C, R, ms, h0, h1, pos);
+			}
+
+			if (retval == 0)
+			{
+				uint num_nodes = (uint)connect_map.Count;
+				for (uint layer = 0; layer < ms; layer++)
+				{
+					double fraction = SamplerBase.fzd((layer + 1.0) / ms, h0, h1);
+					foreach (KeyValuePair<uint, uint> item in connect_map)
+					{
+						VectorMath.AddScaledVector<T>(fraction, 0u, TT, pos.data_col(item.Value + layer * num_nodes), pos);
+					}
+				}
+			}
+
 			if (retval != 0)
 			{
 				// in case of error case
@@ -129,12 +149,12 @@ namespace devDept.Meshing
 				return -3;
 			}
 
-			if (A.size() != ncols_P)
+			if (A.GetRowCount() != ncols_P)
 			{
 				return -4;
 			}
 
-			if (M.size() != ncols_P)
+			if (M.GetRowCount() != ncols_P)
 			{
 				return -5;
 			}
@@ -154,11 +174,64 @@ namespace devDept.Meshing
 			return 0;
 		}
 
+		/// <summary>
+		/// Fills hm at the listed nodes that have no element attached (A is uint.MaxValue there):
+		/// by linear interpolation in the background tetrahedron (C, neighbours VV) that contains
+		/// the node, else by copying the value of the nearest node. With invalid_metrics_only, a
+		/// node that already holds a positive finite value keeps it.
+		/// </summary>
 		private static void InterpolateMetricField<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, ResizableVector<T> hm, dense1D<V> nodes, bool invalid_metrics_only)
 			where T : new()
 			where V : new()
 		{
 			uint num_to_interpolate = P.cols();
+			MutableScalar value = new MutableScalar();
+			MeshElementIndex<T, V> index = new MeshElementIndex<T, V>(P, C, VV, A);
+			vector_fixed<T> point = new vector_fixed<T>(3);
+			vector_fixed<T> weights = new vector_fixed<T>(3);
+			ConvergenceFlag flag = new ConvergenceFlag(new UnsignedCounter(1), 4);
+			dynamic invalid = uint.MaxValue;
+
+			index.ComputeSeedRange();
+			hm.resize(num_to_interpolate);
+			for (uint k = 0; k < nodes.GetRowCount(); k++)
+			{
+				dynamic entry = nodes.getAt(k);
+				uint node = entry;
+				// Nodes attached to an element keep their value.
+				if (A[node] != invalid)
+				{
+					continue;
+				}
+				hm.get_val(node, value);
+				if (invalid_metrics_only && value.IsPositiveFinite())
+				{
+					continue;
+				}
+				// The search seed is reset for each node.
+				uint element = invalid;
+				bool found;
+				VectorMath.CopyDenseToVector3<T>(P.data_col(node), P, 0, point);
+				found = index.FindElementContaining(point, ref element, weights, 0.000001, true, flag);
+				if (found)
+				{
+					found = Domain.ProcessTetrahedronByIndex<T, V>(weights, new TetrahedronElement<V>(C.data_col(element), C), value, hm);
+				}
+				else
+				{
+					uint nearest = index.FindClosestNode(point);
+					found = nearest != invalid;
+					if (found)
+					{
+						hm.get_val(nearest, value);
+					}
+				}
+				// A node filled here can be the nearest node of a later one.
+				if (found)
+				{
+					hm.set_val(node, (double)value);
+				}
+			}
 		}
 
 		public static int interpolate_metrics<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense2D<T> M, bool invalid_metrics_only)
@@ -206,7 +279,7 @@ namespace devDept.Meshing
 				return -3;
 			}
 
-			if (A.size() != ncols_P)
+			if (A.GetRowCount() != ncols_P)
 			{
 				return -4;
 			}
@@ -227,12 +300,95 @@ namespace devDept.Meshing
 				return -6;
 			}
 
+			InterpolateMetricTensors(P, C, VV, A, M, nodes, invalid_metrics_only);
+
 			return 0;
 		}
 
 		/// <summary>
-		/// Accepts only 4-node tetrahedra. An empty array returns 0 before the row count is
-		/// checked.
+		/// Tensor counterpart of InterpolateMetricField: the 6 components of a node's column are
+		/// interpolated linearly in the containing background tetrahedron, or copied from the
+		/// nearest node. With invalid_metrics_only, a column whose components are all finite and
+		/// not all zero is kept.
+		/// </summary>
+		private static void InterpolateMetricTensors<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense2D<T> M, dense1D<V> nodes, bool invalid_metrics_only)
+			where T : new()
+			where V : new()
+		{
+			MeshElementIndex<T, V> index = new MeshElementIndex<T, V>(P, C, VV, A);
+			vector_fixed<T> point = new vector_fixed<T>(3);
+			vector_fixed<T> weights = new vector_fixed<T>(3);
+			ConvergenceFlag flag = new ConvergenceFlag(new UnsignedCounter(1), 4);
+			dynamic invalid = uint.MaxValue;
+			double[] tensor = new double[6];
+
+			index.ComputeSeedRange();
+			for (uint k = 0; k < nodes.GetRowCount(); k++)
+			{
+				dynamic entry = nodes.getAt(k);
+				uint node = entry;
+				if (A[node] != invalid)
+				{
+					continue;
+				}
+				if (invalid_metrics_only)
+				{
+					bool valid = false;
+					for (uint r = 0; r < 6; r++)
+					{
+						double component = System.Convert.ToDouble(M.getAt(r, node));
+						if (double.IsNaN(component) || double.IsInfinity(component))
+						{
+							valid = false;
+							break;
+						}
+						valid |= component != 0.0;
+					}
+					if (valid)
+					{
+						continue;
+					}
+				}
+				uint element = invalid;
+				VectorMath.CopyDenseToVector3<T>(P.data_col(node), P, 0, point);
+				if (index.FindElementContaining(point, ref element, weights, 0.000001, true, flag))
+				{
+					// weights are those of the first three corners; the fourth takes the rest.
+					double w0 = System.Convert.ToDouble(weights[0]), w1 = System.Convert.ToDouble(weights[1]), w2 = System.Convert.ToDouble(weights[2]);
+					double[] w = { w0, w1, w2, 1.0 - w0 - w1 - w2 };
+					for (uint r = 0; r < 6; r++)
+					{
+						tensor[r] = 0.0;
+						for (uint corner = 0; corner < 4; corner++)
+						{
+							uint source = System.Convert.ToUInt32(C.getAt(corner, element));
+							tensor[r] += w[corner] * System.Convert.ToDouble(M.getAt(r, source));
+						}
+					}
+				}
+				else
+				{
+					uint nearest = index.FindClosestNode(point);
+					if (nearest == invalid)
+					{
+						continue;
+					}
+					for (uint r = 0; r < 6; r++)
+					{
+						tensor[r] = System.Convert.ToDouble(M.getAt(r, nearest));
+					}
+				}
+				for (uint r = 0; r < 6; r++)
+				{
+					dynamic component = tensor[r];
+					M.insertAt(r, node, (T)component);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Reverses the orientation of 4-node tetrahedra in place. Accepts only 4-row arrays; an
+		/// empty array returns 0 before the row count is checked.
 		/// </summary>
 		public static int flip_TH4<V>(dense2D<V> connect)
 			where V : new()
@@ -250,9 +406,12 @@ namespace devDept.Meshing
 				return -1;
 			}
 
+			// Swapping nodes 1 and 2 of each column reverses the orientation; columns are ld
+			// apart in storage.
 			uint j = connect.begin();
 			while (j < connect.end())
 			{
+				DenseAlgorithms.SwapElements<V>(j + 1, j + 2, connect);
 				j += ld;
 			}
 
@@ -418,7 +577,7 @@ namespace devDept.Meshing
 				connectH8.resize(8, num_hexa);
 				connectW6.resize(6, num_wedge);
 				connectP5.resize(5, num_pyramid);
-				connectT4.resize(8, num_tetra);
+				connectT4.resize(4, num_tetra);
 				pos.resize(num_rows, num_nodes_init);
 				return -199;
 			}
@@ -446,6 +605,32 @@ namespace devDept.Meshing
 			if (Nti == 0)
 			{	// no interior nodes
 				return;
+			}
+
+			// Interior nodes take the ids from new_node on, Nti per tetrahedron, in the last Nti
+			// rows of its column. One node sits at the centroid; four sit at barycentric weights
+			// 2/5 on their own vertex and 1/5 on the others.
+			uint num_rows = pos.rows();
+			uint first_row = connect.rows() - Nti;
+			for (uint t = 0; t < num_cells; ++t)
+			{
+				for (uint k = 0; k < Nti; ++k)
+				{
+					uint node = new_node + t * Nti + k;
+					dynamic id = node;
+					connect.insertAt(first_row + k, t, (V)id);
+					for (uint r = 0; r < num_rows; ++r)
+					{
+						double sum = 0.0;
+						for (uint v = 0; v < num_vertices_per_tet; ++v)
+						{
+							double weight = Nti == 1 ? 0.25 : (v == k ? 0.4 : 0.2);
+							sum += weight * System.Convert.ToDouble(pos.getAt(r, System.Convert.ToUInt32(connect.getAt(v, t))));
+						}
+						dynamic coordinate = sum;
+						pos.insertAt(r, node, (T)coordinate);
+					}
+				}
 			}
 
 			for (uint t = 0; t < num_cells; ++t)
@@ -500,8 +685,19 @@ namespace devDept.Meshing
 			}
 		}
 
+		/// <summary>
+		/// Records a face the first time it is met: map[key] becomes offset, the position of the
+		/// first of its count node slots in the connectivity storage. A face shared by two
+		/// elements keeps the slots of the first one.
+		/// </summary>
 		private static void ReserveSlots(object key, object map, uint count, uint offset)
 		{
+			dynamic faces = map;
+			dynamic face = key;
+			if (!faces.ContainsKey(face))
+			{
+				faces[face] = offset;
+			}
 		}
 
 		#region Nested type: MemberAccessSites

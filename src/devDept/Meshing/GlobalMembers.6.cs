@@ -225,7 +225,7 @@ namespace devDept.Meshing
 				// the vertex count plus stride times FaceIndex. For example, with offset 6, three
 				// vertices, stride 3 and FaceIndex 2, the slot is 6 + 3 + 6 = 15, and it is read
 				// only when size() is greater than 15.
-				if (offset + vertexCount + stride * FaceIndex < TriangleIndices.size())
+				if (offset + vertexCount + stride * FaceIndex < TriangleIndices.GetRowCount())
 				{
 					value = TriangleIndices.getAt(offset + vertexCount + stride * FaceIndex);
 				}
@@ -474,6 +474,17 @@ namespace devDept.Meshing
 				Func<System.Runtime.CompilerServices.CallSite, object,
 					System.Collections.IEnumerable>> ConvertEnumerableSite;
 		}
+		/// <summary>
+		/// Call-site delegate of SortSites.SortKeySite: the key comes back through a by-reference
+		/// argument, which Func cannot express.
+		/// </summary>
+		internal delegate void b<T0, T1, T2, T3>(T0 site, T1 source, T2 edge, ref T3 key);
+
+		/// <summary>
+		/// Call-site delegate of CallSiteCache.TransferSegmentSite: ten arguments and a result.
+		/// </summary>
+		internal delegate TResult ExpandDelegate<T0, T1, T2, T3, T4, T5, T6, T7, T8, T9, TResult>(T0 site, T1 type, T2 first, T3 second, T4 source, T5 target, T6 map, T7 flag, T8 scratch, T9 context);
+
 		/// <summary>
 		/// These sites are used by MergeSortedRange. The first one uses a custom delegate type
 		/// because it has a by-reference key argument.

@@ -9,8 +9,9 @@ public static partial class GlobalMembers
 {
   public static T Tabs<T>(T a)
   {
-    // The Math.Abs overload is chosen at run time; a T with no matching overload throws.
-    return Math.Abs((dynamic)a);
+    // The Math.Abs overload is chosen at run time. For uint, byte and ushort it is a wider
+    // signed overload, so the result is converted back to T explicitly.
+    return (T)Math.Abs((dynamic)a);
   }
 
   internal static int AssembleMatrix<T, V>(dense2D<T> nodes, dense2D<V> triangles, dense2D<V> normals, dense1D<V> nmap, dense2D<V> nfacets, dense1D<V> nfmap, bool nodes_over_facets, bool merge_common_nodes, element_type etype)
@@ -97,7 +98,7 @@ public static partial class GlobalMembers
     dense2D<V> work_triangs = new dense2D<V>();
 
     DynamicMeshOps.FillHashSet(nfacets, unique_nodes, new DynamicPredicates<V>());
-    Domain.MapNodeAliases(nfmap, unique_nodes);
+    Domain.RemoveMatchingElements(nfmap, unique_nodes);
 
     if (nodes_over_facets)
     {
@@ -158,6 +159,18 @@ public static partial class GlobalMembers
 
     // Returns the number of node columns added, e.g. 100 before and 112 now gives 12.
     return (int)(nodes.cols() - before);
+  }
+
+  /// <summary>
+  /// Stand-in for the pass that ApplyAssembly reaches through a late-bound call whose member name
+  /// is hidden (the unassigned AssemblySites.UpdateMatrixSite has its shape). No body of that pass
+  /// is in the code, so it stops here, as the late-bound call would.
+  /// </summary>
+  private static int __move_facet_nodes_from_node_over_facet<T, V>(dense2D<T> nodes, dense2D<V> triangles, dense2D<V> normals, dense1D<V> nmap, dense2D<V> nfacets, object duplicate_facets, int direction, HashSet<V> unique_nodes, dense2D<V> work_triangs, TraversalContext context, object xxv)
+    where T : new()
+    where V : new()
+  {
+    throw new NotSupportedException();
   }
 
 }

@@ -6,24 +6,6 @@ namespace devDept.Meshing
     {
         #region For internal use only!
 
-        private static void AssignNodeIds<T, V>(dense2D<T> positions, dense2D<V> connect, dense1D<V> nodes, uint elementIndex, object context) where T : new() where V : new()
-        {
-            vector_fixed<T> vn = new vector_fixed<T>(positions.data_col(elementIndex), (dense1D<T>)positions, 3u);
-            dynamic columns = positions.cols();
-            uint node = 0;
-            uint localId = 0;
-
-            MatrixAlgorithms.push_back(vn, positions);
-            for (uint index = nodes.begin(); index != nodes.end(); index++)
-            {
-                dynamic element = nodes.getAt(index);
-                node = connect.getAt(element);
-                localId = TetrahedronElement<V>.local_node_ID(elementIndex, node, connect);
-                TetrahedronElement<V>.GetNodeCountFor(node);
-                connect.push_back(node + localId, columns);
-            }
-        }
-
         private static void RenumberNodes<V>(dense2D<V> connect, uint firstId, Dictionary<uint, uint> map) where V : new()
         {
             uint row, node;
@@ -40,10 +22,11 @@ namespace devDept.Meshing
             {
                 for (row = 0; row < rows; row++)
                 {
-                    node = connect.getAt(offset + row);
-                    // Entries equal to 9999 are skipped and get no id. Repeated nodes keep the id
-                    // from their first appearance.
-                    if (node != 9999u && !map.ContainsKey(node))
+                    node = System.Convert.ToUInt32(connect.getAt(offset + row));
+                    // Unset entries (CM2_NONE, the fourth node of a triangle in a four-row table)
+                    // are skipped and get no id. Repeated nodes keep the id from their first
+                    // appearance.
+                    if (node != unchecked((uint)element_type.CM2_NONE) && !map.ContainsKey(node))
                     {
                         map[node] = nextId++;
                     }
@@ -52,6 +35,67 @@ namespace devDept.Meshing
                 // offset steps by ld and not by rows.
                 offset += ld;
             }
+        }
+
+        /// <summary>
+        /// Sweeps each 2-D element of connect2D through N layers and appends one solid per element
+        /// and layer to connect3D: a wedge for a triangle, a hexahedron for a quadrangle, bottom
+        /// face first, then the top face in the same order. Layer k of a node is map[node] +
+        /// (k - 1) * map.Count, and layer 0 is the node itself, the layout that
+        /// EdgeMeshBuilder.AssembleContributions and AssembleSourceTerms fill with coordinates.
+        /// An empty connect3D gets 6 rows for a 3-row connect2D and 8 rows otherwise; in 8 rows a
+        /// wedge leaves its last two rows unset (CM2_NONE). Returns 0, -7 when a quadrangle must go
+        /// into a 6-row connect3D, or -199 when connect3D cannot grow.
+        /// </summary>
+        private static int EliminateRows<V>(dense2D<V> connect2D, Dictionary<uint, uint> map, uint N, dense2D<V> connect3D) where V : new()
+        {
+            uint none = unchecked((uint)element_type.CM2_NONE);
+            uint num_cells = connect2D.cols();
+            uint rows2D = connect2D.rows();
+            uint span = (uint)map.Count;
+            uint col = connect3D.cols();
+            uint rows3D = connect3D.empty() ? 2u * rows2D : connect3D.rows();
+            dynamic unset = none;
+            var lower = new uint[4];
+            var upper = new uint[4];
+
+            if (!connect3D.resize(rows3D, col + num_cells * N))
+            {
+                return -199;
+            }
+            for (uint cell = 0; cell < num_cells; cell++)
+            {
+                uint corners = 0;
+                while (corners < rows2D && System.Convert.ToUInt32(connect2D.getAt(corners, cell)) != none)
+                {
+                    lower[corners] = System.Convert.ToUInt32(connect2D.getAt(corners, cell));
+                    upper[corners] = map[lower[corners]];
+                    corners++;
+                }
+                if (2u * corners > rows3D)
+                {
+                    return -7;
+                }
+                for (uint layer = 0; layer < N; layer++)
+                {
+                    for (uint k = 0; k < corners; k++)
+                    {
+                        dynamic bottom = lower[k];
+                        dynamic top = upper[k];
+                        connect3D.insertAt(k, col, (V)bottom);
+                        connect3D.insertAt(corners + k, col, (V)top);
+                        // The top of this layer is the bottom of the next.
+                        lower[k] = upper[k];
+                        upper[k] += span;
+                    }
+                    for (uint row = 2u * corners; row < rows3D; row++)
+                    {
+                        connect3D.insertAt(row, col, (V)unset);
+                    }
+                    col++;
+                }
+            }
+            return 0;
         }
 
         #endregion For internal use only!
@@ -196,6 +240,12 @@ namespace devDept.Meshing
             // through fzc with the divisor.
             var Ndiv = System.Convert.ToUInt32(SamplerBase.fzc(SamplerBase.val(VectorMath2.Length(TT), h0, h1, false), div));
             var code = EliminateRows<V>(connect2D, map, Ndiv, connect3D);
+            // The new nodes follow the layout of EliminateRows: layer k of node n sits at column
+            // map[n] + k * map.Count, moved along TT by the layer's fraction, graded by h0 and h1.
+            if (code == 0)
+            {
+                code = EdgeMeshBuilder.AssembleContributions<T>(map, TT, Ndiv, h0, h1, pos);
+            }
             if (code != 0)
             {
                 // On failure, shrink connect3D and pos back to the column counts captured on

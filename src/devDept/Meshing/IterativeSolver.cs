@@ -99,7 +99,7 @@ namespace devDept.Meshing
 					multiplier = target / source;
 					done = true;
 				}
-				parameterSet.kqm(count, multiplier, ref values, offset, stride);
+				parameterSet.ScaleVector(count, multiplier, ref values, offset, stride);
 			}
 			while (!done);
 		}

@@ -286,6 +286,45 @@ namespace devDept.Meshing
 			return nrf(x, y, z, first, second, third, fourth, fifth);
 		}
 
+		/// <summary>
+		/// Linear interpolation between lower (t = 0) and upper (t = 1), as RangeInterpolator does.
+		/// </summary>
+		public static bool nqz(double t, double lower, double upper, ref double result)
+		{
+			result = lower + t * (upper - lower);
+			return true;
+		}
+
+		/// <summary>
+		/// Triangle interpolation: x and y are the weights of first and second, and third takes the
+		/// rest, 1 - x - y, the same origin-at-the-last-corner form the face solve uses.
+		/// </summary>
+		public static bool nrb(double x, double y, MutableScalar first, MutableScalar second, MutableScalar third, MutableScalar result)
+		{
+			result.number = third.number + x * (first.number - third.number) + y * (second.number - third.number);
+			return true;
+		}
+
+		/// <summary>
+		/// Bilinear interpolation over a quadrangle with corners first (0,0), second (1,0), third
+		/// (1,1) and fourth (0,1).
+		/// </summary>
+		public static bool nrd(double x, double y, MutableScalar first, MutableScalar second, MutableScalar third, MutableScalar fourth, MutableScalar result)
+		{
+			result.number = (1d - x) * (1d - y) * first.number + x * (1d - y) * second.number + x * y * third.number + (1d - x) * y * fourth.number;
+			return true;
+		}
+
+		/// <summary>
+		/// Tetrahedron interpolation: x, y and z are the weights of first, second and third, and
+		/// fourth takes the rest, 1 - x - y - z.
+		/// </summary>
+		public static bool nrf(double x, double y, double z, MutableScalar first, MutableScalar second, MutableScalar third, MutableScalar fourth, MutableScalar result)
+		{
+			result.number = fourth.number + x * (first.number - fourth.number) + y * (second.number - fourth.number) + z * (third.number - fourth.number);
+			return true;
+		}
+
 		internal sealed class RangeInterpolator
 		{
 			public double Lower;

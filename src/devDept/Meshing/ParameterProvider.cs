@@ -109,43 +109,43 @@ namespace devDept.Meshing
 					safeMinimum = small * (1 + epsilon);
 				}
 			}
-			if (calculator.jsr(name, BinderNames.itd(-100406380)))
+			if (calculator.Matches(name, BinderNames.itd(-100406380)))
 			{
 				result = epsilon;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406281)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406281)))
 			{
 				result = safeMinimum;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406436)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406436)))
 			{
 				result = radix;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406481)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406481)))
 			{
 				result = precision;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406489)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406489)))
 			{
 				result = digits;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406364)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406364)))
 			{
 				result = rounding;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406406)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406406)))
 			{
 				result = minExponent;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406473)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406473)))
 			{
 				result = underflowThreshold;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406465)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406465)))
 			{
 				result = maxExponent;
 			}
-			else if (calculator.jsr(name, BinderNames.itd(-100406385)))
+			else if (calculator.Matches(name, BinderNames.itd(-100406385)))
 			{
 				result = overflowThreshold;
 			}

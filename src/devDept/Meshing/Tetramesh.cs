@@ -429,9 +429,14 @@ namespace devDept.Meshing
 
         bool no_violations()
         {
-            // no_violations depends on violations_count, which is declared elsewhere in this
-            // partial class.
             return violations_count() == 0;
+        }
+        /// <summary>
+        /// counts the boundary faces, edges and nodes that could not be enforced in the mesh
+        /// </summary>
+        uint violations_count()
+        {
+            return unenforced_boundary_IDs.GetRowCount() + unenforced_edge_IDs.GetRowCount() + unenforced_node_IDs.GetRowCount();
         }
 
         /// <summary>
@@ -586,19 +591,19 @@ namespace devDept.Meshing
                 }
                 else
                 {
-                  strm.Write(String.Format(" volume = {0} %\n", info.volume.ToString(BinderNames.GetString(-100413916)) + "\n"));
+                  strm.Write(String.Format(" volume = {0} %\n", info.volume.ToString(BinderNames.GetString(-100413916))) + "\n");
                 }
                 strm.Write(string.Format(BinderNames.GetString(-100413931), info.Qmin.ToString(BinderNames.GetString(-100413916)) + BinderNames.GetString(-100413839) + info.best_achievable_min_quality.ToString(BinderNames.GetString(-100413916))) + BinderNames.GetString(-100413849));
                 // Steiner_nodes and speed are read from this object, not from info. They match
                 // info only when info is this object, as in save.
                 strm.Write(" number of added Steiner nodes = " + Steiner_nodes.ToString() + "\n");
-                strm.Write(string.Format(" front advancing time = {0} s.\n", info.front_time.ToString(BinderNames.GetString(-100413791)) + "\n"));
+                strm.Write(string.Format(" front advancing time = {0} s.\n", info.front_time.ToString(BinderNames.GetString(-100413791))) + "\n");
                 strm.Write(string.Format(" refine time = {0} s.\n", info.refine_time.ToString(BinderNames.GetString(-100413791))) + "\n");
                 strm.Write(string.Format(" optimiz time = {0} s.\n", info.optim_time.ToString(BinderNames.GetString(-100413791))) + "\n");
                 if (speed < float.MaxValue) 
                   strm.Write(string.Format(" total time = {0} s.      speed = {1} elements/s.\n", info.total_time.ToString(BinderNames.GetString(-100413791)) + BinderNames.GetString(-100414157), info.speed.ToString(BinderNames.GetString(-100413791)))+ "\n");
                 else
-                  strm.Write(string.Format(" total time = {0} s.      speed = {1} elements/s.\n", info.total_time.ToString(BinderNames.GetString(-100413791)) + BinderNames.GetString(-100414157), info.speed.ToString(BinderNames.GetString(-100413791)) + "\n"));
+                  strm.Write(string.Format(" total time = {0} s.\n", info.total_time.ToString(BinderNames.GetString(-100413791)) + BinderNames.GetString(-100414157)) + "\n");
                  
                 // Error details take priority: when an error code is set, any warning is not
                 // printed. msg1 and msg2 also come from this object, not from info.
@@ -623,7 +628,7 @@ namespace devDept.Meshing
       public void print_info(StreamWriter strm)
             {
                 //  print mesh statistics
-                ProductInfo.write_report(this, strm);
+                ProductInfo.WriteReport(this, strm);
                 // Histograms are printed only when no error is set. After an error, only the
                 // summary report is written.
                 if (error_raised())
@@ -679,15 +684,15 @@ namespace devDept.Meshing
                 strm.Write(BinderNames.GetString(-100414221));
                 DenseTextIO.write_general<V>(strm, connectE, BinderNames.GetString(-100414238));
                 strm.Write(BinderNames.GetString(-100414253));
-                VectorTextIO.write_vector<V>(strm, isolated_nodes, BinderNames.GetString(-100414268), 20);
+                VectorTextIO.WriteMatrix<V>(strm, isolated_nodes, BinderNames.GetString(-100414268), 20);
                 strm.Write(BinderNames.GetString(-100416705));
                 DenseTextIO.write_general<V>(strm, background_mesh, BinderNames.GetString(-100416745));
                 strm.Write(BinderNames.GetString(-100416759));
-                VectorTextIO.write_vector<T>(strm, metrics, BinderNames.GetString(-100416647), 6);
+                VectorTextIO.WriteMatrix<T>(strm, metrics, BinderNames.GetString(-100416647), 6);
                 strm.Write(BinderNames.GetString(-100416661));
                 DenseTextIO.write_general<V>(strm, connectM, BinderNames.GetString(-100416678));
                 strm.Write(BinderNames.GetString(-100416693));
-                VectorTextIO.write_vector<object>(strm, colors, BinderNames.GetString(-100416588), 20);
+                VectorTextIO.WriteMatrix<object>(strm, colors, BinderNames.GetString(-100416588), 20);
                 strm.Close();
             }
         /// <summary>
@@ -716,10 +721,9 @@ namespace devDept.Meshing
             {
                 line = strm.ReadLine();
                 // A trailing carriage return is stripped so that CRLF files match the section
-                // headers. Remove is given the character itself, which converts to its code value
-                // (13), and that value is used as the start index.
+                // headers.
                 if ((!string.IsNullOrEmpty(line)) && (line[line.Length-1] == '\r'))
-                    line = line.Remove(line[line.Length-1]);
+                    line = line.Remove(line.Length-1);
                 if (line == BinderNames.GetString(-100414299))
                 {
                     res = DenseTextIO.read_unknown<T>(strm, pos);
@@ -730,16 +734,17 @@ namespace devDept.Meshing
                 else if (line == BinderNames.GetString(-100414238))
                     res = DenseTextIO.read_unknown<V>(strm, connectE);
                 else if (line == BinderNames.GetString(-100414268))
-                    res = VectorTextIO.read_vector<V>(strm, isolated_nodes);
+                    res = VectorTextIO.ReadVector<V>(strm, isolated_nodes);
                 else if (line == BinderNames.GetString(-100416745))
                     res = DenseTextIO.read_unknown<V>(strm, background_mesh);
                 else if (line == BinderNames.GetString(-100416647))
-                    res = VectorTextIO.read_unknown_star<T>(strm, metrics, line);
+                    res = VectorTextIO.ReadIndexedRows<T>(strm, metrics, line);
                 else if (line == BinderNames.GetString(-100416678))
                     res = DenseTextIO.read_unknown<V>(strm, connectM);
                 else if (line == BinderNames.GetString(-100416588))
-                    res = VectorTextIO.read_unknown_star<object>(strm, colors, line);        
+                    res = VectorTextIO.ReadIndexedRows<object>(strm, colors, line);        
         } while (res>=0 && !strm.EndOfStream);
+            strm.Close();
             
             
             // A file without a node section is reported as -2, even when every other section read

@@ -61,4 +61,19 @@ using devDept.Meshing;
                 SubtractVectors(aIndex, a, bIndex, b, resultIndex, result);
             }
         }
+
+        /// <summary>
+        /// result[resultIndex + k] := a[aIndex + k] + b[bIndex + k] for k below count; result may be
+        /// a or b itself.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static void AddBlock<T>(uint aIndex, vector_fixed<T> a, uint bIndex, vector_fixed<T> b, uint resultIndex, vector_fixed<T> result, uint count)
+            where T : new()
+        {
+            for (uint k = 0; k < count; ++k)
+            {
+                dynamic b0 = b[bIndex + k];
+                result[resultIndex + k] = a[aIndex + k] + b0;
+            }
+        }
     }

@@ -55,7 +55,7 @@ using devDept.Meshing;
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void CrossDenseMatrices<T>(dense2D<T> a, dense2D<T> i, vector_fixed<T> j) where T : new()
         {
-            SubtractDenseRows<T>(a.begin(), a, i.begin(), i, 0, j, (uint)a.size());
+            SubtractDenseRows<T>(a.begin(), a, i.begin(), i, 0, j, (uint)a.entries());
         }
         /// <summary>
         /// Applies SubtractSegments to the segments a, i and the runtime-bound target j.

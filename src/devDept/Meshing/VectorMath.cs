@@ -31,8 +31,8 @@ using devDept.Meshing;
             uint true_idx = cidx;
 
             // The sum stays dynamic and is passed to setAt without a cast to T.
-            result.setAt(true_idx, result.getAt(true_idx) + (dynamic)m * _this[row]);
-            result.setAt(true_idx + 1, result.getAt(true_idx + 1) + (dynamic)m * _this[row + 1]);
+            result.insert(true_idx, result.getAt(true_idx) + (dynamic)m * _this[row]);
+            result.insert(true_idx + 1, result.getAt(true_idx + 1) + (dynamic)m * _this[row + 1]);
         }
 
     }

@@ -2,7 +2,7 @@ using devDept.Meshing;
 
     internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<T0, T1> where T0 : new() where T1 : new() {
         /// <summary>
-        /// Reports true only when all nodes are in Catalog and the element lists of nodes 0, 1 and
+        /// Reports true only when all nodes are in Values and the element lists of nodes 0, 1 and
         /// 2 share an entry; assumes at least three nodes and ascending lists.
         /// </summary>
         public bool TryLocate(DynamicPredicates<T1> type, UniqueVector<T1> neighbourhood, dense1D<T1> cellsStart, dense1D<T1> cells) {
@@ -16,13 +16,13 @@ using devDept.Meshing;
             dynamic invalid_cell = uint.MaxValue;
             for (elem = 0; elem < nbr_nodes; ++elem) {
                 var vertex = type.GetNode(elem);
-                if (vertex >= Catalog.size() || Catalog.getAt(vertex) == invalid_cell) {
+                if (vertex >= Values.GetRowCount() || Values.getAt(vertex) == invalid_cell) {
                     return false;
                 }
             }
 
             dynamic v0 = type.GetNode(0);
-            cellId = neighbourhood.s_vX8V2t4lx9(v0);
+            cellId = neighbourhood.index(v0);
             if (cellId == invalid_cell) {
                 return false;
             }
@@ -34,7 +34,7 @@ using devDept.Meshing;
             offset = cellsStart.getAt(cellId + 1);
             first_end = cells.begin() + offset;
             dynamic v1 = type.GetNode(1);
-            cellId = neighbourhood.s_vX8V2t4lx9(v1);
+            cellId = neighbourhood.index(v1);
             if (cellId == invalid_cell) {
                 return false;
             }
@@ -44,7 +44,7 @@ using devDept.Meshing;
             offset = cellsStart.getAt(cellId + 1);
             second_end = cells.begin() + offset;
             dynamic v2 = type.GetNode(2);
-            cellId = neighbourhood.s_vX8V2t4lx9(v2);
+            cellId = neighbourhood.index(v2);
             if (cellId == uint.MaxValue) {
                 return false;
             }
@@ -75,7 +75,7 @@ using devDept.Meshing;
                 }
 
                 // Stops at the first shared element found, which is the smallest.
-                TetrahedronElement<T1>.Locate(type, ElementIndex(current), cells);
+                TetrahedronElement<T1>.Locate(type, get_nodes(current), cells);
                 unique = true;
             }
 

@@ -8,8 +8,8 @@ using devDept.Meshing;
 		private static CallSite<Action<CallSite, FreeColumnMatrix<T1>, uint, uint, object>> setRangeElementSite;
 
 		/// <summary>
-		/// Removes every element whose flag equals hqn() and returns how many were removed. Before
-		/// an element goes, each neighbour whose flag is above hqm() and is not -1 has its entry
+		/// Removes every element whose flag equals invalid_marker() and returns how many were removed. Before
+		/// an element goes, each neighbour whose flag is above removed_marker() and is not -1 has its entry
 		/// that points back to it set to uint.MaxValue, the "none" marker.
 		/// </summary>
 		public uint CollapseRegions ()

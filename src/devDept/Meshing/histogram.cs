@@ -54,6 +54,13 @@ namespace devDept.Meshing
             return this;
         }
 
+        /// <summary>
+        /// Takes the first N values of a as the bin limits, as reinit(B) does for a whole vector.
+        /// </summary>
+        public void reinit(uint N, dense1D<T> a) {
+            this.reinit(a.sub_vector(0U, N));
+        }
+
         public void reinit(dense1D<T> B) {
             this.clear();
             // Fewer than two limits give no bin, so the histogram stays empty after clear and
@@ -123,6 +130,17 @@ namespace devDept.Meshing
             return this.minValue;
         }
 
+        /// <summary>
+        /// The sum of the hits of all bins; samples counted as smaller or larger are not included.
+        /// </summary>
+        public uint total_hits()
+        {
+            uint total = 0U;
+            for (uint i = 0U; i < this.bins(); ++i)
+                total += (uint) this.hits(i);
+            return total;
+        }
+
         public double mean_value()
         {
             // With no hits the raw sum is returned unchanged instead of dividing by zero.
@@ -182,9 +200,9 @@ namespace devDept.Meshing
                     // Finds the first boundary greater than or equal to v and steps back one, so
                     // bin i covers (b[i], b[i+1]]. Example: boundaries 0,1,2 and v = 1.5 gives
                     // index 2, minus 1, so bin 1.
-                    uint binIndex = DenseAlgorithms.ipw(this.boundaries.begin(), this.boundaries.end(), this.boundaries, value) - this.boundaries.begin() - 1;
+                    uint binIndex = DenseAlgorithms.UpperBound(this.boundaries.begin(), this.boundaries.end(), this.boundaries, value) - this.boundaries.begin() - 1;
                     dynamic v1 = this.hitCounts.getAt(binIndex);
-                    this.hitCounts.setAt(binIndex, v1 + N);
+                    this.hitCounts.insert(binIndex, v1 + N);
                 }
             }
         }

@@ -268,6 +268,14 @@ namespace devDept.Meshing
     {
       n = 0;
     }
+    /// <summary>
+    /// Re-initialises the view to n copies of v in place: the length is set to n and every element
+    /// is overwritten, so no earlier value is kept.
+    /// </summary>
+    public void reinit(uint n,T v)
+    {
+      clear(  ); resize(n); CopyFrom(v);
+    }
     public void clear_hard()
     {
         shallow_copy(new dense1D<T>());
@@ -716,7 +724,7 @@ namespace devDept.Meshing
       get
             { if (A.shift(  ) > 0) { return A[(datao) + (i)]; } else { return A.getAt((datao) + (i)); } }
       set
-            { A.push_back_n(value,(datao) + (i)); }
+            { A[(datao) + (i)] = value; }
     }
       public void insert_at(uint index,object val)
       {

@@ -11,24 +11,24 @@ namespace devDept.Meshing
         public vector_fixed(T v0, T v1)
         {
             // The storage must exist before the elements are written.
-            oyh(2);
+            o_vdata = ArrayHelpers.CreateArray<T>(2);
             o_vdata[0] = v0;
             o_vdata[1] = v1;
         }
         public vector_fixed(uint size)
         {
-            oyh(size);
+            o_vdata = ArrayHelpers.CreateArray<T>(size);
         }
         public vector_fixed(T v0, T v1, T v2)
         {
-            oyh(3);
+            o_vdata = ArrayHelpers.CreateArray<T>(3);
             o_vdata[0] = v0;
             o_vdata[1] = v1;
             o_vdata[2] = v2;
         }
         public vector_fixed(T v0, T v1, T v2, T v3)
         {
-            oyh(4);
+            o_vdata = ArrayHelpers.CreateArray<T>(4);
             o_vdata[0] = v0;
             o_vdata[1] = v1;
             o_vdata[2] = v2;
@@ -36,7 +36,7 @@ namespace devDept.Meshing
         }
         public vector_fixed(T v0, T v1, T v2, T v3, T v4)
         {
-            oyh(5);
+            o_vdata = ArrayHelpers.CreateArray<T>(5);
             o_vdata[0] = v0;
             o_vdata[1] = v1;
             o_vdata[2] = v2;
@@ -45,7 +45,7 @@ namespace devDept.Meshing
         }
         public vector_fixed(T v0, T v1, T v2, T v3, T v4, T v5)
         {
-            oyh(6);
+            o_vdata = ArrayHelpers.CreateArray<T>(6);
             o_vdata[0] = v0;
             o_vdata[1] = v1;
             o_vdata[2] = v2;
@@ -55,7 +55,7 @@ namespace devDept.Meshing
         }
         public vector_fixed(T v0, T v1, T v2, T v3, T v4, T v5, T v6, T v7)
         {
-            oyh(8);
+            o_vdata = ArrayHelpers.CreateArray<T>(8);
             o_vdata[0] = v0;
             o_vdata[1] = v1;
             o_vdata[2] = v2;
@@ -70,7 +70,7 @@ namespace devDept.Meshing
         /// </summary>
         public vector_fixed(uint index, ref vector_fixed<T> V)
         {
-            oyh(V.size());
+            o_vdata = ArrayHelpers.CreateArray<T>(V.size());
             for (uint i = index; i < o_vdata.Length; ++i)
             {
                 o_vdata[i] = V.o_vdata[i];
@@ -81,12 +81,12 @@ namespace devDept.Meshing
         /// </summary>
         public vector_fixed(uint index, dense1D<T> V, uint size)
         {
-            oyh(size);
+            o_vdata = ArrayHelpers.CreateArray<T>(size);
             VectorMath.CopyDense1DToVector<T, T>(index, V, 0, this, size);
         }
         public vector_fixed(uint index, matrix_fixed<T> V, uint size)
         {
-            oyh(size);
+            o_vdata = ArrayHelpers.CreateArray<T>(size);
             VectorMath.CopyVectorRangeConverted<T, T>(index, V, 0, this, size);
         }
         /// <summary>

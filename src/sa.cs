@@ -1,0 +1,9 @@
+/// <summary>
+/// Solver state shared by the relaxation steps of the isotropic optimiser.
+/// </summary>
+internal sealed class sa
+{
+    public sa()
+    {
+    }
+}
