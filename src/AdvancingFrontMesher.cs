@@ -117,7 +117,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 	public void CollectUniqueObjects(devDept.Meshing.dense1D<T1> nodes)
 	{
 		ObjectSet.Clear();
-		Domain.eyu<T1>(nodes.begin(), nodes.end(), nodes, DynamicAlgorithms.HashSetBuilder.Wrap(ObjectSet));
+		Domain.VisitDenseRange<T1>(nodes.begin(), nodes.end(), nodes, DynamicAlgorithms.HashSetBuilder.Wrap(ObjectSet));
 	}
 
 	public void SetNodesLimit(uint limit)
@@ -207,7 +207,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		for (element = 0u; element < columnCount; element++)
 		{
 			// An element is new when its link counter exceeds the counter saved at the end of the
-			// previous pass; colour -1 and colours at or below hqm() are skipped.
+			// previous pass; colour -1 and colours at or below removed_marker() are skipped.
 			if (links[element] > LastElementCount && mesh.color(element) > ElementTable<T0, T1>.removed_marker() && mesh.color(element) != -1)
 			{
 				var append = MemberSite(ref GenerationCallSites.AppendSiteA, CSharpBinderFlags.ResultDiscarded, -100410173, Typed, Plain);
@@ -445,6 +445,29 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 	/// Sets the target metric on new and retained nodes, marks their slots with a zero penalty
 	/// (others keep uint.MaxValue), then runs gradation-limited path search over the node graph.
 	/// </summary>
+	/// <summary>
+	/// Puts the frontier faces in a random order drawn from Generator, so the points later placed
+	/// in front of them do not follow the element numbering. Returns the number of faces.
+	/// </summary>
+	protected int lmm(DynamicVectorOps<T0, T1> mesh, devDept.Meshing.dense1D<T1> frontier)
+	{
+		NodePairs.Clear();
+		for (uint position = frontier.begin(); position != frontier.end(); position++)
+		{
+			NodePairs.Add(new Tuple<uint, uint>(Generator.NextUInt(), ToIndex(frontier.getAt(position))));
+		}
+
+		NodePairs.Sort(new TupleComparer());
+		frontier.clear();
+		foreach (Tuple<uint, uint> pair in NodePairs)
+		{
+			frontier.push_back((dynamic)pair.Item2);
+		}
+
+		NodePairs.Clear();
+		return (int)frontier.GetRowCount();
+	}
+
 	protected int SmoothMesh(DynamicVectorOps<T0, T1> mesh, devDept.Meshing.dense1D<T1> firstEdges, devDept.Meshing.dense1D<T1> secondEdges, devDept.Meshing.dense1D<T1> weights, devDept.Meshing.dense1D<T1> indices, devDept.Meshing.dense1D<T1> inserted, MutableScalar metric, double gradation)
 	{
 		uint position, node, slot;
@@ -468,7 +491,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 			}
 
 			ObjectSet.Clear();
-			Domain.eyu<T1>(retained.begin(), retained.end(), retained, DynamicAlgorithms.HashSetBuilder.Wrap(ObjectSet));
+			Domain.VisitDenseRange<T1>(retained.begin(), retained.end(), retained, DynamicAlgorithms.HashSetBuilder.Wrap(ObjectSet));
 		}
 
 		values.Fill<T1>(inserted, (double)metric);
@@ -682,7 +705,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 
 			VectorMath.CopySegmentToVector<T0, T0>(points.seg(point), center);
 			sizes.get_val(point, size);
-			tracker.gwm<T0>(point, sizes, grid, neighbors, distances);
+			tracker.FillNeighborhood<T0>(point, sizes, grid, neighbors, distances);
 			count = neighbors.GetRowCount();
 			cursor = neighbors.begin();
 			// Only the leading run of unclaimed neighbours is usable; the first claimed one stops
@@ -868,7 +891,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		{
 			length = (dynamic)candidates[k].first;
 			first = ToIndex(candidates[k].second);
-			second = ToIndex(candidates[k].lqk);
+			second = ToIndex(candidates[k].third);
 			values.subdivide((devDept.Meshing.dense2D<T0>)coordinates, first, second, -length, false, 2u, samplesPerEdge, edgePoints, edgeSizes);
 			// Outside the default solver, sizes are re-evaluated where each sample point is found.
 			if (!mesh.IsDefaultSolver())
@@ -932,18 +955,18 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 			accepted = true;
 			if (mode > 0)
 			{
-				accepted = tracker.gwr<T0>(point, size, sizes, local, planner);
+				accepted = tracker.IsPointCovered<T0>(point, size, sizes, local, planner);
 			}
 
 			if (accepted && mode != 1)
 			{
-				accepted = tracker.gwr<T0>(point, size, values, index, planner);
+				accepted = tracker.IsPointCovered<T0>(point, size, values, index, planner);
 				if (accepted && !insertedColumns.empty())
 				{
-					tracker.gwk(spacing, 4d);
-					accepted = tracker.gwp<T0>(point, size, values, insertedColumns);
+					tracker.SetParameters(spacing, 4d);
+					accepted = tracker.IsCovered<T0>(point, size, values, insertedColumns);
 					// Restore the normal 1.5 factor for the next point.
-					tracker.gwk(spacing, 1.5);
+					tracker.SetParameters(spacing, 1.5);
 				}
 			}
 

@@ -227,7 +227,7 @@ sealed class BandedFactorizer
             // pivoted, so both parts share the same basis.
             if (fixedRows < columns)
             {
-                this.multiplier.MultiplyMatrices("DORMBR", "Q", rows, columns - fixedRows, fixedRows, ref matrix, matrixOffset, leadingDim, tau, tauOffset, ref matrix, 1 + (fixedRows + 1) * leadingDim + matrixBase, leadingDim, ref work, workOffset, workSize, ref info);
+                this.multiplier.MultiplyMatrices(BinderNames.itd(-100406731), BinderNames.itd(-100406701), rows, columns - fixedRows, fixedRows, ref matrix, matrixOffset, leadingDim, tau, tauOffset, ref matrix, 1 + (fixedRows + 1) * leadingDim + matrixBase, leadingDim, ref work, workOffset, workSize, ref info);
                 workUsed = Math.Max(workUsed, Convert.ToInt32(Math.Truncate(work[1 + workBase])));
             }
         }

@@ -68,7 +68,7 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
             if (scale.IsZero()) continue;
 
             VectorMath.CopyDense1DToVector<T, T>(pts.data_col(id), pts, 0u, x0, size);
-            dist = SegmentSampler.EvaluateMesh<T>(c, x0, (double)c_scale, (double)scale, false);
+            dist = SegmentSampler.EvaluatePair<T>(c, x0, (double)c_scale, (double)scale, false);
             // Inclusive bound: a point exactly at search_rad is kept, matching the strict test in
             // IsIsolated.
             if (dist <= search_rad)
@@ -174,7 +174,7 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
             {
                 VectorMath.CopyDense1DToVector<T, T>(pts.data_col(id), pts, 0u, x0, size);
                 // Strictly greater: a point exactly at search_rad makes c not isolated.
-                isolated = SegmentSampler.EvaluateMesh<T>(c, x0, (double)c_scale, (double)scale, false) > search_rad;
+                isolated = SegmentSampler.EvaluatePair<T>(c, x0, (double)c_scale, (double)scale, false) > search_rad;
             }
         }
         return isolated;
@@ -234,7 +234,7 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
 
     public bool IsCoveredAt<T>(uint idx, ResizableVector<T> p, BitColumnCursor<T, TItem> cursor) where T : new()
     {
-        vector_fixed<T> c = new vector_fixed<T>(cursor.get_P().data_col(idx));
+        vector_fixed<T> c = new vector_fixed<T>(cursor.get_P().data_col(idx), cursor.get_P(), size);
         MutableScalar scale = new MutableScalar();
         p.get_val(idx, scale);
         return IsCovered<T>(c, scale, p, cursor);
@@ -307,6 +307,21 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
         RefineCallSites<T>.ComputeSite.Target(RefineCallSites<T>.ComputeSite, source, box_min, box_max, 0, candidates);
 
         return CheckCandidates<T>(c, c_scale, pts, p, planner, candidates);
+    }
+
+    /// <summary>
+    /// Box of half-width search_rad * r2attr * c_scale around c in each of the first size
+    /// coordinates, r2attr bounding how much larger a neighbour's scale may be than c's, so the
+    /// points within search_rad in the scaled distance lie in the box.
+    /// </summary>
+    void ComputeSearchBox<T>(vector_fixed<T> c, MutableScalar c_scale, vector_fixed<T> box_min, vector_fixed<T> box_max) where T : new()
+    {
+        double half = search_rad * r2attr * (double)c_scale;
+        for (uint k = 0u; k < size; k++)
+        {
+            box_min[k] = (dynamic)((dynamic)c[k] - half);
+            box_max[k] = (dynamic)((dynamic)c[k] + half);
+        }
     }
 
     static CSharpArgumentInfo Arg(CSharpArgumentInfoFlags flags)

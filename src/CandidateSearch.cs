@@ -50,7 +50,7 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
         result.clear(); selection.clear(); quality = 0;
 
         // correct parameters in place
-        Context.kiy(elements);
+        Context.set_ref(elements);
 
         // perform correction
         if (TryEvaluateCandidate(node, first, second, neighbors, threshold, elements, result, selection, ref quality)) return true;
@@ -76,6 +76,31 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
 
         // return
         return quality > 1e-12;
+    }
+
+    // score rewritten elements: qualities into selection, the blended and weighted value into quality
+    private void kfo(uint node, uint first, uint second, dense1D<T1> neighbors, dense2D<T1> elements, dense2D<T1> result, double threshold, dense1D<T0> selection, ref double quality)
+    {
+        // defaults
+        double edgeQuality = 1, elementQuality = 1;
+
+        // edges only count with an adaptive part, as in the ring search
+        if (Evaluator.IsPartiallyAdaptive()) UpdateBound(node, first, second, neighbors, elements, ref edgeQuality);
+
+        for (uint column = 0; column < result.cols(); column++)
+        {
+            // auxiliar
+            var tetrahedron = new TetrahedronElement<T1>(result.data_col(column), result);
+            double value = Evaluator.EvaluateFixed(tetrahedron);
+            selection.push_back((dynamic)value);
+
+            // The first element not above threshold ends the scoring, and quality stays 0.
+            elementQuality = Math.Min(elementQuality, value);
+            if (!(elementQuality > threshold)) return;
+        }
+
+        // weighted against the reference set by the caller
+        quality = Evaluator.BlendValue(edgeQuality, elementQuality) * (double)Context.NodeWeight(result);
     }
 
     // shrink bound to the closest foreign node
@@ -234,7 +259,7 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
         if (limit == 0) return false;
 
         // defaults
-        Context.kiy(elements); Candidates.Clear();
+        Context.set_ref(elements); Candidates.Clear();
 
         for (uint index = neighbors.begin(); index != neighbors.end(); index++)
         {
@@ -243,7 +268,7 @@ internal sealed partial class CandidateSearch<T0, T1> where T0 : new() where T1 
 
             // methodology
             if (cached) score = Evaluator.EvaluateAdaptive(new Edge<T1>(node, neighbor), false);
-            else score = Edge<T1>.jid(matrix, node, neighbor);
+            else score = Edge<T1>.ComputeLength(matrix, node, neighbor);
 
             // Re-read the neighbour, so the id stored next to its score is the entry at index.
             neighbor = neighbors.getAt(index);

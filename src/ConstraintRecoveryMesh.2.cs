@@ -126,12 +126,12 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             return 0;
         uint iter = newConnectC.GetRowCount();
 
-        // With a positive finite target size, the metric is scaled to it and elements are
+        // With a positive finite target size, the metric is set to it and elements are
         // assembled directly. Otherwise nodes and edges are saved through the parallel runner,
         // with progress reported through the callback.
         if (fcn.IsPositiveFinite())
         {
-            get_weights().Scale<T1>(newConnectC, (double)fcn);
+            get_weights().Fill<T1>(newConnectC, (double)fcn);
             ElementAssembler.Assemble<T0, T1>(get_grid(), get_connectivity(), element_type.CM2_TETRA4, newConnectC, false, 0, Settings.max_gradation, get_weights());
             return iter;
         }

@@ -152,7 +152,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         Report((uint)(2), "There are: " + BoundaryNodes.Count + " tris in the cavity.");
         // The surface count minus the missing-facet count gives the number of surface triangles
         // already found in the mesh.
-        Report((uint)(2), "There are: " + (surface.cols() - Mesh.get_added_elements().nlh().Count) + " surface tris before any layering.");
+        Report((uint)(2), "There are: " + (surface.cols() - Mesh.get_added_elements().GetFaces().Count) + " surface tris before any layering.");
         FillSeedSet(seeds);
         // Every result entry is first looked up in the value table, and the value found there is
         // the column queued as a starting cell.
@@ -230,7 +230,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
                 }
             }
         }
-        System.Console.WriteLine("Number of hexes to add: " + Output.nlh().Count);
+        System.Console.WriteLine("Number of hexes to add: " + Output.GetFaces().Count);
         // Results go to the missing-facet set before the state is reset, because the reset also
         // empties Output.
         FinalizeResult();
@@ -264,10 +264,10 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
             // missing facets; only those facets are counted and bounded below.
             if (!Mesh.is_in_mesh(triangle, ref position, found))
             {
-                Mesh.get_added_elements().nlm(triangle);
+                Mesh.get_added_elements().add(triangle);
             }
         }
-        activeFacets = Mesh.get_added_elements().nlh();
+        activeFacets = Mesh.get_added_elements().GetFaces();
         foreach (DynamicPredicates<T1> active in activeFacets)
         {
             // Every surface facet starts with a count of 2, one per side; each adjacent column
@@ -290,7 +290,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         }
         DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(activeFacets, facets);
 
-        Domain.ezf<T1>(facets, element_type.CM2_FACET3, true, adjacency);
+        Domain.CountElementsOfType<T1>(facets, element_type.CM2_FACET3, true, adjacency);
         for (column = (uint)(0); column < facets.cols(); ++column)
         {
             uint start = facets.data_col(column);
@@ -309,12 +309,12 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
             }
         }
         facets.clear();
-        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(Mesh.get_removed_elements().nlh(), facets);
+        DynamicMeshOps.ReserveFromNodeGroups<T0, T1>(Mesh.get_removed_elements().GetFaces(), facets);
         DynamicMeshOps.WriteColumnsTo<T1>(facets, DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes), new DynamicPredicates<T1>());
         facets.clear();
-        DynamicMeshOps.ReserveFromNodeSets<T0, T1>(Mesh.get_removed_elements().kif(), facets);
+        DynamicMeshOps.ReserveFromNodeSets<T0, T1>(Mesh.get_removed_elements().GetHardNodes(), facets);
         DynamicMeshOps.WriteColumnsTo<T1>(facets, DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes), new Edge<T1>());
-        Mesh.get_removed_elements().kie(DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes));
+        Mesh.get_removed_elements().ExportSetIndices(DynamicAlgorithms.HashSetBuilder.Wrap(BoundaryNodes));
     }
 
     /// <summary>
@@ -326,7 +326,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         cavityEdges.Clear();
         PendingNodes.Clear();
         BoundaryNodes.Clear();
-        Output.nld();
+        Output.ResetSets();
     }
 
     public void FillSeedSet(HashSet<object> seeds)
@@ -337,12 +337,12 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         foreach (dynamic node in PendingNodes)
         {
             Mesh.get_node_shell(Convert.ToUInt32(node), found, ref flag);
-            Domain.eyu<T1>(found.begin(), found.end(), found, DynamicAlgorithms.HashSetBuilder.Wrap(seeds));
+            Domain.VisitDenseRange<T1>(found.begin(), found.end(), found, DynamicAlgorithms.HashSetBuilder.Wrap(seeds));
         }
         foreach (dynamic node in BoundaryNodes)
         {
             Mesh.get_node_shell(Convert.ToUInt32(node), found, ref flag);
-            Domain.eyu<T1>(found.begin(), found.end(), found, DynamicAlgorithms.HashSetBuilder.Wrap(seeds));
+            Domain.VisitDenseRange<T1>(found.begin(), found.end(), found, DynamicAlgorithms.HashSetBuilder.Wrap(seeds));
         }
     }
 
@@ -592,6 +592,28 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         return cost;
     }
 
+    /// <summary>
+    /// Length of the edge, and how sharply the region's boundary bends along it: of the columns
+    /// around the edge, those still open and not in loop are inside, and weight is 0 when they
+    /// fill half of the shell, as on a flat boundary, rising to 1 as they fill all of it or none.
+    /// loop must be sorted.
+    /// </summary>
+    private void ComputeEdgeWeight(Edge<T1> edge, List<bool> open, dense1D<T1> loop, ref double weight, ref double length)
+    {
+        dense1D<T1> shell = new dense1D<T1>();
+        bool closed = false;
+        uint inside = (uint)(0);
+        length = edge.ComputeNormSquared<T0>(grid);
+        Mesh.GetShellNeighbors(edge, shell, ref closed, uint.MaxValue);
+        for (uint position = shell.begin(); position != shell.end(); ++position)
+        {
+            dynamic entry = shell.getAt(position);
+            uint column = entry;
+            if (column < (uint)(open.Count) && open[(int)column] && !DenseAlgorithms.ContainsSorted(loop.begin(), loop.end(), loop, entry)) { ++inside; }
+        }
+        weight = shell.empty() ? (double)(0) : Math.Abs(2.0 * inside / shell.GetRowCount() - 1.0);
+    }
+
     public bool ClearColumnMark(uint column, List<bool> open)
     {
         DynamicPredicates<T1> facet;
@@ -635,8 +657,8 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
 
     public void FinalizeResult()
     {
-        Mesh.get_added_elements().nle(Output);
-        Output.nld();
+        Mesh.get_added_elements().MergeFrom2(Output);
+        Output.ResetSets();
     }
 
     public void SplitEdgeNodes(Edge<T1> edge, List<bool> open, dense1D<T1> kept, dense1D<T1> removed)
@@ -760,7 +782,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
         }
         pairs.Sort(new TupleComparer());
         // After the sort, the pair list is trimmed at the position returned for its range.
-        int unique = (int)Domain.ezn((uint)(0), (uint)(pairs.Count), pairs);
+        int unique = (int)Domain.RemoveDuplicatePairs((uint)(0), (uint)(pairs.Count), pairs);
         pairs.RemoveRange(unique, pairs.Count - unique);
         edges.Clear();
         total = (uint)(pairs.Count);

@@ -20,4 +20,12 @@ internal sealed class ConvergenceFlag
 	{
 		generator = counter;
 	}
+
+	/// <summary>
+	/// The side the walk tests first in its next cell, drawn from the generator.
+	/// </summary>
+	public uint NextSide()
+	{
+		return generator.NextModuloValue(sides);
+	}
 }

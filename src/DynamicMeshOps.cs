@@ -514,8 +514,10 @@ internal static class DynamicMeshOps
   }
 
   //-----------------------------------------------------------------//
+  // zne is ElementTable's ColorDataSource; it is taken late-bound (HasValueAt) so that these
+  // helpers do not need the element table to build.
   public static double SumWeightedNorms<T,V> (dense2D<T> vrt, dense2D<V> cti,
-                                              ElementTable<T,V>.ColorDataSource zne)  where T:new() where V:new()
+                                              dynamic zne)  where T:new() where V:new()
   {
     var cell_size = cti.cols();
     var ld        = cti.ld();

@@ -8,15 +8,15 @@ internal partial class ElementTable<T0,T1> where T0 : new() where T1 : new(){
 public void BuildPathSums(UniqueVector<T1>a,uint i,dense1D<T1>j,dense1D<T1>m){
 dense1D<T1> n;uint p,s,v;dynamic x;uint @as;dynamic by;uint @if;uint @in = Connectivity.cols();
 v = 0u;dynamic @is = uint.MaxValue;n = new dense1D<T1>();uint ld = Convert.ToUInt32(((object)(ElementSize.Nodes)));
-j.clear();m.clear();dynamic on = 0u;j.resize(a.size() + 3u,on);
+j.clear();m.clear();dynamic on = 0u;j.resize(a.GetRowCount() + 3u,on);
 // The first pass counts hits into j shifted by two slots, so after the prefix sum each count sits
 // where the second pass reads its write cursor.
 n = j.sub_vector(2u,j.GetRowCount() - 2u);p = i;dynamic @or;for(;p < @in;p++){if(is_valid_elfe(p,ref v)){for(@as = 0u;@as < ld;@as++){dynamic @add = Connectivity.getAt(v);
-s = a.Where(@add);if(s != @is){by = n.getAt(s);by++;n.insert(s,by);}v++;
+s = a.index(@add);if(s != @is){by = n.getAt(s);by++;n.insert(s,by);}v++;
 }}}MeshArrayHelpers.PrefixSumInto<T1>(n.begin(),n.end(),n,n.begin(),n);@or = n.back();m.resize(@or);
 // The second pass views j shifted by one, so each cursor advances from its start offset; the two
 // trailing slots are then popped.
-n = j.sub_vector(1u,j.GetRowCount() - 1u);p = i;for(;p < @in;p++){if(is_valid_elfe(p,ref v)){for(@if = 0u;@if < ld;@if++){dynamic @and = Connectivity.getAt(v);s = a.Where(@and);if(s != @is){x = n.getAt(s);dynamic col = p;m.insert(x,col);x++;n.insert(s,x);}v++;
+n = j.sub_vector(1u,j.GetRowCount() - 1u);p = i;for(;p < @in;p++){if(is_valid_elfe(p,ref v)){for(@if = 0u;@if < ld;@if++){dynamic @and = Connectivity.getAt(v);s = a.index(@and);if(s != @is){x = n.getAt(s);dynamic col = p;m.insert(x,col);x++;n.insert(s,x);}v++;
 }}}j.pop_back(2u);return;}
 public double EvaluateLowerBound(Edge<T1>a){return a.ComputeNorm<T0>(Grid);}
 public double EvaluateUpperBound(Edge<T1>a){return a.ComputeNormSquared<T0>(Grid);}

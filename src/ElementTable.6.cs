@@ -53,7 +53,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
 
     public void set_neighbor(uint a, uint i, uint j) {
         dynamic m = (object)j;
-        this.Buffer.functorMethod(i, a, m);
+        this.Buffer.insertAt(i, a, m);
     }
 
     public uint CountColoredNodes() {

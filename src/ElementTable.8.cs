@@ -34,7 +34,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
         m = 1d;
         s = 0d;
         Values2.clear();
-        if (!Values2.begin(p, s)) return 0d;
+        if (!Values2.resize(p, s)) return 0d;
         j = Values2.data();
         i = 0u;
         while (i < p) {

@@ -28,8 +28,9 @@ internal static class ElementTables
             foreach (List<int> faces in Triangulate(0, n - 1))
             {
                 List<int> edges = new List<int>();
-                // Every face side that is not a side of the ring is an inner edge; each one is
-                // shared by two faces, so it is kept from the face where it is the lower pair.
+                // Every face side that is not a side of the ring is an inner edge. Each one is
+                // shared by two faces: it is kept from the face that has it as (first, k) or
+                // (k, last), not from the face it closes as (first, last).
                 for (int f = 0; f < faces.Count; f += 3)
                 {
                     AddInnerEdge(n, faces[f], faces[f + 1], edges);

@@ -14,6 +14,42 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 	}
 
 	/// <summary>
+	/// Estimates how many elements of the wanted size fill the coloured elements of the mesh:
+	/// each counts its volume over the volume of the ideal element of its size, the target size
+	/// when it is positive and finite and the mean size of its nodes otherwise. Those ideal
+	/// volumes are first capped by RefineGradation with ratio max_gradation, so that they do not
+	/// grow faster than that between neighbours. The count, rounded up, goes to iterations.
+	/// </summary>
+	public void Estimate(double max_gradation, MutableScalar target, ref uint iterations)
+	{
+		ElementList<T1> elements = new ElementList<T1>();
+		dense1D<T0> sizes = new dense1D<T0>();
+		uint count = mesh.Connectivity.cols();
+		double total = 0;
+		bool uniform = target.IsPositiveFinite();
+		for (uint row = 0; row < count; row++)
+		{
+			// Elements outside the domain get size 0, which RefineGradation and the count skip.
+			double size = 0;
+			if (mesh.is_colored_elfe(row))
+			{
+				size = uniform ? elements.ComputeScale(target) : elements.ComputeWeight(mesh.Weights, mesh.Connectivity.data_col(row), mesh.Connectivity);
+			}
+			sizes.push_back((dynamic)size);
+		}
+		RefineGradation(max_gradation, sizes);
+		for (uint row = 0; row < count; row++)
+		{
+			double size = (dynamic)sizes.getAt(row);
+			if (size > 0)
+			{
+				total += elements.AccumulateWeighted(mesh.Grid, mesh.Connectivity.data_col(row), mesh.Connectivity) / size;
+			}
+		}
+		iterations = (uint)Math.Ceiling(Math.Max(total, 0));
+	}
+
+	/// <summary>
 	/// Caps how fast sizes change between neighbouring nodes, relative to their weights. The first
 	/// phase queues every neighbour pair whose weighted ratio exceeds ratioLimit. The second phase
 	/// shrinks the larger size of each queued pair and re-queues the neighbours that the shrink
@@ -169,7 +205,7 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 				object limitValue = limit;
 				if (GradationRefiner<T0, T1>.ConvertCallSites.SetEntryValue == null)
 				{
-					GradationRefiner<T0, T1>.ConvertCallSites.SetEntryValue = CallSite<Action<CallSite, dense1D<T0>, uint, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, "setAt", null, typeof(GradationRefiner<T0, T1>), new CSharpArgumentInfo[]{CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)}));
+					GradationRefiner<T0, T1>.ConvertCallSites.SetEntryValue = CallSite<Action<CallSite, dense1D<T0>, uint, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, "insert", null, typeof(GradationRefiner<T0, T1>), new CSharpArgumentInfo[]{CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)}));
 				}
 				GradationRefiner<T0, T1>.ConvertCallSites.SetEntryValue.Target(GradationRefiner<T0, T1>.ConvertCallSites.SetEntryValue, sizes, row, limitValue);
 				// Keeps the local size in step with the stored one, so the checks below use the

@@ -104,4 +104,92 @@ internal sealed partial class LinearSolver<T0> where T0 : new()
 
         return quality;
     }
+
+    /// <summary>
+    /// Puts the moving corner (column 3) at stepSize times the ideal height from the centre of the
+    /// face in columns 0 to 2, on the side its normal points to. The ideal height is that of the
+    /// regular tetrahedron whose edge is the mean size of the three corners, or their mean edge
+    /// length when they carry no size. The corner is located from locations[3] to read its size.
+    /// Succeeds when it is located and the new element, read with that side as its inside, has a
+    /// quality above tolerance; improvement gets that quality.
+    /// </summary>
+    private bool TryStep<T>(devDept.Meshing.matrix_fixed<T> coordinates, devDept.Meshing.vector_fixed<MutableScalar> nodeValues, devDept.Meshing.vector_fixed<T0> locations, PathPlanner<T, T0> planner, double stepSize, Evaluator<T0> evaluator, double tolerance, ref double improvement) where T : new()
+    {
+        double[][] corner = new double[3][];
+        double size = 0.0;
+        for (uint index = 0u; index < 3u; index++)
+        {
+            corner[index] = new double[3];
+            for (uint axis = 0u; axis < 3u; axis++)
+            {
+                corner[index][axis] = Convert.ToDouble((object)coordinates[coordinates.data_col(index) + axis]);
+            }
+
+            size += (double)nodeValues[index] / 3.0;
+        }
+
+        double[] u = new double[3], v = new double[3], normal = new double[3];
+        for (uint axis = 0u; axis < 3u; axis++)
+        {
+            u[axis] = corner[1][axis] - corner[0][axis];
+            v[axis] = corner[2][axis] - corner[0][axis];
+        }
+
+        normal[0] = u[1] * v[2] - u[2] * v[1];
+        normal[1] = u[2] * v[0] - u[0] * v[2];
+        normal[2] = u[0] * v[1] - u[1] * v[0];
+        double norm = Math.Sqrt(normal[0] * normal[0] + normal[1] * normal[1] + normal[2] * normal[2]);
+        if (norm <= 0.0)
+        {
+            return false;
+        }
+
+        if (!(size > 0.0))
+        {
+            size = 0.0;
+            for (uint index = 0u; index < 3u; index++)
+            {
+                double dx = 0.0;
+                for (uint axis = 0u; axis < 3u; axis++)
+                {
+                    double d = corner[(index + 1u) % 3u][axis] - corner[index][axis];
+                    dx += d * d;
+                }
+
+                size += Math.Sqrt(dx) / 3.0;
+            }
+        }
+
+        // Height of the regular tetrahedron of edge size: size * sqrt(2/3).
+        double height = stepSize * size * 0.816496580927726 / norm;
+        devDept.Meshing.vector_fixed<T> point = new devDept.Meshing.vector_fixed<T>(3u);
+        for (uint axis = 0u; axis < 3u; axis++)
+        {
+            point[axis] = (dynamic)((corner[0][axis] + corner[1][axis] + corner[2][axis]) / 3.0 + height * normal[axis]);
+        }
+
+        dynamic start = locations[3u];
+        uint location = start;
+        MutableScalar value = new MutableScalar();
+        if (!planner.TryFind(point, ref location, value))
+        {
+            return false;
+        }
+
+        VectorMath.CopyVector3<T>(0u, point, coordinates.data_col(3u), coordinates);
+        dynamic found = location;
+        locations[3u] = found;
+        nodeValues[3u] = value;
+        devDept.Meshing.dense2D<T> corners = new devDept.Meshing.dense2D<T>();
+        ResizableVector<T> sizes = new ResizableVector<T>();
+        for (uint index = 0u; index < 4u; index++)
+        {
+            MatrixAlgorithms.push_back(new devDept.Meshing.vector_fixed<T>(coordinates.data_col(index), coordinates, 3u), corners);
+            sizes.push_back((double)nodeValues[index]);
+        }
+
+        // The normal side is the inside of the element with the first two corners swapped.
+        improvement = evaluator.val<T>(corners, sizes, new TetrahedronElement<T0>(1u, 0u, 2u, 3u));
+        return improvement > tolerance;
+    }
 }

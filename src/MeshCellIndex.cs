@@ -166,7 +166,7 @@ internal sealed partial class MeshCellIndex<KeyType> where KeyType : new()
         return type == typeof(TetrahedronElement<KeyType>) && TetrahedronElement<KeyType>.CopyFaceIndices(j, a, i, 0u, m) != 0u;
     }
 
-    private bool MatchesAt(uint a, vector_fixed<KeyType> i)
+    internal bool MatchesAt(uint a, vector_fixed<KeyType> i)
     {
         uint poz = 0u;
         uint sz = 0u;

@@ -14,7 +14,7 @@ internal sealed class MeshOptimizer<T0, T1> where T0 : new() where T1 : new()
 	public MeshOptimizer(ConstraintRecoveryMesh<T0, T1> ne)
 	{
 		mesh = ne;
-		border = ne.GetActiveSet();
+		border = ne.get_added_elements();
 	}
 
 	public MeshOptimizer(ConstraintRecoveryMesh<T0, T1> ne, ActiveSet<T0, T1> border)
@@ -213,7 +213,7 @@ internal sealed class MeshOptimizer<T0, T1> where T0 : new() where T1 : new()
 	/// </summary>
 	public void GatherFlagged(dense1D<T1> elements, List<bool> changed, dense1D<T1> expand_set)
 	{
-		uint num = mesh.GetNodeCount();
+		uint num = mesh.num_nodes();
 		expand_set.clear();
 		for (int num2 = changed.Count - 1; num2 >= num; num2--)
 		{

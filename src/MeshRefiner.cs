@@ -245,7 +245,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
           if(accepted)
           {
             value = cache.BlendValue(edgeQuality, elementQuality);
-            value *= weighting.val(candidateElements);
+            value *= weighting.NodeWeight(candidateElements);
             if(value > bestQuality + 1E-12 || (value > 1E-12 && sharedCount > bestShared))
             {
               bestIndex = config;

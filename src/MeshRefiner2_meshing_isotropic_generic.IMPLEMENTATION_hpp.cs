@@ -128,7 +128,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         }
         // Total progress steps equal (max_level + 1 - iter) × passes. For example, iter 1 with
         // max_level 3 gives 9.
-        batch = Driver.nzh(1.0, (max_level + 1u - iter) * passes);
+        batch = Driver.StartBatch(1.0, (max_level + 1u - iter) * passes);
         UpdateFlags();
         // Stronger weights are turned on before the first level. They stay in effect until
         // something calls SetSmoothing(false).
@@ -231,7 +231,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
 
                 quality = Mesh.min_quality();
                 m = Math.Max(pairs, size_diff);
-                batch.nzn(1u);
+                batch.Advance(1u);
 
                 // A mesh with very poor overall quality keeps iterating while any ratio exceeds 1,
                 // even when no nodes were changed.
@@ -258,7 +258,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 in04 = max_level;
             }
             // Progress is counted in units of passes per level, which matches the total given to
-            // nzh above.
+            // StartBatch above.
             batch.nzo((in04 + 1u - iter) * passes);
         }
 
@@ -283,7 +283,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
             size_diff = Scorer.ComputeMaxDisplacement(insert_pool.begin(), insert_pool.end(), insert_pool, target);
         }
         Journal.jta();
-        Driver.nzj(1u);
+        Driver.EndStage(1u);
     }
     public double RunSearch(double threshold, uint count, double smooth_limit, double refine_limit, uint max_points_, bool swap, bool evol, double scales, double tolerance, dense1D<T1> selection, dense1D<T1> candidates, ref uint budget, ref uint moved, dense1D<T1> modified) {
         selection.clear();
@@ -632,7 +632,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         {
             edge_quality = Math.Min(Metric.EvaluateAdaptive(new Edge<T1>(first, node), true), Metric.EvaluateAdaptive(new Edge<T1>(node, second), true));
         }
-        value = Metric.BlendValue(edge_quality, quality) * Topology.val(ScratchMesh);
+        value = Metric.BlendValue(edge_quality, quality) * Topology.NodeWeight(ScratchMesh);
         if (!(value > best))
         {
             return;
@@ -751,7 +751,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 SpareIndices.push_back((dynamic)element_quality);
                 quality = Math.Min(quality, element_quality);
             }
-            double value = quality > threshold ? Metric.BlendValue(1.0, quality) * Topology.val(ScratchMesh) / scale : 0.0;
+            double value = quality > threshold ? Metric.BlendValue(1.0, quality) * Topology.NodeWeight(ScratchMesh) / scale : 0.0;
             if (value > gain)
             {
                 gain = value;
@@ -999,7 +999,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
             return;
         }
         counter = links.NextCounter();
-        // This sets the mesh level to 2 before any insertion is made through hrb.
+        // This sets the mesh level to 2 before any insertion is made through push_back_nodes.
         Mesh.level = 2u;
         foreach (Tuple<uint, uint> move in moves)
         {

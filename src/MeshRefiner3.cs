@@ -448,11 +448,63 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		{
 			return false;
 		}
-		// The choice among the candidates is left to Domain.PickIndex; the member set is cleared
+		// The choice among the candidates is left to Domain.FindBestIndex; the member set is cleared
 		// afterwards so the next call starts empty.
-		edge = Enumerable.ElementAt<Edge<T0>>(m_edges, Domain.PickIndex<T0>(m_edges));
+		edge = Enumerable.ElementAt<Edge<T0>>(m_edges, Domain.FindBestIndex<T0>(m_edges));
 		m_edges.Clear();
 		return true;
+	}
+
+	/// <summary>
+	/// A hard face must stay in the mesh, so it may not lie inside the front. Of two tagged
+	/// elements sharing a face of boundary, the one listed later is untagged, and the front is
+	/// rebuilt when any was.
+	/// </summary>
+	private static void reset_fron_mtrc<T>(EventTracker<T, T0> tracker, FreeColumnMatrix<T> coords, FreeColumnMatrix<T0> nodes, FreeColumnMatrix<T0> neighbors, ResizableVector<T> sizes, Evaluator<T0> evaluator, ActiveSet<T, T0> boundary, EpochTagSet tags) where T : new()
+	{
+		dense1D<T0> elems = tracker.GetElements();
+		DynamicPredicates<T0> face = new DynamicPredicates<T0>();
+		HashSet<uint> seen = new HashSet<uint>();
+		uint node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
+		bool changed = false;
+		uint end = elems.end();
+		for (uint k = elems.begin(); k < end; k++)
+		{
+			dynamic item = elems.getAt(k);
+			uint elem = item;
+			uint col = neighbors.data_col(elem);
+			for (uint l = 0u; l < node_count && tags.is_tagged(elem); l++, col++)
+			{
+				dynamic next = neighbors.getAt(col);
+				uint neighbor = next;
+				if (neighbor != uint.MaxValue && seen.Contains(neighbor) && tags.is_tagged(neighbor))
+				{
+					face = new DynamicPredicates<T0>();
+					TetrahedronElement<T0>.CopyFaceIndices(l, nodes.data_col(elem), nodes, 0u, face.nodes());
+					if (boundary.contains(face))
+					{
+						tags.Untag(elem);
+						changed = true;
+					}
+				}
+			}
+			seen.Add(elem);
+		}
+		if (changed)
+		{
+			update_front<T>(tracker, coords, nodes, neighbors, sizes, evaluator, tags);
+		}
+	}
+
+	/// <summary>
+	/// The node to give up next: a node of the front's elements that lies on no front face and so
+	/// would be lost inside the cavity, as found by find_free_node. uint.MaxValue when there is
+	/// none, including when the face counts rule it out.
+	/// </summary>
+	private uint find_split_elem<T>(EventTracker<T, T0> tracker, FreeColumnMatrix<T0> nodes, EpochTagSet tags, TetrahedronElement<T0> tet) where T : new()
+	{
+		uint node = find_free_node<T>(tracker, nodes, tags, new DynamicPredicates<T0>());
+		return node == 4294967294u ? uint.MaxValue : node;
 	}
 
 	private static uint find_free_node<T>(EventTracker<T, T0> tracker, FreeColumnMatrix<T0> nodes, EpochTagSet tags, DynamicPredicates<T0> face) where T : new()
@@ -544,7 +596,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 			dynamic index = start % count;
 			elem = elems[index];
 			tet = new TetrahedronElement<T0>(nodes.data_col(elem), (dense2D<T0>)nodes);
-			if (!tet.contains(target))
+			if (!Holds(tet, target))
 			{
 				continue;
 			}
@@ -567,6 +619,19 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 			}
 		}
 		return best;
+	}
+
+	/// <summary>
+	/// True when the element holds the node, or both nodes of the edge.
+	/// </summary>
+	private static bool Holds(TetrahedronElement<T0> tet, uint node)
+	{
+		return tet.local_node_ID(node) != uint.MaxValue;
+	}
+
+	private static bool Holds(TetrahedronElement<T0> tet, Edge<T0> edge)
+	{
+		return tet.IsNodeSubset(edge);
 	}
 
 	private static uint tag_elem_nodes<T>(dense1D<T0> elems, FreeColumnMatrix<T> nodes, EpochTagSet tags) where T : new()

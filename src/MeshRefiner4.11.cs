@@ -88,7 +88,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                                 // marked before candidates are filtered against it.
                                 tags.reset(1u);
                                 tags.tag<T1>(nodes.begin(), nodes.end(), nodes);
-                                candidates.resize(Domain.eyy<T1>(candidates.begin(), candidates.end(), candidates, tags) - candidates.begin());
+                                candidates.resize(Domain.PartitionByPredicate<T1>(candidates.begin(), candidates.end(), candidates, tags) - candidates.begin());
                             }
                             if (!thorough) {
                                 minSize = Mesh.AccumulateExtremum(shell.begin(), shell.end(), shell);

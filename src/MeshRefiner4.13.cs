@@ -16,7 +16,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         System.Collections.Generic.List<Edge<T1>> frontEdges = new System.Collections.Generic.List<Edge<T1>>(),
             backEdges = new System.Collections.Generic.List<Edge<T1>>();
         edgeSet.Clear();
-        Domain.eyv( 0, ( uint ) edges.Count, edges, new Domain.ol<T1>( edgeSet ) );
+        Domain.VisitListRange( 0, ( uint ) edges.Count, edges, new Domain.HashSetCollector<T1>( edgeSet ) );
         for ( index = 0; index < total; ++index )
         {
             bool preferFront = false;
@@ -42,25 +42,25 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             // stays in the list only if both fail.
             if ( preferFront && __move_node( node, frontTarget, shellBuffer, coordinateBuffer, elementBuffer ) )
             {
-                // After a move, the edges on the side the node went to are handed to Domain.eyh
+                // After a move, the edges on the side the node went to are handed to Domain.RemoveListItemsFromSet
                 // and the other side's edges go back into the set, keeping the set in step with
                 // where the node now lies.
-                Domain.eyh( frontEdges, edgeSet );
-                Domain.eyv( 0, ( uint ) backEdges.Count, backEdges, new Domain.ol<T1>( edgeSet ) );
+                Domain.RemoveListItemsFromSet( frontEdges, edgeSet );
+                Domain.VisitListRange( 0, ( uint ) backEdges.Count, backEdges, new Domain.HashSetCollector<T1>( edgeSet ) );
                 value = node;
                 frontNodes.push_back( value );
             }
             else if ( __move_node( node, backTarget, shellBuffer, coordinateBuffer, elementBuffer ) )
             {
-                Domain.eyh( backEdges, edgeSet );
-                Domain.eyv( 0, ( uint ) frontEdges.Count, frontEdges, new Domain.ol<T1>( edgeSet ) );
+                Domain.RemoveListItemsFromSet( backEdges, edgeSet );
+                Domain.VisitListRange( 0, ( uint ) frontEdges.Count, frontEdges, new Domain.HashSetCollector<T1>( edgeSet ) );
                 value = node;
                 backNodes.push_back( value );
             }
             else if ( !preferFront && __move_node( node, frontTarget, shellBuffer, coordinateBuffer, elementBuffer ) )
             {
-                Domain.eyh( frontEdges, edgeSet );
-                Domain.eyv( 0, ( uint ) backEdges.Count, backEdges, new Domain.ol<T1>( edgeSet ) );
+                Domain.RemoveListItemsFromSet( frontEdges, edgeSet );
+                Domain.VisitListRange( 0, ( uint ) backEdges.Count, backEdges, new Domain.HashSetCollector<T1>( edgeSet ) );
                 value = node;
                 frontNodes.push_back( value );
             }
@@ -77,7 +77,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         // example, 10 nodes with 7 left gives 3.
         nodes.resize( write - nodes.begin() );
         edges.Clear();
-        Domain.ezb( edgeSet, edges, new TetrahedronElement<T1>() );
+        Domain.CopyHashSetToList( edgeSet, edges, new TetrahedronElement<T1>() );
         edgeSet.Clear();
         // The edge list is rebuilt from the set, whose order is not fixed, then sorted so callers
         // see it in EdgeLessComparer order.

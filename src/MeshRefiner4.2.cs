@@ -24,7 +24,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
         //Initialization
         new_nodes.clear();
-        Mesh.RemovedElements.Clear();
+        Mesh.RemovedElements.ResetSets();
         firstNewNode = Mesh.num_nodes();
 
         CollectMeshElements(connectivity, neighbors, indices, true, list_boundary, list_vedges, boundaries);
@@ -40,7 +40,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         refiner.SetMetricTolerance(1.0);
         refiner.ApplySeedMask(Accepted);
 
-        Generator.resize_global_stack(1);
+        Generator.AssignUint(1);
         Mesh.level = 2;
         // flat_boundary holds the smallest boundary row count seen so far; a region fill that
         // fails to lower it counts toward no_shrink.
@@ -81,8 +81,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                     // The lists were rebuilt, so the done cursors must restart at zero or they
                     // would skip entries.
                     vedges_done = boundary_done = 0;
-                    Mesh.RemovedElements.Sort();
-                    Mesh.RemovedElements.RemoveDuplicates();
+                    // The removed sets hash their entries, so they hold no repeats to drop.
                 }
             }
 
@@ -172,7 +171,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                             if (!(!Mesh.is_in_mesh(front) || !Mesh.is_in_mesh(back)) && edge_set.Add(edge))
                             {
                                 FloodRegion(edge, scale * edge.ComputeNormSquared<T0>(Criterion), shell2, true);
-                                VectorMath2.put_typedef(mode, shell2);
+                                ToElements(mode, shell2);
                                 VectorMath.push_back(shell2, shell);
                             }
                         }
@@ -190,7 +189,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                     if (!(!Mesh.is_in_mesh(first) || !Mesh.is_in_mesh(second)))
                     {
                         FloodRegion(list_vedges[k], scale * list_vedges[k].ComputeNormSquared<T0>(Criterion), shell2, true);
-                        VectorMath2.put_typedef(mode, shell2);
+                        ToElements(mode, shell2);
                         VectorMath.push_back(shell2, shell);
                     }
                 }

@@ -66,14 +66,14 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         Edge<T1> edge;
         uint i, j;
         DynamicPredicates<T1> triangle;
-        HashSet<Edge<T1>> edges = Mesh.get_added_elements().kif();
-        HashSet<DynamicPredicates<T1>> triangles = Mesh.get_added_elements().nlh();
+        HashSet<Edge<T1>> edges = Mesh.get_added_elements().GetHardNodes();
+        HashSet<DynamicPredicates<T1>> triangles = Mesh.get_added_elements().GetFaces();
         triangle = new DynamicPredicates<T1>();
         edge = new Edge<T1>();
 
         // Edges are checked only when at least one element has been removed; an edge is marked
         // once, on its first removed endpoint.
-        if (Mesh.RemovedElements.khy() > 0u)
+        if (Mesh.RemovedElements.GetSetCount() > 0u)
         {
             foreach (Edge<T1> current in edges)
             {
@@ -91,7 +91,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         }
 
         // This runs after the edge pass, so triangles also see the edges that pass just marked.
-        if (Mesh.RemovedElements.kif().Count != 0)
+        if (Mesh.RemovedElements.GetHardNodes().Count != 0)
         {
             foreach (DynamicPredicates<T1> current in triangles)
             {

@@ -9,6 +9,18 @@ internal sealed partial class MeshRefiner4<T0, T1>
     /// Each entry encodes cell*FacesPerCell+face; it is rewritten as the same face keyed from the
     /// neighbouring cell, then the whole array is reversed.
     /// </summary>
+    /// <summary>
+    /// Turns each face code of a (element * faces + face) into its element, in place.
+    /// </summary>
+    private static void ToElements(uint faces, dense1D<T1> a)
+    {
+        for (uint i = a.begin(); i != a.end(); i++)
+        {
+            dynamic s = a.getAt(i);
+            a.insert(i, (dynamic)(uint)(s / faces));
+        }
+    }
+
     public void SweepCells(dense1D<T1> a)
     {
         uint i, j, m, n, p;

@@ -29,7 +29,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                return true;
             }
             dynamic pdf = cavity.front();
-            dynamic num = this.nodes(pdf);
+            dynamic num = this.color(pdf);
             clists.clear();
             nnel.clear();
             // Reserve everything up front so later steps cannot fail on allocation after the mesh
@@ -120,7 +120,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
             while ((from < col))
             {
                dynamic i = cnodes.getAt(pos);
-               SparseMatrix.push(i);
+               SparseMatrix.InsertVector(i);
                from++;
                pos++;
             }
@@ -154,7 +154,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                addr = Connectivity.data_col(nn_row);
                purge_node_map(addr, addr + nsn, Connectivity);
                dynamic px15 = merge_data.getAt(from);
-               set_element(ld, clists, nn_row, px15);
+               create_elfe_inplace(ld, clists, nn_row, px15);
                from++;
                ld += nsn;
             }
@@ -163,7 +163,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
             while ((from < cols))
             {
                dynamic px16 = merge_data.getAt(from);
-               nn_row = this.create_element(ld, clists, num, px16);
+               nn_row = this.create_elfe(0u, new devDept.Meshing.vector_fixed<T1>(ld, clists, nsn), num, px16);
                dynamic px17 = nn_row;
                order.push_back(px17);
                from++;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using devDept.Meshing;
 
@@ -240,17 +241,17 @@ internal static class NearestNodeFinder
 
     /// <summary>
     /// Walks from element id toward point p, crossing at each step the side that jki reports,
-    /// until an element contains p. Returns 1 with id the containing element, or 0 when the walk
-    /// leaves the mesh through a boundary side or runs more steps than there are elements (id
-    /// is then the last element visited).
+    /// until an element contains p. The side tested first in each element is drawn from
+    /// estimate, so the walk does not cycle. Returns 1 with id the containing element, or 0 when
+    /// the walk leaves the mesh through a boundary side or runs more steps than there are
+    /// elements (id is then the last element visited).
     /// </summary>
     public static int jkg<T0, T1>(dense2D<T0> points, dense2D<T1> elements, dense2D<T1> neighbors, vector_fixed<T0> p, ref uint id, double eps, TetrahedronElement<T1> prototype, ConvergenceFlag estimate) where T0 : new() where T1 : new()
     {
         uint count = elements.cols();
-        uint firstSide = 0u;
         for (uint step = 0u; step <= count && id < count; step++)
         {
-            int side = jki(points, p, elements.data_col(id), elements, eps, prototype, firstSide);
+            int side = jki(points, p, elements.data_col(id), elements, eps, prototype, estimate.NextSide());
             if (side < 0)
             {
                 return 1;
@@ -261,9 +262,6 @@ internal static class NearestNodeFinder
                 return 0;
             }
             id = next;
-            // Starting the next test one side further keeps the walk from cycling between the
-            // same sides of a ring of elements.
-            firstSide = (firstSide + 1u) % 4u;
         }
         return 0;
     }
@@ -318,5 +316,247 @@ internal static class NearestNodeFinder
                 }
             }
         }
+    }
+    /// <summary>
+    /// First element of elements (columns of four nodes) that contains point p within eps and that
+    /// accept takes (its functorMethod is given the element index), by a scan in column order.
+    /// uint.MaxValue when there is none.
+    /// </summary>
+    public static uint jkh<T0, T1>(dense2D<T0> points, dense2D<T1> elements, vector_fixed<T0> p, double eps, TetrahedronElement<T1> prototype, object accept) where T0 : new() where T1 : new()
+    {
+        dynamic filter = accept;
+        for (uint element = 0u; element < elements.cols(); element++)
+        {
+            if (jki(points, p, elements.data_col(element), elements, eps, prototype, 0u) == -1 && filter.functorMethod(element))
+            {
+                return element;
+            }
+        }
+        return uint.MaxValue;
+    }
+
+    /// <summary>
+    /// Elements that hold every node of nodes, reached from element start by crossing only sides
+    /// that hold all of them (a node's ball, or an edge's shell). They are appended to around in
+    /// the order met; onBoundary is set when one of the crossed sides has no neighbour. stack is
+    /// scratch space and marks records the elements met.
+    /// </summary>
+    private static void CollectAround<T1>(uint[] nodes, uint start, dense2D<T1> elements, dense2D<T1> neighbors, dense1D<T1> around, ref bool onBoundary, dense1D<T1> stack, EpochTagSet marks) where T1 : new()
+    {
+        uint count = elements.cols();
+        onBoundary = false;
+        if (start >= count)
+        {
+            return;
+        }
+        if (marks.size() < count)
+        {
+            marks.Resize(count);
+        }
+        marks.reset();
+        stack.clear();
+        dynamic first = start;
+        stack.push_back(first);
+        marks.tag(start);
+        while (!stack.empty())
+        {
+            uint element = Convert.ToUInt32(stack.back());
+            stack.pop_back();
+            uint column = elements.data_col(element);
+            bool holds = true;
+            foreach (uint node in nodes)
+            {
+                holds &= TetrahedronElement<T1>.local_node_ID(node, column, elements) != uint.MaxValue;
+            }
+            if (!holds)
+            {
+                continue;
+            }
+            dynamic entry = element;
+            around.push_back(entry);
+            for (uint side = 0u; side < 4u; side++)
+            {
+                // A side holds the nodes when the node opposite it is none of them.
+                bool crosses = true;
+                foreach (uint node in nodes)
+                {
+                    crosses &= TetrahedronElement<T1>.local_node_ID(node, column, elements) != side;
+                }
+                if (!crosses)
+                {
+                    continue;
+                }
+                uint next = Convert.ToUInt32(neighbors.getAt(side, element));
+                if (next >= count)
+                {
+                    onBoundary = true;
+                }
+                else if (!marks.is_tagged(next))
+                {
+                    marks.tag(next);
+                    dynamic pushed = next;
+                    stack.push_back(pushed);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Appends to ball the elements around node, starting from element start; onBoundary tells
+    /// whether the node lies on the boundary.
+    /// </summary>
+    public static void CopyShell<T1>(uint node, uint start, dense2D<T1> elements, dense2D<T1> neighbors, dense1D<T1> ball, ref bool onBoundary, dense1D<T1> stack, EpochTagSet marks, TetrahedronElement<T1> prototype) where T1 : new()
+    {
+        CollectAround(new[] { node }, start, elements, neighbors, ball, ref onBoundary, stack, marks);
+    }
+
+    /// <summary>
+    /// Sets element to an element that holds both first and second, searched in the ball of first
+    /// from the element given in element; uint.MaxValue when the edge is in none.
+    /// </summary>
+    public static void ResolveTarget<T1>(uint first, uint second, ref uint element, dense2D<T1> elements, dense2D<T1> neighbors, dense1D<T1> stack, EpochTagSet marks, TetrahedronElement<T1> prototype) where T1 : new()
+    {
+        dense1D<T1> ball = new dense1D<T1>();
+        bool onBoundary = false;
+        CollectAround(new[] { first }, element, elements, neighbors, ball, ref onBoundary, stack, marks);
+        element = uint.MaxValue;
+        for (uint k = 0u; k < ball.GetRowCount(); k++)
+        {
+            uint candidate = Convert.ToUInt32(ball.getAt(k));
+            if (TetrahedronElement<T1>.local_node_ID(second, elements.data_col(candidate), elements) != uint.MaxValue)
+            {
+                element = candidate;
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Appends to shell the elements around the edge first-second, starting from element start
+    /// (which must hold the edge), and to ring, two per element, the other two nodes of each in
+    /// the order that keeps the orientation (TetrahedronElement.LookupEdgeOpposite).
+    /// onBoundary tells whether the edge lies on the boundary.
+    /// </summary>
+    public static void CollectShell<T1>(uint first, uint second, uint start, dense2D<T1> elements, dense2D<T1> neighbors, dense1D<T1> shell, dense1D<T1> ring, ref bool onBoundary, dense1D<T1> stack, EpochTagSet marks, TetrahedronElement<T1> prototype) where T1 : new()
+    {
+        uint begin = shell.GetRowCount();
+        CollectAround(new[] { first, second }, start, elements, neighbors, shell, ref onBoundary, stack, marks);
+        for (uint k = begin; k < shell.GetRowCount(); k++)
+        {
+            uint element = Convert.ToUInt32(shell.getAt(k));
+            uint column = elements.data_col(element);
+            uint c = 0u, d = 0u;
+            TetrahedronElement<T1>.LookupEdgeOpposite(TetrahedronElement<T1>.local_node_ID(first, column, elements), TetrahedronElement<T1>.local_node_ID(second, column, elements), ref c, ref d);
+            ring.push_back(elements.getAt(c, element));
+            ring.push_back(elements.getAt(d, element));
+        }
+    }
+    /// <summary>
+    /// Pairs each node of first with the nearest other node of second that lies within
+    /// tolerance, over the dimension.size() leading coordinates of points: both ids are appended
+    /// to result, the node of first then its match. Returns the number of pairs. The scan is
+    /// direct; grid and counter are not needed for it.
+    /// </summary>
+    public static int jkr<T, V>(dense2D<T> points, dense1D<V> first, dense1D<V> second, dense1D<V> result, double tolerance, GridIndex<T> grid, UnsignedCounter counter, vector_fixed<T> dimension) where T : new() where V : new()
+    {
+        int pairs = 0;
+        uint dim = dimension.size();
+        for (uint i = 0u; i < first.GetRowCount(); i++)
+        {
+            uint node = Convert.ToUInt32(first.getAt(i));
+            uint best = uint.MaxValue;
+            double bestDistance = tolerance * tolerance;
+            for (uint j = 0u; j < second.GetRowCount(); j++)
+            {
+                uint other = Convert.ToUInt32(second.getAt(j));
+                if (other == node)
+                {
+                    continue;
+                }
+                double sum = 0.0;
+                for (uint r = 0u; r < dim; r++)
+                {
+                    double d = Convert.ToDouble(points.getAt(r, other)) - Convert.ToDouble(points.getAt(r, node));
+                    sum += d * d;
+                }
+                if (sum <= bestDistance)
+                {
+                    bestDistance = sum;
+                    best = other;
+                }
+            }
+            if (best != uint.MaxValue)
+            {
+                result.push_back(first.getAt(i));
+                dynamic match = best;
+                result.push_back(match);
+                pairs++;
+            }
+        }
+        return pairs;
+    }
+    /// <summary>
+    /// Matches the sides stored in the side index: entries of one hash bucket whose side nodes
+    /// are the same set are one side met from several elements. A side met twice is handed to
+    /// matched.process(first, second), a side met once to unmatched.process(entry), both with the
+    /// packed indices of the index. Returns false when a side is met more than maxShare times.
+    /// </summary>
+    public static bool jkm<T1>(MeshCellIndex<T1> index, object matched, object unmatched, uint maxShare) where T1 : new()
+    {
+        dynamic pairs = matched;
+        dynamic singles = unmatched;
+        dense1D<T1> slots = index.buckets.Slots;
+        List<uint> entries = new List<uint>();
+        List<uint[]> keys = new List<uint[]>();
+        for (uint bucket = 0u; bucket < index.CountCells(); bucket++)
+        {
+            Tuple<CuckooTable<T1>.Cursor, CuckooTable<T1>.Cursor> range = index.GetBucketPair(bucket);
+            entries.Clear();
+            keys.Clear();
+            for (CuckooTable<T1>.Cursor cursor = range.Item1; cursor.IsBefore(range.Item2); cursor.Advance())
+            {
+                uint entry = Convert.ToUInt32(slots.getAt(cursor.GetOffset()));
+                vector_fixed<T1> key = new vector_fixed<T1>(3u);
+                index.MatchesAt(entry, key);
+                uint[] sorted = new uint[key.size()];
+                for (uint k = 0u; k < sorted.Length; k++)
+                {
+                    sorted[k] = Convert.ToUInt32(key[k]);
+                }
+                Array.Sort(sorted);
+                entries.Add(entry);
+                keys.Add(sorted);
+            }
+            bool[] done = new bool[entries.Count];
+            for (int a = 0; a < entries.Count; a++)
+            {
+                if (done[a])
+                {
+                    continue;
+                }
+                List<uint> group = new List<uint> { entries[a] };
+                for (int b = a + 1; b < entries.Count; b++)
+                {
+                    if (!done[b] && ((IStructuralEquatable)keys[a]).Equals(keys[b], StructuralComparisons.StructuralEqualityComparer))
+                    {
+                        done[b] = true;
+                        group.Add(entries[b]);
+                    }
+                }
+                if (group.Count > maxShare)
+                {
+                    return false;
+                }
+                if (group.Count == 1)
+                {
+                    singles.process(group[0]);
+                }
+                else
+                {
+                    pairs.process(group[0], group[1]);
+                }
+            }
+        }
+        return true;
     }
 }

@@ -26,8 +26,8 @@ internal sealed partial class NodeSmoother<TNode, TFace> where TNode : new() whe
 
     public NodeSmoother(ConstraintRecoveryMesh<TNode, TFace> m_ex_base, bool surfaces, bool volumes, bool createShells_ = true) {
         Mesh = m_ex_base;
-        Nodes = m_ex_base.GetNodes();
-        Elements = m_ex_base.GetElements();
+        Nodes = m_ex_base.get_grid();
+        Elements = m_ex_base.get_weights();
         createShells = createShells_;
         nC = new BoundaryTracker<TFace>(0.707, 2.0, new SegmentSampler(3));
         UsesNormals = surfaces;
@@ -61,7 +61,7 @@ internal sealed partial class NodeSmoother<TNode, TFace> where TNode : new() whe
 
             GetFaceShells(node, resi);
 
-            f = this.getFactor(node, node_offset, resi);
+            f = this.smooth_node(node, node_offset, resi);
 
             factor = Math.Max(factor, f);
         }
@@ -135,7 +135,7 @@ internal sealed partial class NodeSmoother<TNode, TFace> where TNode : new() whe
 
             // The boundary check runs only when the mesh has inserted indices; with none, every
             // move is kept.
-            if (allowedNodeCorrection && !nC.allowed<TNode>(n, Elements, feParam)) {
+            if (allowedNodeCorrection && !nC.IsCoveredAt<TNode>(n, Elements, feParam)) {
                 /* Undo step - restore old node coordinates */
                 Mesh.GetCoordinates(n, normal0);
 
@@ -151,6 +151,63 @@ internal sealed partial class NodeSmoother<TNode, TFace> where TNode : new() whe
         }
 
         return factor;
+    }
+
+    /**
+    * Looks for a better place for node n: the mean of the other nodes of its shell elements
+    * (NodeCoordinates), reached by node_offset times a step of 1, 1/2, 1/4 or 1/8 of the way. The
+    * first step after which every shell element beats the shell's worst quality is returned in
+    * position, with the metric value there in value and the shell qualities in qualities; the
+    * result is the ratio of the new worst quality to the old one (1 plus their difference when the
+    * old one is not positive). The node is put back where it was, and 1 is returned when no step
+    * improves.
+    */
+    private double ComputeRelocation(uint n, double node_offset, dense1D<TFace> LNodes, ref vector_fixed<TNode> position, ref MutableScalar value, dense1D<TNode> qualities) {
+        uint dimension = Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM);
+        vector_fixed<TNode> original = new vector_fixed<TNode>(dimension);
+        double[] target = new double[dimension];
+        uint count = 0;
+        double worst = Mesh.AccumulateExtremum(LNodes.begin(), LNodes.end(), LNodes);
+
+        Mesh.SetCoordinates(n, original);
+        for (uint k = NodeCoordinates.begin(); k != NodeCoordinates.end(); k++) {
+            uint node = (dynamic)NodeCoordinates.getAt(k);
+            if (node == n)
+                continue;
+            vector_fixed<TNode> point = Mesh.coordinates(node);
+            for (uint d = 0; d < dimension; d++)
+                target[d] += Convert.ToDouble((object)point[d]);
+            count++;
+        }
+        if (count == 0)
+            return 1;
+
+        vector_fixed<TNode> goal = new vector_fixed<TNode>(dimension);
+        for (uint d = 0; d < dimension; d++)
+            goal[d] = (dynamic)(target[d] / count);
+        // The metric along the way is interpolated inside the shell when the goal can be located
+        // there; otherwise the node keeps its value.
+        Neighborhood.Initialize(n, NodeCoordinates);
+        bool located = Neighborhood.TryLocate(goal);
+
+        for (double fraction = node_offset; fraction > 0.1 * node_offset; fraction *= 0.5) {
+            for (uint d = 0; d < dimension; d++)
+                position[d] = (dynamic)((dynamic)original[d] + fraction * ((dynamic)goal[d] - original[d]));
+            if (!(located && Neighborhood.TryStep(fraction, value)))
+                Mesh.GetValue(n, value);
+
+            Mesh.GetCoordinates(n, position);
+            bool better = Mesh.FillVectorValues(LNodes, qualities, worst);
+            Mesh.GetCoordinates(n, original);
+            if (better) {
+                double least = double.MaxValue;
+                for (uint k = qualities.begin(); k != qualities.end(); k++)
+                    least = Math.Min(least, (dynamic)qualities.getAt(k));
+                // An inverted shell has no ratio; its gain in quality is added to 1 instead.
+                return worst > 0 ? least / worst : 1 + (least - worst);
+            }
+        }
+        return 1;
     }
 
     /**
@@ -186,7 +243,7 @@ internal sealed partial class NodeSmoother<TNode, TFace> where TNode : new() whe
         // SnapshotSecond belong to position found in ShellIndex.
         if (HasSnapshot) {
             dynamic key = n;
-            uint found = ShellIndex.find_ex(key);
+            uint found = ShellIndex.index(key);
 
             // A node missing from the snapshot gets an empty shell, not a live lookup.
             if (found == uint.MaxValue)

@@ -33,7 +33,7 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 		: base(vector, index, colors)
 	{
 		this.metric = vector;
-		this.points = index.P;
+		this.points = index.get_P();
 		this.elements = index.GetElements();
 		this.useDirectLength = useDirectLength;
 		this.fallback = fallback;
@@ -79,6 +79,30 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 	public uint FindIndex(uint index)
 	{
 		return this.MapIndex(index);
+	}
+
+	/// <summary>
+	/// Moves the listed nodes of this planner's mesh to where positions holds them, so its metric
+	/// follows a boundary that has moved; nodes beyond its point table are left out. The point
+	/// index is rebuilt around the change.
+	/// </summary>
+	public void set_boundary_velocity(dense2D<T0> positions, dense1D<T1> nodes)
+	{
+		uint rows = Math.Min(this.points.rows(), positions.rows());
+		this.GetElementIndex().BeginEdit();
+		for (uint k = nodes.begin(); k != nodes.end(); k++)
+		{
+			uint node = (dynamic)nodes.getAt(k);
+			if (node < this.points.cols() && node < positions.cols())
+			{
+				for (uint row = 0u; row < rows; row++)
+				{
+					this.points.insertAt(row, node, positions.getAt(row, node));
+				}
+			}
+		}
+
+		this.GetElementIndex().EndEdit();
 	}
 
 	public bool TryLocate(vector_fixed<T0> point, ref uint element)
@@ -217,6 +241,105 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 		}
 
 		return found;
+	}
+
+	/// <summary>
+	/// Walks the elements that the segment from start to end crosses, from element, and appends
+	/// the point where it leaves each one. True once the element holding end is reached, or once
+	/// the length passes limit; false when the walk leaves the mesh or the coloured elements, or
+	/// meets an element twice.
+	/// </summary>
+	private bool TryTraverse(vector_fixed<T0> start, vector_fixed<T0> end, uint element, double limit)
+	{
+		dense2D<T1> neighbors = this.GetElementIndex().GetNeighbors();
+		DynamicPredicates<T1> face = new DynamicPredicates<T1>();
+		vector_fixed<T0> point = new vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+		MutableScalar value = new MutableScalar();
+		uint sides = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
+		uint current = element;
+		double entered = 0.0;
+		// Each step enters a new element further along the segment, so more steps than elements
+		// mean the walk goes round.
+		for (uint step = 0u; step <= this.elements.cols(); step++)
+		{
+			if (this.ContainsAt(end, current))
+			{
+				return true;
+			}
+
+			// The segment leaves through the face whose plane it meets first after entering: the
+			// volume over a face falls linearly along it, from atStart to atEnd.
+			TetrahedronElement<T1> tetrahedron = new TetrahedronElement<T1>(this.elements.data_col(current), this.elements);
+			uint exit = uint.MaxValue;
+			double leave = double.MaxValue;
+			for (uint side = 0u; side < sides; side++)
+			{
+				tetrahedron.CopyPermutedNodesFromAlt(side, face);
+				double atStart = this.FaceVolume(face, start);
+				double atEnd = this.FaceVolume(face, end);
+				if (atEnd < atStart)
+				{
+					double t = atStart / (atStart - atEnd);
+					if (t >= entered && t < leave)
+					{
+						leave = t;
+						exit = side;
+					}
+				}
+			}
+
+			if (exit == uint.MaxValue || leave > 1.0)
+			{
+				return false;
+			}
+
+			dynamic next = neighbors.getAt(neighbors.data_col(current) + exit);
+			current = next;
+			if (current == uint.MaxValue || !this.Colors.functorMethod(current))
+			{
+				return false;
+			}
+
+			dynamic t1 = leave;
+			VectorMath.ButterflyStages(t1, 0, start, 0, end, 0, point, Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+			uint located = current;
+			if (!this.TryLocatePoint(point, ref located, value))
+			{
+				return false;
+			}
+
+			this.AppendPoint(point, value);
+			dynamic total = this.pathLengths.back();
+			if (total > limit)
+			{
+				return true;
+			}
+
+			entered = leave;
+		}
+
+		return false;
+	}
+
+	/// <summary>
+	/// det(f1 - f0, f2 - f0, point - f0) over the nodes of face: six times the signed volume of the
+	/// face with point, positive on the side of the element's own node.
+	/// </summary>
+	private double FaceVolume(DynamicPredicates<T1> face, vector_fixed<T0> point)
+	{
+		double[] u = new double[3], v = new double[3], w = new double[3];
+		uint f0 = this.points.data_col(face.GetNode(0u));
+		uint f1 = this.points.data_col(face.GetNode(1u));
+		uint f2 = this.points.data_col(face.GetNode(2u));
+		for (uint k = 0u; k < 3u; k++)
+		{
+			double o = Convert.ToDouble((object)this.points.getAt(f0 + k));
+			u[k] = Convert.ToDouble((object)this.points.getAt(f1 + k)) - o;
+			v[k] = Convert.ToDouble((object)this.points.getAt(f2 + k)) - o;
+			w[k] = Convert.ToDouble((object)point[k]) - o;
+		}
+
+		return u[0] * (v[1] * w[2] - v[2] * w[1]) - u[1] * (v[0] * w[2] - v[2] * w[0]) + u[2] * (v[0] * w[1] - v[1] * w[0]);
 	}
 
 	private bool TrySamplePath(vector_fixed<T0> start, vector_fixed<T0> end, uint element, double limit)

@@ -109,7 +109,7 @@ sealed internal class PivotedQrFactorizer
 				// The diagonal is set to 1 for the update so the stored column reads as the full
 				// Householder vector, then put back.
 				matrix[row + column * leadingDim + matrixBase] = 1.0;
-				blockFactorizer.ApplyReflector("u", rowCount - row + 1, columnCount - column, matrix, row + column * leadingDim + matrixBase, 1, tau[column + tauBase], ref matrix, row + (column + 1) * leadingDim + matrixBase, leadingDim, ref work, 1 + workBase);
+				blockFactorizer.ApplyReflector(BinderNames.itd(-100406731), rowCount - row + 1, columnCount - column, matrix, row + column * leadingDim + matrixBase, 1, tau[column + tauBase], ref matrix, row + (column + 1) * leadingDim + matrixBase, leadingDim, ref work, 1 + workBase);
 				matrix[row + column * leadingDim + matrixBase] = diagonal;
 			}
 			other = column + 1;

@@ -62,7 +62,7 @@ internal sealed class ProductDriver
 		diag = diag.Substring(0, 1);
 		info = 0;
 		left = map.Matches(side, "L");
-		unit = map.Matches(diag, "U");
+		unit = map.Matches(diag, "N");
 		if (left)
 		{
 			limit = rows;
@@ -75,7 +75,7 @@ internal sealed class ProductDriver
 		{
 			info =  - 1;
 		}
-		else if (!unit && !map.Matches(diag, "N"))
+		else if (!unit && !map.Matches(diag, "T"))
 		{
 			info =  - 2;
 		}
@@ -112,7 +112,7 @@ internal sealed class ProductDriver
 		{
 			return;
 		}
-		// Left with non-unit, or right with unit, steps k forward from 1 to count. Every other
+		// Left with "T", or right with "N", steps k forward from 1 to count. Every other
 		// combination steps backward from count to 1.
 		if (left && !unit || !left & unit)
 		{

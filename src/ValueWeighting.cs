@@ -19,9 +19,10 @@ internal sealed class ValueWeighting<T0, T1> where T0 : new() where T1 : new()
     }
 
     /// <summary>
-    /// Product of the three weights of mesh against the reference set last.
+    /// Product of the three weights of mesh against the reference set last; named as in BoundsBox,
+    /// so that callers holding either weighting late-bound reach it.
     /// </summary>
-    public double val(dense2D<T1> a)
+    public double NodeWeight(dense2D<T1> a)
     {
         return window.NodeWeight(a) * tracker.ComputeRatioAgainstReference(a) * power.val(a);
     }

@@ -86,6 +86,65 @@ internal sealed partial class Solver<T> where T : new()
     }
 
     /// <summary>
+    /// Sets up one constraint per face, with points measured from start, the mean of the face
+    /// nodes (Solve works relative to it). Column k of matrix is the normal (p1 - p0) x (p2 - p0)
+    /// of face k and offset[k] = normal . (start - p0), so offset[k] + normal . x is det(p1 - p0,
+    /// p2 - p0, x + start - p0), six times the signed volume of the face with the point (positive
+    /// on the side the node sits on). weights[k] is 1, so the objective is that volume squared
+    /// with its sign, as MeshRefiner4.__correct_node measures it. scale gets the mean |normal|^2,
+    /// which turns the gradient of a squared residual into a displacement; 0 without faces.
+    /// </summary>
+    private void oln<V>(dense2D<T> source, System.Collections.Generic.List<DynamicPredicates<V>> predicates, ref vector_fixed<T> start, ref double scale) where V : new()
+    {
+        uint count = (uint)predicates.Count;
+        double[][][] p = new double[count][][];
+        double[] centre = new double[3];
+        scale = 0;
+        matrix.resize(3u, count);
+        offset.resize(count);
+        weights.resize(count);
+        residual.resize(count);
+        product.resize(count);
+        for (uint k = 0u; k < count; k++)
+        {
+            p[k] = new double[3][];
+            for (uint corner = 0u; corner < 3u; corner++)
+            {
+                uint node = predicates[(int)k].GetNode(corner);
+                p[k][corner] = new double[3];
+                for (uint axis = 0u; axis < 3u; axis++)
+                {
+                    p[k][corner][axis] = System.Convert.ToDouble((object)source.getAt(axis, node));
+                    centre[axis] += p[k][corner][axis] / (3.0 * count);
+                }
+            }
+        }
+
+        for (uint k = 0u; k < count; k++)
+        {
+            double[][] q = p[k];
+            double[] u = { q[1][0] - q[0][0], q[1][1] - q[0][1], q[1][2] - q[0][2] };
+            double[] v = { q[2][0] - q[0][0], q[2][1] - q[0][1], q[2][2] - q[0][2] };
+            double[] normal = { u[1] * v[2] - u[2] * v[1], u[2] * v[0] - u[0] * v[2], u[0] * v[1] - u[1] * v[0] };
+            double constant = 0;
+            for (uint axis = 0u; axis < 3u; axis++)
+            {
+                matrix.insertAt(axis, k, (dynamic)normal[axis]);
+                constant += normal[axis] * (centre[axis] - q[0][axis]);
+            }
+
+            offset.insert(k, (dynamic)constant);
+            weights.insert(k, (dynamic)1.0);
+            scale += (normal[0] * normal[0] + normal[1] * normal[1] + normal[2] * normal[2]) / count;
+        }
+
+        for (uint axis = 0u; axis < 3u; axis++)
+        {
+            start[axis] = (dynamic)centre[axis];
+        }
+    }
+
+    /// <summary>
     /// target is first reset to offset, so no values from an earlier pass remain before the
     /// dispatch.
     /// </summary>

@@ -255,8 +255,8 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
 							nodes = get_nodes(element);
 							TetrahedronElement<T1>.CopyFaceIndices(side, nodes, Connectivity, 0u, predicates.nodes());
 							// The classifier's sign is negated, so orientation is reported in the
-							// opposite sense to what Classify returns for the copied face.
-							sign = -LevelSolver.Classify(predicates).Item2;
+							// opposite sense to what FindMatchingFace returns for the copied face.
+							sign = -AddedElements.FindMatchingFace(predicates).Item2;
 							if (DynamicVectorOps<T0, T1>.IntBinderSites.TruthCheckTenSite == null)
 							{
 								DynamicVectorOps<T0, T1>.IntBinderSites.TruthCheckTenSite = CallSite<Func<CallSite, object, bool>>.Create(Binder.UnaryOperation(CSharpBinderFlags.None, ExpressionType.IsTrue, typeof(DynamicVectorOps<T0, T1>), new CSharpArgumentInfo[1]

@@ -140,7 +140,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
                 ellipsoid.initialize(zero);
                 dynamic lower = -1.0;
                 dynamic upper = 1.0;
-                Domain.randomize(ellipsoid, lower, upper, Generator);
+                Domain.InterpolateValues(ellipsoid, lower, upper, Generator);
                 // Each candidate starts from the best position found so far, not from the last
                 // candidate tried.
                 new_node_value = new vector_fixed<T0>(0u, ref best_node_value);

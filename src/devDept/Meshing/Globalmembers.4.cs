@@ -240,8 +240,9 @@ namespace devDept.Meshing
             // through fzc with the divisor.
             var Ndiv = System.Convert.ToUInt32(SamplerBase.fzc(SamplerBase.val(VectorMath2.Length(TT), h0, h1, false), div));
             var code = EliminateRows<V>(connect2D, map, Ndiv, connect3D);
-            // The new nodes follow the layout of EliminateRows: layer k of node n sits at column
-            // map[n] + k * map.Count, moved along TT by the layer's fraction, graded by h0 and h1.
+            // The new nodes follow the layout of EliminateRows: the copy of node n on top of layer
+            // k (from 0) sits at column map[n] + k * map.Count, moved along TT by the layer's
+            // fraction, graded by h0 and h1.
             if (code == 0)
             {
                 code = EdgeMeshBuilder.AssembleContributions<T>(map, TT, Ndiv, h0, h1, pos);

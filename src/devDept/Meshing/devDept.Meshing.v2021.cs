@@ -24,18 +24,18 @@ using devDept.Meshing;
 			uint flagStart = Flags.begin ();
 			removed = 0U;
 			dynamic none = uint.MaxValue;
-			uint neighborCount = System.Convert.ToUInt32 (NeighborCount.Value);
+			uint neighborCount = System.Convert.ToUInt32 (ElementSize.Faces);
 			for (element = 0U; element < elementCount; element ++)
 			{
 				dynamic flag = Flags.getAt (flagStart + element);
-				if (flag != hqn ()) {
+				if (flag != invalid_marker ()) {
 					continue;
 				}
 				for (side = 0U; side < neighborCount; side ++) {
 					adjacent = neighbor (element, side);
 					if (adjacent != none) {
 						adjacentFlag = Flags.getAt (flagStart + adjacent);
-						if (adjacentFlag > hqm () && adjacentFlag != -1) {
+						if (adjacentFlag > removed_marker () && adjacentFlag != -1) {
 							// This lookup must run while the element still exists; destroy_elfe
 							// comes after the neighbour loop.
 							slot = find_boundary (adjacent, element);
@@ -92,7 +92,7 @@ using devDept.Meshing;
 			bool result;
 			uint start = Buffer.data_col (element);
 			result = true;
-			uint count = System.Convert.ToUInt32 (NeighborCount.Value);
+			uint count = System.Convert.ToUInt32 (ElementSize.Faces);
 			for (first = 0U; first < count; first ++) {
 				dynamic entry = Buffer.getAt (start + first);
 				uint value = entry;
@@ -117,7 +117,7 @@ using devDept.Meshing;
 			uint columnCount = grid.cols ();
 			result = true;
 			dynamic none = uint.MaxValue;
-			count = System.Convert.ToUInt32 (NeighborCount.Value);
+			count = System.Convert.ToUInt32 (ElementSize.Faces);
 			// An empty grid counts as uniform.
 			if (grid.empty ()) {
 				return result;
