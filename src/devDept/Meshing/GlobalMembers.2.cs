@@ -60,7 +60,7 @@ for (uint faceIndex = 0; faceIndex < faceCount && result == 0; faceIndex++)
 
         // Cleared per node so the ball holds only elements gathered for this node.
         ball.clear();
-    NearestNodeFinder.Weak__while_(node, elementIndex, elements, neighbors, ball, ref found, scratch, context, state);
+    NearestNodeFinder.tetrahedrons_around_vertex(node, elementIndex, elements, neighbors, ball, ref found, scratch, context, state);
         
         cmd_while(elements, neighbors, options, predicates, node, ball, scratch, processed, state);
 
