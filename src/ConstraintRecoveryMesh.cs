@@ -972,8 +972,6 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         uint j = Buffer.begin();
         for (uint ii = 0; ii < numElements; ++ii)
         {
-            dynamic from1 = Connectivity.getAt(i + 1);
-            dynamic to1 = Connectivity.getAt(i + 2);
             DenseAlgorithms.SwapElements(i + 1, i + 2, Connectivity);
 
             i = i + 4;
@@ -981,8 +979,6 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
 
         for (uint ii = 0; ii < numElements; ++ii)
         {
-            dynamic from2 = Buffer.getAt(j + 1);
-            dynamic to2 = Buffer.getAt(j + 2);
             DenseAlgorithms.SwapElements(j + 1, j + 2, Buffer);
 
             j = j + 4;

@@ -270,6 +270,10 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     {
         return DynamicPredicates<T0>.IsRejected(points, 0u, this.NodeVector, point, center, tolerance, strict);
     }
+    public void ComputeDistanceTo<T>(dense2D<T> points, ref double distance, vector_fixed<T> point) where T : new()
+    {
+        DynamicPredicates<T0>.ComputeDistanceToAt<T>(points, 0u, this.NodeVector, ref distance, point);
+    }
     public void ProjectOnto<T>(matrix_fixed<T> matrix, vector_fixed<T> vector) where T : new()
     {
         DynamicPredicates<T0>.AddElementContributions<T>(matrix, 0, this.NodeVector, vector);
@@ -277,6 +281,22 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     public void ComputeGradient<T>(dense2D<T> points, vector_fixed<T> gradient) where T : new()
     {
         DynamicPredicates<T0>.AccumulateSegmentTerms<T>(points, 0, this.NodeVector, gradient);
+    }
+    /// <summary>
+    /// The edge endpoints are copied as three-component coordinate vectors before the circumcircle
+    /// is solved. The center is filled in and the radius set only through the ref arguments.
+    /// </summary>
+    public bool TryComputeCircumradius<T>(dense2D<T> points, Edge<T0> edge, vector_fixed<T> center, ref double radius) where T : new()
+    {
+        dynamic i = edge.GetNode(0);
+        dynamic j = edge.GetNode(1);
+        vector_fixed<T> k = new vector_fixed<T>(points[i], points, 3);
+        vector_fixed<T> l = new vector_fixed<T>(points[j], points, 3);
+        return TryComputeCircumcircleAt<T>(points, 0, this.NodeVector, k, l, ref center, ref radius);
+    }
+    public bool TryComputeCircumcircle<T>(dense2D<T> points, vector_fixed<T> first, vector_fixed<T> second, vector_fixed<T> center, ref double radius) where T : new()
+    {
+        return DynamicPredicates<T0>.TryComputeCircumcircleAt<T>(points, 0u, this.NodeVector, first, second, ref center, ref radius);
     }
     /// <summary>
     /// Delegates to a helper that also uses the tolerance and the strict flag. The boolean result

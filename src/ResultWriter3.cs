@@ -360,14 +360,14 @@ internal sealed class ResultWriter3
                                     iqb = Math.Max(1, j - ibl);
                                     nq = 1 + iqaend - iqb;
                                     iqaend = Math.Min(iqaend + kd, iqend);
-                                    blockCounter.ApplyRotation(nq, ref q, iqb + (j - 1) * ldq + qShift, 1, ref q, iqb + j * ldq + qShift, 1, d[j + dShift], -work[j + workShift]);
+                                    blockCounter.ApplyRotation(nq, ref q, iqb + (j - 1) * ldq + qShift, 1, ref q, iqb + j * ldq + qShift, 1, d[j + dShift], work[j + workShift]);
                                 }
                             }
                             else
                             {
                                 for (j = j1; j <= j2; j += kd1)
                                 {
-                                    blockCounter.ApplyRotation(n, ref q, 1 + (j - 1) * ldq + qShift, 1, ref q, 1 + j * ldq + qShift, 1, d[j + dShift], -work[j + workShift]);
+                                    blockCounter.ApplyRotation(n, ref q, 1 + (j - 1) * ldq + qShift, 1, ref q, 1 + j * ldq + qShift, 1, d[j + dShift], work[j + workShift]);
                                 }
                             }
                         }

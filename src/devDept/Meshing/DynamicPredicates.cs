@@ -121,4 +121,70 @@ using devDept.Meshing;
 
         static public bool IsRejected<T>(dense2D<T> temp, uint state, vector_fixed<T0> mesh, vector_fixed<T> inflow_truth, vector_fixed<T> alpha, Double dt, bool inflow_truth_T) where T : new()
             => ClassifyCell<T>(temp, state, mesh, inflow_truth, alpha, dt, inflow_truth_T) == -1;
+
+        /// <summary>
+        /// Distance from point to the triangle whose node ids start at state in mesh: zero inside,
+        /// else the distance to the nearest side.
+        /// </summary>
+        static public void ComputeDistanceToAt<T>(dense2D<T> temp, uint state, vector_fixed<T0> mesh, ref Double distance, vector_fixed<T> point) where T : new()
+        {
+            Double px = (dynamic)point[0], py = (dynamic)point[1];
+            Double[] x = new Double[3], y = new Double[3];
+            for (uint k = 0; k < 3; k++)
+            {
+                uint col = temp.data_col((uint)(dynamic)mesh[state + k]);
+                x[k] = (dynamic)temp.getAt(col);
+                y[k] = (dynamic)temp.getAt(col + 1);
+            }
+
+            var inside = true;
+            var area = (x[1] - x[0]) * (y[2] - y[0]) - (y[1] - y[0]) * (x[2] - x[0]);
+            distance = Double.MaxValue;
+            for (var k = 0; k < 3; k++)
+            {
+                var l = (k + 1) % 3;
+                Double ex = x[l] - x[k], ey = y[l] - y[k];
+                // The point is inside when it lies on the same side of every edge as the triangle.
+                if ((ex * (py - y[k]) - ey * (px - x[k])) * area < 0)
+                { inside = false; }
+                var length2 = ex * ex + ey * ey;
+                var t = length2 > 0 ? Math.Max(0.0, Math.Min(1.0, ((px - x[k]) * ex + (py - y[k]) * ey) / length2)) : 0.0;
+                Double dx = x[k] + t * ex - px, dy = y[k] + t * ey - py;
+                distance = Math.Min(distance, Math.Sqrt(dx * dx + dy * dy));
+            }
+
+            if (inside)
+            { distance = 0.0; }
+        }
+
+        /// <summary>
+        /// Circle through first, second and the node of the triangle (ids from state in mesh) that
+        /// lies farthest from the line through them. False when the three points are collinear.
+        /// </summary>
+        static public bool TryComputeCircumcircleAt<T>(dense2D<T> temp, uint state, vector_fixed<T0> mesh, vector_fixed<T> first, vector_fixed<T> second, ref vector_fixed<T> center, ref Double radius) where T : new()
+        {
+            Double ax = (dynamic)first[0], ay = (dynamic)first[1];
+            Double bx = (dynamic)second[0], by = (dynamic)second[1];
+            Double cx = 0.0, cy = 0.0, far = -1.0;
+            for (uint k = 0; k < 3; k++)
+            {
+                uint col = temp.data_col((uint)(dynamic)mesh[state + k]);
+                Double x = (dynamic)temp.getAt(col), y = (dynamic)temp.getAt(col + 1);
+                var offLine = Math.Abs((bx - ax) * (y - ay) - (by - ay) * (x - ax));
+                if (offLine > far)
+                { far = offLine; cx = x; cy = y; }
+            }
+
+            var d = 2.0 * (ax * (by - cy) + bx * (cy - ay) + cx * (ay - by));
+            if (d == 0.0)
+            { return false; }
+
+            Double a2 = ax * ax + ay * ay, b2 = bx * bx + by * by, c2 = cx * cx + cy * cy;
+            Double ux = (a2 * (by - cy) + b2 * (cy - ay) + c2 * (ay - by)) / d;
+            Double uy = (a2 * (cx - bx) + b2 * (ax - cx) + c2 * (bx - ax)) / d;
+            center[0] = (dynamic)ux;
+            center[1] = (dynamic)uy;
+            radius = Math.Sqrt((ax - ux) * (ax - ux) + (ay - uy) * (ay - uy));
+            return true;
+        }
     }
