@@ -563,6 +563,67 @@ internal static class EventLocator
     }
 
     /// <summary>
+    /// Fills ivscale with one entry per entry of scale: the square root of the curvature, at that
+    /// point, of the chain of X columns that scale lists. The curvature is the inverse radius of the
+    /// circle through the point and its two neighbours in the chain; the two ends of the chain and
+    /// points on a straight or folded stretch get 0. For a chordal tolerance d, sqrt(8 d) divided
+    /// by this value is the chord whose sagitta on that circle is d, which is the bound that
+    /// ComputeWeights puts on the weights.
+    /// </summary>
+    /// <param name="X">Columns of the chain points.</param>
+    /// <param name="scale">Columns of X, in chain order.</param>
+    /// <param name="ivscale">Output values, one per entry of scale.</param>
+    /// <returns>0, or -199 when ivscale could not be sized.</returns>
+    public static int ejj<T, V>(dense2D<T> X, dense1D<V> scale, dense1D<T> ivscale)
+            where T : new()
+            where V : new()
+    {
+        uint count = scale.GetRowCount();
+        uint rows = X.rows();
+
+        ivscale.clear();
+        if (!ivscale.resize(count))
+            return -199;
+
+        for (uint h = 0u; h < count; h++)
+        {
+            double value = 0.0;
+
+            if (h > 0u && h + 1u < count)
+            {
+                uint previous = Convert.ToUInt32(scale.getAt(h - 1u));
+                uint current = Convert.ToUInt32(scale.getAt(h));
+                uint next = Convert.ToUInt32(scale.getAt(h + 1u));
+
+                // a and b are the sides that meet at the point, c the chord between its
+                // neighbours: the curvature is 2 |a x b| / (|a| |b| |c|), with |a x b| squared
+                // taken as |a|^2 |b|^2 - (a.b)^2 so that 2 and 3 rows both work.
+                double aa = 0.0, bb = 0.0, cc = 0.0, ab = 0.0;
+                for (uint k = 0u; k < rows; k++)
+                {
+                    double p = Convert.ToDouble(X.getAt(k, previous));
+                    double q = Convert.ToDouble(X.getAt(k, current));
+                    double s = Convert.ToDouble(X.getAt(k, next));
+                    aa += (q - p) * (q - p);
+                    bb += (s - q) * (s - q);
+                    cc += (s - p) * (s - p);
+                    ab += (q - p) * (s - q);
+                }
+
+                double lengths = aa * bb * cc;
+                double cross = aa * bb - ab * ab;
+                if (lengths > 0.0 && cross > 0.0)
+                    value = Math.Sqrt(2.0 * Math.Sqrt(cross) / Math.Sqrt(lengths));
+            }
+
+            dynamic entry = value;
+            ivscale.insert(h, entry);
+        }
+
+        return 0;
+    }
+
+    /// <summary>
     /// Builds a member-invocation binder with one argument info per flag. The flag order must match
     /// the delegate's parameters after the CallSite, including the receiver. StaticType marks a
     /// receiver passed as a Type.

@@ -119,6 +119,113 @@ internal static class MeshExpansion
 
 
     /// <summary>
+    /// Rotation counterpart of ExpandSegment: appends N copies of the selected column of X turned
+    /// about the point C by the rotation vector R (its length is the angle) scaled with each
+    /// sample, and records the selected column followed by the index of every added column in S.
+    /// </summary>
+    public static int
+    gsk<SO_t, SI_t>(dense2D<SO_t> X,
+                    uint i,
+                    vector_fixed<SO_t> C,
+                    vector_fixed<SO_t> R,
+                    double start,
+                    double end,
+                    uint N,
+                    bool abs,
+                    dense1D<SI_t> S)
+    where SO_t : new()
+    where SI_t : new()
+    {
+        double r = 0.0;
+        uint I, count;
+        double sum;
+        count = X.cols();
+        // The rotation works on 3-row columns only.
+        if (X.rows() != 3u || C.size() != 3u || R.size() != 3u)
+        {
+            return -1;
+        }
+        if (i >= count)
+        {
+            return -2;
+        }
+
+        vector_fixed<SO_t> u, w, axis;
+        u = new vector_fixed<SO_t>(3u);
+        w = new vector_fixed<SO_t>(3u);
+        axis = new vector_fixed<SO_t>(3u);
+        // u is the selected column taken relative to C; it is kept apart from X because pushing
+        // new columns can move X's storage.
+        VectorMath.SubtractVectorFromDense<SO_t>(X.data_col(i), X, 0u, C, 0u, u);
+        // The length of the swept arc is the angle times the distance to the axis, that is
+        // |u x R|.
+        VectorMath.CrossProductVectors<SO_t>(0u, u, 0u, R, 0u, w);
+        r = VectorMath2.Length<SO_t>(w);
+
+        // The same checks and count derivation as ExpandSegment, on the arc length.
+        if (N == 0 && r == 0)
+        {
+            return -3;
+        }
+        if (N == 0 && start <= 0)
+        {
+            return -4;
+        }
+        if (N == 0 && end <= 0)
+        {
+            return -5;
+        }
+
+        if (N == 0)
+        {
+            r = SamplerBase.val(r, start, end, false);
+            N = Convert.ToUInt32(SamplerBase.fzc(r, abs ? 2u : 1u));
+            N = Math.Max(N, 1u);
+        }
+
+        if (!X.reserve(X.rows(), X.cols() + N, 1u))
+            return -199;
+
+        if (!S.reserve(S.GetRowCount() + N + 1u, 1u))
+            return -199;
+
+        RodriguesRotation<SO_t> rotation = new RodriguesRotation<SO_t>();
+
+        dynamic row = i;
+        S.push_back(row);
+
+        double step = 1.0 / (double)N;
+
+        for (I = 1; I <= N; ++I)
+        {
+            sum = I * step;
+            if (start > 0 && end > 0)
+            {
+                sum = SamplerBase.fzd(sum, start, end);
+            }
+
+            // The sample scales the rotation vector, so the last column is turned by all of R.
+            dynamic angle = sum;
+            VectorMath.ApplyScalarToVector<SO_t>((SO_t)angle, R, axis);
+            rotation.ComputeFromVector(axis);
+
+            // w = C + rotation * u
+            VectorMath.CopyVectorToVector<SO_t, SO_t>(C, w);
+            MatrixAlgorithms.DispatchFixedSolve<SO_t>(rotation.ExponentialMatrix, u, w, 1);
+
+            MatrixAlgorithms.push_back<SO_t, SO_t>(w, X);
+
+            dynamic column = count;
+            S.push_back(column);
+
+            ++count;
+        }
+
+        return 0;
+    }
+
+
+    /// <summary>
     /// Clamps the weight stored for each index in scale to [0, maxb], where maxb comes from bb and
     /// a per-index scale that ejj computes.
     /// </summary>
