@@ -43,7 +43,7 @@ internal sealed class DenseSolver3 {
     return 0;
   }
 
-  private static void InterpolateMissingValues<T, V>(dense2D<T> nodes, dense2D<V> elements, dense2D<V> neighbors, dense1D<V> nodeElements, ResizableVector<T> values, dense1D<V> targetNodes, bool skipValid) where T: new()where V: new() {
+  internal static void InterpolateMissingValues<T, V>(dense2D<T> nodes, dense2D<V> elements, dense2D<V> neighbors, dense1D<V> nodeElements, ResizableVector<T> values, dense1D<V> targetNodes, bool skipValid) where T: new()where V: new() {
     MutableScalar value;
     bool found;
     uint node, k;

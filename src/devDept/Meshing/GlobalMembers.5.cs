@@ -169,69 +169,16 @@ namespace devDept.Meshing
 
 			ResizableVector<T> hm = new ResizableVector<T>(M, cache);
 
-			InterpolateMetricField(P, C, VV, A, hm, nodes, invalid_metrics_only);
+			DenseSolver3.InterpolateMissingValues(P, C, VV, A, hm, nodes, invalid_metrics_only);
 
 			return 0;
 		}
 
-		/// <summary>
-		/// Fills hm at the listed nodes that have no element attached (A is uint.MaxValue there):
-		/// by linear interpolation in the background tetrahedron (C, neighbours VV) that contains
-		/// the node, else by copying the value of the nearest node. With invalid_metrics_only, a
-		/// node that already holds a positive finite value keeps it.
-		/// </summary>
 		private static void InterpolateMetricField<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, ResizableVector<T> hm, dense1D<V> nodes, bool invalid_metrics_only)
 			where T : new()
 			where V : new()
 		{
 			uint num_to_interpolate = P.cols();
-			MutableScalar value = new MutableScalar();
-			MeshElementIndex<T, V> index = new MeshElementIndex<T, V>(P, C, VV, A);
-			vector_fixed<T> point = new vector_fixed<T>(3);
-			vector_fixed<T> weights = new vector_fixed<T>(3);
-			ConvergenceFlag flag = new ConvergenceFlag(new UnsignedCounter(1), 4);
-			dynamic invalid = uint.MaxValue;
-
-			index.ComputeSeedRange();
-			hm.resize(num_to_interpolate);
-			for (uint k = 0; k < nodes.GetRowCount(); k++)
-			{
-				dynamic entry = nodes.getAt(k);
-				uint node = entry;
-				// Nodes attached to an element keep their value.
-				if (A[node] != invalid)
-				{
-					continue;
-				}
-				hm.get_val(node, value);
-				if (invalid_metrics_only && value.IsPositiveFinite())
-				{
-					continue;
-				}
-				// The search seed is reset for each node.
-				uint element = invalid;
-				bool found;
-				VectorMath.CopyDenseToVector3<T>(P.data_col(node), P, 0, point);
-				found = index.FindElementContaining(point, ref element, weights, 0.000001, true, flag);
-				if (found)
-				{
-					found = Domain.ProcessTetrahedronByIndex<T, V>(weights, new TetrahedronElement<V>(C.data_col(element), C), value, hm);
-				}
-				else
-				{
-					uint nearest = index.FindClosestNode(point);
-					found = nearest != invalid;
-					if (found)
-					{
-						hm.get_val(nearest, value);
-					}
-				}
-				// A node filled here can be the nearest node of a later one.
-				if (found)
-				{
-					hm.set_val(node, (double)value);
-				}
-			}
 		}
 
 		public static int interpolate_metrics<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense2D<T> M, bool invalid_metrics_only)
@@ -306,10 +253,10 @@ namespace devDept.Meshing
 		}
 
 		/// <summary>
-		/// Tensor counterpart of InterpolateMetricField: the 6 components of a node's column are
-		/// interpolated linearly in the containing background tetrahedron, or copied from the
-		/// nearest node. With invalid_metrics_only, a column whose components are all finite and
-		/// not all zero is kept.
+		/// Tensor counterpart of DenseSolver3.InterpolateMissingValues: the 6 components of a
+		/// node's column are interpolated linearly in the containing background tetrahedron, or
+		/// copied from the nearest node. With invalid_metrics_only, a column whose components are
+		/// all finite and not all zero is kept.
 		/// </summary>
 		private static void InterpolateMetricTensors<T, V>(dense2D<T> P, dense2D<V> C, dense2D<V> VV, dense1D<V> A, dense2D<T> M, dense1D<V> nodes, bool invalid_metrics_only)
 			where T : new()

@@ -127,13 +127,13 @@ public static partial class GlobalMembers
     {
       if (nodes_over_facets)
       {
-        ret = __move_facet_nodes_from_node_over_facet(nodes, triangles, normals, nmap, nfacets, (dynamic)duplicate_facets, 1, unique_nodes, work_triangs, context, (dynamic)xxv);
+        ret = TraverseNodes(nodes, triangles, normals, nmap, nfacets, (dynamic)duplicate_facets, 1, unique_nodes, work_triangs, context, (dynamic)xxv);
       }
 
       // The merge pass runs only when the facet pass was skipped or returned 0.
       if ((0 == ret) && (merge_common_nodes))
       {
-        ret = __move_facet_nodes_from_node_over_facet(nodes, triangles, normals, nmap, nfacets, (dynamic)duplicate_facets, -1, unique_nodes, work_triangs, context, (dynamic)xxv);
+        ret = TraverseNodes(nodes, triangles, normals, nmap, nfacets, (dynamic)duplicate_facets, -1, unique_nodes, work_triangs, context, (dynamic)xxv);
       }
 
       // Any negative pass result is reported as -4.
@@ -161,17 +161,6 @@ public static partial class GlobalMembers
     return (int)(nodes.cols() - before);
   }
 
-  /// <summary>
-  /// Stand-in for the pass that ApplyAssembly reaches through a late-bound call whose member name
-  /// is hidden (the unassigned AssemblySites.UpdateMatrixSite has its shape). No body of that pass
-  /// is in the code, so it stops here, as the late-bound call would.
-  /// </summary>
-  private static int __move_facet_nodes_from_node_over_facet<T, V>(dense2D<T> nodes, dense2D<V> triangles, dense2D<V> normals, dense1D<V> nmap, dense2D<V> nfacets, object duplicate_facets, int direction, HashSet<V> unique_nodes, dense2D<V> work_triangs, TraversalContext context, object xxv)
-    where T : new()
-    where V : new()
-  {
-    throw new NotSupportedException();
-  }
 
 }
 
