@@ -6,6 +6,24 @@ namespace devDept.Meshing
     {
         #region For internal use only!
 
+        private static void AssignNodeIds<T, V>(dense2D<T> positions, dense2D<V> connect, dense1D<V> nodes, uint elementIndex, object context) where T : new() where V : new()
+        {
+            vector_fixed<T> vn = new vector_fixed<T>(positions.data_col(elementIndex), (dense1D<T>)positions, 3u);
+            dynamic columns = positions.cols();
+            uint node = 0;
+            uint localId = 0;
+
+            MatrixAlgorithms.push_back(vn, positions);
+            for (uint index = nodes.begin(); index != nodes.end(); index++)
+            {
+                dynamic element = nodes.getAt(index);
+                node = connect.getAt(element);
+                localId = TetrahedronElement<V>.local_node_ID(elementIndex, node, connect);
+                TetrahedronElement<V>.GetNodeCountFor(node);
+                connect.push_back((dynamic)(node + localId), columns);
+            }
+        }
+
         private static void RenumberNodes<V>(dense2D<V> connect, uint firstId, Dictionary<uint, uint> map) where V : new()
         {
             uint row, node;
