@@ -198,7 +198,7 @@ internal sealed class MeshElementIndex<T0, T1> where T0 : new() where T1 : new()
 
         // A located element that the check rejects counts as not found, and id goes back to the
         // sentinel, so the fallback below can still run.
-        if (result == 1 && !check.accept(id))
+        if (result == 1 && !check.functorMethod(id))
         {
             result = 0;
             id = not_found;
@@ -230,7 +230,7 @@ internal sealed class MeshElementIndex<T0, T1> where T0 : new() where T1 : new()
                 id = element_id;
                 result = NearestNodeFinder.jkg<T0, T1>(_P, _T, _TT, p, ref id, eps, edges_comp, t_pt_cell_estimate);
 
-                if (result == 1 && !check.accept(id))
+                if (result == 1 && !check.functorMethod(id))
                     result = 0;
             }
         }
