@@ -391,6 +391,7 @@ namespace devDept.Meshing
 			var tetra = new TetrahedronElement<V>();
 			var edge_map = new Dictionary<Edge<V>, uint>(new Edge<V>.EdgeHashTable(8));
 			var face_map = new Dictionary<DynamicPredicates<V>, uint>(new DynamicPredicates<V>.HashTableComparer(8));
+			var quad_map = new Dictionary<DynamicPredicates<V>, uint>(new DynamicPredicates<V>.HashTableComparer(8));
 
 			if (num_hexa + num_wedge + num_pyramid + num_tetra == 0)
 			{
@@ -505,7 +506,18 @@ namespace devDept.Meshing
 				// This can advance new_node: each edge that receives Ne nodes gets its node
 				// indices here, before any array is resized.
 				ContourExtractor.AssignNodeIndices(connectT4, Ne, ref new_node, edge_map, tetra);
+				NumberSides(connectH8, HexaEdges, Ne, ref new_node, edge_map);
+				NumberSides(connectW6, WedgeEdges, Ne, ref new_node, edge_map);
+				NumberSides(connectP5, PyramidEdges, Ne, ref new_node, edge_map);
 			}
+
+			// Face nodes are numbered next, so that pos below grows by them too.
+			NumberSides(connectT4, TetraTriangles, Nft, ref new_node, face_map);
+			NumberSides(connectW6, WedgeTriangles, Nft, ref new_node, face_map);
+			NumberSides(connectP5, PyramidTriangles, Nft, ref new_node, face_map);
+			NumberSides(connectH8, HexaQuads, Nfq, ref new_node, quad_map);
+			NumberSides(connectW6, WedgeQuads, Nfq, ref new_node, quad_map);
+			NumberSides(connectP5, PyramidQuads, Nfq, ref new_node, quad_map);
 
 			dynamic double0 = 0.0;
 
@@ -532,7 +544,23 @@ namespace devDept.Meshing
 			ApplyWeightedSegments<T, V>(pos, Ne, num_nodes_init, edge_map);
 			ProcessColumns<V>(edge_map, Ne, connectT4, tetra);
 			RegisterFaceKeys<V>(connectT4, Ne, Nft, face_map, tetra);
-			EmitInteriorNodes<T, V>(pos, connectT4, Ne, Nfq, Nft, Nti, new_node, tetra);
+
+			// Each column holds its vertices, Ne nodes per edge, Nft per triangle, Nfq per
+			// quadrangle, then its interior nodes; interior ids follow the face nodes, hexahedra
+			// first, in the order of the pos resize above.
+			FillSides<T, V>(pos, connectH8, HexaEdges, Ne, 8, edge_map, num_nodes_init);
+			FillSides<T, V>(pos, connectW6, WedgeEdges, Ne, 6, edge_map, num_nodes_init);
+			FillSides<T, V>(pos, connectP5, PyramidEdges, Ne, 5, edge_map, num_nodes_init);
+			FillSides<T, V>(pos, connectT4, TetraTriangles, Nft, 4 + 6 * Ne, face_map, num_nodes_init);
+			FillSides<T, V>(pos, connectW6, WedgeTriangles, Nft, 6 + 9 * Ne, face_map, num_nodes_init);
+			FillSides<T, V>(pos, connectP5, PyramidTriangles, Nft, 5 + 8 * Ne, face_map, num_nodes_init);
+			FillSides<T, V>(pos, connectH8, HexaQuads, Nfq, 8 + 12 * Ne, quad_map, num_nodes_init);
+			FillSides<T, V>(pos, connectW6, WedgeQuads, Nfq, 6 + 9 * Ne + 2 * Nft, quad_map, num_nodes_init);
+			FillSides<T, V>(pos, connectP5, PyramidQuads, Nfq, 5 + 8 * Ne + 4 * Nft, quad_map, num_nodes_init);
+			PlaceInteriorNodes<T, V>(pos, connectH8, 8, Nhi, new_node);
+			PlaceInteriorNodes<T, V>(pos, connectW6, 6, Nwi, new_node + Nhi * num_hexa);
+			PlaceInteriorNodes<T, V>(pos, connectP5, 5, Npi, new_node + Nhi * num_hexa + Nwi * num_wedge);
+			EmitInteriorNodes<T, V>(pos, connectT4, Ne, Nfq, Nft, Nti, new_node + Nhi * num_hexa + Nwi * num_wedge + Npi * num_pyramid, tetra);
 
 			return 0;
 		}
@@ -554,31 +582,7 @@ namespace devDept.Meshing
 				return;
 			}
 
-			// Interior nodes take the ids from new_node on, Nti per tetrahedron, in the last Nti
-			// rows of its column. One node sits at the centroid; four sit at barycentric weights
-			// 2/5 on their own vertex and 1/5 on the others.
-			uint num_rows = pos.rows();
-			uint first_row = connect.rows() - Nti;
-			for (uint t = 0; t < num_cells; ++t)
-			{
-				for (uint k = 0; k < Nti; ++k)
-				{
-					uint node = new_node + t * Nti + k;
-					dynamic id = node;
-					connect.insertAt(first_row + k, t, (V)id);
-					for (uint r = 0; r < num_rows; ++r)
-					{
-						double sum = 0.0;
-						for (uint v = 0; v < num_vertices_per_tet; ++v)
-						{
-							double weight = Nti == 1 ? 0.25 : (v == k ? 0.4 : 0.2);
-							sum += weight * System.Convert.ToDouble(pos.getAt(r, System.Convert.ToUInt32(connect.getAt(v, t))));
-						}
-						dynamic coordinate = sum;
-						pos.insertAt(r, node, (T)coordinate);
-					}
-				}
-			}
+			PlaceInteriorNodes<T, V>(pos, connect, num_vertices_per_tet, Nti, new_node);
 
 			for (uint t = 0; t < num_cells; ++t)
 			{
@@ -633,9 +637,8 @@ namespace devDept.Meshing
 		}
 
 		/// <summary>
-		/// Records a face the first time it is met: map[key] becomes offset, the position of the
-		/// first of its count node slots in the connectivity storage. A face shared by two
-		/// elements keeps the slots of the first one.
+		/// Records a side the first time it is met: map[key] becomes offset, the first of the count
+		/// slots it reserves. A side shared by two elements keeps the slots of the first one.
 		/// </summary>
 		private static void ReserveSlots(object key, object map, uint count, uint offset)
 		{
@@ -644,6 +647,226 @@ namespace devDept.Meshing
 			if (!faces.ContainsKey(face))
 			{
 				faces[face] = offset;
+			}
+		}
+
+		// Local sides by local vertex. The code fixes the vertex order only (bottom face, then the
+		// top face or the apex); the rest follows the ordinary convention of HEXA20/27,
+		// WEDGE15/18 and PYRAMID13/14: the edges of the bottom, of the top, then the rising ones;
+		// the faces with outward normals, bottom, top, then the sides in the order of the bottom
+		// edges. The tetrahedron's faces are those of TetrahedronElement.CopyFaceIndices (face t
+		// opposite node t); its edges are TetrahedronElement's own.
+		private static readonly uint[][] TetraTriangles = { new uint[] { 1, 2, 3 }, new uint[] { 2, 0, 3 }, new uint[] { 1, 3, 0 }, new uint[] { 2, 1, 0 } };
+
+		private static readonly uint[][] HexaEdges = { new uint[] { 0, 1 }, new uint[] { 1, 2 }, new uint[] { 2, 3 }, new uint[] { 3, 0 }, new uint[] { 4, 5 }, new uint[] { 5, 6 },
+			new uint[] { 6, 7 }, new uint[] { 7, 4 }, new uint[] { 0, 4 }, new uint[] { 1, 5 }, new uint[] { 2, 6 }, new uint[] { 3, 7 } };
+
+		private static readonly uint[][] HexaQuads = { new uint[] { 0, 3, 2, 1 }, new uint[] { 4, 5, 6, 7 }, new uint[] { 0, 1, 5, 4 }, new uint[] { 1, 2, 6, 5 },
+			new uint[] { 2, 3, 7, 6 }, new uint[] { 3, 0, 4, 7 } };
+
+		private static readonly uint[][] WedgeEdges = { new uint[] { 0, 1 }, new uint[] { 1, 2 }, new uint[] { 2, 0 }, new uint[] { 3, 4 }, new uint[] { 4, 5 }, new uint[] { 5, 3 },
+			new uint[] { 0, 3 }, new uint[] { 1, 4 }, new uint[] { 2, 5 } };
+
+		private static readonly uint[][] WedgeTriangles = { new uint[] { 0, 2, 1 }, new uint[] { 3, 4, 5 } };
+
+		private static readonly uint[][] WedgeQuads = { new uint[] { 0, 1, 4, 3 }, new uint[] { 1, 2, 5, 4 }, new uint[] { 2, 0, 3, 5 } };
+
+		private static readonly uint[][] PyramidEdges = { new uint[] { 0, 1 }, new uint[] { 1, 2 }, new uint[] { 2, 3 }, new uint[] { 3, 0 }, new uint[] { 0, 4 }, new uint[] { 1, 4 },
+			new uint[] { 2, 4 }, new uint[] { 3, 4 } };
+
+		private static readonly uint[][] PyramidTriangles = { new uint[] { 0, 1, 4 }, new uint[] { 1, 2, 4 }, new uint[] { 2, 3, 4 }, new uint[] { 3, 0, 4 } };
+
+		private static readonly uint[][] PyramidQuads = { new uint[] { 0, 3, 2, 1 } };
+
+		/// <summary>
+		/// The map key of a local side of the element whose column starts at cell_col: an edge for
+		/// two nodes, a triangle for three. A quadrangle is keyed by the triangle of its smallest
+		/// node and that node's two neighbours, which no other side of a conforming mesh has.
+		/// </summary>
+		private static object SideKey<V>(dense2D<V> connect, uint cell_col, uint[] side)
+			where V : new()
+		{
+			uint first = 0;
+
+			if (side.Length == 2)
+			{
+				var edge = new Edge<V>();
+				edge.SetNode(0, connect.getAt(cell_col + side[0]));
+				edge.SetNode(1, connect.getAt(cell_col + side[1]));
+				return edge;
+			}
+
+			if (side.Length == 4)
+			{
+				for (uint k = 1; k < 4; ++k)
+				{
+					if (System.Convert.ToUInt32(connect.getAt(cell_col + side[k])) < System.Convert.ToUInt32(connect.getAt(cell_col + side[first])))
+					{
+						first = k;
+					}
+				}
+				// start at the neighbour before the smallest node
+				first += 3;
+			}
+
+			var triangle = new DynamicPredicates<V>();
+			for (uint k = 0; k < 3; ++k)
+			{
+				triangle.nodes()[k] = connect.getAt(cell_col + side[(first + k) % side.Length]);
+			}
+			return triangle;
+		}
+
+		/// <summary>
+		/// Numbers the nodes of the given sides of every element before any array grows, as
+		/// ContourExtractor.AssignNodeIndices does for the edges of tetrahedra: a side met for the
+		/// first time reserves count ids from new_node on; a side already in map, from an earlier
+		/// element or a boundary table, keeps its own.
+		/// </summary>
+		private static void NumberSides<V>(dense2D<V> connect, uint[][] sides, uint count, ref uint new_node, object map)
+			where V : new()
+		{
+			var num_cells = connect.cols();
+			dynamic nodes = map;
+
+			if (count == 0)
+			{
+				return;
+			}
+
+			for (uint t = 0; t < num_cells; ++t)
+			{
+				uint cell_col = connect.data_col(t);
+
+				foreach (uint[] side in sides)
+				{
+					int known = nodes.Count;
+					ReserveSlots(SideKey<V>(connect, cell_col, side), map, count, new_node);
+					if (nodes.Count != known)
+					{
+						new_node += count;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes the nodes numbered by NumberSides into the element columns, side s in the count
+		/// rows from first_row + s * count. Edge nodes go through MergeSortedRange, as in
+		/// ProcessColumns; their points come from ApplyWeightedSegments. Face nodes take the ids
+		/// from map[key] on and, when they are new (num_nodes_init or above), their points are
+		/// placed as on a boundary face: ContourExtractor.FillWeights on a triangle,
+		/// InterpolateQuad (an n by n grid) on a quadrangle. A shared face is placed again by each
+		/// of its elements; its ids keep the order of the first one.
+		/// </summary>
+		private static void FillSides<T, V>(dense2D<T> pos, dense2D<V> connect, uint[][] sides, uint count, uint first_row, object map, uint num_nodes_init)
+			where T : new()
+			where V : new()
+		{
+			var num_cells = connect.cols();
+			dynamic nodes = map;
+			var face = new dense2D<V>(4 + count, 1);
+			var sizes = new ResizableVector<T>(new SegmentSampler(pos.rows()));
+
+			if (count == 0)
+			{
+				return;
+			}
+
+			for (uint t = 0; t < num_cells; ++t)
+			{
+				uint cell_col = connect.data_col(t);
+
+				for (uint s = 0; s < sides.Length; ++s)
+				{
+					object key = SideKey<V>(connect, cell_col, sides[s]);
+					uint start = cell_col + first_row + s * count;
+
+					if (sides[s].Length == 2)
+					{
+						MergeSortedRange<V>((Edge<V>)key, map, count, start, connect);
+						continue;
+					}
+
+					dynamic side_key = key;
+					uint node = nodes[side_key];
+					for (uint k = 0; k < count; ++k)
+					{
+						dynamic id = node + k;
+						connect.insert(start + k, (V)id);
+					}
+
+					if (node < num_nodes_init)
+					{	// nodes of a boundary face, already in pos
+						continue;
+					}
+
+					// The corners go into a one-column face table, where the placement also
+					// writes the ids after them.
+					for (uint k = 0; k < sides[s].Length; ++k)
+					{
+						face.insert(k, connect.getAt(cell_col + sides[s][k]));
+					}
+					if (sides[s].Length == 3)
+					{
+						ContourExtractor.FillWeights<T, V>(pos, 0u, face, 0u, count, node, sizes);
+					}
+					else
+					{
+						ContourExtractor.InterpolateQuad<T, V>(pos, 0u, face, 0u, (uint)Math.Sqrt(count), node, sizes);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Interior nodes take the ids from first_node on, count per element, in the last count
+		/// rows of its column. One node sits at the centroid. In a hexahedron the count is n^3 and
+		/// the nodes form the n by n by n grid of its trilinear map (the ordinary convention, as
+		/// InterpolateQuad on a quadrangle); elsewhere node k is drawn to vertex k, with weight
+		/// 2 / (nv + 1) there and 1 / (nv + 1) on the other vertices (2/5 and 1/5 in a
+		/// tetrahedron).
+		/// </summary>
+		private static void PlaceInteriorNodes<T, V>(dense2D<T> pos, dense2D<V> connect, uint nv, uint count, uint first_node)
+			where T : new()
+			where V : new()
+		{
+			var num_cells = connect.cols();
+			uint num_rows = pos.rows();
+			uint first_row = connect.rows() - count;
+			uint n = (uint)Math.Round(Math.Pow(count, 1.0 / 3));
+			var weights = new double[nv];
+
+			for (uint t = 0; t < num_cells; ++t)
+			{
+				for (uint k = 0; k < count; ++k)
+				{
+					uint node = first_node + t * count + k;
+					dynamic id = node;
+					connect.insertAt(first_row + k, t, (V)id);
+					for (uint v = 0; v < nv; ++v)
+					{
+						if (nv == 8)
+						{	// grid point (x, y, z); vertices 0 to 3 at z = 0 and 4 to 7 above them
+							double x = (k % n + 1.0) / (n + 1), y = (k / n % n + 1.0) / (n + 1), z = (k / (n * n) + 1.0) / (n + 1);
+							weights[v] = (v % 4 == 1 || v % 4 == 2 ? x : 1 - x) * (v % 4 >= 2 ? y : 1 - y) * (v >= 4 ? z : 1 - z);
+						}
+						else
+						{
+							weights[v] = count == 1 ? 1.0 / nv : (v == k ? 2.0 : 1.0) / (nv + 1);
+						}
+					}
+					for (uint r = 0; r < num_rows; ++r)
+					{
+						double sum = 0.0;
+						for (uint v = 0; v < nv; ++v)
+						{
+							sum += weights[v] * System.Convert.ToDouble(pos.getAt(r, System.Convert.ToUInt32(connect.getAt(v, t))));
+						}
+						dynamic coordinate = sum;
+						pos.insertAt(r, node, (T)coordinate);
+					}
+				}
 			}
 		}
 
