@@ -15,9 +15,9 @@ internal static class BannerPrinter
   {
     int length1 = left.Length;
     int length2 = right.Length;
-    // The padding result is discarded; a negative difference makes Convert.ToUInt32 throw
-    // OverflowException.
-    _ = Convert.ToUInt32(width - length1 - length2 - 5) / 2U;
+    // The padding result is discarded; a negative difference is clamped to zero
+    // before conversion.
+    _ = Convert.ToUInt32(Math.Max(0, width - length1 - length2 - 5)) / 2U;
     string line = new string(new char[256]);
     Console.WriteLine("");
     Console.WriteLine("");
