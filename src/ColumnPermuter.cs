@@ -101,14 +101,15 @@ internal sealed class ColumnPermuter<T> where T : new()
     /// <param name="second"></param>
     /// <param name="buffer"></param>
     /// <param name="count"></param>
-    private void __swap_cols(uint first, uint second, dense1D<T> buffer, uint count)
+    /// <param name="matrix"></param>
+    private void __swap_cols(uint first, uint second, dense1D<T> buffer, uint count, dense2D<T> matrix)
     {
         buffer.resize(count);
         // The first column is saved to the buffer before it is overwritten, so these three copies
         // must stay in this order.
-        VectorMath.CopyDense2DRange<T>(first, MainMatrix, buffer.data(), MainMatrix, count);
-        VectorMath.CopyDense2DRange<T>(second, MainMatrix, first, MainMatrix, count);
-        VectorMath.CopyDense2DRange<T>(buffer.data(), MainMatrix, second, MainMatrix, count);
+        VectorMath.CopyDense1DRange<T>(first, matrix, buffer.data(), buffer, count);
+        VectorMath.CopyDense2DRange<T>(second, matrix, first, matrix, count);
+        VectorMath.CopyDense1DRange<T>(buffer.data(), buffer, second, matrix, count);
     }
 
     /// <summary>
@@ -119,12 +120,12 @@ internal sealed class ColumnPermuter<T> where T : new()
     /// <param name="buffer"></param>
     private void __swap_cols(uint first, uint second, dense1D<T> buffer)
     {
-        __swap_cols(MainMatrix.data_col(first), MainMatrix.data_col(second), buffer, MainMatrix.rows());
+        __swap_cols(MainMatrix.data_col(first), MainMatrix.data_col(second), buffer, MainMatrix.rows(), MainMatrix);
         // The aux matrix is swapped only when it is non-empty, so its columns follow the main
         // matrix's columns.
         if (!AuxMatrix.empty())
         {
-            __swap_cols(AuxMatrix.data_col(first), AuxMatrix.data_col(second), buffer, AuxMatrix.rows());
+            __swap_cols(AuxMatrix.data_col(first), AuxMatrix.data_col(second), buffer, AuxMatrix.rows(), AuxMatrix);
         }
     }
 
@@ -159,6 +160,8 @@ internal sealed class ColumnPermuter<T> where T : new()
 
         // count nonzeros
         positions.resize(colCount);
+        for (column = 0; column < colCount; ++column)
+            positions.insert(column, (dynamic)column);
         columns.copy(positions);
         entries.Capacity = Convert.ToInt32(colCount); // reserve
 
@@ -169,6 +172,7 @@ internal sealed class ColumnPermuter<T> where T : new()
                 entries.Add(new Tuple<uint, uint>(rowCount - count, column));  // invert keys
         }
 
+        entries.Sort();
         entryCount = Convert.ToUInt32(entries.Count);
         cursor = 0;
         level = 0;
@@ -215,7 +219,7 @@ internal sealed class ColumnPermuter<T> where T : new()
 
         for (index = 0, position = positions.begin(); index < colCount; ++index, ++position)
         {
-            if (position >= entryCount)
+            if ((uint)(dynamic)positions.getAt(position) >= entryCount)
                 positions.insert(position, (dynamic)UInt32.MaxValue); // independent index
         }
     }
