@@ -205,6 +205,11 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 break;
         }
 
+        z.error_code = Context.nzu();
+        z.warning_code = Context.nzv();
+        z.msg1 = Context.nze;
+        z.msg2 = Context.nzf;
+
         Settings = original_tetramesh_settings;
         Context.nzl(true);
         Context = null;
