@@ -196,10 +196,9 @@ internal static partial class ContourExtractor
 
         // Edges given in ccc_y are registered first with their own indices, so NumberEdgeNodes
         // skips them and never renumbers a shared edge.
-        RegisterFaceIndices<V>( ccc_y, ref1_re_map );
-
         if ( res > 0u )
         {
+            RegisterFaceIndices<V>( ccc_y, ref1_re_map );
             NumberEdgeNodes<V>( coo3, res, ref tmp, ref1_re_map );
             NumberEdgeNodes<V>( coo, res, ref tmp, ref1_re_map );
         }
@@ -237,7 +236,7 @@ internal static partial class ContourExtractor
         }
 
         if ( refine > 0 ) {
-            InterpolateColumns<T, V>( mesh2, coo, res, refine, tmp, ccc_m );
+            InterpolateColumns<T, V>( mesh2, coo, res, refine, tmp + (ref_map * nels), ccc_m );
         }
 
         return ( 0 );
