@@ -128,7 +128,7 @@ internal static partial class ContourExtractor
 		// A single node has no order, so reversal is only needed when count is above 1.
 		if ((count > 1) & reversed)
 		{
-			DenseAlgorithms.ReverseRangeChecked<V>(connectivity.begin(), connectivity.begin() + count, connectivity);
+			DenseAlgorithms.ReverseRangeChecked<V>(first, first + count, connectivity);
 		}
 	}
 
@@ -141,7 +141,7 @@ internal static partial class ContourExtractor
 		for (uint column = 0u; column < columnCount; column++)
 		{
 			columnStart = source.data_col(column);
-			InterpolateQuad<T, V>(target, columnStart, source, order, side, offset, buffer);
+			InterpolateQuad<T, V>(target, columnStart, source, order, side, offset + column * nodeCount, buffer);
 		}
 	}
 }
