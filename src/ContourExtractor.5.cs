@@ -51,9 +51,9 @@ internal static partial class ContourExtractor
         VectorMath.SubtractDenseRows<T>(fi, @in, gi, @in, 0, ee3, bin);
         VectorMath.SubtractDenseRows<T>(gi, @in, di, @in, 0, ff3, bin);
 
-        // Weights are read only when the first three corner indices lie inside nb; otherwise kl
+        // Weights are read only when all four corner indices lie inside nb; otherwise kl
         // stays false and the uniform spacing is used.
-        if (sz > coa && sz > cob && sz > coc)
+        if (sz > coa && sz > cob && sz > coc && sz > cod)
         {
             nb.get_val(coa, dd);
             nb.get_val(cob, ee);
