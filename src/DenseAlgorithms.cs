@@ -349,18 +349,19 @@ internal static class DenseAlgorithms
     }
   }
 
-  public static void OpenWriter(string val) { StreamWriter file = new StreamWriter(val); }
+  public static void OpenWriter(string val) { StreamWriter file = new StreamWriter(val); file.Dispose(); }
 
-  public static void OpenReader(string val) { StreamReader file = new StreamReader(val); }
+  public static void OpenReader(string val) { StreamReader file = new StreamReader(val); file.Dispose(); }
 
   public static void ReplaceValue<T>(ref T[] val, uint n, T val0)
   {
-    var t = new List<T>(val);
+    var t = new List<T>(val.Length);
     foreach (var v in val)
       if (Convert.ToUInt32(v) == n)
         t.Add(val0);
       else
         t.Add(v);
+    val = t.ToArray();
   }
 
   /// <summary>
@@ -406,6 +407,7 @@ internal static class DenseAlgorithms
       if (Convert.ToString(val[first]) == Convert.ToString(val_new))
       {
         t.Remove(val_new);
+        val = t.ToArray();
         if (first <= Convert.ToUInt32(t.Count))
           return first;
       }
@@ -413,7 +415,7 @@ internal static class DenseAlgorithms
       first++;
     }
 
-    return (uint)0;
+    return first;
   }
 
   public static int FindFirstEqual<T>(dense1D<T> range, int first, int last, object val)
@@ -677,8 +679,8 @@ internal static class DenseAlgorithms
   public static void SortList<T>(uint first, uint last, List<T> list)
     where T : new()
   {
-    // List.Sort takes a start index and a count, so last is passed as the number of elements.
-    list.Sort((int)first, (int)last, new vector_num<T>.ClassComparer());
+    // List.Sort takes a start index and a count, so the count is last minus first.
+    list.Sort((int)first, (int)(last - first), new vector_num<T>.ClassComparer());
   }
 
   public static void FillIndexed<T>(dense1D<T> range, uint first, uint last)
