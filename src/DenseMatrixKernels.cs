@@ -741,6 +741,10 @@ internal static partial class DenseMatrixKernels
             // Add index to output
             if (valid == true)
             {
+                if (dp != tri)
+                {
+                    VectorMath.CopyDense2DRange<V>(mesh.data_col(tri), mesh, mesh.data_col(dp), mesh, mesh.rows());
+                }
                 dp++;
                 dynamic row = dp;
                 map.insert(tri, row);
