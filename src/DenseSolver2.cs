@@ -1631,6 +1631,14 @@ internal static class DenseSolver2
 
                 object current = TriangularCallSites<V>.SelectElement.Target(TriangularCallSites<V>.SelectElement, starts, TriangularCallSites<V>.AddPrefix.Target(TriangularCallSites<V>.AddPrefix, offset, value));
 
+                if (TriangularCallSites<V>.IncrementCandidate == null)
+                {
+                    TriangularCallSites<V>.IncrementCandidate = CallSite<Func<CallSite, object, object>>.Create(Binder.UnaryOperation(CSharpBinderFlags.None, ExpressionType.Increment, typeof(DenseSolver2), new CSharpArgumentInfo[]{
+                        CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null)}));
+                }
+
+                current = TriangularCallSites<V>.IncrementCandidate.Target(TriangularCallSites<V>.IncrementCandidate, current);
+
                 if (TriangularCallSites<V>.AssignElement == null)
                 {
                     TriangularCallSites<V>.AssignElement = CallSite<Action<CallSite, dense1D<V>, object, object>>.Create(Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, BinderNames.itd(-100403857), null, typeof(DenseSolver2), new CSharpArgumentInfo[]{
@@ -1653,9 +1661,9 @@ internal static class DenseSolver2
             index++;
         }
 
-        // Counts were placed at offset 2, and the prefix sum runs over maxValue of them. Reading
-        // through the offset-1 view then turns each slot into a write cursor for its value.
-        MeshArrayHelpers.PrefixSumInto<V>(offset, offset + maxValue, starts, starts.begin(), starts);
+        // Counts were placed at offset 2, and the prefix sum runs in place over maxValue of them.
+        // Reading through the offset-1 view then turns each slot into a write cursor for its value.
+        MeshArrayHelpers.PrefixSumInto<V>(offset, offset + maxValue, starts, offset, starts);
 
         index = input.begin();
 
@@ -1729,7 +1737,8 @@ internal static class DenseSolver2
 
                 // Each input position is stored at its value's cursor, and the cursor is then
                 // advanced. Positions that share a value therefore appear in input order.
-                TriangularCallSites<V>.AssignCandidate.Target(TriangularCallSites<V>.AssignCandidate, order, TriangularCallSites<V>.AddCandidateOffset.Target(TriangularCallSites<V>.AddCandidateOffset, orderBase, next), positionValue);
+                TriangularCallSites<V>.AssignElement.Target(TriangularCallSites<V>.AssignElement, starts, TriangularCallSites<V>.AddCandidate.Target(TriangularCallSites<V>.AddCandidate, offset, candidate), next);
+                TriangularCallSites<V>.AssignCandidate.Target(TriangularCallSites<V>.AssignCandidate, order, TriangularCallSites<V>.AddCandidateOffset.Target(TriangularCallSites<V>.AddCandidateOffset, orderBase, slot), positionValue);
             }
 
             position++;
