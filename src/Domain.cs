@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using devDept.Meshing;
 
 internal static class Domain
@@ -790,11 +791,10 @@ internal static class Domain
 			// spaces gives "a", "", "b". The filter drops them, so token positions count only real
 			// tokens.
 			string[] tokens = line.Split(separator).Where(Domain.TextFilterCache<T, V>.FirstFilter).ToArray<string>();
-			if (tokens.Count<string>() > 0)
+			double parsed;
+			parsedCount = 0;
+			if (tokens.Count<string>() > 4 && double.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out parsed) && double.TryParse(tokens[3], NumberStyles.Float, CultureInfo.InvariantCulture, out parsed) && double.TryParse(tokens[4], NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
 			{
-				Convert.ToDouble(tokens[2]);
-				Convert.ToDouble(tokens[3]);
-				Convert.ToDouble(tokens[4]);
 				parsedCount = 3;
 			}
 			if (parsedCount != 3)
@@ -829,12 +829,14 @@ internal static class Domain
 					Domain.TextFilterCache<T, V>.SecondFilter = new Func<string, bool>(Domain.TextFilterCache<T, V>.Instance.IsNonEmptyDataToken);
 				}
 				tokens = tokens.Where(Domain.TextFilterCache<T, V>.SecondFilter).ToArray<string>();
-				if (tokens.Count<string>() > 0)
+				parsedCount = 0;
+				double x, y, z;
+				if (tokens.Count<string>() > 3 && double.TryParse(tokens[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && double.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y) && double.TryParse(tokens[3], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
 				{
 					// The first token is skipped; the next three are x, y and z.
-					point[0u] = Convert.ToDouble(tokens[1]);
-					point[1u] = Convert.ToDouble(tokens[2]);
-					point[2u] = Convert.ToDouble(tokens[3]);
+					point[0u] = x;
+					point[1u] = y;
+					point[2u] = z;
 					parsedCount = 3;
 				}
 				if (parsedCount != 3)
@@ -940,17 +942,19 @@ internal static class Domain
 		BinaryReader binaryReader = new BinaryReader(File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read));
 		if (binaryReader.Read(buffer, 2, 80) != 80)
 		{
+			binaryReader.Close();
 			return -2;
 		}
 		if (Domain.ReadIntFromStream(binaryReader, ref facetCount, littleEndian) == 0)
 		{
+			binaryReader.Close();
 			return -3;
 		}
-		for (int facet = 0; status != 0 && facet < facetCount; facet++)
+		for (int facet = 0; status == 0 && facet < facetCount; facet++)
 		{
-			for (uint component = 0u; status != 0 && component < 3u; component += 1u)
+			for (uint component = 0u; status == 0 && component < 3u; component += 1u)
 			{
-				if (Domain.ReadFloatFromStream(binaryReader, ref value, littleEndian) == 0)
+				if (Domain.ReadFloatFromStream(binaryReader, ref value, littleEndian) != 0)
 				{
 					object boxedValue = value;
 					if (Domain.ReaderCallSites<T, V>.ConvertValueSite == null)
@@ -964,11 +968,11 @@ internal static class Domain
 					status = -3;
 				}
 			}
-			for (int corner = 0; status != 0 && corner < 3; corner++)
+			for (int corner = 0; status == 0 && corner < 3; corner++)
 			{
-				for (uint component = 0u; status != 0 && component < 3u; component += 1u)
+				for (uint component = 0u; status == 0 && component < 3u; component += 1u)
 				{
-					if (Domain.ReadFloatFromStream(binaryReader, ref value, littleEndian) == 0)
+					if (Domain.ReadFloatFromStream(binaryReader, ref value, littleEndian) != 0)
 					{
 						object boxedValue = value;
 						if (Domain.ReaderCallSites<T, V>.ConvertDimSite == null)
@@ -991,7 +995,7 @@ internal static class Domain
 			{
 				break;
 			}
-			if (binaryReader.Read(buffer, 2, 2) != 80)
+			if (binaryReader.Read(buffer, 2, 2) != 2)
 			{
 				status = -3;
 			}
@@ -1012,6 +1016,7 @@ internal static class Domain
 			}
 			Domain.ReaderCallSites<T, V>.InvokeStaticSite.Target(Domain.ReaderCallSites<T, V>.InvokeStaticSite, typeof(VectorMath2), nodeCount, triangle.nodes());
 		}
+		binaryReader.Close();
 		if (status == 0)
 		{
 			if (!elements.resize(3u, coordinates.cols() / 3u))
@@ -1042,7 +1047,7 @@ internal static class Domain
 	public static int ReadIntFromStream(BinaryReader reader, ref int value, bool swapBytes)
 	{
 		byte[] bytes = new byte[256];
-		if (reader.Read(bytes, 1, 4) != 1)
+		if (reader.Read(bytes, 0, 4) != 4)
 		{
 			return 0;
 		}
@@ -1055,6 +1060,7 @@ internal static class Domain
 			bytes[1] = bytes[2];
 			bytes[2] = b;
 		}
+		value = BitConverter.ToInt32(bytes, 0);
 		return 1;
 	}
 
@@ -1064,7 +1070,7 @@ internal static class Domain
 	public static int ReadFloatFromStream(BinaryReader reader, ref float value, bool swapBytes)
 	{
 		byte[] bytes = new byte[256];
-		if (reader.Read(bytes, 1, 4) != 1)
+		if (reader.Read(bytes, 0, 4) != 4)
 		{
 			return 0;
 		}
@@ -1077,6 +1083,7 @@ internal static class Domain
 			bytes[1] = bytes[2];
 			bytes[2] = b;
 		}
+		value = BitConverter.ToSingle(bytes, 0);
 		return 1;
 	}
 
@@ -1138,6 +1145,7 @@ internal static class Domain
 					}
 					return unique + 1u;
 				}
+				unique = first;
 			}
 		}
 		return last;
