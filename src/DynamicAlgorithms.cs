@@ -457,7 +457,7 @@ internal static class DynamicAlgorithms
 	{
 		int limit = int.MaxValue;
 		int i = 8;
-		while (i < value && i < limit)
+		while (i < value && i <= limit / 2)
 		{
 			i *= 2;
 		}
