@@ -171,13 +171,15 @@ internal sealed class EpochTagSet
       object length = tags.GetRowCount();
       index = indices[first];
       VectorSiteCache<V>.Ensure();
+      DenseSiteCache<V>.Ensure();
       VectorSiteCache<V>.IsTrueSite.Target(VectorSiteCache<V>.IsTrueSite,
         VectorSiteCache<V>.NotSite.Target(VectorSiteCache<V>.NotSite,
           VectorSiteCache<V>.LessThanSite.Target(VectorSiteCache<V>.LessThanSite, index, length)));
-      // In this overload the compared value is begin + index, not the slot's stored tag.
+      // Compares the slot's stored tag, read through the dense cache's indexer getter site.
       if (VectorSiteCache<V>.ConditionSite.Target(VectorSiteCache<V>.ConditionSite,
         VectorSiteCache<V>.NotEqualSite.Target(VectorSiteCache<V>.NotEqualSite,
-          VectorSiteCache<V>.AddSite.Target(VectorSiteCache<V>.AddSite, begin, index), value)))
+          DenseSiteCache<V>.MemberCallSite.Target(DenseSiteCache<V>.MemberCallSite, tags,
+            VectorSiteCache<V>.AddSite.Target(VectorSiteCache<V>.AddSite, begin, index)), value)))
       {
         ++count;
       }
@@ -346,8 +348,8 @@ internal sealed class EpochTagSet
   }
 
   /// <summary>
-  /// Same cache as DenseSiteCache, used by the vector_fixed overload of tag, which needs no indexer
-  /// getter site.
+  /// Same cache as DenseSiteCache, used by the vector_fixed overload of tag. It has no indexer
+  /// getter site; that overload reads the slots through DenseSiteCache's.
   /// </summary>
   private static class VectorSiteCache<T> where T : new()
   {
