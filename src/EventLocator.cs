@@ -539,7 +539,7 @@ internal static class EventLocator
             outNodes.pop_back();
 
             pairIndex++;
-        } while (pairIndex < nodeCount - 1u && status > 0);
+        } while (pairIndex < nodeCount - 1u && status == 0);
 
         // The final chain node is appended once at the end, replacing the one dropped by the last
         // pop_back.
