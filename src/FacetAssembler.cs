@@ -4,9 +4,8 @@ sealed internal partial class FacetAssembler: MeshResampler
 {
 	
 	public FacetAssembler() : base() { }
-	public FacetAssembler(double eps)
+	public FacetAssembler(double eps) : base(eps)
 	{
-		new MeshResampler(eps);
 	}
 	public bool AssembleFacets<T, V>(dense2D<T> coordinates, dense2D<V> facets, dense2D<V> edges, dense1D<T> sizes)
 		where T : new()
