@@ -188,7 +188,7 @@ internal sealed class FixedLengthString
 
 	public void ClearTo(int end)
 	{
-		this.ClearRange(1, end + 1);
+		this.ClearRange(1, end);
 	}
 
 	/// <summary>
@@ -369,7 +369,7 @@ internal sealed class FixedLengthString
 
 	public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return this.ToTrimmedString().GetHashCode();
 	}
 
 	public static bool operator >(FixedLengthString a, FixedLengthString i)
