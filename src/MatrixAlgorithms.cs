@@ -220,7 +220,20 @@ internal static partial class MatrixAlgorithms
 
 	public static void SolveMatrixVectorCore<T>(T scale, matrix_fixed<T> matrix, vector_fixed<T> input, vector_fixed<T> output, int increment) where T : new()
 	{
-		SolveMatrixVector<T>(scale, matrix, input, output, increment);
+		var rowCount = matrix.rows();
+		var colCount = matrix.cols();
+		dynamic factor = scale;
+		for (uint row = 0U; row < rowCount; row++)
+		{
+			dynamic sum = new T();
+			for (uint col = 0U; col < colCount; col++)
+			{
+				dynamic item = input[col];
+				sum = sum + matrix.functorMethod(row, col) * item;
+			}
+
+			output[row] = output[row] + factor * sum;
+		}
 	}
 
 	/// <summary>
