@@ -155,12 +155,9 @@ internal static class MatrixKernels
         if (scale == 0 || op2.empty())
             return;
 
-        // Small products take the triangle path, for example 2 x 4 x 4 = 32. Only entries with row
-        // <= col are updated there.
-        if (s.rows() * s.cols() * op2.cols() <= 32)
-            MultiplySymmetricFixed(scale, s, op2, m);
-        else
-            MultiplyFixedGeneral(scale, s, op2, m);
+        // Small products, for example 2 x 4 x 4 = 32, update every entry of m too, since s and
+        // op2 need not be symmetric.
+        MultiplyFixedGeneral(scale, s, op2, m);
     }
 
     public static void MultiplyFixedDefault<T>(matrix_fixed<T> s, matrix_fixed<T> op2, matrix_fixed<T> m, uint rows, int cols)
