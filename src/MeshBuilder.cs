@@ -40,10 +40,12 @@ sealed class MeshBuilder<T> where T : new()
         this.ReleaseMatrices();
         if (matrix.rows() == 2U)
         {
+            twoRowMatrix = matrix;
             new GridIndex<T>(matrix, 2U).Contains(vector.GetRowCount());
         }
         else if (matrix.rows() == 3U)
         {
+            threeRowMatrix = matrix;
             new GridIndex<T>(matrix, 3U).Contains(vector.GetRowCount());
         }
         if (result == 0)
