@@ -100,6 +100,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         uint moved = 0u;
         uint lvl_points = 5u;
         uint in04;
+        uint before_count;
         bool has_points_modified;
         bool multi_pass;
         BatchControl<T0, T1> batch;
@@ -194,7 +195,9 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                         pairs = Math.Max(pairs, m);
                     }
                     if (swap && (culling == 0u)) {
+                        before_count = modif_pool.GetRowCount();
                         ApplyNodeCandidates(pool, max_points, modif_pool, false);
+                        max_points -= modif_pool.GetRowCount() - before_count;
                     }
                     if (swap && (culling == 1u)) {
                         CompactSelection(0.05 * error_vor, pool);
@@ -205,7 +208,9 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                 if (swap && (culling == 0u)) {
                     Projector.SelectByQuality(error_swap, FrozenMask, ref_iter, pool);
                     FilterNodes(pool);
+                    before_count = modif_pool.GetRowCount();
                     ApplyNodeCandidates(pool, max_points, modif_pool, false);
+                    max_points -= modif_pool.GetRowCount() - before_count;
                 }
 
                 m = Scorer.ComputeMaxDisplacement(modif_pool.begin(), modif_pool.end(), modif_pool, 1.0);
@@ -278,7 +283,9 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
             FilterNodes( pool );
             // force = true gives every element a move, even when no edge qualifies; in that case
             // the edge index is uint.MaxValue and the element's centroid is used.
+            before_count = insert_pool.GetRowCount();
             ApplyNodeCandidates(pool, max_points, insert_pool, true);
+            max_points -= insert_pool.GetRowCount() - before_count;
 
             size_diff = Scorer.ComputeMaxDisplacement(insert_pool.begin(), insert_pool.end(), insert_pool, target);
         }
@@ -532,6 +539,10 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         if (new_node != uint.MaxValue)
         {
             modified.push_back((dynamic)new_node);
+        }
+        if (new_node2 != uint.MaxValue)
+        {
+            modified.push_back((dynamic)new_node2);
         }
         // Each endpoint removed by a collapse gives one unit back to the budget.
         if (!Mesh.is_in_mesh(first))
