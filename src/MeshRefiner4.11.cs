@@ -51,10 +51,6 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
         uint initialCount = nodes.GetRowCount();
         if (nodes.empty() || ShouldYield())
             return 0;
-        // With the input nodes excluded as candidates, a single input node leaves the list
-        // unchanged, so no work is done.
-        if (excludeInput && nodes.GetRowCount() == 1)
-            return 0;
         uint passCount;
         do {
             passCount = nodes.GetRowCount();
