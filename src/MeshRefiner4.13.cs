@@ -165,6 +165,8 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 }
                 side += 1;
             }
+            if ( current == uint.MaxValue )
+                return -1;
         }
         return 1;
     }
