@@ -111,7 +111,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 
         boundary_node = (dynamic)Mesh.Connectivity.getAt(nodes + local_boundary);
 
-        for (b = 3; b < n_b; b++)
+        for (b = 2; b < n_b; b++)
         {
             plex_type = (dynamic)a_elements.getAt(b) / num4;
             nodes = Mesh.get_nodes(plex_type);
