@@ -170,8 +170,10 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
 						DenseAlgorithms.ReverseThreeRanges<T1>(faces.begin() + slot, faces.begin() + slot + 1u, faces.end(), faces);
 						faces.pop_back();
 						faceCount--;
-						// Clamps the range end so the loop never reads past the shortened list.
-						rangeEnd =  System.Math.Min(rangeEnd, faceCount);
+						slot--;
+						// The range shrinks with the list, so the face shifted into slot is checked
+						// next and the loop stays inside the collected range.
+						rangeEnd--;
 					}
 				}
 				// Revisits the same index after removals shift later faces down.
