@@ -124,7 +124,7 @@ internal sealed class PairEnumerator<TGeometry, TVertex>
                 dynamic vv = _valence.getAt(numBoundaries);
                 // In this branch a face counts if it has no neighbour, or its neighbour is visited
                 // or excluded; in the other branch only visited neighbours count.
-                if (vv == uint.MaxValue || (_elementList[vv] || _elementList2[vv]))
+                if (vv == uint.MaxValue || (_elementList[(int)vv] || _elementList2[(int)vv]))
                     _countIdx.push_back((dynamic)i);
             }
         }
