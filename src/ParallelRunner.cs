@@ -35,7 +35,7 @@ sealed class ParallelRunner
 			mesh.ScatterDense(shell, shellNodes.begin(), shellNodes);
 			last = shellNodes.begin() + start;
 			DenseAlgorithms.SortRange(last, shellNodes.end() - last, shellNodes);
-			shellNodes.resize(DenseAlgorithms.RemoveConsecutive(last, shellNodes.end(), shellNodes) - last);
+			shellNodes.resize(DenseAlgorithms.RemoveConsecutive(last, shellNodes.end(), shellNodes) - shellNodes.begin());
 			last = mesh.CompactMatching(last, shellNodes.end(), shellNodes, true);
 			shellNodes.resize(last - shellNodes.begin());
 		}
