@@ -115,9 +115,14 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 	public double ComputeDistance(vector_fixed<T0> start, vector_fixed<T0> end)
 	{
 		bool found = this.TryComputePath(start, end, 1.7976931348623157E+308);
+		if (!found)
+		{
+			return (double)0;
+		}
+
 		dynamic last = this.pathLengths.back();
-		// back() is read before found is checked, so the path must never be empty at this point.
-		return found ? last : ((double)0);
+		// back() is read only after found is checked, when the path holds entries.
+		return last;
 	}
 
 	public bool compute_length_2(vector_fixed<T0> start, uint startElement, MutableScalar startValue, vector_fixed<T0> end, uint endElement, MutableScalar endValue, ref double length)
