@@ -363,7 +363,7 @@ internal sealed class PathSearch<T0> where T0 : new()
         /// <summary>
         /// The penalty at a position is the sum of squared excesses of each neighbour's cost over
         /// weight. For example, costs 3 and 5 against weight 4 give 0 + 1 = 1. A position the range
-        /// rejects gives 0.
+        /// rejects gives Double.MaxValue.
         /// </summary>
         public double functorMethod(double position)
         {
@@ -374,7 +374,7 @@ internal sealed class PathSearch<T0> where T0 : new()
             point = new MutableScalar(); sum = 0;
             if (!MutableScalar.TryBoundedRange(position, startValue, endValue, point))
             {
-                return 0;
+                return Double.MaxValue;
             }
             if (mode == BinderNames.itd(-100405388))
             {
