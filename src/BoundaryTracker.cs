@@ -47,9 +47,9 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
         GridIndex<T> grid, dense1D<NeighborEntry> result) where T : new()
     {
         dense2D<T> pts = grid.GetGrid();
-        vector_fixed<T> x0 = new vector_fixed<T>(SegmentSampler.DefaultSize);
-        vector_fixed<T> box_min = new vector_fixed<T>(SegmentSampler.DefaultSize);
-        vector_fixed<T> box_max = new vector_fixed<T>(SegmentSampler.DefaultSize);
+        vector_fixed<T> x0 = new vector_fixed<T>(size);
+        vector_fixed<T> box_min = new vector_fixed<T>(size);
+        vector_fixed<T> box_max = new vector_fixed<T>(size);
         MutableScalar scale = new MutableScalar();
         double dist;
         uint id;
@@ -89,7 +89,7 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
         dense1D<TItem> ids_out, dense1D<T> dist_out) where T : new()
     {
         dense2D<T> pts = grid.GetGrid();
-        vector_fixed<T> x0 = new vector_fixed<T>(SegmentSampler.DefaultSize);
+        vector_fixed<T> x0 = new vector_fixed<T>(size);
         object column = pts.data_col(idx);
 
         // Call sites are built on first use and cached in static fields per T, so the binder runs
@@ -152,7 +152,7 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
     public bool IsIsolated<T>(vector_fixed<T> c, MutableScalar c_scale, dense2D<T> pts,
         ResizableVector<T> p, dense1D<TItem> ids) where T : new()
     {
-        vector_fixed<T> x0 = new vector_fixed<T>(SegmentSampler.DefaultSize);
+        vector_fixed<T> x0 = new vector_fixed<T>(size);
         MutableScalar scale = new MutableScalar();
         bool isolated = true;
 

@@ -147,8 +147,8 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
     public double compute_length(devDept.Meshing.dense2D<T0> points, uint first, uint second, bool flag) {
         // Both endpoints are viewed as fixed-size vectors over columns of the point matrix, and
         // each is weighted by the size stored at the same point index.
-        devDept.Meshing.vector_fixed<T0> start = new devDept.Meshing.vector_fixed<T0>(points.data_col(first), points, SegmentSampler.DefaultSize);
-        devDept.Meshing.vector_fixed<T0> end = new devDept.Meshing.vector_fixed<T0>(points.data_col(second), points, SegmentSampler.DefaultSize);
+        devDept.Meshing.vector_fixed<T0> start = new devDept.Meshing.vector_fixed<T0>(points.data_col(first), points, DefaultTag);
+        devDept.Meshing.vector_fixed<T0> end = new devDept.Meshing.vector_fixed<T0>(points.data_col(second), points, DefaultTag);
         dynamic startSize = this[first];
         dynamic endSize = this[second];
         return SegmentSampler.EvaluatePair<T0>(start, end, startSize, endSize, flag);

@@ -13,8 +13,8 @@ internal sealed class SegmentSampler : SamplerBase
     public static uint DefaultSize;
 
     /// <summary>
-    /// The constructor also overwrites the static DefaultSize, so every instance and the static
-    /// evaluators use the dimension of the most recently built sampler.
+    /// The constructor also overwrites the static DefaultSize, so it holds the dimension of the
+    /// most recently built sampler; the instance methods use their own Size.
     /// </summary>
     public SegmentSampler(uint dim_)
     {
@@ -360,15 +360,14 @@ internal sealed class SegmentSampler : SamplerBase
                 WeightedCallSites<T, V>.RightWeightSite = CallSite<Func<CallSite, object, double>>.Create(Microsoft.CSharp.RuntimeBinder.Binder.Convert(Microsoft.CSharp.RuntimeBinder.CSharpBinderFlags.None, typeof(double), typeof(SegmentSampler)));
             }
             endSize = WeightedCallSites<T, V>.RightWeightSite.Target(WeightedCallSites<T, V>.RightWeightSite, endValue);
-            // Points are copied with the static DefaultSize, and the reused point buffer uses the
-            // instance Size. The two match only while the most recently constructed sampler shares
-            // this instance's dimension.
+            // Points are copied with the instance Size, the same dimension the reused point buffer
+            // uses.
             uint firstColumn = points.data_col(first);
-            firstPoint = new vector_fixed<T>(DefaultSize);
-            VectorMath.CopyDense1DToVector<T, T>(firstColumn, points, 0, firstPoint, DefaultSize);
+            firstPoint = new vector_fixed<T>(this.Size);
+            VectorMath.CopyDense1DToVector<T, T>(firstColumn, points, 0, firstPoint, this.Size);
             uint secondColumn = points.data_col(Convert.ToUInt32(second));
-            secondPoint = new vector_fixed<T>(Convert.ToUInt32(DefaultSize));
-            VectorMath.CopyDense1DToVector<T, T>(secondColumn, points, 0, secondPoint, DefaultSize);
+            secondPoint = new vector_fixed<T>(Convert.ToUInt32(this.Size));
+            VectorMath.CopyDense1DToVector<T, T>(secondColumn, points, 0, secondPoint, this.Size);
             length = EvaluatePair<T>(firstPoint, secondPoint, startSize, endSize, false);
             total = total + length;
             cumulative.push_back(total);
@@ -502,9 +501,8 @@ internal sealed class SegmentSampler : SamplerBase
         uint index;
         vector_fixed<double> point;
         uint divisor = Convert.ToUInt32(evenCount ? 2 : 1);
-        // The point buffer is sized by the static DefaultSize, which is set by the last
-        // constructor call, not by this instance's Size.
-        point = new vector_fixed<double>(DefaultSize);
+        // The point buffer is sized by this instance's Size.
+        point = new vector_fixed<double>(this.Size);
         outPoints.clear();
         outSizes.clear();
         count = SamplerBase.fzc(length, divisor);
@@ -518,7 +516,7 @@ internal sealed class SegmentSampler : SamplerBase
         // Interior node count is one less than the segment count, so a clamped count of 1 produces
         // no points.
         count--;
-        if (!outPoints.reserve(DefaultSize, count, 1) || !outSizes.reserve(count, 1))
+        if (!outPoints.reserve(this.Size, count, 1) || !outSizes.reserve(count, 1))
         {
             return;
         }
@@ -548,7 +546,7 @@ internal sealed class SegmentSampler : SamplerBase
     /// </summary>
     public bool TryProjectPoint<T>(vector_fixed<T> start, vector_fixed<T> end, double startSize, double endSize, double parameter, vector_fixed<T> result, ref double size) where T: new()
     {
-        vector_fixed<T> direction = new vector_fixed<T>(DefaultSize);
+        vector_fixed<T> direction = new vector_fixed<T>(this.Size);
         VectorMath.CrossVectors<T>(end, start, direction);
         // The position comes from fzd on parameter and the two end sizes. size is derived from
         // that same position, so the point and its size stay consistent.
