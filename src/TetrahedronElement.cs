@@ -68,15 +68,14 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     public TetrahedronElement(uint ar, dense2D<T> ad) { VectorMath.CopyDense1DToVector(ar, ad, 0, Nodes, Nodes.size()); }
     public TetrahedronElement(uint ar, vector_fixed<T> ad)
     {
-        // The node vector takes the size of ad, not four, so a longer source gives a larger
-        // element.
-        Nodes = new vector_fixed<T>((uint)ad.size());
+        // The node vector always has four slots, whatever the size of ad.
+        Nodes = new vector_fixed<T>(4);
         VectorMath.CopyVectorRangeConverted(ar, ad, 0, Nodes, Nodes.size());
     }
     public uint GetNodeCount() { return Convert.ToUInt32(4); }
     public uint getNbrBoundaries() { return Convert.ToUInt32(4); }
     public static uint GetVertexCount() { return Convert.ToUInt32(4); }
-    public static uint GetEdgeCount() { return Convert.ToUInt32(4); }
+    public static uint GetEdgeCount() { return Convert.ToUInt32(6); }
     public static uint GetFaceCount() { return Convert.ToUInt32(4); } // number of boundary triangles of a polytope related to the polytope topology; equal to the number of neighbors of a polytope in a conformal mesh
     public uint GetNodeId(uint ar) { dynamic d = Nodes[ar]; return d; }
     public void SetNodeValue(uint ar, uint ad) { dynamic d = ad; Nodes[ar] = d; }
