@@ -30,7 +30,7 @@ internal static partial class VectorMath
         y[z] = sum * (v.getAt(i) - l);
         y[z + 1] = sum * (v.getAt(i + 1) - x);
 
-        dynamic next = w;
+        dynamic next = j;
         return next + 2;
     }
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
