@@ -28,7 +28,7 @@ internal static partial class VectorMath
         dynamic y = vector[offset + 1u];
         
         // For example, vector (2, 3) and other (4, 5) give 2*5 - 3*4 = -2.
-        return x * other[1] - y * other[0];
+        return x * other[otherOffset + 1u] - y * other[otherOffset];
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
