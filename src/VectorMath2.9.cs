@@ -13,9 +13,9 @@ internal static partial class VectorMath2
 		uint block;
 		{
 			dynamic zero = 0;
-			// The running result starts at zero, so an entry can only replace it by comparing
+			// The running result starts at the first entry, so an entry can only replace it by comparing
 			// lower, and a count of 0 returns zero.
-			result = zero;
+			result = count > 0 ? (dynamic)GlobalMembers.Tabs<T>(segment.at_Index((start))) : zero;
 		}
 		if (count >= 4)
 		{
