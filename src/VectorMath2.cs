@@ -79,7 +79,10 @@ internal static partial class VectorMath2
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static void AddScalarToDense<T>(T a, dense1D<T> i) where T : new()
-        => DivideElementsBlocked(a, i.begin(), i, i.GetRowCount());
+    {
+        for (uint k = 0; k < i.GetRowCount(); k++)
+            i.insert(k, (dynamic)i.getAt(k) + a);
+    }
 
 
     /// <summary>
