@@ -90,9 +90,9 @@ internal static class VectorTextIO {
                     if (line.Contains("[[]"))
                     {
 
-                        // Keeps only the text after the first '[', so the header prefix is not
+                        // Keeps only the text after the "[[]" marker, so the header prefix is not
                         // parsed as values.
-                        line = line.Split('[')[1];
+                        line = line.Substring(line.IndexOf("[[]") + 3);
                     }
                     if (line.Contains(" ]"))
                     {
