@@ -63,7 +63,7 @@ internal sealed partial class WindowedSeries<T0> : BoundsBox where T0 : new()
 		double baseFactor;
 		uint size = Convert.ToUInt32(WindowedSeries<T0>.ax.MaxOffset);
 		// halfWidth is also the clamp radius that ValueAt uses.
-		halfWidth = steps;
+		halfWidth = Math.Min(steps, size);
 		offset = 0u;
 		object one = 1d;
 		if (WindowedSeries<T0>.ArithmeticSites.StoreSite == null)
