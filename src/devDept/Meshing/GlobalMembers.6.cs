@@ -119,10 +119,9 @@ namespace devDept.Meshing
 			GlobalMembers.SortSites<V>.WriteMergeSite.Target(GlobalMembers.SortSites<V>.WriteMergeSite, typeof(DenseAlgorithms), start, start + count, matrix, fNode);
 			if (count > 1 && Edge<V>.EdgeOrder.functorMethod(edge, edge) == -1)
 			{
-				// The reversed range starts at matrix.begin() and has length count. It is not
-				// offset by start, so the writes above and this reversal can cover different
-				// ranges when start is not zero.
-				DenseAlgorithms.ReverseRangeChecked<V>(matrix.begin(), matrix.begin() + count, matrix);
+				// The reversed range is start to start + count, the range written above (start
+				// comes from data_col, so it already includes matrix.begin()).
+				DenseAlgorithms.ReverseRangeChecked<V>(start, start + count, matrix);
 			}
 		}
 		private static void ApplyWeightedSegments<T, V>(dense2D<T> id, uint NumberOfRuns,
