@@ -149,6 +149,7 @@ public static partial class GlobalMembers
       // On failure the node array is cut back to its starting column count, so nodes added by
       // either pass are dropped.
       nodes.resize(3, before);
+      return ret;
     }
     else
     {
