@@ -48,7 +48,7 @@ namespace devDept.Meshing
 			}
 			matValue = WorstRatio(mat_);
 			refValue = WorstRatio(ref_);
-			return val(matValue, refValue);
+			return val(refValue, matValue);
 		}
 
 		public void set_ref(double value)
