@@ -703,6 +703,8 @@ namespace devDept.Meshing
         {
             // load the mesh from <filename>
             StreamReader strm = new StreamReader(filename);
+            try
+            {
             String line;
             bool foundnodes = false;
             int res = 0;
@@ -744,7 +746,6 @@ namespace devDept.Meshing
                 else if (line == BinderNames.GetString(-100416588))
                     res = VectorTextIO.ReadIndexedRows<object>(strm, colors, line);        
         } while (res>=0 && !strm.EndOfStream);
-            strm.Close();
             
             
             // A file without a node section is reported as -2, even when every other section read
@@ -753,6 +754,11 @@ namespace devDept.Meshing
                 res = -2;
             
             return res;
+            }
+            finally
+            {
+                strm.Close();
+            }
         }
         /// <summary>
         /// checks for passed error
