@@ -125,13 +125,13 @@ using devDept.Meshing;
 			// The scan stops after the first column that fails.
 			for (column = 0U; result && column < columnCount; column ++) {
 				for (first = 0U; first < count; first ++) {
-					dynamic entry = grid.getAt (start + first);
+					dynamic entry = grid.getAt (start + column * count + first);
 					value = entry;
 					if (value == none) {
 						continue;
 					}
 					for (second = first + 1U; second < count; second ++) {
-						dynamic other = grid.getAt (start + second);
+						dynamic other = grid.getAt (start + column * count + second);
 						result &= other != value;
 					}
 				}
