@@ -92,7 +92,7 @@ internal sealed class FreeColumnMatrix<T> : dense2D<T> where T : new()
         {
             // Shrinking drops flags for the removed columns; growing leaves flags alone because an
             // index past the flag list already reads as not free.
-            TrimFlags(i - a);
+            TrimFlags(0u);
         }
         return true;
     }
@@ -368,6 +368,10 @@ internal sealed class FreeColumnMatrix<T> : dense2D<T> where T : new()
         {
             i = freeColumns.back();
             freeColumns.pop_back();
+        }
+        if (i > a)
+        {
+            i = a;
         }
         if ((long)(ulong)i < freeFlags.Count)
         {
