@@ -137,6 +137,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 // write slot; edges with status 1 drop out.
                 if (status != 1) { edges[(int)write] = edges[(int)read]; write++; }
             }
+            for (; read != edges.Count; read++) { edges[(int)write] = edges[(int)read]; write++; }
 
             // Trims the tail left behind by compaction, so the list ends up holding exactly the
             // write kept edges.
@@ -167,6 +168,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
                 result = new Tuple<uint, bool>(0u, status >= 0);
                 if (status != 1) { edges[(int)write] = edges[(int)read]; write++; }
             }
+            for (; read != edges.Count; read++) { edges[(int)write] = edges[(int)read]; write++; }
 
             for (int z = edges.Count - 1; z >= write; z--) { edges.RemoveAt(z); }
         }
