@@ -146,5 +146,24 @@ namespace devDept.Meshing.Tests
             Assert.Equal(2u, h.total_hits());
             Assert.Equal(1u, h.larger());
         }
+        [Fact]
+        public void AddScalarToDenseAddsTheScalarToEachEntry()
+        {
+            // Two entries take the pair path, which runs without a hidden name.
+            dense1D<double> v = Vector(4.0, 6.0);
+            VectorMath2.AddScalarToDense(2.0, v);
+            Assert.Equal(new[] { 6.0, 8.0 }, Values(v));
+        }
+
+        [Fact]
+        public void ApplyTransform2DWritesThePairAndReturnsTheNextIndex()
+        {
+            dense2D<double> v = new dense2D<double>(2, 1), b = new dense2D<double>(2, 1);
+            v.insertAt(0, 0, 5.0); v.insertAt(1, 0, 7.0);
+            b.insertAt(0, 0, 1.0); b.insertAt(1, 0, 2.0);
+            vector_fixed<double> w = new vector_fixed<double>(4u);
+            Assert.Equal(3.0, VectorMath.ApplyTransform2D(2.0, 0u, v, 0u, b, 1u, w));
+            Assert.Equal(new[] { 8.0, 10.0 }, new[] { w[1], w[2] });
+        }
     }
 }

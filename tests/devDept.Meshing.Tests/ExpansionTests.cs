@@ -125,5 +125,30 @@ namespace devDept.Meshing.Tests
 
             Assert.Equal(0.5, weights.getAt(1));
         }
+        [Fact]
+        public void RotationSquaresTheWholeSkewMatrixBeforeTheHiddenStop()
+        {
+            // The square of the skew matrix of v is v vT - |v|^2 I, filled on both sides of the
+            // diagonal; the scaled copies after it stop on a hidden name.
+            RodriguesRotation<double> rotation = new RodriguesRotation<double>();
+            Assert.Throws<RuntimeBinderException>(() => rotation.ComputeFromVector(new vector_fixed<double>(1.0, 2.0, 3.0)));
+            Assert.Equal(-13.0, rotation.SquaredSkewMatrix.functorMethod(0u, 0u));
+            Assert.Equal(2.0, rotation.SquaredSkewMatrix.functorMethod(1u, 0u));
+            Assert.Equal(6.0, rotation.SquaredSkewMatrix.functorMethod(2u, 1u));
+        }
+
+        [Fact]
+        public void BuildWeightedSegmentsMeasuresWithItsOwnDimensionAfterAnotherSamplerIsBuilt()
+        {
+            SegmentSampler sampler = new SegmentSampler(3u);
+            // A later 2-D sampler overwrites the static DefaultSize; the 3-D sampler must still
+            // copy all three coordinates, so the span from (0,0,0) to (0,0,4) has length 4.
+            new SegmentSampler(2u);
+
+            // minLength above the total returns the total before any point is placed.
+            double total = sampler.BuildWeightedSegments(Points(new[] { 0.0, 0, 0 }, new[] { 0.0, 0, 4 }), List(0u, 1u), new dense1D<double>(), new ResizableVector<double>(List(1.0, 1.0)), 100.0, false, 1u, 10u, new dense2D<double>(), new ResizableVector<double>(), new dense1D<double>());
+
+            Assert.Equal(4.0, total, 12);
+        }
     }
 }

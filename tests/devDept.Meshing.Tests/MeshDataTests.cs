@@ -95,5 +95,51 @@ namespace devDept.Meshing.Tests
             Assert.Equal(-1, DenseTextIO.read_unknown<uint>(reader, table));
             Assert.Equal(new uint[] { 1, 1, 8 }, new uint[] { table.rows(), table.cols(), table.getAt(0, 0) });
         }
+        // ReadAsciiMesh: coordinates are dot-decimal whatever the current culture; the reader
+        // stores the facet's corners, then stops on a hidden member name (-100424663).
+        [Fact]
+        public void TextMeshCoordinatesAreReadWithADotUnderACommaCulture()
+        {
+            string text = BinderNames.itd(-100424202) + " part\nfacet normal 0 0 1\n" + BinderNames.itd(-100424225)
+                + "\nvertex 0 0 0\nvertex 1.5 0 0\nvertex 0 2.25 0\n" + BinderNames.itd(-100424242) + "\n" + BinderNames.itd(-100424648) + "\n";
+            StreamReader reader = new StreamReader(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(text)));
+            dense2D<double> coordinates = new dense2D<double>();
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Throws<Microsoft.CSharp.RuntimeBinder.RuntimeBinderException>(() => Domain.ReadAsciiMesh<double, uint>(reader, coordinates, new dense2D<uint>()));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(1.5, coordinates.getAt(0u, 1u));
+            Assert.Equal(2.25, coordinates.getAt(1u, 2u));
+        }
+
+        // ReadBinaryMesh: the facet count and the corner floats are read and stored; the reader
+        // then stops on a hidden member name (-100424682) after the first facet.
+        [Fact]
+        public void BinaryMeshStoresTheCornersOfItsFirstFacet()
+        {
+            string path = Path.GetTempFileName();
+            using (BinaryWriter writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write(new byte[80]);
+                writer.Write(1);
+                foreach (float v in new float[] { 0, 0, 1, 0, 0, 0, 1, 0, 0, 0, 2, 0 })
+                {
+                    writer.Write(v);
+                }
+                writer.Write((ushort)0);
+            }
+            dense2D<double> coordinates = new dense2D<double>();
+            Assert.Throws<Microsoft.CSharp.RuntimeBinder.RuntimeBinderException>(() => Domain.ReadBinaryMesh<double, uint>(path, coordinates, new dense2D<uint>()));
+            File.Delete(path);
+            Assert.Equal(3u, coordinates.cols());
+            Assert.Equal(1.0, coordinates.getAt(0u, 1u));
+            Assert.Equal(2.0, coordinates.getAt(1u, 2u));
+        }
     }
 }

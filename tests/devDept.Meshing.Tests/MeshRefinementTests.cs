@@ -148,5 +148,20 @@ namespace devDept.Meshing.Tests
             Assert.False(mesher.GenerateMesh(null, inserted, null));
             Assert.True(inserted.empty());
         }
+        [Fact]
+        public void TetrahedronFromAnOffsetIntoALongerVectorTakesFourNodes()
+        {
+            TetrahedronElement<uint> tet = new TetrahedronElement<uint>(1u, new vector_fixed<uint>(9u, 4u, 5u, 6u, 7u));
+            Assert.Equal(4u, tet.nodes().size());
+            Assert.Equal(new uint[] { 4, 5, 6, 7 }, new[] { tet.GetNodeId(0), tet.GetNodeId(1), tet.GetNodeId(2), tet.GetNodeId(3) });
+        }
+
+        [Fact]
+        public void NeighbourGridIsUniformOnlyWhenNoColumnRepeatsANeighbour()
+        {
+            // uint.MaxValue (no neighbour) may repeat; here only the second column repeats one.
+            Assert.False(ElementTable<double, uint>.IsUniformGrid(Elements(1, 2, 3, uint.MaxValue, 5, 6, 5, uint.MaxValue)));
+            Assert.True(ElementTable<double, uint>.IsUniformGrid(Elements(1, 2, uint.MaxValue, uint.MaxValue, 5, 6, 7, uint.MaxValue)));
+        }
     }
 }
