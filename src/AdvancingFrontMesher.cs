@@ -105,7 +105,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		ObjectSet.Clear();
 		Generator.AssignUint(1u);
 		// Resets the convergence tracker to the generator just reset to 1, keeping both in step.
-		Tracker.eoy(Generator);
+		Tracker.SetCounter(Generator);
 	}
 
 	public void SetStageFlags(bool candidates, bool refinement)
@@ -287,14 +287,14 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 		}
 
 		CollectBoundaryNodes(mesh, NodeFlags, frontier);
-		status = lmm(mesh, frontier);
+		status = InitializeFront(mesh, frontier);
 		if (status < 0)
 		{
 			return status;
 		}
 
 		// Gradation smoothing needs new points from the caller, a finite gradation limit and a
-		// positive finite target metric; otherwise status from lmm is returned.
+		// positive finite target metric; otherwise status from InitializeFront is returned.
 		if (!frontier.empty() && !inserted.empty() && MaxGradation < double.MaxValue && TargetMetric.IsPositiveFinite())
 		{
 			status = SmoothMesh(mesh, FirstEdges, SecondEdges, Weights, Indices, inserted, TargetMetric, MaxGradation);
@@ -449,7 +449,7 @@ internal sealed partial class AdvancingFrontMesher<T0, T1> where T0 : new() wher
 	/// Puts the frontier faces in a random order drawn from Generator, so the points later placed
 	/// in front of them do not follow the element numbering. Returns the number of faces.
 	/// </summary>
-	protected int lmm(DynamicVectorOps<T0, T1> mesh, devDept.Meshing.dense1D<T1> frontier)
+	protected int InitializeFront(DynamicVectorOps<T0, T1> mesh, devDept.Meshing.dense1D<T1> frontier)
 	{
 		NodePairs.Clear();
 		for (uint position = frontier.begin(); position != frontier.end(); position++)

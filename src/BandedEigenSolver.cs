@@ -168,7 +168,7 @@ sealed class BandedEigenSolver
 {
       // Columns after lastBlockColumn are formed unblocked, starting at the diagonal entry
       // (lastBlockColumn+1, lastBlockColumn+1).
-      contextBuilder.ooe(rows - lastBlockColumn, cols - lastBlockColumn, reflectorCount - lastBlockColumn, ref matrix, lastBlockColumn + 1 + (lastBlockColumn + 1) * leadingDim + matrixBase, leadingDim, tau, lastBlockColumn + 1 + tauBase, ref work, workStart, ref innerInfo);
+      contextBuilder.FormQ(rows - lastBlockColumn, cols - lastBlockColumn, reflectorCount - lastBlockColumn, ref matrix, lastBlockColumn + 1 + (lastBlockColumn + 1) * leadingDim + matrixBase, leadingDim, tau, lastBlockColumn + 1 + tauBase, ref work, workStart, ref innerInfo);
     }
     }
     if (lastBlockColumn > 0)
@@ -186,11 +186,11 @@ sealed class BandedEigenSolver
         if (row + currentBlock <= cols)
         {
 {
-          faceCollector.epj((BinderNames.itd(-100406569)), (BinderNames.itd(-100406591)), rows - row + 1, currentBlock, ref matrix, row + row * leadingDim + matrixBase, leadingDim, tau, row + tauBase, ref work, workStart, workLeadingDim);
+          faceCollector.FormTriangularFactor((BinderNames.itd(-100406569)), (BinderNames.itd(-100406591)), rows - row + 1, currentBlock, ref matrix, row + row * leadingDim + matrixBase, leadingDim, tau, row + tauBase, ref work, workStart, workLeadingDim);
           boundaryEnforcer.ApplyBlockReflector((BinderNames.itd(-100406731)), (BinderNames.itd(-100406294)), (BinderNames.itd(-100406569)), (BinderNames.itd(-100406591)), rows - row + 1, cols - row - currentBlock + 1, currentBlock, matrix, row + row * leadingDim + matrixBase, leadingDim, work, workStart, workLeadingDim, ref matrix, row + (row + currentBlock) * leadingDim + matrixBase, leadingDim, ref work, currentBlock + 1 + workBase, workLeadingDim);
         }
         }
-        contextBuilder.ooe(rows - row + 1, currentBlock, currentBlock, ref matrix, row + row * leadingDim + matrixBase, leadingDim, tau, row + tauBase, ref work, workStart, ref innerInfo);
+        contextBuilder.FormQ(rows - row + 1, currentBlock, currentBlock, ref matrix, row + row * leadingDim + matrixBase, leadingDim, tau, row + tauBase, ref work, workStart, ref innerInfo);
         for (column = row; column <= row + currentBlock - 1; ++column)
         {
 {

@@ -204,7 +204,7 @@ sealed class BandedFactorizer
             {
                 if (column != fixedCount)
                 {
-                    this.sequencer.bly(rows, ref matrix, 1 + column * leadingDim + matrixBase, 1, ref matrix, 1 + fixedCount * leadingDim + matrixBase, 1);
+                    this.sequencer.SwapVectors(rows, ref matrix, 1 + column * leadingDim + matrixBase, 1, ref matrix, 1 + fixedCount * leadingDim + matrixBase, 1);
                     pivots[column + pivotBase] = pivots[fixedCount + pivotBase];
                     pivots[fixedCount + pivotBase] = column;
                 }
@@ -220,7 +220,7 @@ sealed class BandedFactorizer
         if (fixedCount > 0)
         {
             fixedRows = Math.Min(rows, fixedCount);
-            this.assembler.jsl(rows, fixedRows, ref matrix, matrixOffset, leadingDim, ref tau, tauOffset, ref work, workOffset, workSize, ref info);
+            this.assembler.FactorizeBlocked(rows, fixedRows, ref matrix, matrixOffset, leadingDim, ref tau, tauOffset, ref work, workOffset, workSize, ref info);
             // Keeps the largest workspace any sub-call reports; it is returned in work[1].
             workUsed = Math.Max(workUsed, Convert.ToInt32(Math.Truncate(work[1 + workBase])));
             // The remaining columns are transformed by Q from the fixed block before they are
@@ -262,7 +262,7 @@ sealed class BandedFactorizer
             // factor routines receive as separate arrays. Work from 2·columns+1 on is scratch.
             for (column = fixedCount + 1; column <= columns; column++)
             {
-                work[column + workBase] = this.clock.khl(freeRows, matrix, fixedCount + 1 + column * leadingDim + matrixBase, 1);
+                work[column + workBase] = this.clock.EuclideanNorm(freeRows, matrix, fixedCount + 1 + column * leadingDim + matrixBase, 1);
                 work[columns + column + workBase] = work[column + workBase];
             }
             if (blockSize >= minBlock && blockSize < freeMin && crossover < freeMin)

@@ -113,7 +113,7 @@ internal sealed class BandedUpdater
                     pivot = ipiv[row + ipivShift];
                     if (pivot != row)
                     {
-                        intSequencer.bly(nrhs, ref b, pivot + ldb + bShift, ldb, ref b, row + ldb + bShift, ldb);
+                        intSequencer.SwapVectors(nrhs, ref b, pivot + ldb + bShift, ldb, ref b, row + ldb + bShift, ldb);
                     }
                     patchIndex.MultiplyBanded(count, nrhs, -1d, ab, kd + 1 + row * ldab + abShift, 1, b, row + ldb + bShift, ldb, ref b, row + 1 + ldb + bShift, ldb);
                 }
@@ -122,7 +122,7 @@ internal sealed class BandedUpdater
             // Solve with the upper factor for each right-hand side.
             for (column = 1; column <= nrhs; column++)
             {
-                blockSolver.eoq(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), n, kl + ku, ab, abOffset, ldab, ref b, 1 + column * ldb + bShift, 1);
+                blockSolver.SolveTriangularBand(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), n, kl + ku, ab, abOffset, ldab, ref b, 1 + column * ldb + bShift, 1);
             }
             return;
         }
@@ -130,7 +130,7 @@ internal sealed class BandedUpdater
         // Solve with the transposed upper factor for each right-hand side.
         for (column = 1; column <= nrhs; column++)
         {
-            blockSolver.eoq(BinderNames.itd(-100406666), BinderNames.itd(-100406701), BinderNames.itd(-100406686), n, kl + ku, ab, abOffset, ldab, ref b, 1 + column * ldb + bShift, 1);
+            blockSolver.SolveTriangularBand(BinderNames.itd(-100406666), BinderNames.itd(-100406701), BinderNames.itd(-100406686), n, kl + ku, ab, abOffset, ldab, ref b, 1 + column * ldb + bShift, 1);
         }
 
         // Apply the transposed lower factor and undo the row interchanges.
@@ -145,7 +145,7 @@ internal sealed class BandedUpdater
                 pivot = ipiv[row + ipivShift];
                 if (pivot != row)
                 {
-                    intSequencer.bly(nrhs, ref b, pivot + ldb + bShift, ldb, ref b, row + ldb + bShift, ldb);
+                    intSequencer.SwapVectors(nrhs, ref b, pivot + ldb + bShift, ldb, ref b, row + ldb + bShift, ldb);
                 }
             }
         }

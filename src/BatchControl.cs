@@ -14,11 +14,11 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// message naming the error or warning
 	/// </summary>
-	public string nze;
+	public string message;
 	/// <summary>
 	/// details of the error or warning
 	/// </summary>
-	public string nzf;
+	public string details;
 
 	private readonly BatchControl<T0, T1> root;
 	private readonly WeightedTree node;
@@ -38,8 +38,8 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 		progress = pBar;
 		errorCode = error;
 		warningCode = warning;
-		nze = msg1;
-		nzf = msg2;
+		message = msg1;
+		details = msg2;
 		text = string.Empty;
 		lastPercent = -1;
 	}
@@ -84,7 +84,7 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// Marks the whole context as done; the progress is reported if a is true.
 	/// </summary>
-	public void nzl(bool a)
+	public void MarkDone(bool a)
 	{
 		node.ClearChildren();
 		if (a)
@@ -96,7 +96,7 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// Marks the stage a as done; the progress is reported if i is true.
 	/// </summary>
-	public void nzm(int a, bool i)
+	public void MarkStageDone(int a, bool i)
 	{
 		node.ResetChild(a);
 		if (i)
@@ -117,7 +117,7 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// Sets the number of steps done to a.
 	/// </summary>
-	public void nzo(uint a)
+	public void SetStepsDone(uint a)
 	{
 		node.SetConsumed(a);
 		root.Report();
@@ -126,7 +126,7 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// Writes a message of importance a (0 the highest) to the settings' output file, if any.
 	/// </summary>
-	public void nzq(uint a, string i)
+	public void WriteLog(uint a, string i)
 	{
 		StreamWriter output = root.settings.outputFile;
 		if (output != null)
@@ -134,20 +134,20 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 			output.WriteLine(new string(' ', 2 * (int)a) + i);
 		}
 	}
-	public void nzr<A>(uint a, string i, A j)
+	public void WriteLog<A>(uint a, string i, A j)
 	{
-		nzq(a, i + " " + j);
+		WriteLog(a, i + " " + j);
 	}
-	public void nzs<A, B>(uint a, string i, A j, B m)
+	public void WriteLog<A, B>(uint a, string i, A j, B m)
 	{
-		nzq(a, i + " " + j + " " + m);
+		WriteLog(a, i + " " + j + " " + m);
 	}
 
-	public data_type<T0, T1>.error_type nzu()
+	public data_type<T0, T1>.error_type GetErrorCode()
 	{
 		return root.errorCode;
 	}
-	public data_type<T0, T1>.warning_type nzv()
+	public data_type<T0, T1>.warning_type GetWarningCode()
 	{
 		return root.warningCode;
 	}
@@ -155,7 +155,7 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// True once an error has been raised.
 	/// </summary>
-	public bool nzw()
+	public bool HasError()
 	{
 		return root.errorCode != data_type<T0, T1>.error_type.CM2_NO_ERROR;
 	}
@@ -166,14 +166,14 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// </summary>
 	public void ReportError(data_type<T0, T1>.error_type a, string i, string j)
 	{
-		if (root.nzw())
+		if (root.HasError())
 		{
 			return;
 		}
 		root.errorCode = a;
-		root.nze = i;
-		root.nzf = j;
-		nzq(0, i);
+		root.message = i;
+		root.details = j;
+		WriteLog(0, i);
 	}
 
 	/// <summary>
@@ -187,29 +187,29 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 			return;
 		}
 		root.warningCode = a;
-		if (!root.nzw())
+		if (!root.HasError())
 		{
-			root.nze = i;
-			root.nzf = j;
+			root.message = i;
+			root.details = j;
 		}
-		nzq(0, i);
+		WriteLog(0, i);
 	}
 
 	/// <summary>
 	/// Clears the error and its messages.
 	/// </summary>
-	public void oad()
+	public void ClearError()
 	{
 		root.errorCode = data_type<T0, T1>.error_type.CM2_NO_ERROR;
-		root.nze = string.Empty;
-		root.nzf = string.Empty;
+		root.message = string.Empty;
+		root.details = string.Empty;
 	}
 
 	/// <summary>
 	/// True once the user has set settings.interrupt_hdl; the first time, the interruption
 	/// warning is raised.
 	/// </summary>
-	public bool oag()
+	public bool IsInterrupted()
 	{
 		if (!root.settings.interrupt_hdl)
 		{
@@ -222,7 +222,7 @@ internal sealed class BatchControl<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// Sets the text shown with the progress and reports it.
 	/// </summary>
-	public void oai(string a)
+	public void SetProgressText(string a)
 	{
 		root.text = a;
 		root.lastPercent = -1;

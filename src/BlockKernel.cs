@@ -35,7 +35,7 @@ internal sealed class BlockKernel
     /// entry of the vector meets row (left) or column 1 of C and v, spaced by incV, meets the last
     /// l; work needs n (left) or m (right) entries. With tau = 0 nothing is touched.
     /// </summary>
-    public void nyq(string side, int m, int n, int l, double[] v, int vOffset, int incV, double tau, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset)
+    public void ApplyReflector(string side, int m, int n, int l, double[] v, int vOffset, int incV, double tau, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset)
     {
         int cShift = cOffset - 1 - ldc;
 

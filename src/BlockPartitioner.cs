@@ -25,7 +25,7 @@ internal sealed class BlockPartitioner
     /// matrix, with its own diagonal or a unit one. x is strided; a negative step walks from the
     /// far end. Bad arguments are reported with their position.
     /// </summary>
-    public void dkp(string uplo, string trans, string diag, int n, double[] a, int aOffset, int lda, ref double[] x, int xOffset, int incX)
+    public void MultiplyTriangular(string uplo, string trans, string diag, int n, double[] a, int aOffset, int lda, ref double[] x, int xOffset, int incX)
     {
         int i, j, ix, jx, start;
         bool upper, noTrans, nonUnit;

@@ -204,7 +204,7 @@ internal sealed class BlockProcessor
         if (nb < nbmin || nb >= k)
         {
             // Unblocked code
-            _t.bhu(side, trans, m, n, k, ref a, aOffset, lda, tau, tauOffset, ref c, cOffset, ldc, ref workspace, workOffset, ref iinfo);
+            _t.MultiplyByQ(side, trans, m, n, k, ref a, aOffset, lda, tau, tauOffset, ref c, cOffset, ldc, ref workspace, workOffset, ref iinfo);
         }
         else
         {
@@ -249,7 +249,7 @@ internal sealed class BlockProcessor
 
                 // The triangular factor of the current block is built in work before it is applied
                 // to c.
-                _mj.epj(BinderNames.itd(-100407284), BinderNames.itd(-100406994), nq - k + i + ib - 1, ib, ref a, i + lda + aAdj, lda, tau, i + tauAdj, ref work, tOffset, 65);
+                _mj.FormTriangularFactor(BinderNames.itd(-100407284), BinderNames.itd(-100406994), nq - k + i + ib - 1, ib, ref a, i + lda + aAdj, lda, tau, i + tauAdj, ref work, tOffset, 65);
 
                 if (left)
                 {

@@ -27,7 +27,7 @@ internal sealed class BlockSolver
     /// is row k + 1; lower stores it in row 1 + i - j, so the diagonal is row 1. No test for a
     /// zero diagonal is made. Bad arguments are reported with their position.
     /// </summary>
-    public void eoq(string uplo, string trans, string diag, int n, int k, double[] a, int aOffset, int lda, ref double[] x, int xOffset, int incX)
+    public void SolveTriangularBand(string uplo, string trans, string diag, int n, int k, double[] a, int aOffset, int lda, ref double[] x, int xOffset, int incX)
     {
         int i, j, row;
         bool upper, noTrans, nonUnit;

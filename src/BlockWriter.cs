@@ -37,7 +37,7 @@ internal sealed class BlockWriter
     /// (direct "B") rowwise (storev "R") storage exists: anything else is reported as argument
     /// 3 or 4. T is the lower triangular k by k factor; work is n (left) or m (right) by k.
     /// </summary>
-    public void dmy(string side, string trans, string direct, string storev, int m, int n, int k, int l, double[] v, int vOffset, int ldv, double[] t, int tOffset, int ldt, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset, int ldwork)
+    public void ApplyBlockReflector(string side, string trans, string direct, string storev, int m, int n, int k, int l, double[] v, int vOffset, int ldv, double[] t, int tOffset, int ldt, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset, int ldwork)
     {
         int i, j;
         int info;

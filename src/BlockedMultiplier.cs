@@ -177,7 +177,7 @@ sealed class BlockedMultiplier
         // instead.
         if (blockSize < minBlock || blockSize >= reflectorCount)
         {
-            fallback.ejb(side, trans, rows, columns, reflectorCount, ref a, aOffset, lda, tau, tauOffset, ref c, cOffset, ldc, ref work, workOffset, ref fallbackInfo);
+            fallback.MultiplyByQ(side, trans, rows, columns, reflectorCount, ref a, aOffset, lda, tau, tauOffset, ref c, cOffset, ldc, ref work, workOffset, ref fallbackInfo);
         }
         else
         {
@@ -213,7 +213,7 @@ sealed class BlockedMultiplier
                 // The last block may be narrower: at index 9 of 10 it has width 2.
                 blockWidth = Math.Min(blockSize, reflectorCount - index + 1);
                 // Forms the block's triangular factor from rows index through order of a.
-                faceCollector.epj(BinderNames.itd(-100406569), BinderNames.itd(-100406591), order - index + 1, blockWidth, ref a, index + index * lda + aShift, lda, tau, index + tauShift, ref triangularFactor, tOffset, 65);
+                faceCollector.FormTriangularFactor(BinderNames.itd(-100406569), BinderNames.itd(-100406591), order - index + 1, blockWidth, ref a, index + index * lda + aShift, lda, tau, index + tauShift, ref triangularFactor, tOffset, 65);
                 if (left)
                 {
                     // Each block only touches c from row index (left) or column index (right)

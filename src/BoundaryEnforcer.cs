@@ -29,7 +29,7 @@ internal sealed class BoundaryEnforcer
     /// <summary>
     /// Overwrites the m by n matrix C with H * C or H^T * C (side "L") or C * H or C * H^T,
     /// trans "N" selecting H. The k reflectors of order m (left) or n (right) are stored as
-    /// columns (storev "C") or rows of v, with T from FaceCollector.epj for the same direct and
+    /// columns (storev "C") or rows of v, with T from FaceCollector.FormTriangularFactor for the same direct and
     /// storev. Forward ("F") vectors have their unit entries in the first k positions, backward
     /// ones in the last k. work is n (left) or m (right) by k.
     /// </summary>

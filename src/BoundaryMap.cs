@@ -26,7 +26,7 @@ internal sealed class BoundaryMap
     /// with its own diagonal or a unit one, and op is A itself or its transpose. No test for a
     /// zero diagonal is made. Bad arguments are reported with their position.
     /// </summary>
-    public void epm(string side, string uplo, string transA, string diag, int m, int n, double alpha, double[] a, int aOffset, int lda, ref double[] b, int bOffset, int ldb)
+    public void SolveTriangularMatrix(string side, string uplo, string transA, string diag, int m, int n, double alpha, double[] a, int aOffset, int lda, ref double[] b, int bOffset, int ldb)
     {
         int i, j, k;
         bool left, upper, noTrans, nonUnit;

@@ -35,7 +35,7 @@ internal sealed class BoundsAdjuster
     /// (givptr, givcol, givnum), permutation (prmptr, perm) and stored eigenvector blocks. ztemp
     /// is scratch of n entries. A negative n gives info -1, reported.
     /// </summary>
-    public void kkf(int n, int tlvls, int curlvl, int curpbm, int[] prmptr, int prmptrOffset, int[] perm, int permOffset, int[] givptr, int givptrOffset, int[] givcol, int givcolOffset, double[] givnum, int givnumOffset, double[] q, int qOffset, int[] qptr, int qptrOffset, ref double[] z, int zOffset, ref double[] ztemp, int ztempOffset, ref int info)
+    public void BuildUpdatingVector(int n, int tlvls, int curlvl, int curpbm, int[] prmptr, int prmptrOffset, int[] perm, int permOffset, int[] givptr, int givptrOffset, int[] givcol, int givcolOffset, double[] givnum, int givnumOffset, double[] q, int qOffset, int[] qptr, int qptrOffset, ref double[] z, int zOffset, ref double[] ztemp, int ztempOffset, ref int info)
     {
         int bsiz1, bsiz2, curr, i, k, mid, psiz1, psiz2, ptr, zptr1;
         int prmptrShift = prmptrOffset - 1;

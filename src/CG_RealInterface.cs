@@ -680,7 +680,7 @@ internal sealed  class BandedSolverDriver
     // constraints is 0.
     if (constraints > 0)
     {
-      sweepRunner.mjr(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), constraints, 1 , b, 1 + (columns - constraints + 1) * ldb + bShift, ldb, ref d, dOffset, constraints, ref info);
+      sweepRunner.SolveTriangularSystem(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), constraints, 1 , b, 1 + (columns - constraints + 1) * ldb + bShift, ldb, ref d, dOffset, constraints, ref info);
       // Any positive info from this call is reported as 1. The method returns with x only partly
       // filled and work[1] not updated.
       if (info > 0)
@@ -701,7 +701,7 @@ internal sealed  class BandedSolverDriver
     // d.
     if (columns > constraints)
     {
-      sweepRunner.mjr(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), columns - constraints, 1 , a, aOffset, lda, ref c, cOffset, columns - constraints, ref info);
+      sweepRunner.SolveTriangularSystem(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), columns - constraints, 1 , a, aOffset, lda, ref c, cOffset, columns - constraints, ref info);
       // A positive info here is reported as 2. The last constraints entries of x are already
       // filled, but the leading part and work[1] are not.
       if (info > 0)
@@ -735,7 +735,7 @@ internal sealed  class BandedSolverDriver
       // This works on the first reducedRows entries of d in place, using the square block of a
       // whose top-left corner is (columns - constraints + 1, columns - constraints + 1). d is not
       // an output after this, since it has already been copied into x.
-      partitioner.dkp(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100407102), reducedRows, a, columns - constraints + 1 + (columns - constraints + 1) * lda + aShift, lda, ref d, dOffset, 1 );
+      partitioner.MultiplyTriangular(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100407102), reducedRows, a, columns - constraints + 1 + (columns - constraints + 1) * lda + aShift, lda, ref d, dOffset, 1 );
       // The tail of c from columns - constraints + 1 is combined with the first reducedRows
       // entries of d, using scale -1.
       columnUpdater.AddScaledVector(reducedRows, -1d, d, dOffset, 1 , ref c, columns - constraints + 1 + cShift, 1 );

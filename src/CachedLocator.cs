@@ -159,6 +159,6 @@ internal sealed class CachedLocator<T0, T1> where T0 : new() where T1 : new()
 
     private uint FindNearestFace(vector_fixed<T0> point)
     {
-        return NearestNodeFinder.jkh<T0, T1>(nodes, faces, point, 1E-10, element, new DefaultContext<uint>());
+        return NearestNodeFinder.FindContainingElement<T0, T1>(nodes, faces, point, 1E-10, element, new DefaultContext<uint>());
     }
 }

@@ -14,7 +14,7 @@ internal sealed class Clock
     /// by the largest magnitude seen so far, so no square overflows or underflows. A nonpositive
     /// count or step gives 0.
     /// </summary>
-    public double khl(int count, double[] x, int xOffset, int inc)
+    public double EuclideanNorm(int count, double[] x, int xOffset, int inc)
     {
         int index;
         double absolute, scale, sumOfSquares;

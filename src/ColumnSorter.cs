@@ -19,7 +19,7 @@ AccumulateIntoDense<V>( Grid<V> grid, dense1D<V> order, dense1D<V> inverse, bool
 where V : new()
 {
     uint k, pos;
-    uint nodeCount = grid.lrg();
+    uint nodeCount = grid.NodeCount();
     uint ordered;
     uint it;
     dynamic next;
@@ -74,7 +74,7 @@ where V : new()
 {
     dense1D<V> marks;
     uint remaining, pos;
-    uint nodeCount = grid.lrg();
+    uint nodeCount = grid.NodeCount();
     Tuple<uint, uint> range = new Tuple<uint, uint>( 0U, 0U );
     uint cursor = 0U;
     NodeWalker<V> walker;
@@ -93,7 +93,7 @@ where V : new()
     }
     else
     {
-        grid.lrm( marks );
+        grid.GetDegrees( marks );
         pos = marks.begin();
 
         for ( uint k = 0U; k < nodeCount; k++ )

@@ -193,20 +193,20 @@ internal sealed class ComputePipeline
 		if (scaled == 1)
 		{
 			if (upper)
-				scaler.kzm(BinderNames.itd(-100406436), rows, rows, 1d, scaleFactor, count, count, ref matrix, matrixOffset, leadingDim, ref info);
+				scaler.ScaleMatrix(BinderNames.itd(-100406436), rows, rows, 1d, scaleFactor, count, count, ref matrix, matrixOffset, leadingDim, ref info);
 			else
-				scaler.kzm(BinderNames.itd(-100406887), rows, rows, 1d, scaleFactor, count, count, ref matrix, matrixOffset, leadingDim, ref info);
+				scaler.ScaleMatrix(BinderNames.itd(-100406887), rows, rows, 1d, scaleFactor, count, count, ref matrix, matrixOffset, leadingDim, ref info);
 		}
 		// Work is split into two areas: count entries from workStart, and a second area from
 		// workNext.
 		workStart = 1;
 		workNext = workStart + count;
-		resultWriter.gyo(jobType, jobSide, count, rows, ref matrix, matrixOffset, leadingDim, ref values, valuesOffset, ref work, workStart + workBase, ref vectors, vectorsOffset, vectorsLeadingDim, ref work, workNext + workBase, ref status);
+		resultWriter.ReduceBandToTridiagonal(jobType, jobSide, count, rows, ref matrix, matrixOffset, leadingDim, ref values, valuesOffset, ref work, workStart + workBase, ref vectors, vectorsOffset, vectorsLeadingDim, ref work, workNext + workBase, ref status);
 		if (!(wantVectors))
 			fallback.ntp(count, ref values, valuesOffset, ref work, workStart + workBase, ref info);
 		else
 		{
-			engine.mdu(jobType, count, ref values, valuesOffset, ref work, workStart + workBase, ref vectors, vectorsOffset, vectorsLeadingDim, ref work, workNext + workBase, ref info);
+			engine.ComputeEigenpairs(jobType, count, ref values, valuesOffset, ref work, workStart + workBase, ref vectors, vectorsOffset, vectorsLeadingDim, ref work, workNext + workBase, ref info);
 		}
 
 		// On failure only the first info-1 values are final, so only those are scaled back.

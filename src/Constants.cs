@@ -44,14 +44,14 @@ partial class Constants : DenseMathBase
     }
     static internal double GetDenseEntry<T>(uint first, uint second, uint third, uint fourth, dense2D<T> matrix) where T : new()
     {
-        return Constants.exw(first, second, third, fourth, matrix);
+        return Constants.SignedVolume(first, second, third, fourth, matrix);
     }
     /// <summary>
     /// Signed volume of the tetrahedron whose corners are the columns first, second, third and
     /// fourth of matrix: the triple product of the edges from first, times one sixth. For the
     /// corners (0,0,0), (1,0,0), (0,1,0), (0,0,1) it is 1/6; swapping two corners flips the sign.
     /// </summary>
-    static internal double exw<T>(uint first, uint second, uint third, uint fourth, dense2D<T> matrix) where T : new()
+    static internal double SignedVolume<T>(uint first, uint second, uint third, uint fourth, dense2D<T> matrix) where T : new()
     {
         double[] edges = new double[9];
         for (uint row = 0u; row < 3u; row++)

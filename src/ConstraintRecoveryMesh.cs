@@ -61,15 +61,15 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
     /// </summary>
     private bool HasFailed()
     {
-        return Context.nzw();
+        return Context.HasError();
     }
     private bool IsCancelled()
     {
-        return Context.oag();
+        return Context.IsInterrupted();
     }
     private void ReportStage(uint a, string i)
     {
-        Context.nzq(a, i);
+        Context.WriteLog(a, i);
     }
 
     /// <summary>
@@ -143,16 +143,16 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
 
         // The codes and messages are read back before Context is dropped. After this, z is the
         // only place they live.
-        z.error_code = Context.nzu();
-        z.warning_code = Context.nzv();
-        z.msg1 = Context.nze;
-        z.msg2 = Context.nzf;
+        z.error_code = Context.GetErrorCode();
+        z.warning_code = Context.GetWarningCode();
+        z.msg1 = Context.message;
+        z.msg2 = Context.details;
 
         // Puts back the settings object saved on entry. The run had reassigned fields of Settings.
         Settings = original_tetramesh_settings;
         // The progress context is finalized before the reference is cleared. Every later Context
         // use in this class would fail until the next run.
-        Context.nzl(true);
+        Context.MarkDone(true);
         Context = null;
     }
 
@@ -205,13 +205,13 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
                 break;
         }
 
-        z.error_code = Context.nzu();
-        z.warning_code = Context.nzv();
-        z.msg1 = Context.nze;
-        z.msg2 = Context.nzf;
+        z.error_code = Context.GetErrorCode();
+        z.warning_code = Context.GetWarningCode();
+        z.msg1 = Context.message;
+        z.msg2 = Context.details;
 
         Settings = original_tetramesh_settings;
-        Context.nzl(true);
+        Context.MarkDone(true);
         Context = null;
     }
 
@@ -305,13 +305,13 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         if (mf != null)
             mf.AppendLine(BinderNames.itd(-100409031));
         if (progressTexts != null)
-            Context.oai(progressTexts[0]);
+            Context.SetProgressText(progressTexts[0]);
 
         sw.Start();
 
         // Any one of these requests needs the metric field built before the front stage.
         bool post_processing_flag = Settings.refine_flag || Settings.optim_level > 0 ||
-                Options.iko() || Settings.compute_Qh_flag;
+                Options.HasTopologyPasses() || Settings.compute_Qh_flag;
 
         if (user_background_mesh_for_post_processing_flag)
         {
@@ -340,7 +340,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             boundarySurfaceChanged = TryFactorize(z.background_mesh);
         }
 
-        Context.nzm(0, true);
+        Context.MarkStageDone(0, true);
 
         if (IsCancelled() == false)
         {
@@ -348,16 +348,16 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             if (mf != null)
                 mf.AppendLine(BinderNames.itd(-100409088));
             if (progressTexts != null)
-                Context.oai(progressTexts[1]);
+                Context.SetProgressText(progressTexts[1]);
 
-            evaluator.lrb(false);
+            evaluator.SetConstrained(false);
             // Runs the initial front meshing over the bounding box, with the factors 3.0 and 0.01
             // passed as given.
             Refine(z.min_box, z.max_box, 3.0, 0.01, Context.GetOption(1));
 
-            if (Options.iko())
+            if (Options.HasTopologyPasses())
             {
-                evaluator.lrb(true);
+                evaluator.SetConstrained(true);
                 ClearColor(0);
                 // With that option set, a smoothing pass runs with color 0 cleared first, and the
                 // default color is restored after.
@@ -366,11 +366,11 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             }
         }
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Front), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Front), true);
 
         CollectResults(z, new_point_indices);
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Recovery), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Recovery), true);
 
         if (!IsCancelled())
         {
@@ -409,7 +409,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
 
         if (post_processing_flag && z.volume > 0)
         {
-            bool strict_and_topo = Options.iko();
+            bool strict_and_topo = Options.HasTopologyPasses();
             if (z.unenforced_boundary_IDs.GetRowCount() + z.unenforced_edge_IDs.GetRowCount() > 0)
                 FilterUnenforced(z);
             if (boundarySurfaceChanged)
@@ -445,7 +445,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             if (mf != null)
                 mf.AppendLine(BinderNames.itd(-100408982));
             if (progressTexts != null)
-                Context.oai(progressTexts[2]);
+                Context.SetProgressText(progressTexts[2]);
 
             // The argument is the input point count minus the elements already added.
             GenerateMesh(numberOfPoints - AddedElements.GetSetCount());
@@ -456,7 +456,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             RefineToNodeLimit(mesher, new_point_indices);
         }
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Refinement), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Refinement), true);
         z.refine_time = sw.Elapsed.TotalSeconds;
 
         sw.Start();
@@ -466,12 +466,12 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             if (mf != null)
                 mf.AppendLine(BinderNames.itd(-100408905));
             if (progressTexts != null)
-                Context.oai(progressTexts[3]);
+                Context.SetProgressText(progressTexts[3]);
 
             OptimizeNodes(!IsDefaultSolver(), z.best_achievable_min_quality);
         }
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Optimization), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Optimization), true);
         z.optim_time = sw.Elapsed.TotalSeconds;
 
         if (HasFailed() == false)
@@ -480,7 +480,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             if (mf != null)
                 mf.AppendLine(BinderNames.itd(-100408958));
             if (progressTexts != null)
-                Context.oai(progressTexts[4]);
+                Context.SetProgressText(progressTexts[4]);
         }
 
         if (z.volume > 0)
@@ -604,11 +604,11 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             if (!z.colors.empty())
             {
                 VectorMath.CopyDense1D<object>(z.colors, Flags);
-                NearestNodeFinder.jkq<T1>(Connectivity, Buffer, z.colors, false, cm, Metric);
+                NearestNodeFinder.AppendBoundaryAndInterfaces<T1>(Connectivity, Buffer, z.colors, false, cm, Metric);
             }
             else
             {
-                NearestNodeFinder.jkp<T1>(Connectivity, Buffer, cm, Metric);
+                NearestNodeFinder.AppendBoundary<T1>(Connectivity, Buffer, cm, Metric);
             }
 
             if (GetNearestLimit(cm, false) > 0)
@@ -634,7 +634,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
         z.Qmin_in = FindMinimumCost(true);
         z.best_achievable_min_quality = ComputeMinQuality(Grid, z.connectB);
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Start), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Start), true);
 
         sw.Start();
         if (Settings.optim_level > 0 && IsCancelled() == false)
@@ -644,7 +644,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             OptimizeNodes(!IsDefaultSolver(), z.best_achievable_min_quality);
         }
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Optimization), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Optimization), true);
         z.optim_time = sw.Elapsed.TotalSeconds;
 
         if (HasFailed() == false)
@@ -712,7 +712,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
 
         CheckNodesLimit(z, false);
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Start), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Start), true);
         Refine(z.min_box, z.max_box, 10.0, 0.0, Context.GetOption(Convert.ToInt32(ProgressStage.Front)));
 
         if (Settings.strict_constraints_flag == true && !IsCancelled())
@@ -730,13 +730,13 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
 
         // Node and edge errors are cleared here, since a hull may legitimately leave such entities
         // out. Other errors remain.
-        if (Context.nzu() == data_type<T0, T1>.error_type.CM2_NODE_ERROR ||
-            Context.nzu() == data_type<T0, T1>.error_type.CM2_EDGE_ERROR)
-            Context.oad();
+        if (Context.GetErrorCode() == data_type<T0, T1>.error_type.CM2_NODE_ERROR ||
+            Context.GetErrorCode() == data_type<T0, T1>.error_type.CM2_EDGE_ERROR)
+            Context.ClearError();
 
         z.front_time = sw.Elapsed.TotalSeconds;
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Front), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Front), true);
 
         sw.Start();
         if (Settings.optim_level > 0 && IsCancelled() == false)
@@ -746,7 +746,7 @@ internal sealed partial class ConstraintRecoveryMesh<T0, T1> : DynamicVectorOps<
             RunSmoothing(Settings.optim_level);
         }
 
-        Context.nzm(Convert.ToInt32(ProgressStage.Optimization), true);
+        Context.MarkStageDone(Convert.ToInt32(ProgressStage.Optimization), true);
         z.optim_time = sw.Elapsed.TotalSeconds;
 
         if (HasFailed() == false)

@@ -28,7 +28,7 @@ internal sealed class ContextBuilder
     /// them, with the first n columns of Q = H(1) ... H(k). Needs m >= n >= k; work needs n
     /// entries. A negative info is minus the position of the bad argument.
     /// </summary>
-    public void ooe(int m, int n, int k, ref double[] a, int aOffset, int lda, double[] tau, int tauOffset, ref double[] work, int workOffset, ref int info)
+    public void FormQ(int m, int n, int k, ref double[] a, int aOffset, int lda, double[] tau, int tauOffset, ref double[] work, int workOffset, ref int info)
     {
         int i, j, row;
         int aShift = aOffset - 1 - lda;

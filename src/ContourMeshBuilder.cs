@@ -77,19 +77,19 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
     /// <summary>
     /// Redirect call to error logging object
     /// </summary>
-    private bool CheckStatus() { return batchControl.nzw(); }
+    private bool CheckStatus() { return batchControl.HasError(); }
 
     /// <summary>
     /// Redirect call to error logging object
     /// </summary>
-    private bool HasErrors() { return batchControl.oag(); }
+    private bool HasErrors() { return batchControl.IsInterrupted(); }
 
     /// <summary>
     /// Redirect call to error logging object
     /// </summary>
     /// <param name="level">importance of message</param>
     /// <param name="message">message content</param>
-    public void Report(uint level, string message) { batchControl.nzq(level, message); }
+    public void Report(uint level, string message) { batchControl.WriteLog(level, message); }
 
     /// <summary>
     /// Redirect call to error logging object
@@ -98,7 +98,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
     /// <param name="level">importance of message</param>
     /// <param name="message">message content</param>
     /// <param name="argument">erroneous argument</param>
-    private void Report<Arg>(uint level, string message, Arg argument) { batchControl.nzr<Arg>(level, message, argument); }
+    private void Report<Arg>(uint level, string message, Arg argument) { batchControl.WriteLog<Arg>(level, message, argument); }
 
     /// <summary>
     /// Redirect call to error logging object
@@ -109,7 +109,7 @@ sealed partial class ContourMeshBuilder<T0, T1> where T0 : new() where T1 : new(
     /// <param name="message">message content</param>
     /// <param name="first">erroneous argument</param>
     /// <param name="second">erroneous argument</param>
-    private void Report<Arg1, Arg2>(uint level, string message, Arg1 first, Arg2 second) { batchControl.nzs<Arg1, Arg2>(level, message, first, second); }
+    private void Report<Arg1, Arg2>(uint level, string message, Arg1 first, Arg2 second) { batchControl.WriteLog<Arg1, Arg2>(level, message, first, second); }
 
     public void BuildContourMesh(dense2D<T1> surface)
     {

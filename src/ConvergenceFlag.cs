@@ -16,7 +16,7 @@ internal sealed class ConvergenceFlag
 	/// <summary>
 	/// Draws from counter from now on, so the estimate follows a generator that was just reset.
 	/// </summary>
-	public void eoy(UnsignedCounter counter)
+	public void SetCounter(UnsignedCounter counter)
 	{
 		generator = counter;
 	}

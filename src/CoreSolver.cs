@@ -59,7 +59,7 @@ internal sealed class CoreSolver
     /// 64 superdiagonals and at least as many subdiagonals as the block size are factored a block
     /// of columns at a time; the others go to Dispatcher.FactorBand.
     /// </summary>
-    public void nvc(int m, int n, int kl, int ku, ref double[] ab, int abOffset, int ldab, ref int[] pivots, int pivotsOffset, ref int info)
+    public void FactorBandBlocked(int m, int n, int kl, int ku, ref double[] ab, int abOffset, int ldab, ref int[] pivots, int pivotsOffset, ref int info)
     {
         int i, j, ii, jj, block, width, pivot, subCount, lastColumn, lastUpdated, copied;
         int rows2, rows3, columns2, columns3, lastSwapped, pivotRow;
@@ -145,7 +145,7 @@ internal sealed class CoreSolver
                 }
 
                 subCount = Math.Min(kl, m - jj);
-                pivot = pivotSelector.dmz(subCount + 1, ab, kv + 1 + jj * ldab + abShift, 1);
+                pivot = pivotSelector.IndexOfMaxAbs(subCount + 1, ab, kv + 1 + jj * ldab + abShift, 1);
                 pivots[jj + pivotShift] = pivot + jj - j;
                 if (ab[kv + pivot + jj * ldab + abShift] != 0d)
                 {
@@ -155,13 +155,13 @@ internal sealed class CoreSolver
                         if (pivot + jj - 1 < j + kl)
                         {
                             // The pivot row lies within the band for all of the block.
-                            intSequencer.bly(width, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref ab, kv + pivot + jj - j + j * ldab + abShift, ldab - 1);
+                            intSequencer.SwapVectors(width, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref ab, kv + pivot + jj - j + j * ldab + abShift, ldab - 1);
                         }
                         else
                         {
                             // Its part in columns j to jj - 1 sits in lowerBlock.
-                            intSequencer.bly(jj - j, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref lowerBlock, pivot + jj - j - kl + WorkLead + workShift, WorkLead);
-                            intSequencer.bly(j + width - jj, ref ab, kv + 1 + jj * ldab + abShift, ldab - 1, ref ab, kv + pivot + jj * ldab + abShift, ldab - 1);
+                            intSequencer.SwapVectors(jj - j, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref lowerBlock, pivot + jj - j - kl + WorkLead + workShift, WorkLead);
+                            intSequencer.SwapVectors(j + width - jj, ref ab, kv + 1 + jj * ldab + abShift, ldab - 1, ref ab, kv + pivot + jj * ldab + abShift, ldab - 1);
                         }
                     }
 
@@ -193,7 +193,7 @@ internal sealed class CoreSolver
                 columns3 = Math.Max(0, lastColumn - j - kv + 1);
 
                 // Apply the interchanges to A12, A22 and A32, then make the pivots global.
-                linearStepper.kct(columns2, ref ab, kv + 1 - width + (j + width) * ldab + abShift, ldab - 1, 1, width, pivots, j + pivotShift, 1);
+                linearStepper.SwapRows(columns2, ref ab, kv + 1 - width + (j + width) * ldab + abShift, ldab - 1, 1, width, pivots, j + pivotShift, 1);
                 for (i = j; i <= j + width - 1; i++)
                 {
                     pivots[i + pivotShift] += j - 1;
@@ -219,7 +219,7 @@ internal sealed class CoreSolver
                 // Update A12, then A22 and A32.
                 if (columns2 > 0)
                 {
-                    boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), width, columns2, 1d, ab, kv + 1 + j * ldab + abShift, ldab - 1, ref ab, kv + 1 - width + (j + width) * ldab + abShift, ldab - 1);
+                    boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), width, columns2, 1d, ab, kv + 1 + j * ldab + abShift, ldab - 1, ref ab, kv + 1 - width + (j + width) * ldab + abShift, ldab - 1);
                     if (rows2 > 0)
                     {
                         gemmKernel.Multiply(BinderNames.itd(-100406294), BinderNames.itd(-100406294), rows2, columns2, width, -1d, ab, kv + 1 + width + j * ldab + abShift, ldab - 1, ab, kv + 1 - width + (j + width) * ldab + abShift, ldab - 1, 1d, ref ab, kv + 1 + (j + width) * ldab + abShift, ldab - 1);
@@ -240,7 +240,7 @@ internal sealed class CoreSolver
                             upperBlock[ii + jj * WorkLead + workShift] = ab[ii - jj + 1 + (jj + j + kv - 1) * ldab + abShift];
                         }
                     }
-                    boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), width, columns3, 1d, ab, kv + 1 + j * ldab + abShift, ldab - 1, ref upperBlock, 0, WorkLead);
+                    boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), width, columns3, 1d, ab, kv + 1 + j * ldab + abShift, ldab - 1, ref upperBlock, 0, WorkLead);
                     if (rows2 > 0)
                     {
                         gemmKernel.Multiply(BinderNames.itd(-100406294), BinderNames.itd(-100406294), rows2, columns3, width, -1d, ab, kv + 1 + width + j * ldab + abShift, ldab - 1, upperBlock, 0, WorkLead, 1d, ref ab, 1 + width + (j + kv) * ldab + abShift, ldab - 1);
@@ -275,11 +275,11 @@ internal sealed class CoreSolver
                 {
                     if (pivot + jj - 1 < j + kl)
                     {
-                        intSequencer.bly(jj - j, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref ab, kv + pivot + jj - j + j * ldab + abShift, ldab - 1);
+                        intSequencer.SwapVectors(jj - j, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref ab, kv + pivot + jj - j + j * ldab + abShift, ldab - 1);
                     }
                     else
                     {
-                        intSequencer.bly(jj - j, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref lowerBlock, pivot + jj - j - kl + WorkLead + workShift, WorkLead);
+                        intSequencer.SwapVectors(jj - j, ref ab, kv + 1 + jj - j + j * ldab + abShift, ldab - 1, ref lowerBlock, pivot + jj - j - kl + WorkLead + workShift, WorkLead);
                     }
                 }
                 copied = Math.Min(rows3, jj - j + 1);

@@ -477,7 +477,7 @@ internal static partial class DenseMatrixKernels
             AppendUnique<V>(v, second, v);
         }
 
-        return NearestNodeFinder.jkr<T, V>(points, s, v, result, tolerance, qa, ec, dimension);
+        return NearestNodeFinder.PairNearestNodes<T, V>(points, s, v, result, tolerance, qa, ec, dimension);
     }
 
     /// <summary>

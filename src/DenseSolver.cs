@@ -116,7 +116,7 @@ internal sealed class DenseSolver
                 denseAssembler.Factorize(m - k + i + width - 1, n - k + i + width - 1, ref a, aOffset, lda, ref tau, i + tauShift, ref work, workOffset, ref innerInfo);
                 if (m - k + i > 1)
                 {
-                    faceCollector.epj(BinderNames.itd(-100407284), BinderNames.itd(-100406994), n - k + i + width - 1, width, ref a, m - k + i + lda + aShift, lda, tau, i + tauShift, ref work, workOffset, ldWork);
+                    faceCollector.FormTriangularFactor(BinderNames.itd(-100407284), BinderNames.itd(-100406994), n - k + i + width - 1, width, ref a, m - k + i + lda + aShift, lda, tau, i + tauShift, ref work, workOffset, ldWork);
                     boundaryEnforcer.ApplyBlockReflector(BinderNames.itd(-100406620), BinderNames.itd(-100406294), BinderNames.itd(-100407284), BinderNames.itd(-100406994), m - k + i - 1, n - k + i + width - 1, width, a, m - k + i + lda + aShift, lda, work, workOffset, ldWork, ref a, aOffset, lda, ref work, width + 1 + workShift, ldWork);
                 }
             }

@@ -153,7 +153,7 @@ internal sealed class IndexMapper {
       exponentSum = 2 * upperExponent;
     }
     maxExponent = exponentSum + minExponent - 1;
-    if (IntegerMath.eeq(1 + exponentBits + digits, 2) == 1 && beta == 2) {
+    if (IntegerMath.Mod(1 + exponentBits + digits, 2) == 1 && beta == 2) {
       maxExponent = maxExponent - 1;
     }
     if (ieee) {
@@ -315,7 +315,7 @@ internal sealed class ColumnUpdater {
     }
     // The first remainder elements are done singly so the unrolled loop can step by four. That
     // loop ends exactly at count only when count - remainder is a multiple of four.
-    remainder = IntegerMath.eeq(count, 4);
+    remainder = IntegerMath.Mod(count, 4);
     if (remainder != 0) {
       k = 1;
       for (; k <= remainder; k++) {

@@ -103,7 +103,7 @@ internal sealed class Dispatcher
 
             // subCount multipliers lie below the diagonal of column j.
             subCount = Math.Min(kl, m - j);
-            pivot = pivotSelector.dmz(subCount + 1, ab, kv + 1 + j * ldab + abShift, 1);
+            pivot = pivotSelector.IndexOfMaxAbs(subCount + 1, ab, kv + 1 + j * ldab + abShift, 1);
             pivots[j + pivotShift] = pivot + j - 1;
             if (ab[kv + pivot + j * ldab + abShift] != 0d)
             {
@@ -111,7 +111,7 @@ internal sealed class Dispatcher
                 // A row of the matrix runs along a band diagonal, hence the step ldab - 1.
                 if (pivot != 1)
                 {
-                    intSequencer.bly(lastColumn - j + 1, ref ab, kv + pivot + j * ldab + abShift, ldab - 1, ref ab, kv + 1 + j * ldab + abShift, ldab - 1);
+                    intSequencer.SwapVectors(lastColumn - j + 1, ref ab, kv + pivot + j * ldab + abShift, ldab - 1, ref ab, kv + 1 + j * ldab + abShift, ldab - 1);
                 }
                 if (subCount > 0)
                 {

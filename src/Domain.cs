@@ -584,7 +584,7 @@ internal static class Domain
 	/// <summary>
 	/// result is cleared even when elements is empty, in which case the call returns 0. zeroBased
 	/// selects mode 0, otherwise mode 1. Edges, triangles and tetrahedra each pass their own code
-	/// to jko, and any other type returns -2.
+	/// to BuildNeighbors, and any other type returns -2.
 	/// </summary>
 	public static int CountElementsOfType<V>(dense2D<V> elements, element_type type, bool zeroBased, dense2D<V> result) where V : new()
 	{
@@ -599,15 +599,15 @@ internal static class Domain
 		switch (type)
 		{
 		case element_type.CM2_EDGE2:
-			status = NearestNodeFinder.jko<V>(elements, result, mode, 1);
+			status = NearestNodeFinder.BuildNeighbors<V>(elements, result, mode, 1);
 			break;
 
 		case element_type.CM2_FACET3:
-			status = NearestNodeFinder.jko<V>(elements, result, mode, 2);
+			status = NearestNodeFinder.BuildNeighbors<V>(elements, result, mode, 2);
 			break;
 
 		case element_type.CM2_TETRA4:
-			status = NearestNodeFinder.jko<V>(elements, result, mode, 5);
+			status = NearestNodeFinder.BuildNeighbors<V>(elements, result, mode, 5);
 			break;
 
 		default:
@@ -650,7 +650,7 @@ internal static class Domain
 		{
 			type = element_type.CM2_WEDGE6;
 		}
-		if (points.rows() != MatrixDimensions.miu(Convert.ToUInt32(type)))
+		if (points.rows() != MatrixDimensions.GetNodeCount(Convert.ToUInt32(type)))
 		{
 			return -1;
 		}
@@ -658,7 +658,7 @@ internal static class Domain
 		{
 			return -2;
 		}
-		if (elements.rows() != MatrixDimensions.miw(Convert.ToUInt32(type)))
+		if (elements.rows() != MatrixDimensions.GetSideCount(Convert.ToUInt32(type)))
 		{
 			return -2;
 		}
@@ -674,15 +674,15 @@ internal static class Domain
 		switch (type)
 		{
 		case element_type.CM2_EDGE2:
-			status = NearestNodeFinder.jkp<V>(points, elements, result, new Edge<V>());
+			status = NearestNodeFinder.AppendBoundary<V>(points, elements, result, new Edge<V>());
 			break;
 
 		case element_type.CM2_FACET3:
-			status = NearestNodeFinder.jkp<V>(points, elements, result, new DynamicPredicates<V>());
+			status = NearestNodeFinder.AppendBoundary<V>(points, elements, result, new DynamicPredicates<V>());
 			break;
 
 		case element_type.CM2_TETRA4:
-			status = NearestNodeFinder.jkp<V>(points, elements, result, new TetrahedronElement<V>());
+			status = NearestNodeFinder.AppendBoundary<V>(points, elements, result, new TetrahedronElement<V>());
 			break;
 
 		// Pyramids and wedges can pass the checks above but have no case here, so they end with

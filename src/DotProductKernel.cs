@@ -50,7 +50,7 @@ sealed internal class DotProductKernel
 			return result;
 		}
 		// The leftover count mod 5 is summed first so the main loop can take five terms at a time.
-		remainder = IntegerMath.eeq(count, 5);
+		remainder = IntegerMath.Mod(count, 5);
 		if (remainder != 0)
 		{
 			index = 1;

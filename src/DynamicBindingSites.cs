@@ -19,7 +19,7 @@ internal static class DynamicBindingSites
 		{
 		}
 
-		public bool iko()
+		public bool HasTopologyPasses()
 		{
 			return topologyPasses;
 		}
@@ -30,7 +30,7 @@ internal static class DynamicBindingSites
 		/// element. Nodes outside the mesh keep their size. Each search walks from the element
 		/// the previous node was found in, or from the node's ancestor element for the first.
 		/// </summary>
-		public static void ikq<T, V>(dense2D<T> pos, dense2D<V> connectM, dense2D<V> neighbors, dense1D<V> ancestors, ResizableVector<T> targets, dense1D<V> nodes) where T : new() where V : new()
+		public static void InterpolateSizes<T, V>(dense2D<T> pos, dense2D<V> connectM, dense2D<V> neighbors, dense1D<V> ancestors, ResizableVector<T> targets, dense1D<V> nodes) where T : new() where V : new()
 		{
 			uint elements = connectM.cols();
 			uint element = uint.MaxValue;

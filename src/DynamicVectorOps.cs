@@ -28,7 +28,7 @@ internal partial class DynamicVectorOps<T0, T1> : ElementTable<T0, T1> where T0 
             missing = neighbor == none;
             // A neighbour is added only when it exists, is not flagged, and the nearest-node
             // search returns -1.
-            if (!(missing || IsFlagged(neighbor)) && NearestNodeFinder.jki<T0, T1>(Grid, point, get_nodes(neighbor), Connectivity, 1e-12, Metric, 0U) == -1)
+            if (!(missing || IsFlagged(neighbor)) && NearestNodeFinder.ExitSide<T0, T1>(Grid, point, get_nodes(neighbor), Connectivity, 1e-12, Metric, 0U) == -1)
                 elements.push_back(adjacent);
         }
 

@@ -158,14 +158,14 @@ internal static class EdgeMeshBuilder
 		}
 		// Layer positions are (layer + 1) / n_layers, so the first copy is already offset and the
 		// last reaches 1.0. With 4 layers: 0.25, 0.5, 0.75, 1.0. The position is remapped by
-		// SamplerBase.fzd only when rate and limit are both positive.
+		// SamplerBase.ParameterAtFraction only when rate and limit are both positive.
 		step = 1.0 / n_layers;
 		for (layer = 0u; layer < n_layers; layer++)
 		{
 			fraction = position = (layer + 1u) * step;
 			if (rate > 0.0 && limit > 0.0)
 			{
-				fraction = SamplerBase.fzd(position, rate, limit);
+				fraction = SamplerBase.ParameterAtFraction(position, rate, limit);
 			}
 			foreach (KeyValuePair<uint, uint> item in node_map)
 			{
@@ -269,7 +269,7 @@ internal static class EdgeMeshBuilder
 			fraction = position = (layer + 1u) * step;
 			if (rate > 0.0 && limit > 0.0)
 			{
-				fraction = SamplerBase.fzd(position, rate, limit);
+				fraction = SamplerBase.ParameterAtFraction(position, rate, limit);
 			}
 			object angle = fraction;
 			if (FillCallSites<T>.ConvertSite == null)

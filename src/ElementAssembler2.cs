@@ -6,13 +6,13 @@ internal sealed class ElementAssembler2
 
 	private BlockSizer blockSizer;
 
-	private aqu assembler;
+	private QlMultiplier assembler;
 
 	private BlockedMultiplier multiplier;
 
 	private ErrorReporter errorReporter;
 
-	public ElementAssembler2(ConnectivityMap connectivity, BlockSizer blockSizer, aqu assembler, BlockedMultiplier multiplier, ErrorReporter errorReporter)
+	public ElementAssembler2(ConnectivityMap connectivity, BlockSizer blockSizer, QlMultiplier assembler, BlockedMultiplier multiplier, ErrorReporter errorReporter)
 	{
 		this.connectivity = connectivity;
 		this.blockSizer = blockSizer;
@@ -41,7 +41,7 @@ internal sealed class ElementAssembler2
 		PatchIndex patches = new PatchIndex(reporter);
 		BlockFactorizer factorizer = new BlockFactorizer(hessenberg, patches, map);
 		e primary = new e(map, factorizer, reporter);
-		aqu lowerAssembler = new aqu(map, sizer, boundary, faces, primary, reporter);
+		QlMultiplier lowerAssembler = new QlMultiplier(map, sizer, boundary, faces, primary, reporter);
 		FallbackRunner fallback = new FallbackRunner(map, factorizer, reporter);
 		BlockedMultiplier blockedMultiplier = new BlockedMultiplier(map, sizer, boundary, faces, fallback, reporter);
 		this.connectivity = map;
@@ -179,7 +179,7 @@ internal sealed class ElementAssembler2
 			if (transposed)
 			{
 				// This vertices offset is element (1, 2) of the array with vertex_rows rows.
-				this.assembler.lzy(type, face, rowCount, colCount, primaryNodes - 1, ref vertices, 1 + 2 * vertex_rows + vertexShift, vertex_rows, connectivity_matrix, connectivity_size, ref surface, surface_size, n_surface, ref mesh_size, mesh_size_size, start_mesh, ref innerError);
+				this.assembler.MultiplyBlocked(type, face, rowCount, colCount, primaryNodes - 1, ref vertices, 1 + 2 * vertex_rows + vertexShift, vertex_rows, connectivity_matrix, connectivity_size, ref surface, surface_size, n_surface, ref mesh_size, mesh_size_size, start_mesh, ref innerError);
 			}
 			else
 			{

@@ -81,7 +81,7 @@ partial class ElementTable<T0, T1> where T0 : new()
     {
         var i = this.Connectivity;
         var a = this.Buffer;
-        var j = NearestNodeFinder.jko(i, a, 2, 5);
+        var j = NearestNodeFinder.BuildNeighbors(i, a, 2, 5);
         if ((j >= 0))
         {
             // The buffer is appended to itself at its current end.

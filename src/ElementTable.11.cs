@@ -83,7 +83,7 @@ internal partial class ElementTable<T0, T1>           where T0 : new()    where 
         SparseMatrix.FillCells(faceCount, 1u);
         // If the solve fails, both scratch blocks are cleared and false is returned; n may already
         // hold reserved space but no elements yet.
-        if (!NearestNodeFinder.jkm<T1>(SparseMatrix, rowBuffer, tally, 2)) {
+        if (!NearestNodeFinder.MatchSides<T1>(SparseMatrix, rowBuffer, tally, 2)) {
             rowBlock.clear();
             colBlock.clear();
             return false;

@@ -91,7 +91,7 @@ internal static class ElementTables
     /// <summary>
     /// Faces of one configuration.
     /// </summary>
-    public static uint hew(uint a)
+    public static uint FaceCount(uint a)
     {
         return a < 3u ? 0u : a - 2u;
     }
@@ -101,13 +101,13 @@ internal static class ElementTables
     /// </summary>
     public static uint hex(uint a)
     {
-        return hew(a);
+        return FaceCount(a);
     }
 
     /// <summary>
     /// Inner edges of one configuration.
     /// </summary>
-    public static uint hey(uint a)
+    public static uint InnerEdgeCount(uint a)
     {
         return a < 3u ? 0u : a - 3u;
     }
@@ -128,8 +128,8 @@ internal static class ElementTables
         nodeCursor = 0;
         edgeCursor = 0;
         firstCount = hex(ringSize);
-        secondCount = hew(ringSize) - hex(ringSize);
-        edgeCount = hey(ringSize);
+        secondCount = FaceCount(ringSize) - hex(ringSize);
+        edgeCount = InnerEdgeCount(ringSize);
         return true;
     }
 }

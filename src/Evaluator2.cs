@@ -35,7 +35,7 @@ internal sealed class Evaluator2
     /// root is found by rational interpolation in sigma^2, switching to a three-pole model where
     /// that converges faster; info is 1 when 400 steps do not converge.
     /// </summary>
-    public void fcz(int n, int i, double[] d, int dOffset, double[] z, int zOffset, ref double[] delta, int deltaOffset, double rho, ref double sigma, ref double[] work, int workOffset, ref int info)
+    public void SolveSecularRoot(int n, int i, double[] d, int dOffset, double[] z, int zOffset, ref double[] delta, int deltaOffset, double rho, ref double sigma, ref double[] work, int workOffset, ref int info)
     {
         bool orgati, swtch, swtch3;
         int ii, iim1, iip1, ip1, j, niter;

@@ -150,7 +150,7 @@ internal static class EventLocator
         if (divisions == 0u)
             return -5;
 
-        return MeshExpansion.gsk<double, uint>(mesh, centerIndex, normal, direction, 0.0, 0.0, divisions, false, nodes);
+        return MeshExpansion.ExpandRotation<double, uint>(mesh, centerIndex, normal, direction, 0.0, 0.0, divisions, false, nodes);
     }
 
     /// <summary>
@@ -185,7 +185,7 @@ internal static class EventLocator
 
         MatrixAlgorithms.push_back<T, T>(center, mesh);
 
-        int status = MeshExpansion.gsk<T, V>(mesh, startCol, normal, direction, 0.0, 0.0, divisions, false, nodes);
+        int status = MeshExpansion.ExpandRotation<T, V>(mesh, startCol, normal, direction, 0.0, 0.0, divisions, false, nodes);
 
         // A negative status truncates the mesh back to its entry width, dropping the appended
         // centre.
@@ -242,7 +242,7 @@ internal static class EventLocator
         if (values.GetRowCount() < nodeCount)
             return -4;
         // Only the first nodeCount values are checked. Extra trailing values are ignored.
-        if (!RangeCheck.egg(values.sub_vector(0u, nodeCount)))
+        if (!RangeCheck.AllPositiveFinite(values.sub_vector(0u, nodeCount)))
             return -4;
         if (minDivisions > maxDivisions)
             return -6;
@@ -511,7 +511,7 @@ internal static class EventLocator
             return -2;
         if (values.GetRowCount() < nodes.GetRowCount())
             return -3;
-        if (!RangeCheck.egg(values.sub_vector(0u, nodeCount)))
+        if (!RangeCheck.AllPositiveFinite(values.sub_vector(0u, nodeCount)))
             return -3;
 
         // Every pair is parameterised over 0 to 1, independently of its position along the chain.
@@ -574,7 +574,7 @@ internal static class EventLocator
     /// <param name="scale">Columns of X, in chain order.</param>
     /// <param name="ivscale">Output values, one per entry of scale.</param>
     /// <returns>0, or -199 when ivscale could not be sized.</returns>
-    public static int ejj<T, V>(dense2D<T> X, dense1D<V> scale, dense1D<T> ivscale)
+    public static int ComputeCurvatureScale<T, V>(dense2D<T> X, dense1D<V> scale, dense1D<T> ivscale)
             where T : new()
             where V : new()
     {

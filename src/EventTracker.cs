@@ -36,7 +36,7 @@ internal sealed class EventTracker<T0, T1> where T0 : new() where T1 : new()
 	/// <summary>
 	/// Empties the cavity and releases its storage.
 	/// </summary>
-	public void efa()
+	public void ReleaseCavity()
 	{
 		Reset();
 		elements.clear_hard();

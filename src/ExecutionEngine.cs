@@ -68,7 +68,7 @@ internal sealed class ExecutionEngine
     /// vectors are wanted. A bad argument sets info to minus its position and is reported; after
     /// 30 * n sweeps without convergence info counts the off-diagonal entries left nonzero.
     /// </summary>
-    public void mdu(string compz, int n, ref double[] d, int dOffset, ref double[] e, int eOffset, ref double[] z, int zOffset, int ldz, ref double[] work, int workOffset, ref int info)
+    public void ComputeEigenpairs(string compz, int n, ref double[] d, int dOffset, ref double[] e, int eOffset, ref double[] z, int zOffset, int ldz, ref double[] work, int workOffset, ref int info)
     {
         int i, icompz, ii, iscale, j, jtot, k, l, l1, lend, lendsv, lsv, m, mm, nm1, nmaxit;
         double anorm, b, c, eps, eps2, f, g, p, r, rt1, rt2, s, safmax, safmin, ssfmax, ssfmin, tst;
@@ -190,14 +190,14 @@ internal sealed class ExecutionEngine
             if (anorm > ssfmax)
             {
                 iscale = 1;
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l + 1, 1, ref d, l + dShift, n, ref info);
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l, 1, ref e, l + eShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l + 1, 1, ref d, l + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l, 1, ref e, l + eShift, n, ref info);
             }
             else if (anorm < ssfmin)
             {
                 iscale = 2;
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l + 1, 1, ref d, l + dShift, n, ref info);
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l, 1, ref e, l + eShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l + 1, 1, ref d, l + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l, 1, ref e, l + eShift, n, ref info);
             }
 
             // QL iteration when the block's bottom end is the larger one, QR otherwise.
@@ -431,13 +431,13 @@ internal sealed class ExecutionEngine
             // Undo the scaling.
             if (iscale == 1)
             {
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, ssfmax, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, ssfmax, anorm, lendsv - lsv, 1, ref e, lsv + eShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, ssfmax, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, ssfmax, anorm, lendsv - lsv, 1, ref e, lsv + eShift, n, ref info);
             }
             else if (iscale == 2)
             {
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, ssfmin, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, ssfmin, anorm, lendsv - lsv, 1, ref e, lsv + eShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, ssfmin, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, ssfmin, anorm, lendsv - lsv, 1, ref e, lsv + eShift, n, ref info);
             }
 
             // Out of sweeps: count the off-diagonal entries that are still nonzero.
@@ -479,7 +479,7 @@ internal sealed class ExecutionEngine
                 {
                     d[k + dShift] = d[i + dShift];
                     d[i + dShift] = p;
-                    intSequencer.bly(n, ref z, 1 + i * ldz + zShift, 1, ref z, 1 + k * ldz + zShift, 1);
+                    intSequencer.SwapVectors(n, ref z, 1 + i * ldz + zShift, 1, ref z, 1 + k * ldz + zShift, 1);
                 }
             }
         }

@@ -30,7 +30,7 @@ internal sealed class FaceCollector
     /// triangular. With storev "C" the vectors are the columns of v, otherwise its rows. The unit
     /// entries of the vectors are not stored; v is restored on return.
     /// </summary>
-    public void epj(string direct, string storev, int n, int k, ref double[] v, int vOffset, int ldv, double[] tau, int tauOffset, ref double[] t, int tOffset, int ldt)
+    public void FormTriangularFactor(string direct, string storev, int n, int k, ref double[] v, int vOffset, int ldv, double[] tau, int tauOffset, ref double[] t, int tOffset, int ldt)
     {
         int i, j, unitIndex;
         double saved;
@@ -71,7 +71,7 @@ internal sealed class FaceCollector
                 }
                 v[unitIndex] = saved;
                 // T(1:i-1, i) = T(1:i-1, 1:i-1) * T(1:i-1, i).
-                blockPartitioner.dkp(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), i - 1, t, tOffset, ldt, ref t, 1 + i * ldt + tShift, 1);
+                blockPartitioner.MultiplyTriangular(BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), i - 1, t, tOffset, ldt, ref t, 1 + i * ldt + tShift, 1);
                 t[i + i * ldt + tShift] = tau[i + tauShift];
             }
             return;
@@ -107,7 +107,7 @@ internal sealed class FaceCollector
                 }
                 v[unitIndex] = saved;
                 // T(i+1:k, i) = T(i+1:k, i+1:k) * T(i+1:k, i).
-                blockPartitioner.dkp(BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406686), k - i, t, i + 1 + (i + 1) * ldt + tShift, ldt, ref t, i + 1 + i * ldt + tShift, 1);
+                blockPartitioner.MultiplyTriangular(BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406686), k - i, t, i + 1 + (i + 1) * ldt + tShift, ldt, ref t, i + 1 + i * ldt + tShift, 1);
             }
             t[i + i * ldt + tShift] = tau[i + tauShift];
         }

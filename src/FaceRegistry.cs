@@ -18,7 +18,7 @@ internal sealed class FaceRegistry<T1> where T1 : new()
 	/// <summary>
 	/// Sets the constrained mode.
 	/// </summary>
-	public void lrb(bool a)
+	public void SetConstrained(bool a)
 	{
 		constrained = a;
 	}

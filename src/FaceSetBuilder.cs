@@ -37,7 +37,7 @@ class ActiveSet<T0,T1> : HardConstraintTracker<T0,T1>
     // earlier state.
     faces = new System.Collections.Generic.HashSet<DynamicPredicates<T1>>(faceComparer);
     hardFaces = new System.Collections.Generic.HashSet<DynamicPredicates<T1>>(hardFaceComparer);
-    khu(isolatedNodes, elements, markHard);
+    AddHardNodesAndEdges(isolatedNodes, elements, markHard);
     AddColumns(boundary, markHard);
     {
       // The index is filled after all faces are inserted, so each face is bucketed under its final

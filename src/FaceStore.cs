@@ -29,7 +29,7 @@ internal sealed class FaceStore
     /// in the k rows of a. work needs n (left) or m (right) entries. A negative info is minus the
     /// position of the bad argument.
     /// </summary>
-    public void bhu(string side, string trans, int m, int n, int k, ref double[] a, int aOffset, int lda, double[] tau, int tauOffset, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset, ref int info)
+    public void MultiplyByQ(string side, string trans, int m, int n, int k, ref double[] a, int aOffset, int lda, double[] tau, int tauOffset, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset, ref int info)
     {
         int i, first, last, step, order, rowCount, columnCount;
         bool left, noTranspose;

@@ -19,7 +19,7 @@ sealed internal partial class FacetAssembler: MeshResampler
 		bool valid = sizes.GetRowCount() == count && weights.GetRowCount() == count;
 		if (valid)
 		{
-			kru(coordinates, facets, sizes, weights);
+			InterpolateFacets(coordinates, facets, sizes, weights);
 			// Facet samples are taken first, then edge samples, before averaging by weight.
 			InterpolateColumns(coordinates, edges, sizes, weights);
 			NormalizeSamples(sizes, weights);
@@ -40,7 +40,7 @@ sealed internal partial class FacetAssembler: MeshResampler
 	/// Facet counterpart of InterpolateColumns: each side of each triangle adds its length to the
 	/// sums of both its end nodes and one to their counts.
 	/// </summary>
-	private static void kru<T, V>(dense2D<T> points, dense2D<V> facets, dense1D<T> sums, dense1D<V> counts)
+	private static void InterpolateFacets<T, V>(dense2D<T> points, dense2D<V> facets, dense1D<T> sums, dense1D<V> counts)
 		where T : new()
 		where V : new()
 	{

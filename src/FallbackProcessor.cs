@@ -118,14 +118,14 @@ internal sealed class FallbackProcessor
             if (anorm > ssfmax)
             {
                 iscale = 1;
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l + 1, 1, ref d, l + dShift, n, ref info);
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l, 1, ref e, l + eShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l + 1, 1, ref d, l + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmax, lend - l, 1, ref e, l + eShift, n, ref info);
             }
             else if (anorm < ssfmin)
             {
                 iscale = 2;
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l + 1, 1, ref d, l + dShift, n, ref info);
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l, 1, ref e, l + eShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l + 1, 1, ref d, l + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, anorm, ssfmin, lend - l, 1, ref e, l + eShift, n, ref info);
             }
 
             for (i = l; i <= lend - 1; i++)
@@ -338,11 +338,11 @@ internal sealed class FallbackProcessor
             // Undo the scaling.
             if (iscale == 1)
             {
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, ssfmax, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, ssfmax, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
             }
             if (iscale == 2)
             {
-                scaler.kzm(BinderNames.itd(-100406430), 0, 0, ssfmin, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
+                scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, ssfmin, anorm, lendsv - lsv + 1, 1, ref d, lsv + dShift, n, ref info);
             }
 
             // Out of sweeps: count the off-diagonal entries that are still nonzero.

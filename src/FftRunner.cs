@@ -139,7 +139,7 @@ sealed class FftRunner
         centerBase = 1;
         leftBase = centerBase + order;
         rightBase = leftBase + order;
-        planner.fep(order, ref levelCount, ref nodeCount, ref iwork, centerBase + iworkShift, ref iwork, leftBase + iworkShift, ref iwork, rightBase + iworkShift, minBlockSize);
+        planner.BuildSubproblemTree(order, ref levelCount, ref nodeCount, ref iwork, centerBase + iworkShift, ref iwork, leftBase + iworkShift, ref iwork, rightBase + iworkShift, minBlockSize);
         if (direction != 1)
         {
             // Leaves are nodes (nodeCount+1)/2 through nodeCount; for example, nodeCount = 7 gives
@@ -197,7 +197,7 @@ sealed class FftRunner
                     givensIndex--;
                     // perm, difl and z are read from column level; givcol, givnum, poles and difr
                     // are read from column 2*level-1.
-                    passRunner.lzq(direction, leftSize, rightSize, extraRow, rhsCount, ref bx, leftStart + ldbx + bxShift, ldbx, ref b, leftStart + ldb + bShift, ldb, perm, leftStart + level * ldgcol + permShift, givptr[givensIndex + givptrShift], givcol, leftStart + doubleLevel * ldgcol + givcolShift, ldgcol, givnum, leftStart + doubleLevel * ldu + givnumShift, ldu, poles, leftStart + doubleLevel * ldu + polesShift, difl, leftStart + level * ldu + diflShift, difr, leftStart + doubleLevel * ldu + difrShift, z, leftStart + level * ldu + zShift, k[givensIndex + kShift], cosines[givensIndex + cosinesShift], sines[givensIndex + sinesShift], ref work, workOffset, ref info);
+                    passRunner.ApplySingularVectors(direction, leftSize, rightSize, extraRow, rhsCount, ref bx, leftStart + ldbx + bxShift, ldbx, ref b, leftStart + ldb + bShift, ldb, perm, leftStart + level * ldgcol + permShift, givptr[givensIndex + givptrShift], givcol, leftStart + doubleLevel * ldgcol + givcolShift, ldgcol, givnum, leftStart + doubleLevel * ldu + givnumShift, ldu, poles, leftStart + doubleLevel * ldu + polesShift, difl, leftStart + level * ldu + diflShift, difr, leftStart + doubleLevel * ldu + difrShift, z, leftStart + level * ldu + zShift, k[givensIndex + kShift], cosines[givensIndex + cosinesShift], sines[givensIndex + sinesShift], ref work, workOffset, ref info);
                 }
             }
             // Direction 0 ends here, with the result in b after the merges read from bx.
@@ -237,7 +237,7 @@ sealed class FftRunner
                     extraRow = 1;
                 }
                 givensIndex++;
-                passRunner.lzq(direction, leftSize, rightSize, extraRow, rhsCount, ref b, leftStart + ldb + bShift, ldb, ref bx, leftStart + ldbx + bxShift, ldbx, perm, leftStart + level * ldgcol + permShift, givptr[givensIndex + givptrShift], givcol, leftStart + doubleLevel * ldgcol + givcolShift, ldgcol, givnum, leftStart + doubleLevel * ldu + givnumShift, ldu, poles, leftStart + doubleLevel * ldu + polesShift, difl, leftStart + level * ldu + diflShift, difr, leftStart + doubleLevel * ldu + difrShift, z, leftStart + level * ldu + zShift, k[givensIndex + kShift], cosines[givensIndex + cosinesShift], sines[givensIndex + sinesShift], ref work, workOffset, ref info);
+                passRunner.ApplySingularVectors(direction, leftSize, rightSize, extraRow, rhsCount, ref b, leftStart + ldb + bShift, ldb, ref bx, leftStart + ldbx + bxShift, ldbx, perm, leftStart + level * ldgcol + permShift, givptr[givensIndex + givptrShift], givcol, leftStart + doubleLevel * ldgcol + givcolShift, ldgcol, givnum, leftStart + doubleLevel * ldu + givnumShift, ldu, poles, leftStart + doubleLevel * ldu + polesShift, difl, leftStart + level * ldu + diflShift, difr, leftStart + doubleLevel * ldu + difrShift, z, leftStart + level * ldu + zShift, k[givensIndex + kShift], cosines[givensIndex + cosinesShift], sines[givensIndex + sinesShift], ref work, workOffset, ref info);
             }
         }
         node = (nodeCount + 1) / 2;

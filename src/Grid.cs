@@ -27,7 +27,7 @@ internal sealed class Grid<T1> where T1 : new()
 	/// <summary>
 	/// Number of nodes.
 	/// </summary>
-	public uint lrg()
+	public uint NodeCount()
 	{
 		return Starts.empty() ? 0u : Starts.GetRowCount() - 1u;
 	}
@@ -35,7 +35,7 @@ internal sealed class Grid<T1> where T1 : new()
 	/// <summary>
 	/// The neighbour lists; range is set to the positions of node's list in them.
 	/// </summary>
-	public dense1D<T1> lrk(uint node, ref Tuple<uint, uint> range)
+	public dense1D<T1> GetNeighbors(uint node, ref Tuple<uint, uint> range)
 	{
 		range = new Tuple<uint, uint>(Convert.ToUInt32(Starts.getAt(node)), Convert.ToUInt32(Starts.getAt(node + 1u)));
 		return Neighbors;
@@ -44,9 +44,9 @@ internal sealed class Grid<T1> where T1 : new()
 	/// <summary>
 	/// Sets degrees to the number of neighbours of each node.
 	/// </summary>
-	public void lrm(dense1D<T1> degrees)
+	public void GetDegrees(dense1D<T1> degrees)
 	{
-		uint count = lrg();
+		uint count = NodeCount();
 		degrees.clear();
 		degrees.resize(count);
 		for (uint k = 0u; k < count; k++)
@@ -59,7 +59,7 @@ internal sealed class Grid<T1> where T1 : new()
 	/// <summary>
 	/// Appends the neighbours of node to list.
 	/// </summary>
-	public void lro(uint node, dense1D<T1> list)
+	public void AppendNeighbors(uint node, dense1D<T1> list)
 	{
 		uint last = Convert.ToUInt32(Starts.getAt(node + 1u));
 		for (uint k = Convert.ToUInt32(Starts.getAt(node)); k < last; k++)

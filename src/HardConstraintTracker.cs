@@ -44,13 +44,13 @@ internal partial class HardConstraintTracker<T0, T1> where T0 : new() where T1 :
 	/// <param name="i"></param>
 	/// <param name="j"></param>
 	/// <returns></returns>
-	public uint khu(dense1D<T1> a, dense2D<T1> i, bool j)
+	public uint AddHardNodesAndEdges(dense1D<T1> a, dense2D<T1> i, bool j)
 	{
 		return AddVector(a) + AddMatrix(i, j);
 	}
 	public void ApplyData(data_type<T0, T1> a, bool i)
 	{
-		khu(a.isolated_nodes, a.connectB, i);
+		AddHardNodesAndEdges(a.isolated_nodes, a.connectB, i);
 	}
 	///////////////////////////////////////////////////////////////////
 	/// access 

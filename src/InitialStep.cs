@@ -17,7 +17,7 @@ internal sealed class InitialStep
     /// the block as it was; with ieee true it runs through and lets infinities and NaN flag the
     /// failure.
     /// </summary>
-    public void nhp(int first, int last, ref double[] z, int offset, int pingPong, double tau, ref double dmin, ref double dmin1, ref double dmin2, ref double dn, ref double dn1, ref double dn2, bool ieee)
+    public void RunShiftedStep(int first, int last, ref double[] z, int offset, int pingPong, double tau, ref double dmin, ref double dmin1, ref double dmin2, ref double dn, ref double dn1, ref double dn2, bool ieee)
     {
         int j4, j4p2;
         double d, emin, temp;

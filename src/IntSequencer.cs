@@ -13,7 +13,7 @@ internal sealed class IntSequencer
     /// Swaps count elements of x and y, stepping by incX and incY. A negative step walks from the
     /// far end, and a nonpositive count does nothing. x and y may be the same array.
     /// </summary>
-    public void bly(int count, ref double[] x, int xOffset, int incX, ref double[] y, int yOffset, int incY)
+    public void SwapVectors(int count, ref double[] x, int xOffset, int incX, ref double[] y, int yOffset, int incY)
     {
         int index, xIndex, yIndex;
         double temp;

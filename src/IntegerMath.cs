@@ -7,9 +7,9 @@ using System;
 internal static class IntegerMath
 {
     /// <summary>
-    /// Remainder with the sign of the dividend, like Fortran MOD: eeq(-7, 5) is -2.
+    /// Remainder with the sign of the dividend, like Fortran MOD: Mod(-7, 5) is -2.
     /// </summary>
-    public static int eeq(int dividend, int divisor)
+    public static int Mod(int dividend, int divisor)
     {
         return dividend % divisor;
     }

@@ -40,7 +40,7 @@ internal sealed class JacobianUpdater
     /// 0, minus the position of a bad argument, or the first column i with a zero U(i, i), after
     /// which the factorisation still completes.
     /// </summary>
-    public void jub(int m, int n, ref double[] a, int aOffset, int lda, ref int[] pivots, int pivotsOffset, ref int info)
+    public void FactorizeLU(int m, int n, ref double[] a, int aOffset, int lda, ref int[] pivots, int pivotsOffset, ref int info)
     {
         int i, j, pivot;
         double safeMinimum;
@@ -77,13 +77,13 @@ internal sealed class JacobianUpdater
 
         for (j = 1; j <= Math.Min(m, n); j++)
         {
-            pivot = j - 1 + pivotSelector.dmz(m - j + 1, a, j + j * lda + aShift, 1);
+            pivot = j - 1 + pivotSelector.IndexOfMaxAbs(m - j + 1, a, j + j * lda + aShift, 1);
             pivots[j + pivotShift] = pivot;
             if (a[pivot + j * lda + aShift] != 0d)
             {
                 if (pivot != j)
                 {
-                    intSequencer.bly(n, ref a, j + lda + aShift, lda, ref a, pivot + lda + aShift, lda);
+                    intSequencer.SwapVectors(n, ref a, j + lda + aShift, lda, ref a, pivot + lda + aShift, lda);
                 }
                 if (j < m)
                 {

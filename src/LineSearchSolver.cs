@@ -178,10 +178,10 @@ sealed class LineSearchSolver
 		// bounds. Otherwise the unshifted step runs with tau = 0.
 		if (dmin < 0.0 || bias * qmax < Math.Min(z[4 * last + pingPong - 1 + baseIndex], Math.Min(z[4 * last + pingPong - 9 + baseIndex], dmin2 + z[4 * last - pingPong + baseIndex])))
 		{
-			lineSearcher.luc(first, last, z, offset, pingPong, lastIn, dmin, dmin1, dmin2, dn, dn1, dn2, ref tau, ref shiftType, ref gain);
+			lineSearcher.ChooseShift(first, last, z, offset, pingPong, lastIn, dmin, dmin1, dmin2, dn, dn1, dn2, ref tau, ref shiftType, ref gain);
 			while (true)
 			{
-				initialStep.nhp(first, last, ref z, offset, pingPong, tau, ref dmin, ref dmin1, ref dmin2, ref dn, ref dn1, ref dn2, ieee);
+				initialStep.RunShiftedStep(first, last, ref z, offset, pingPong, tau, ref dmin, ref dmin1, ref dmin2, ref dn, ref dn1, ref dn2, ieee);
 				divisions = divisions + (last - first + 2);
 				iterations = iterations + 1;
 				if (dmin >= 0.0 && dmin1 > 0.0)
@@ -238,7 +238,7 @@ sealed class LineSearchSolver
 
 		if (!finished)
 		{
-			stepFinisher.ofs(first, last, ref z, offset, pingPong, ref dmin, ref dmin1, ref dmin2, ref dn, ref dn1, ref dn2);
+			stepFinisher.RunUnshiftedStep(first, last, ref z, offset, pingPong, ref dmin, ref dmin1, ref dmin2, ref dn, ref dn1, ref dn2);
 			divisions = divisions + (last - first + 2);
 			iterations = iterations + 1;
 			tau = 0.0;

@@ -18,7 +18,7 @@ internal sealed class LineSearcher
     /// A non-positive dmin is answered with tau = -dmin. A few cases leave tau as it came in when
     /// the data shows no usable bound.
     /// </summary>
-    public void luc(int first, int last, double[] z, int offset, int pingPong, int lastIn, double dmin, double dmin1, double dmin2, double dn, double dn1, double dn2, ref double tau, ref int shiftType, ref double gain)
+    public void ChooseShift(int first, int last, double[] z, int offset, int pingPong, int lastIn, double dmin, double dmin1, double dmin2, double dn, double dn1, double dn2, ref double tau, ref int shiftType, ref double gain)
     {
         const double cnst1 = 0.563;
         const double cnst2 = 1.01;

@@ -14,7 +14,7 @@ internal sealed class LinearStepper
     /// positive inc the pivots are read forward and applied in that order; with a negative inc
     /// they are applied from k2 back to k1, which undoes the forward sequence. inc 0 does nothing.
     /// </summary>
-    public void kct(int n, ref double[] a, int aOffset, int lda, int k1, int k2, int[] pivots, int pivotsOffset, int inc)
+    public void SwapRows(int n, ref double[] a, int aOffset, int lda, int k1, int k2, int[] pivots, int pivotsOffset, int inc)
     {
         int i, j, pivotIndex, pivot, first, step, count;
         double temp;

@@ -18,7 +18,7 @@ internal static class MatrixDimensions
 	/// <summary>
 	/// Nodes per element: the row count of a connectivity table of this kind.
 	/// </summary>
-	public static uint miu(uint type)
+	public static uint GetNodeCount(uint type)
 	{
 		return type < NodesPerElement.Length ? NodesPerElement[type] : 0u;
 	}
@@ -26,7 +26,7 @@ internal static class MatrixDimensions
 	/// <summary>
 	/// Sides per element: the row count of a neighbour table of this kind.
 	/// </summary>
-	public static uint miw(uint type)
+	public static uint GetSideCount(uint type)
 	{
 		return type < SidesPerElement.Length ? SidesPerElement[type] : 0u;
 	}

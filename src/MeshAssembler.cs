@@ -34,7 +34,7 @@ internal sealed class MeshAssembler
     /// of block size columns are factored unblocked and their block reflector is applied to the
     /// columns right of them. work[1] returns the optimal lwork; lwork = -1 only asks for it.
     /// </summary>
-    public void jsl(int m, int n, ref double[] a, int aOffset, int lda, ref double[] tau, int tauOffset, ref double[] work, int workOffset, int lwork, ref int info)
+    public void FactorizeBlocked(int m, int n, ref double[] a, int aOffset, int lda, ref double[] tau, int tauOffset, ref double[] work, int workOffset, int lwork, ref int info)
     {
         int i, k, blockSize, minBlock, crossover, ldWork, width, workNeeded;
         int innerInfo = 0;
@@ -108,7 +108,7 @@ internal sealed class MeshAssembler
                 if (i + width <= n)
                 {
                     // T goes in the first width rows of work, the update's scratch below it.
-                    faceCollector.epj(BinderNames.itd(-100406569), BinderNames.itd(-100406591), m - i + 1, width, ref a, i + i * lda + aShift, lda, tau, i + tauShift, ref work, workOffset, ldWork);
+                    faceCollector.FormTriangularFactor(BinderNames.itd(-100406569), BinderNames.itd(-100406591), m - i + 1, width, ref a, i + i * lda + aShift, lda, tau, i + tauShift, ref work, workOffset, ldWork);
                     boundaryEnforcer.ApplyBlockReflector(BinderNames.itd(-100406731), BinderNames.itd(-100406701), BinderNames.itd(-100406569), BinderNames.itd(-100406591), m - i + 1, n - i - width + 1, width, a, i + i * lda + aShift, lda, work, workOffset, ldWork, ref a, i + (i + width) * lda + aShift, lda, ref work, width + 1 + workShift, ldWork);
                 }
             }

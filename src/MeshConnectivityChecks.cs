@@ -10,7 +10,7 @@ internal static class MeshConnectivityChecks
 
    #region public static bool IsLowerBanded(dense2D<V> a, uint i, uint j)
    /// <summary>
-   /// Returns true only if the row count matches what miu gives for j and every entry is below i.
+   /// Returns true only if the row count matches what GetNodeCount gives for j and every entry is below i.
    /// </summary>
    public static bool IsLowerBanded<V>(dense2D<V> a, uint i, uint j)
       where V : new()
@@ -24,7 +24,7 @@ internal static class MeshConnectivityChecks
 
       uint shifted_j = a.begin();
       // On a row-count mismatch the loop never runs, so the result is false.
-      seems_ok = (num_rows == MatrixDimensions.miu(j));
+      seems_ok = (num_rows == MatrixDimensions.GetNodeCount(j));
       for (col = 0u; seems_ok && col < num_cols; col++)
       { 
          for (row = 0u; row < num_rows; row++)

@@ -194,7 +194,7 @@ internal sealed class MeshElementIndex<T0, T1> where T0 : new() where T1 : new()
         if (id == not_found)
             return false;
 
-        result = NearestNodeFinder.jkg<T0, T1>(_P, _T, _TT, p, ref id, eps, edges_comp, t_pt_cell_estimate);
+        result = NearestNodeFinder.WalkToElement<T0, T1>(_P, _T, _TT, p, ref id, eps, edges_comp, t_pt_cell_estimate);
 
         // A located element that the check rejects counts as not found, and id goes back to the
         // sentinel, so the fallback below can still run.
@@ -228,7 +228,7 @@ internal sealed class MeshElementIndex<T0, T1> where T0 : new() where T1 : new()
             {
                 dynamic element_id = p_id.getAt(j);
                 id = element_id;
-                result = NearestNodeFinder.jkg<T0, T1>(_P, _T, _TT, p, ref id, eps, edges_comp, t_pt_cell_estimate);
+                result = NearestNodeFinder.WalkToElement<T0, T1>(_P, _T, _TT, p, ref id, eps, edges_comp, t_pt_cell_estimate);
 
                 if (result == 1 && !check.functorMethod(id))
                     result = 0;
@@ -276,7 +276,7 @@ internal sealed class MeshElementIndex<T0, T1> where T0 : new() where T1 : new()
 
     public bool ContainsPoint(vector_fixed<T0> p, uint id, double eps)
     {
-        // True only when jki returns -1 for element id with tolerance eps.
-        return -1 == NearestNodeFinder.jki<T0, T1>(_P, p, _T.data_col(id), _T, eps, edges_comp, 0);
+        // True only when ExitSide returns -1 for element id with tolerance eps.
+        return -1 == NearestNodeFinder.ExitSide<T0, T1>(_P, p, _T.data_col(id), _T, eps, edges_comp, 0);
     }
 }

@@ -94,11 +94,11 @@ internal static class MeshExpansion
             VectorMath.CopyVectorToVector<SO_t, SO_t>(u, w);
 
             sum = I * step;
-            // The linear sample is remapped through fzd only when both bounds are positive;
+            // The linear sample is remapped through ParameterAtFraction only when both bounds are positive;
             // otherwise it stays linear.
             if (start > 0 && end > 0)
             {
-                sum = SamplerBase.fzd(sum, start, end);
+                sum = SamplerBase.ParameterAtFraction(sum, start, end);
             }
 
             VectorMath.CopyFixedVector<SO_t>(sum, 0u, V, 0u, w);
@@ -124,7 +124,7 @@ internal static class MeshExpansion
     /// sample, and records the selected column followed by the index of every added column in S.
     /// </summary>
     public static int
-    gsk<SO_t, SI_t>(dense2D<SO_t> X,
+    ExpandRotation<SO_t, SI_t>(dense2D<SO_t> X,
                     uint i,
                     vector_fixed<SO_t> C,
                     vector_fixed<SO_t> R,
@@ -201,7 +201,7 @@ internal static class MeshExpansion
             sum = I * step;
             if (start > 0 && end > 0)
             {
-                sum = SamplerBase.fzd(sum, start, end);
+                sum = SamplerBase.ParameterAtFraction(sum, start, end);
             }
 
             // The sample scales the rotation vector, so the last column is turned by all of R.
@@ -227,7 +227,7 @@ internal static class MeshExpansion
 
     /// <summary>
     /// Clamps the weight stored for each index in scale to [0, maxb], where maxb comes from bb and
-    /// a per-index scale that ejj computes.
+    /// a per-index scale that ComputeCurvatureScale computes.
     /// </summary>
     public static int
     ComputeWeights<SO_t, SI_t>(dense2D<SO_t> X,
@@ -245,8 +245,8 @@ internal static class MeshExpansion
         int r;
 
         r = 0;
-        // The code of ejj becomes the return value, but the loop below runs whatever it returns.
-        r = EventLocator.ejj<SO_t, SI_t>(X, scale, ivscale); // compute value to scale with
+        // The code of ComputeCurvatureScale becomes the return value, but the loop below runs whatever it returns.
+        r = EventLocator.ComputeCurvatureScale<SO_t, SI_t>(X, scale, ivscale); // compute value to scale with
 
         // Only the caller's copy of bb is negative; the -8 factor makes the root real in that case
         // (bb = -2 gives sqrt(16) = 4).

@@ -82,7 +82,7 @@ internal sealed class MeshGenerator
 		// A nonzero info from factoring skips the solve and is returned unchanged.
 		if (info == 0)
 		{
-			this.refiner.dow(BinderNames.itd(-100406294), n, nrhs, matrix, matrixOffset, lda, pivots, pivotOffset, ref rhs, rhsOffset, ldb, ref info);
+			this.refiner.SolveFactored(BinderNames.itd(-100406294), n, nrhs, matrix, matrixOffset, lda, pivots, pivotOffset, ref rhs, rhsOffset, ldb, ref info);
 		}
 	}
 }

@@ -10,11 +10,11 @@ sealed partial class MeshRefiner<T0>  where T0: new()
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public static uint GetRowCount(uint a) { return ElementTables.hev(a); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  public static uint GetPairCount(uint a) { return 2u * ElementTables.hew(a); }
+  public static uint GetPairCount(uint a) { return 2u * ElementTables.FaceCount(a); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public uint GetNodePairCount(uint a) { return 2u * ElementTables.hex(a); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  public static uint GetEdgeCount(uint a) { return ElementTables.hey(a); }
+  public static uint GetEdgeCount(uint a) { return ElementTables.InnerEdgeCount(a); }
 
   /// <summary>
   /// Tries every configuration with a fresh 32-bit rejection set and an edge filter that never

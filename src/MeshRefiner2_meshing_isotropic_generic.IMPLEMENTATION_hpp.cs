@@ -134,7 +134,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         // Stronger weights are turned on before the first level. They stay in effect until
         // something calls SetSmoothing(false).
         if (PreRefine) {
-            Journal.jsz(Mesh);
+            Journal.Attach(Mesh);
             SetSmoothing(true, target);
         }
 
@@ -191,7 +191,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
                     m = RunSearch(error_vor, ref_iter, smooth ? double.MaxValue : 0.0, swap ? 0.0 : double.MaxValue, lvl_points == 0u ? 0u : uint.MaxValue, false, swap, 1.0 + m_inv, 1E-12, pool, upper, ref max_points, ref sup, modif_pool);
                     pairs = Math.Max(pairs, m);
                     if (multiscale) {
-                        m = naz(pool, 1.0 + m_inv, 1E-12, ref moved);
+                        m = SmoothNodes(pool, 1.0 + m_inv, 1E-12, ref moved);
                         pairs = Math.Max(pairs, m);
                     }
                     if (swap && (culling == 0u)) {
@@ -264,7 +264,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
             }
             // Progress is counted in units of passes per level, which matches the total given to
             // StartBatch above.
-            batch.nzo((in04 + 1u - iter) * passes);
+            batch.SetStepsDone((in04 + 1u - iter) * passes);
         }
 
         ClearColored(culling_pool);
@@ -289,7 +289,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
 
             size_diff = Scorer.ComputeMaxDisplacement(insert_pool.begin(), insert_pool.end(), insert_pool, target);
         }
-        Journal.jta();
+        Journal.Detach();
         Driver.EndStage(1u);
     }
     public double RunSearch(double threshold, uint count, double smooth_limit, double refine_limit, uint max_points_, bool swap, bool evol, double scales, double tolerance, dense1D<T1> selection, dense1D<T1> candidates, ref uint budget, ref uint moved, dense1D<T1> modified) {
@@ -474,7 +474,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         Topology.set_ref(CurrentMesh);
         if (NodeBuffer.GetRowCount() <= max_points_)
         {
-            naw(edge_nodes, SnapNodes, min_gain, CandidateMesh, CellIndices, ref best);
+            TryEdgeRemoval(edge_nodes, SnapNodes, min_gain, CandidateMesh, CellIndices, ref best);
         }
         // When swapping an edge for which ScanVectorForward holds, the limits and gains are
         // dropped to their floors, which strongly favours this candidate.
@@ -485,7 +485,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         }
         if (evol && ratio > refine_limit)
         {
-            nax(edge_nodes, min_gain, CurrentMesh, CandidateMesh, CellIndices, ref best, ref new_node);
+            TryEdgeSplit(edge_nodes, min_gain, CurrentMesh, CandidateMesh, CellIndices, ref best, ref new_node);
         }
         if (!CandidateMesh.empty())
         {
@@ -498,7 +498,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
             uint splits = (uint)(1.0 / scale);
             splits = Math.Min(splits, 6u);
             splits = Math.Max(splits, 1u);
-            inserted = nay(element, edge, balance, scales, splits, evol, AltNodes, PendingMesh, CandidateMesh, CellIndices, ref gain, ref new_node2);
+            inserted = TryEdgeCollapse(element, edge, balance, scales, splits, evol, AltNodes, PendingMesh, CandidateMesh, CellIndices, ref gain, ref new_node2);
         }
         bool accepted = gain > tolerance;
         if (accepted)
@@ -568,7 +568,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     /// and the best one whose elements all beat threshold replaces elements and qualities when its
     /// weighted value beats best.
     /// </summary>
-    private void naw(Edge<T1> edge, dense1D<T1> ring, double threshold, dense2D<T1> elements, dense1D<T0> qualities, ref double best)
+    private void TryEdgeRemoval(Edge<T1> edge, dense1D<T1> ring, double threshold, dense2D<T1> elements, dense1D<T0> qualities, ref double best)
     {
         uint first = (dynamic)edge.GetNode(0u);
         uint second = (dynamic)edge.GetNode(1u);
@@ -592,7 +592,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     /// its weighted value beats best. The node is always returned in node, so that the caller
     /// removes it when the split is not kept.
     /// </summary>
-    private void nax(Edge<T1> edge, double threshold, dense2D<T1> shell, dense2D<T1> elements, dense1D<T0> qualities, ref double best, ref uint node)
+    private void TryEdgeSplit(Edge<T1> edge, double threshold, dense2D<T1> shell, dense2D<T1> elements, dense1D<T0> qualities, ref double best, ref uint node)
     {
         vector_fixed<T0> point = new vector_fixed<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
         MutableScalar size = new MutableScalar();
@@ -664,7 +664,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     /// cavity's worst quality replaces elements and qualities when its value, relative to the
     /// cavity, beats gain. Returns true when it did; node gets the new node kept, if any.
     /// </summary>
-    private bool nay(uint element, uint edge, double balance, double scales, uint splits, bool evol, dense1D<T1> cavity, dense2D<T1> cavity_mesh, dense2D<T1> elements, dense1D<T0> qualities, ref double gain, ref uint node)
+    private bool TryEdgeCollapse(uint element, uint edge, double balance, double scales, uint splits, bool evol, dense1D<T1> cavity, dense2D<T1> cavity_mesh, dense2D<T1> elements, dense1D<T0> qualities, ref double gain, ref uint node)
     {
         Edge<T1> edge_nodes = new Edge<T1>();
         Mesh.GetRow(element).CopyFaceNodesFrom(edge, edge_nodes);
@@ -791,7 +791,7 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     /// Smooths every node of the elements once, coloured nodes excepted, and returns the largest
     /// relocation factor (at least 1); moved counts the nodes whose factor exceeds 1 + tolerance.
     /// </summary>
-    private double naz(dense1D<T1> elements, double offset, double tolerance, ref uint moved)
+    private double SmoothNodes(dense1D<T1> elements, double offset, double tolerance, ref uint moved)
     {
         double factor = 1.0;
         uint node_count = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Vertices);
@@ -1262,13 +1262,13 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         }
     }
     private bool IsSuspended() {
-        return Driver.nzw();
+        return Driver.HasError();
     }
     public bool IsCancelled() {
-        return Driver.oag();
+        return Driver.IsInterrupted();
     }
     private void Report(uint o, string i) {
-        Driver.nzq(o, i);
+        Driver.WriteLog(o, i);
     }
     internal bool IsConstrainedNode(uint node) {
         return IsColored(node);

@@ -219,7 +219,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
             ResizeSites.FillSite.Target(ResizeSites.FillSite, packedEntries, packed);
         }
         // A step of exactly zero means no move is proposed, and the node is left untouched.
-        step = ffy(position, packedEntries, target);
+        step = LargestMoveFactor(position, packedEntries, target);
         if (step == 0d) {
             return false;
         }
@@ -257,7 +257,7 @@ internal sealed partial class MeshRefiner4<T0, T1> where T0 : new() where T1 : n
     /// inner side of every face opposite it in the elements of entries (element * 4 + local
     /// node). 0 when a face is already crossed or no face limits the move.
     /// </summary>
-    private double ffy(devDept.Meshing.vector_fixed<T0> position, devDept.Meshing.dense1D<T1> entries, devDept.Meshing.vector_fixed<T0> target) {
+    private double LargestMoveFactor(devDept.Meshing.vector_fixed<T0> position, devDept.Meshing.dense1D<T1> entries, devDept.Meshing.vector_fixed<T0> target) {
         uint sides = Convert.ToUInt32(TetrahedronElement<T1>.SideCount.Faces);
         DynamicPredicates<T1> face = new DynamicPredicates<T1>();
         double step = double.MaxValue;

@@ -72,15 +72,15 @@ internal sealed partial class MeshRefiner4<T0,T1> where T0:new() where T1:new()
   }
   private bool ShouldYield()
   {
-    return Progress.oag();
+    return Progress.IsInterrupted();
   }
   private bool IsFinished()
   {
-    return Progress.nzw();
+    return Progress.HasError();
   }
   private void LogEvent(uint a,string i)
   {
-    Progress.nzq(a,i);
+    Progress.WriteLog(a,i);
   }
   /// <summary>
   /// Log labels pair each count with an argument other than the one it names; no data changes.

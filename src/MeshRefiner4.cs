@@ -64,7 +64,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
     for (uint kk = k0; kk < n; kk++) {
       // Every 500th edge polls Progress; when it asks to stop, the unprocessed tail from k onward
       // is compacted down to dest so those edges are kept for a later call.
-      if ((kk % 500) == 499 && Progress.oag()) {
+      if ((kk % 500) == 499 && Progress.IsInterrupted()) {
         dest = ListAlgorithms.CopyRangeItems<T1>(
                    k, System.Convert.ToUInt32(ees.Count), ees, dest, ees);
         break;
@@ -169,7 +169,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
         new_other_pts, srl, irl, drd, drt, ebf);
     if (stat == 1) {
       var overlay = drt;
-      stat = fgw(
+      stat = RecoverEdgeByFlips(
           ee, dist, ref N, new_sil_pts, sec, overlay, srl, irl);
       // An overlay of 32 or more entries caps the status at -8, which rules out the reversed retry
       // below.
@@ -179,7 +179,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
       // The reversed edge is tried only for the retryable codes -1 to -8.
       if (stat < 0 && stat > -9) {
         var ee1 = new Edge<T1>(id1, id0);
-        stat = fgw(
+        stat = RecoverEdgeByFlips(
             ee1, dist, ref N, new_sil_pts, sec, overlay, srl, irl);
       }
       if (overlay.GetRowCount() >= 32) {
@@ -196,7 +196,7 @@ internal sealed partial class MeshRefiner4<T0, T1>
   /// cleared and a negative code on failure. The face walk inserts no node, so N, new_sil_pts and
   /// irl are left as they are.
   /// </summary>
-  public int fgw(
+  public int RecoverEdgeByFlips(
       Edge<T1> ee, double dist, ref uint N, dense1D<T1> new_sil_pts,
       List<DynamicPredicates<T1>> sec, dense1D<T1> overlay, dense1D<T1> srl,
       dense1D<T1> irl)                   {

@@ -31,7 +31,7 @@ internal sealed class MeshSolverPipeline
 
     /// <summary>
     /// Factors the m by n matrix A as R * Q (DenseSolver.Factorize), applies Q^T to the p by n
-    /// matrix B from the right and factors the result as Z * T (MeshAssembler.jsl). The
+    /// matrix B from the right and factors the result as Z * T (MeshAssembler.FactorizeBlocked). The
     /// reflector scalars go to tauA and tauB. work[1] returns the optimal lwork; lwork = -1 only
     /// asks for it.
     /// </summary>
@@ -85,7 +85,7 @@ internal sealed class MeshSolverPipeline
         // B = B * Q^T, with the reflectors in the last min(m, n) rows of A.
         blockProcessor.ProcessBlock(BinderNames.itd(-100406620), BinderNames.itd(-100406701), p, n, Math.Min(m, n), ref a, Math.Max(1, m - n + 1) + lda + aShift, lda, tauA, tauAOffset, ref b, bOffset, ldb, ref work, workOffset, lwork, ref info);
         optimalWork = Math.Max(optimalWork, (int)work[1 + workShift]);
-        meshAssembler.jsl(p, n, ref b, bOffset, ldb, ref tauB, tauBOffset, ref work, workOffset, lwork, ref info);
+        meshAssembler.FactorizeBlocked(p, n, ref b, bOffset, ldb, ref tauB, tauBOffset, ref work, workOffset, lwork, ref info);
         work[1 + workShift] = Math.Max(optimalWork, (int)work[1 + workShift]);
     }
 }

@@ -21,9 +21,9 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 	/// <summary>
 	/// Attaches the mesh and records every element that is in use.
 	/// </summary>
-	public void jsz(ConstraintRecoveryMesh<T0, T1> a)
+	public void Attach(ConstraintRecoveryMesh<T0, T1> a)
 	{
-		jta();
+		Detach();
 		mesh = a;
 		FreeColumnMatrix<T1> connectivity = a.get_connectivity();
 		dense1D<uint> columns = connectivity.ListActiveColumns();
@@ -36,7 +36,7 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 	/// <summary>
 	/// Detaches the mesh and empties the journal.
 	/// </summary>
-	public void jta()
+	public void Detach()
 	{
 		mesh = null;
 		valence.Clear();
@@ -47,7 +47,7 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 	/// <summary>
 	/// True while no mesh is attached.
 	/// </summary>
-	public bool jtb()
+	public bool IsDetached()
 	{
 		return mesh == null;
 	}
@@ -55,7 +55,7 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 	/// <summary>
 	/// Sets the record of node: its valence, live flag and summed element quality.
 	/// </summary>
-	public void jtc(uint node, double count, bool isLive, double sum)
+	public void SetNodeRecord(uint node, double count, bool isLive, double sum)
 	{
 		while (valence.Count <= node)
 		{
@@ -68,9 +68,9 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 		quality[(int)node] = sum;
 	}
 
-	public void jtd(uint node)
+	public void ClearNodeRecord(uint node)
 	{
-		jtc(node, 0d, false, 0d);
+		SetNodeRecord(node, 0d, false, 0d);
 	}
 
 	/// <summary>
@@ -78,7 +78,7 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 	/// their mean element qualities. With average set, both are divided by the number of those
 	/// nodes. Nodes with no elements add nothing to second.
 	/// </summary>
-	public void jte(dense1D<T1> nodes, ref double first, ref double second, bool average)
+	public void MeasureNodes(dense1D<T1> nodes, ref double first, ref double second, bool average)
 	{
 		uint counted = 0u;
 		first = 0d;
@@ -106,21 +106,21 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 	/// <summary>
 	/// Records that the elements of newElements replace those of oldElements.
 	/// </summary>
-	public void jtf(dense2D<T1> oldElements, dense2D<T1> newElements)
+	public void ReplaceElements(dense2D<T1> oldElements, dense2D<T1> newElements)
 	{
 		RecordElements(oldElements, -1d);
 		RecordElements(newElements, 1d);
 	}
 
 	/// <summary>
-	/// Measures the nodes as jte does, but as if newElements had replaced oldElements; the journal
+	/// Measures the nodes as MeasureNodes does, but as if newElements had replaced oldElements; the journal
 	/// is left as it was.
 	/// </summary>
-	public void jtg(dense2D<T1> oldElements, dense2D<T1> newElements, dense1D<T1> nodes, ref double first, ref double second, bool average)
+	public void MeasureReplacement(dense2D<T1> oldElements, dense2D<T1> newElements, dense1D<T1> nodes, ref double first, ref double second, bool average)
 	{
-		jtf(oldElements, newElements);
-		jte(nodes, ref first, ref second, average);
-		jtf(newElements, oldElements);
+		ReplaceElements(oldElements, newElements);
+		MeasureNodes(nodes, ref first, ref second, average);
+		ReplaceElements(newElements, oldElements);
 	}
 
 	private void RecordElements(dense2D<T1> elements, double sign)
@@ -145,7 +145,7 @@ internal sealed class MeshSource<T0, T1> where T0 : new()
 			uint node = (uint)(dynamic)elements[k];
 			if (node >= valence.Count)
 			{
-				jtc(node, 0d, true, 0d);
+				SetNodeRecord(node, 0d, true, 0d);
 			}
 			valence[(int)node] += sign;
 			quality[(int)node] += sign * value;

@@ -48,7 +48,7 @@ internal sealed class MeshWeightTracker<T0, T1> where T0 : new()
 
 	public double ComputeRatio(devDept.Meshing.dense2D<T1> mesh, devDept.Meshing.dense2D<T1> other)
 	{
-		if (source.jtb())
+		if (source.IsDetached())
 		{
 			return 1d;
 		}
@@ -61,19 +61,19 @@ internal sealed class MeshWeightTracker<T0, T1> where T0 : new()
 		double first = 0d;
 		double second = 0d;
 		MeshWeightTracker<T0, T1>.CollectNodes(mesh, nodes);
-		source.jte(nodes, ref baseFirst, ref baseSecond, true);
+		source.MeasureNodes(nodes, ref baseFirst, ref baseSecond, true);
 		// When other is empty, nodes still holds the node list collected from mesh above.
 		if (!other.empty())
 		{
 			MeshWeightTracker<T0, T1>.CollectNodes(other, nodes);
 		}
-		source.jtg(mesh, other, nodes, ref first, ref second, true);
+		source.MeasureReplacement(mesh, other, nodes, ref first, ref second, true);
 		return Ratio(baseFirst, baseSecond, first, second);
 	}
 
 	public void set_ref(devDept.Meshing.dense2D<T1> mesh)
 	{
-		if (source.jtb())
+		if (source.IsDetached())
 		{
 			return;
 		}
@@ -83,7 +83,7 @@ internal sealed class MeshWeightTracker<T0, T1> where T0 : new()
 		}
 		referenceMesh.copy(mesh);
 		MeshWeightTracker<T0, T1>.CollectNodes(mesh, nodes);
-		source.jte(nodes, ref referenceFirst, ref referenceSecond, true);
+		source.MeasureNodes(nodes, ref referenceFirst, ref referenceSecond, true);
 	}
 
 	public double CurrentRatio()
@@ -93,7 +93,7 @@ internal sealed class MeshWeightTracker<T0, T1> where T0 : new()
 
 	public double ComputeRatioAgainstReference(devDept.Meshing.dense2D<T1> mesh)
 	{
-		if (source.jtb())
+		if (source.IsDetached())
 		{
 			return 1d;
 		}
@@ -107,31 +107,31 @@ internal sealed class MeshWeightTracker<T0, T1> where T0 : new()
 		{
 			MeshWeightTracker<T0, T1>.CollectNodes(mesh, nodes);
 		}
-		source.jtg(referenceMesh, mesh, nodes, ref first, ref second, true);
+		source.MeasureReplacement(referenceMesh, mesh, nodes, ref first, ref second, true);
 		return Ratio(referenceFirst, referenceSecond, first, second);
 	}
 
 	public void replace_mesh(devDept.Meshing.dense2D<T1> oldMesh, devDept.Meshing.dense2D<T1> newMesh)
 	{
-		if (!source.jtb())
+		if (!source.IsDetached())
 		{
-			source.jtf(oldMesh, newMesh);
+			source.ReplaceElements(oldMesh, newMesh);
 		}
 	}
 
 	public void remove_node(uint node)
 	{
-		if (!source.jtb())
+		if (!source.IsDetached())
 		{
-			source.jtd(node);
+			source.ClearNodeRecord(node);
 		}
 	}
 
 	public void add_node(uint node)
 	{
-		if (!source.jtb())
+		if (!source.IsDetached())
 		{
-			source.jtc(node, 0d, true, 0d);
+			source.SetNodeRecord(node, 0d, true, 0d);
 		}
 	}
 

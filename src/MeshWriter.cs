@@ -23,7 +23,7 @@ static class MeshWriter
         uint size = cells.entries();
         // Number of nodes per element for this kind. Only the general branch below uses it,
         // because pyramids and wedges always write eight nodes.
-        uint nodesPerElement = MatrixDimensions.miu((uint)elementType);
+        uint nodesPerElement = MatrixDimensions.GetNodeCount((uint)elementType);
         count = 0u;
         index = 0u;
         // First pass: only counts, so the count can be written before any element line.

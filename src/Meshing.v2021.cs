@@ -15,7 +15,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
             uint rows = cavity.GetRowCount();
             uint cols = B.cols();
             uint n_min = Math.Min(rows, cols);
-            ayq<T1> rcm = new ayq<T1>(cnodes);
+            UnmatchedSideCollector<T1> rcm = new UnmatchedSideCollector<T1>(cnodes);
             RowBuffer<T1> ns = new RowBuffer<T1>(nnel, SparseMatrix);
             Tally tally = new Tally();
             dynamic fail = uint.MaxValue;
@@ -46,7 +46,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
             cnodes.clear();
             SparseMatrix.ContainsCell(clists, Math.Max(rows, cols) * mxcn);
             SparseMatrix.FillCells(rows, 0);
-            ret = NearestNodeFinder.jkm<T1>(SparseMatrix, tally, rcm, 2);
+            ret = NearestNodeFinder.MatchSides<T1>(SparseMatrix, tally, rcm, 2);
             col = cnodes.GetRowCount();
             clists.clear();
             // The scratch buffers are cleared before returning so a failed call leaves no partial
@@ -125,7 +125,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new() {
                pos++;
             }
 
-            ret = NearestNodeFinder.jkm<T1>(SparseMatrix, ns, tally, 2);
+            ret = NearestNodeFinder.MatchSides<T1>(SparseMatrix, ns, tally, 2);
             if (ret)
             {
                ret = IsUniformGrid(nnel);

@@ -69,7 +69,7 @@ internal static class NearestNodeFinder
     /// tetrahedra). Returns 0, -1 for an unknown code or a row count that does not fit it, and
     /// -199 when the table cannot be sized.
     /// </summary>
-    public static int jko<V>(dense2D<V> elements, dense2D<V> neighbors, int mode, int code) where V : new()
+    public static int BuildNeighbors<V>(dense2D<V> elements, dense2D<V> neighbors, int mode, int code) where V : new()
     {
         uint[][] sides = SidesOfCode(code);
         if (sides == null || elements.rows() < sides[0].Length + 1)
@@ -143,17 +143,17 @@ internal static class NearestNodeFinder
     /// uint.MaxValue. prototype gives the element kind (Edge, DynamicPredicates or
     /// TetrahedronElement). Returns 0, or -199 when boundary cannot grow.
     /// </summary>
-    public static int jkp<V>(dense2D<V> elements, dense2D<V> neighbors, dense2D<V> boundary, object prototype) where V : new()
+    public static int AppendBoundary<V>(dense2D<V> elements, dense2D<V> neighbors, dense2D<V> boundary, object prototype) where V : new()
     {
         return CollectSides(elements, neighbors, null, false, boundary, SidesOf(prototype));
     }
 
     /// <summary>
-    /// Like jkp, and also appends the sides between two elements of different colors. Such a
+    /// Like AppendBoundary, and also appends the sides between two elements of different colors. Such a
     /// side is written once, from the element of lower index, unless bothSides is set; then it is
     /// written from each side.
     /// </summary>
-    public static int jkq<V>(dense2D<V> elements, dense2D<V> neighbors, dense1D<object> colors, bool bothSides, dense2D<V> boundary, object prototype) where V : new()
+    public static int AppendBoundaryAndInterfaces<V>(dense2D<V> elements, dense2D<V> neighbors, dense1D<object> colors, bool bothSides, dense2D<V> boundary, object prototype) where V : new()
     {
         return CollectSides(elements, neighbors, colors, bothSides, boundary, SidesOf(prototype));
     }
@@ -200,7 +200,7 @@ internal static class NearestNodeFinder
     /// first side, counted from firstSide, whose barycentric coordinate is below -eps: the side
     /// through which a walk toward p leaves the element.
     /// </summary>
-    public static int jki<T0, T1>(dense2D<T0> points, vector_fixed<T0> p, uint col, dense2D<T1> elements, double eps, TetrahedronElement<T1> prototype, uint firstSide) where T0 : new() where T1 : new()
+    public static int ExitSide<T0, T1>(dense2D<T0> points, vector_fixed<T0> p, uint col, dense2D<T1> elements, double eps, TetrahedronElement<T1> prototype, uint firstSide) where T0 : new() where T1 : new()
     {
         double[][] corner = new double[4][];
         for (uint k = 0u; k < 4u; k++)
@@ -240,18 +240,18 @@ internal static class NearestNodeFinder
     }
 
     /// <summary>
-    /// Walks from element id toward point p, crossing at each step the side that jki reports,
+    /// Walks from element id toward point p, crossing at each step the side that ExitSide reports,
     /// until an element contains p. The side tested first in each element is drawn from
     /// estimate, so the walk does not cycle. Returns 1 with id the containing element, or 0 when
     /// the walk leaves the mesh through a boundary side or runs more steps than there are
     /// elements (id is then the last element visited).
     /// </summary>
-    public static int jkg<T0, T1>(dense2D<T0> points, dense2D<T1> elements, dense2D<T1> neighbors, vector_fixed<T0> p, ref uint id, double eps, TetrahedronElement<T1> prototype, ConvergenceFlag estimate) where T0 : new() where T1 : new()
+    public static int WalkToElement<T0, T1>(dense2D<T0> points, dense2D<T1> elements, dense2D<T1> neighbors, vector_fixed<T0> p, ref uint id, double eps, TetrahedronElement<T1> prototype, ConvergenceFlag estimate) where T0 : new() where T1 : new()
     {
         uint count = elements.cols();
         for (uint step = 0u; step <= count && id < count; step++)
         {
-            int side = jki(points, p, elements.data_col(id), elements, eps, prototype, estimate.NextSide());
+            int side = ExitSide(points, p, elements.data_col(id), elements, eps, prototype, estimate.NextSide());
             if (side < 0)
             {
                 return 1;
@@ -322,12 +322,12 @@ internal static class NearestNodeFinder
     /// accept takes (its functorMethod is given the element index), by a scan in column order.
     /// uint.MaxValue when there is none.
     /// </summary>
-    public static uint jkh<T0, T1>(dense2D<T0> points, dense2D<T1> elements, vector_fixed<T0> p, double eps, TetrahedronElement<T1> prototype, object accept) where T0 : new() where T1 : new()
+    public static uint FindContainingElement<T0, T1>(dense2D<T0> points, dense2D<T1> elements, vector_fixed<T0> p, double eps, TetrahedronElement<T1> prototype, object accept) where T0 : new() where T1 : new()
     {
         dynamic filter = accept;
         for (uint element = 0u; element < elements.cols(); element++)
         {
-            if (jki(points, p, elements.data_col(element), elements, eps, prototype, 0u) == -1 && filter.functorMethod(element))
+            if (ExitSide(points, p, elements.data_col(element), elements, eps, prototype, 0u) == -1 && filter.functorMethod(element))
             {
                 return element;
             }
@@ -457,7 +457,7 @@ internal static class NearestNodeFinder
     /// to result, the node of first then its match. Returns the number of pairs. The scan is
     /// direct; grid and counter are not needed for it.
     /// </summary>
-    public static int jkr<T, V>(dense2D<T> points, dense1D<V> first, dense1D<V> second, dense1D<V> result, double tolerance, GridIndex<T> grid, UnsignedCounter counter, vector_fixed<T> dimension) where T : new() where V : new()
+    public static int PairNearestNodes<T, V>(dense2D<T> points, dense1D<V> first, dense1D<V> second, dense1D<V> result, double tolerance, GridIndex<T> grid, UnsignedCounter counter, vector_fixed<T> dimension) where T : new() where V : new()
     {
         int pairs = 0;
         uint dim = dimension.size();
@@ -501,7 +501,7 @@ internal static class NearestNodeFinder
     /// matched.process(first, second), a side met once to unmatched.process(entry), both with the
     /// packed indices of the index. Returns false when a side is met more than maxShare times.
     /// </summary>
-    public static bool jkm<T1>(MeshCellIndex<T1> index, object matched, object unmatched, uint maxShare) where T1 : new()
+    public static bool MatchSides<T1>(MeshCellIndex<T1> index, object matched, object unmatched, uint maxShare) where T1 : new()
     {
         dynamic pairs = matched;
         dynamic singles = unmatched;

@@ -56,7 +56,7 @@ internal sealed class NodeWalker<T0> where T0 : new() {
     private void ExpandFrontier(uint node) {
         // Cleared so only this node's neighbors are counted.
         frontier.clear();
-        source.lro(node, frontier);
+        source.AppendNeighbors(node, frontier);
         for (uint index = frontier.begin(); index != frontier.end(); index++) {
             dynamic neighbor = frontier.getAt(index);
             dynamic count = candidates.getAt(neighbor);

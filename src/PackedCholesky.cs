@@ -80,7 +80,7 @@ sealed class PackedCholesky
                 if (row < order)
                 {
                     this.hessenberg.dms("N", order - row, count, -diagonal[row + diagonalBase], source, row + 1 + sourceStride + sourceBase, sourceStride, source, row + sourceStride + sourceBase, sourceStride, 0d, ref target, row + 1 + row * targetStride + targetBase, 1);
-                    this.partitioner.dkp("ld", "N", "N", order - row, target, row + 1 + (row + 1) * targetStride + targetBase, targetStride, ref target, row + 1 + row * targetStride + targetBase, 1);
+                    this.partitioner.MultiplyTriangular("ld", "N", "N", order - row, target, row + 1 + (row + 1) * targetStride + targetBase, targetStride, ref target, row + 1 + row * targetStride + targetBase, 1);
                 }
                 target.SetValue(diagonal[row + diagonalBase], row + row * targetStride + targetBase);
             }

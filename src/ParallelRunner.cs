@@ -51,7 +51,7 @@ sealed class ParallelRunner
 			hull.RunSimpleMode(data, progress);
 			if (!data.error_raised())
 			{
-				DynamicBindingSites.SiteHolders.ikq(data.pos, data.connectM, data.neighbors, data.ancestors, targets, nodes);
+				DynamicBindingSites.SiteHolders.InterpolateSizes(data.pos, data.connectM, data.neighbors, data.ancestors, targets, nodes);
 			}
 			// nodes is filtered again even when the hull step raised an error.
 			last = mesh.CompactMatching(nodes.begin(), nodes.end(), nodes, false);

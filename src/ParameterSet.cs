@@ -29,7 +29,7 @@ internal sealed class ParameterSet
 			}
 			return;
 		}
-		remainder = IntegerMath.eeq(count, 5);
+		remainder = IntegerMath.Mod(count, 5);
 		if (remainder != 0)
 		{
 			index = 1;

@@ -54,7 +54,7 @@ internal sealed class PassRunner
     /// bx and back into b, including the rotation c, s of the extra column when sqre is 1. work
     /// needs k entries. A bad argument sets info to minus its position and is reported.
     /// </summary>
-    public void lzq(int icompq, int nl, int nr, int sqre, int nrhs, ref double[] b, int bOffset, int ldb, ref double[] bx, int bxOffset, int ldbx, int[] perm, int permOffset, int givptr, int[] givcol, int givcolOffset, int ldgcol, double[] givnum, int givnumOffset, int ldgnum, double[] poles, int polesOffset, double[] difl, int diflOffset, double[] difr, int difrOffset, double[] z, int zOffset, int k, double c, double s, ref double[] work, int workOffset, ref int info)
+    public void ApplySingularVectors(int icompq, int nl, int nr, int sqre, int nrhs, ref double[] b, int bOffset, int ldb, ref double[] bx, int bxOffset, int ldbx, int[] perm, int permOffset, int givptr, int[] givcol, int givcolOffset, int ldgcol, double[] givnum, int givnumOffset, int ldgnum, double[] poles, int polesOffset, double[] difl, int diflOffset, double[] difr, int difrOffset, double[] z, int zOffset, int k, double c, double s, ref double[] work, int workOffset, ref int info)
     {
         double diflj, difrj = 0d, dj, dsigj, dsigjp = 0d, temp;
         int i, j, m, n, nlp1;
@@ -191,9 +191,9 @@ internal sealed class PassRunner
                         }
                     }
                     work[1 + workShift] = -1d;
-                    temp = clock.khl(k, work, workOffset, 1);
+                    temp = clock.EuclideanNorm(k, work, workOffset, 1);
                     hessenbergKernel.dms(BinderNames.itd(-100406757), k, nrhs, 1d, bx, bxOffset, ldbx, work, workOffset, 1, 0d, ref b, j + ldb + bShift, ldb);
-                    scaler.kzm(BinderNames.itd(-100406430), 0, 0, temp, 1d, 1, nrhs, ref b, j + ldb + bShift, ldb, ref info);
+                    scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, temp, 1d, 1, nrhs, ref b, j + ldb + bShift, ldb, ref info);
                 }
             }
 

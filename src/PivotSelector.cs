@@ -13,7 +13,7 @@ internal sealed class PivotSelector
     /// Returns the 1-based position of the first element of largest magnitude among count elements
     /// of x spaced by inc, or 0 when count or inc is not positive.
     /// </summary>
-    public int dmz(int count, double[] x, int xOffset, int inc)
+    public int IndexOfMaxAbs(int count, double[] x, int xOffset, int inc)
     {
         int index, xIndex, result;
         double largest;

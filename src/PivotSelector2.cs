@@ -53,7 +53,7 @@ internal sealed class PivotSelector2
     /// permuted too, through q2; with icompq 0 q is not touched. rho is made |2 rho|. A bad
     /// argument sets info to minus its position and is reported.
     /// </summary>
-    public void itq(int icompq, ref int k, int n, int qsiz, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, ref int[] indxq, int indxqOffset, ref double rho, int cutpnt, ref double[] z, int zOffset, ref double[] dlamda, int dlamdaOffset, ref double[] q2, int q2Offset, int ldq2, ref double[] w, int wOffset, ref int[] perm, int permOffset, ref int givptr, ref int[] givcol, int givcolOffset, ref double[] givnum, int givnumOffset, ref int[] indxp, int indxpOffset, ref int[] indx, int indxOffset, ref int info)
+    public void MergeAndDeflate(int icompq, ref int k, int n, int qsiz, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, ref int[] indxq, int indxqOffset, ref double rho, int cutpnt, ref double[] z, int zOffset, ref double[] dlamda, int dlamdaOffset, ref double[] q2, int q2Offset, int ldq2, ref double[] w, int wOffset, ref int[] perm, int permOffset, ref int givptr, ref int[] givcol, int givcolOffset, ref double[] givnum, int givnumOffset, ref int[] indxp, int indxpOffset, ref int[] indx, int indxOffset, ref int info)
     {
         double c, eps, s, t, tau, tol;
         int i, imax, j, jlam, jmax, jp, k2, n1, n1p1, n2;
@@ -146,8 +146,8 @@ internal sealed class PivotSelector2
         }
 
         // The deflation tolerance.
-        imax = pivotSelector.dmz(n, z, zOffset, 1);
-        jmax = pivotSelector.dmz(n, d, dOffset, 1);
+        imax = pivotSelector.IndexOfMaxAbs(n, z, zOffset, 1);
+        jmax = pivotSelector.IndexOfMaxAbs(n, d, dOffset, 1);
         eps = parameterProvider.GetParameter(BinderNames.itd(-100406380));
         tol = 8d * eps * Math.Abs(d[jmax + dShift]);
 

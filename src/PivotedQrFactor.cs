@@ -110,14 +110,14 @@ ref double[] aux, int auxOffset, ref double[] f, int fOffset, int ldf )
         rk = offset + k;
         // Picks the remaining column with the largest partial norm. The search starts at column k,
         // so k-1 is added.
-        pivot = k - 1 + pivotSelector.dmz( cols - k + 1, norms1, k + norms1Base, 1 );
+        pivot = k - 1 + pivotSelector.IndexOfMaxAbs( cols - k + 1, norms1, k + norms1Base, 1 );
 
         // Swaps the matrix columns, the first k-1 entries of the f rows, and the pivot entries.
         // Column k's norms move to the pivot's slot, because slot k is not read again.
         if ( pivot != k )
         {
-            intSequencer.bly( rows, ref matrix, 1 + pivot * lda + matrixBase, 1, ref matrix, 1 + k * lda + matrixBase, 1 );
-            intSequencer.bly( k - 1, ref f, pivot + ldf + fBase, ldf, ref f, k + ldf + fBase,
+            intSequencer.SwapVectors( rows, ref matrix, 1 + pivot * lda + matrixBase, 1, ref matrix, 1 + k * lda + matrixBase, 1 );
+            intSequencer.SwapVectors( k - 1, ref f, pivot + ldf + fBase, ldf, ref f, k + ldf + fBase,
                 ldf );
             swap = pivots[ pivot + pivotBase ];
             pivots[ pivot + pivotBase ] = pivots[ k + pivotBase ];
@@ -239,7 +239,7 @@ ref double[] aux, int auxOffset, ref double[] f, int fOffset, int ldf )
         }
 
         swap = (int)Math.Round( norms2[ pending + norms2Base ] );
-        norms1[ pending + norms1Base ] = clock.khl( rows - rk, matrix, rk + 1 + pending * lda + matrixBase, 1 );
+        norms1[ pending + norms1Base ] = clock.EuclideanNorm( rows - rk, matrix, rk + 1 + pending * lda + matrixBase, 1 );
         norms2[ pending + norms2Base ] = norms1[ pending + norms1Base ];
         pending = swap;
     }

@@ -81,10 +81,10 @@ sealed internal class PivotedQrFactorizer
 			row = offset + column;
 			// Pivot on the trailing column with the largest partial norm, converted back to an
 			// absolute column number.
-			pivot = column - 1 + pivotSelector.dmz(columnCount - column + 1, partialNorms, column + partialBase, 1);
+			pivot = column - 1 + pivotSelector.IndexOfMaxAbs(columnCount - column + 1, partialNorms, column + partialBase, 1);
 			if (pivot != column)
 			{
-				sequencer.bly(rowCount, ref matrix, 1 + pivot * leadingDim + matrixBase, 1, ref matrix, 1 + column * leadingDim + matrixBase, 1);
+				sequencer.SwapVectors(rowCount, ref matrix, 1 + pivot * leadingDim + matrixBase, 1, ref matrix, 1 + column * leadingDim + matrixBase, 1);
 				saved = pivots[pivot + pivotsBase];
 				pivots[pivot + pivotsBase] = pivots[column + pivotsBase];
 				pivots[column + pivotsBase] = saved;
@@ -127,7 +127,7 @@ sealed internal class PivotedQrFactorizer
 					{
 						if (row < rowCount)
 						{
-							partialNorms[other + partialBase] = clock.khl(rowCount - row, matrix, row + 1 + other * leadingDim + matrixBase, 1);
+							partialNorms[other + partialBase] = clock.EuclideanNorm(rowCount - row, matrix, row + 1 + other * leadingDim + matrixBase, 1);
 							exactNorms[other + exactBase] = partialNorms[other + partialBase];
 						}
 						else

@@ -83,11 +83,11 @@ internal sealed class ProblemContext
                 // Apply I - V * T^T * V^T to this column b from the left, with the last column of
                 // t as scratch: w = V1^T b1 + V2^T b2, w = T^T w, b2 -= V2 w, b1 -= V1 w.
                 auxiliary.CopyStrided(i - 1, a, k + 1 + i * lda + aShift, 1, ref t, 1 + nb * ldt + tShift, 1);
-                blockPartitioner.dkp(lower, trans, unit, i - 1, a, k + 1 + lda + aShift, lda, ref t, 1 + nb * ldt + tShift, 1);
+                blockPartitioner.MultiplyTriangular(lower, trans, unit, i - 1, a, k + 1 + lda + aShift, lda, ref t, 1 + nb * ldt + tShift, 1);
                 hessenbergKernel.dms(trans, n - k - i + 1, i - 1, 1d, a, k + i + lda + aShift, lda, a, k + i + i * lda + aShift, 1, 1d, ref t, 1 + nb * ldt + tShift, 1);
-                blockPartitioner.dkp(upper, trans, nonUnit, i - 1, t, tOffset, ldt, ref t, 1 + nb * ldt + tShift, 1);
+                blockPartitioner.MultiplyTriangular(upper, trans, nonUnit, i - 1, t, tOffset, ldt, ref t, 1 + nb * ldt + tShift, 1);
                 hessenbergKernel.dms(noTrans, n - k - i + 1, i - 1, -1d, a, k + i + lda + aShift, lda, t, 1 + nb * ldt + tShift, 1, 1d, ref a, k + i + i * lda + aShift, 1);
-                blockPartitioner.dkp(lower, noTrans, unit, i - 1, a, k + 1 + lda + aShift, lda, ref t, 1 + nb * ldt + tShift, 1);
+                blockPartitioner.MultiplyTriangular(lower, noTrans, unit, i - 1, a, k + 1 + lda + aShift, lda, ref t, 1 + nb * ldt + tShift, 1);
                 columnUpdater.AddScaledVector(i - 1, -1d, t, 1 + nb * ldt + tShift, 1, ref a, k + 1 + i * lda + aShift, 1);
 
                 a[k + i - 1 + (i - 1) * lda + aShift] = ei;
@@ -106,7 +106,7 @@ internal sealed class ProblemContext
 
             // t(1:i, i).
             parameterSet.ScaleVector(i - 1, -tau[i + tauShift], ref t, 1 + i * ldt + tShift, 1);
-            blockPartitioner.dkp(upper, noTrans, nonUnit, i - 1, t, tOffset, ldt, ref t, 1 + i * ldt + tShift, 1);
+            blockPartitioner.MultiplyTriangular(upper, noTrans, nonUnit, i - 1, t, tOffset, ldt, ref t, 1 + i * ldt + tShift, 1);
             t[i + i * ldt + tShift] = tau[i + tauShift];
         }
         a[k + nb + nb * lda + aShift] = ei;

@@ -119,12 +119,12 @@ internal sealed class ProblemSolver {
         }
         // If every value and both bounds are zero, scale stays 0, and the division and the bounds
         // below work from that zero scale.
-        scaler.kzm(BinderNames.itd(-100406430), 0, 0, scale, 1d, total, 1, ref values, valuesOffset, total, ref info);
+        scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, scale, 1d, total, 1, ref values, valuesOffset, total, ref info);
         // The bounds are divided by the same scale as the values so they stay consistent during
         // the solving phase; they are not scaled back on return.
         lowerBound = lowerBound / scale;
         upperBound = upperBound / scale;
-        stepper.jui(mode, lowerCount, upperCount, extraFlag, ref rank, ref values, valuesOffset, ref weights, weightsOffset, ref work, workB + workBase, ref first, firstOffset, ref work, workC + workBase, ref second, secondOffset, ref work, workD + workBase, lowerBound, upperBound, ref work, workA + workBase, ref integerWork, integerWorkA + integerWorkBase, ref integerWork, integerWorkB + integerWorkBase, ref indices, indicesOffset, ref flags, flagsOffset, ref count, ref pivots, pivotsOffset, pivotsLength, ref matrix, matrixOffset, leadingDimension, ref residual, ref tolerance, ref info);
+        stepper.MergeAndDeflate(mode, lowerCount, upperCount, extraFlag, ref rank, ref values, valuesOffset, ref weights, weightsOffset, ref work, workB + workBase, ref first, firstOffset, ref work, workC + workBase, ref second, secondOffset, ref work, workD + workBase, lowerBound, upperBound, ref work, workA + workBase, ref integerWork, integerWorkA + integerWorkBase, ref integerWork, integerWorkB + integerWorkBase, ref indices, indicesOffset, ref flags, flagsOffset, ref count, ref pivots, pivotsOffset, pivotsLength, ref matrix, matrixOffset, leadingDimension, ref residual, ref tolerance, ref info);
         finalizer.SolvePolynomialBasis(mode, rank, ref values, valuesOffset, ref weights, weightsOffset, ref first, firstOffset, ref second, secondOffset, ref third, thirdOffset, ref fourth, fourthOffset, leadingDimension, ref work, workA + workBase, ref work, workB + workBase, ref info);
         // Only mode 1 copies results out: the first rank values go to output column 1 and work
         // block A to column 2.
@@ -133,7 +133,7 @@ internal sealed class ProblemSolver {
             auxiliary.CopyStrided(rank, work, workA + workBase, 1, ref output, 1 + 2 * leadingDimension + outputBase, 1);
         }
         // This undoes the earlier scaling, so the values come back at their original magnitude.
-        scaler.kzm(BinderNames.itd(-100406430), 0, 0, 1d, scale, total, 1, ref values, valuesOffset, total, ref info);
+        scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, 1d, scale, total, 1, ref values, valuesOffset, total, ref info);
         leading = rank;
         trailing = total - rank;
         // The split counts for the final ordering come from the rank set by the solving phase: the

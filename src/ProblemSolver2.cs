@@ -204,14 +204,14 @@ internal sealed class ProblemSolver2 {
             }
             if (icompq == 2) {
                 // With icompq 2, each leaf is solved directly into its diagonal block of q.
-                engine.mdu(BinderNames.itd(-100406505), matsiz, ref d, submat + dOff, ref e, submat + eOff, ref q, submat + submat * ldq + qOff, ldq, ref work, workStart, ref info);
+                engine.ComputeEigenpairs(BinderNames.itd(-100406505), matsiz, ref d, submat + dOff, ref e, submat + eOff, ref q, submat + submat * ldq + qOff, ldq, ref work, workStart, ref info);
                 if (info != 0) {
                     // For example, n = 100, submat = 26 and matsiz = 25 give 2676.
                     info = submat * (n + 1) + submat + matsiz - 1;
                     return;
                 }
             } else {
-                engine.mdu(BinderNames.itd(-100406505), matsiz, ref d, submat + dOff, ref e, submat + eOff, ref work, iq - 1 + iwork[iqptr + curr + iworkOff] + workOff, matsiz, ref work, workStart, ref info);
+                engine.ComputeEigenpairs(BinderNames.itd(-100406505), matsiz, ref d, submat + dOff, ref e, submat + eOff, ref work, iq - 1 + iwork[iqptr + curr + iworkOff] + workOff, matsiz, ref work, workStart, ref info);
                 if (info != 0) {
                     info = submat * (n + 1) + submat + matsiz - 1;
                     return;

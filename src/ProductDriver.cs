@@ -155,7 +155,7 @@ internal sealed class ProductDriver
 				subCols = cols - k + 1;
 				targetCol = k;
 			}
-			kernel.nyq(side, subRows, subCols, bandwidth, matrix, k + matrixCol * matrixLd + matrixBase, matrixLd, scalars[k + scalarsBase], ref target, targetRow + targetCol * targetLd + targetBase, targetLd, ref work, workLength);
+			kernel.ApplyReflector(side, subRows, subCols, bandwidth, matrix, k + matrixCol * matrixLd + matrixBase, matrixLd, scalars[k + scalarsBase], ref target, targetRow + targetCol * targetLd + targetBase, targetLd, ref work, workLength);
 			k += kStep;
 		}
 	}

@@ -11,7 +11,7 @@ internal static class RangeCheck
     /// zero, negatives, NaN, double.MaxValue and infinity are out of range. An empty vector
     /// returns true.
     /// </summary>
-    public static bool egg<T>(dense1D<T> values) where T : new()
+    public static bool AllPositiveFinite<T>(dense1D<T> values) where T : new()
     {
         for (uint k = 0u; k < values.GetRowCount(); k++)
         {

@@ -38,7 +38,7 @@ internal sealed class RatioTester
     /// orthogonal. q (k by k) is scratch. A bad argument sets info to minus its position and is
     /// reported; a root that does not converge leaves the root finder's info.
     /// </summary>
-    public void lwg(int k, int kstart, int kstop, int n, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, double rho, ref double[] dlamda, int dlamdaOffset, ref double[] w, int wOffset, ref double[] s, int sOffset, int lds, ref int info)
+    public void SolveSecularRange(int k, int kstart, int kstop, int n, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, double rho, ref double[] dlamda, int dlamdaOffset, ref double[] w, int wOffset, ref double[] s, int sOffset, int lds, ref int info)
     {
         int i, j;
         double temp;
@@ -138,7 +138,7 @@ internal sealed class RatioTester
             {
                 q[i + j * ldq + qShift] = w[i + wShift] / q[i + j * ldq + qShift];
             }
-            temp = clock.khl(k, q, 1 + j * ldq + qShift, 1);
+            temp = clock.EuclideanNorm(k, q, 1 + j * ldq + qShift, 1);
             for (i = 1; i <= k; i++)
             {
                 s[i + j * lds + sShift] = q[i + j * ldq + qShift] / temp;

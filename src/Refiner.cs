@@ -30,10 +30,10 @@ internal sealed class Refiner
 
     /// <summary>
     /// Overwrites the n by nrhs matrix B with the solution of A * X = B, or A^T * X = B, where a
-    /// and pivots hold the factors P * L * U of A as JacobianUpdater.jub leaves them. info is 0 or
+    /// and pivots hold the factors P * L * U of A as JacobianUpdater.FactorizeLU leaves them. info is 0 or
     /// minus the position of a bad argument.
     /// </summary>
-    public void dow(string trans, int n, int nrhs, double[] a, int aOffset, int lda, int[] pivots, int pivotsOffset, ref double[] b, int bOffset, int ldb, ref int info)
+    public void SolveFactored(string trans, int n, int nrhs, double[] a, int aOffset, int lda, int[] pivots, int pivotsOffset, ref double[] b, int bOffset, int ldb, ref int info)
     {
         bool noTrans;
 
@@ -74,15 +74,15 @@ internal sealed class Refiner
         if (noTrans)
         {
             // Apply the interchanges, then solve L * Y = B and U * X = Y.
-            linearStepper.kct(nrhs, ref b, bOffset, ldb, 1, n, pivots, pivotsOffset, 1);
-            boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
-            boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
+            linearStepper.SwapRows(nrhs, ref b, bOffset, ldb, 1, n, pivots, pivotsOffset, 1);
+            boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
+            boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), BinderNames.itd(-100406666), BinderNames.itd(-100406294), BinderNames.itd(-100406686), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
             return;
         }
 
         // Solve U^T * Y = B and L^T * Z = Y, then undo the interchanges.
-        boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406666), BinderNames.itd(-100406701), BinderNames.itd(-100406686), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
-        boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406701), BinderNames.itd(-100406738), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
-        linearStepper.kct(nrhs, ref b, bOffset, ldb, 1, n, pivots, pivotsOffset, -1);
+        boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), BinderNames.itd(-100406666), BinderNames.itd(-100406701), BinderNames.itd(-100406686), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
+        boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406701), BinderNames.itd(-100406738), n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
+        linearStepper.SwapRows(nrhs, ref b, bOffset, ldb, 1, n, pivots, pivotsOffset, -1);
     }
 }

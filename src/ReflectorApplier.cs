@@ -47,7 +47,7 @@ internal sealed class ReflectorApplier
             tau = 0d;
             return;
         }
-        xNorm = clock.khl(n - 1, x, xOffset, incX);
+        xNorm = clock.EuclideanNorm(n - 1, x, xOffset, incX);
         if (xNorm == 0d)
         {
             tau = 0d;
@@ -69,7 +69,7 @@ internal sealed class ReflectorApplier
                 alpha /= safeMinimum;
             }
             while (Math.Abs(beta) < safeMinimum && scalings < 20);
-            xNorm = clock.khl(n - 1, x, xOffset, incX);
+            xNorm = clock.EuclideanNorm(n - 1, x, xOffset, incX);
             beta = -IntegerMath.eep(configReader.Hypotenuse(alpha, xNorm), alpha);
         }
         tau = (beta - alpha) / beta;

@@ -17,7 +17,7 @@ internal sealed class RegionCounter
 		bool x;
 		uint levelLast = i;
 		vs = new List<bool>();
-		for (int t = 0; t < a.lrg(); t++)
+		for (int t = 0; t < a.NodeCount(); t++)
 		{
 			vs.Add(false);
 		}
@@ -33,7 +33,7 @@ internal sealed class RegionCounter
 		{
 			n = queue.Peek();
 			queue.Dequeue();
-			var list = a.lrk(n, ref c);
+			var list = a.GetNeighbors(n, ref c);
 			do
 			{
 				x = false;
@@ -80,7 +80,7 @@ internal sealed class RegionCounter
 		bool x;
 		uint levelLast = i;
 		vs = new List<bool>();
-		for (int t = 0; t < a.lrg(); t++)
+		for (int t = 0; t < a.NodeCount(); t++)
 		{
 			vs.Add(false);
 		}
@@ -95,7 +95,7 @@ internal sealed class RegionCounter
 		{
 			n = queue.Peek();
 			queue.Dequeue();
-			var list = a.lrk(n, ref c);
+			var list = a.GetNeighbors(n, ref c);
 			do
 			{
 				x = false;

@@ -50,7 +50,7 @@ internal sealed class ResultRefiner
     /// (n1 + 1) * k entries at least. A bad argument sets info to minus its position and is
     /// reported; a root that does not converge leaves the root finder's info.
     /// </summary>
-    public void khk(int k, int n, int n1, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, double rho, ref double[] dlamda, int dlamdaOffset, double[] q2, int q2Offset, int[] indx, int indxOffset, int[] ctot, int ctotOffset, ref double[] w, int wOffset, ref double[] s, int sOffset, ref int info)
+    public void SolveMergedProblem(int k, int n, int n1, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, double rho, ref double[] dlamda, int dlamdaOffset, double[] q2, int q2Offset, int[] indx, int indxOffset, int[] ctot, int ctotOffset, ref double[] w, int wOffset, ref double[] s, int sOffset, ref int info)
     {
         int i, ii, iq2, j, n12, n2, n23;
         double temp;
@@ -142,7 +142,7 @@ internal sealed class ResultRefiner
                 {
                     s[i + sShift] = w[i + wShift] / q[i + j * ldq + qShift];
                 }
-                temp = clock.khl(k, s, sOffset, 1);
+                temp = clock.EuclideanNorm(k, s, sOffset, 1);
                 for (i = 1; i <= k; i++)
                 {
                     ii = indx[i + indxShift];

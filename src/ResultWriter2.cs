@@ -51,7 +51,7 @@ internal sealed class ResultWriter2
     /// A bad argument sets info to minus its position and is reported; a root that does not
     /// converge leaves the root finder's info.
     /// </summary>
-    public void dnr(int nl, int nr, int sqre, int k, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, ref double[] dsigma, int dsigmaOffset, ref double[] u, int uOffset, int ldu, double[] u2, int u2Offset, int ldu2, ref double[] vt, int vtOffset, int ldvt, ref double[] vt2, int vt2Offset, int ldvt2, int[] idxc, int idxcOffset, int[] ctot, int ctotOffset, ref double[] z, int zOffset, ref int info)
+    public void SolveMergedProblem(int nl, int nr, int sqre, int k, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, ref double[] dsigma, int dsigmaOffset, ref double[] u, int uOffset, int ldu, double[] u2, int u2Offset, int ldu2, ref double[] vt, int vtOffset, int ldvt, ref double[] vt2, int vt2Offset, int ldvt2, int[] idxc, int idxcOffset, int[] ctot, int ctotOffset, ref double[] z, int zOffset, ref int info)
     {
         int ctemp, i, j, jc, ktemp, m, n, nlp1, nlp2, nrp1;
         double rho, temp;
@@ -142,14 +142,14 @@ internal sealed class ResultWriter2
 
         // Keep a copy of z in the first column of q, then normalise z.
         auxiliary.CopyStrided(k, z, zOffset, 1, ref q, qOffset, 1);
-        rho = clock.khl(k, z, zOffset, 1);
-        scaler.kzm(BinderNames.itd(-100406430), 0, 0, rho, 1d, k, 1, ref z, zOffset, k, ref info);
+        rho = clock.EuclideanNorm(k, z, zOffset, 1);
+        scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, rho, 1d, k, 1, ref z, zOffset, k, ref info);
         rho *= rho;
 
         // The new singular values: column j of u receives d - sigma(j), column j of vt d + sigma(j).
         for (j = 1; j <= k; j++)
         {
-            evaluator.fcz(k, j, dsigma, dsigmaOffset, z, zOffset, ref u, 1 + j * ldu + uShift, rho, ref d[j + dShift], ref vt, 1 + j * ldvt + vtShift, ref info);
+            evaluator.SolveSecularRoot(k, j, dsigma, dsigmaOffset, z, zOffset, ref u, 1 + j * ldu + uShift, rho, ref d[j + dShift], ref vt, 1 + j * ldvt + vtShift, ref info);
             if (info != 0)
             {
                 return;
@@ -182,7 +182,7 @@ internal sealed class ResultWriter2
                 vt[j + i * ldvt + vtShift] = z[j + zShift] / u[j + i * ldu + uShift] / vt[j + i * ldvt + vtShift];
                 u[j + i * ldu + uShift] = dsigma[j + dsigmaShift] * vt[j + i * ldvt + vtShift];
             }
-            temp = clock.khl(k, u, 1 + i * ldu + uShift, 1);
+            temp = clock.EuclideanNorm(k, u, 1 + i * ldu + uShift, 1);
             q[1 + i * ldq + qShift] = u[1 + i * ldu + uShift] / temp;
             for (j = 2; j <= k; j++)
             {
@@ -225,7 +225,7 @@ internal sealed class ResultWriter2
         // The right singular vectors of the modified diagonal matrix, into q.
         for (i = 1; i <= k; i++)
         {
-            temp = clock.khl(k, vt, 1 + i * ldvt + vtShift, 1);
+            temp = clock.EuclideanNorm(k, vt, 1 + i * ldvt + vtShift, 1);
             q[i + ldq + qShift] = vt[1 + i * ldvt + vtShift] / temp;
             for (j = 2; j <= k; j++)
             {

@@ -47,7 +47,7 @@ internal sealed class ResultWriter3
     /// the rotations to be applied to the q given, or for no Q. ab is overwritten; work needs n
     /// entries. A bad argument sets info to minus its position and is reported.
     /// </summary>
-    public void gyo(string vect, string uplo, int n, int kd, ref double[] ab, int abOffset, int ldab, ref double[] d, int dOffset, ref double[] e, int eOffset, ref double[] q, int qOffset, int ldq, ref double[] work, int workOffset, ref int info)
+    public void ReduceBandToTridiagonal(string vect, string uplo, int n, int kd, ref double[] ab, int abOffset, int ldab, ref double[] d, int dOffset, ref double[] e, int eOffset, ref double[] q, int qOffset, int ldq, ref double[] work, int workOffset, ref int info)
     {
         bool initQ, upper, wantQ;
         int i, i2, ibl, inca, incx, iqaend, iqb, iqend, j, j1, j1end, j1inc, j2, jend, jin, jinc, k, kd1, kdm1, kdn, l, last, lend, nq, nr, nrt;

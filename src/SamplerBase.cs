@@ -4,7 +4,7 @@ using devDept.Meshing;
 /// <summary>
 /// Size-weighted lengths along a span whose target size varies linearly from a start size to an
 /// end size. val measures the span in units of the local size, fzc turns such a measure into a
-/// segment count (or gives the size at a parameter), and fzd places a node: it maps a fraction
+/// segment count (or gives the size at a parameter), and ParameterAtFraction places a node: it maps a fraction
 /// of the weighted length back to the position parameter on the span.
 /// </summary>
 internal abstract class SamplerBase
@@ -68,7 +68,7 @@ internal abstract class SamplerBase
     /// The sizes there grow geometrically: the size at the result is
     /// startSize * (endSize / startSize)^fraction. Equal sizes give the fraction itself.
     /// </summary>
-    public static double fzd(double fraction, double startSize, double endSize)
+    public static double ParameterAtFraction(double fraction, double startSize, double endSize)
     {
         double difference = endSize - startSize;
         if (Math.Abs(difference) <= 1e-12 * Math.Max(Math.Abs(startSize), Math.Abs(endSize)))

@@ -55,7 +55,7 @@ internal sealed class ScaleContext
     /// and coltyp(1..4) receives the count of each type. rho is made |2 rho| for the unit z.
     /// A bad argument sets info to minus its position and is reported.
     /// </summary>
-    public void lub(ref int k, int n, int n1, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, ref int[] indxq, int indxqOffset, ref double rho, ref double[] z, int zOffset, ref double[] dlamda, int dlamdaOffset, ref double[] w, int wOffset, ref double[] q2, int q2Offset, ref int[] indx, int indxOffset, ref int[] indxc, int indxcOffset, ref int[] indxp, int indxpOffset, ref int[] coltyp, int coltypOffset, ref int info)
+    public void MergeAndDeflate(ref int k, int n, int n1, ref double[] d, int dOffset, ref double[] q, int qOffset, int ldq, ref int[] indxq, int indxqOffset, ref double rho, ref double[] z, int zOffset, ref double[] dlamda, int dlamdaOffset, ref double[] w, int wOffset, ref double[] q2, int q2Offset, ref int[] indx, int indxOffset, ref int[] indxc, int indxcOffset, ref int[] indxp, int indxpOffset, ref int[] coltyp, int coltypOffset, ref int info)
     {
         int[] ctot = new int[4];
         int[] psm = new int[4];
@@ -128,8 +128,8 @@ internal sealed class ScaleContext
         }
 
         // The deflation tolerance.
-        imax = pivotSelector.dmz(n, z, zOffset, 1);
-        jmax = pivotSelector.dmz(n, d, dOffset, 1);
+        imax = pivotSelector.IndexOfMaxAbs(n, z, zOffset, 1);
+        jmax = pivotSelector.IndexOfMaxAbs(n, d, dOffset, 1);
         eps = parameterProvider.GetParameter(BinderNames.itd(-100406380));
         tol = 8d * eps * Math.Max(Math.Abs(d[jmax + dShift]), Math.Abs(z[imax + zShift]));
 

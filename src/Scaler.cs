@@ -30,7 +30,7 @@ internal sealed class Scaler
     /// off-diagonals of which only the lower (rows 1..kl + 1) or the upper (rows 1..ku + 1) half
     /// is stored. info is 0, or minus the position of the first bad argument.
     /// </summary>
-    public void kzm(string type, int kl, int ku, double cfrom, double cto, int m, int n, ref double[] a, int aOffset, int lda, ref int info)
+    public void ScaleMatrix(string type, int kl, int ku, double cfrom, double cto, int m, int n, ref double[] a, int aOffset, int lda, ref int info)
     {
         int i, j, kind;
         bool done;

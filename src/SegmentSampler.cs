@@ -69,7 +69,7 @@ internal sealed class SegmentSampler : SamplerBase
 
     public static double InterpolateBounds<T>(vector_fixed<T> vector, double parameter, MutableScalar start, MutableScalar end) where T: new()
     {
-        return SamplerBase.fzd(parameter, (double)start, (double)end);
+        return SamplerBase.ParameterAtFraction(parameter, (double)start, (double)end);
     }
 
     /// <summary>
@@ -278,9 +278,9 @@ internal sealed class SegmentSampler : SamplerBase
                 // the range 0 to 1. Lower 4, upper 6 and target 5 give 0.5.
                 value = PartitionCallSites<T>.ResultSite.Target(PartitionCallSites<T>.ResultSite, PartitionCallSites<T>.DivideSite.Target(PartitionCallSites<T>.DivideSite, difference, PartitionCallSites<T>.SubtractValueSite.Target(PartitionCallSites<T>.SubtractValueSite, cumulative.getAt(position), lower)));
             }
-            // The weight fraction is mapped through fzd to a position parameter using the end
+            // The weight fraction is mapped through ParameterAtFraction to a position parameter using the end
             // sizes. Coordinate and size are then both interpolated linearly with that parameter.
-            parameter = SamplerBase.fzd(value, prevSize, size);
+            parameter = SamplerBase.ParameterAtFraction(value, prevSize, size);
             value = prevCoord + (parameter * (coord - prevCoord));
             double interpolatedSize = prevSize + (parameter * (size - prevSize));
             object coordResult = value;
@@ -428,7 +428,7 @@ internal sealed class SegmentSampler : SamplerBase
             {
                 ratio = (length - cumulative.getAt(position - 1)) / (cumulative.getAt(position) - cumulative.getAt(position - 1));
             }
-            parameter = SamplerBase.fzd(ratio, startSize, endSize);
+            parameter = SamplerBase.ParameterAtFraction(ratio, startSize, endSize);
             // The local size is derived from the same parameter used for the point, so each
             // outSizes entry matches its outPoints column.
             double size = SamplerBase.fzc(parameter, startSize, endSize);
@@ -520,13 +520,13 @@ internal sealed class SegmentSampler : SamplerBase
         {
             return;
         }
-        // step uses the segment count, so the nodes sit at equal fractions before fzd reshapes
+        // step uses the segment count, so the nodes sit at equal fractions before ParameterAtFraction reshapes
         // them. With 4 segments, 3 nodes are placed at 0.25, 0.5 and 0.75.
         double step = 1.0 / (count + 1);
         index = 0;
         while (index < count)
         {
-            double parameter = SamplerBase.fzd((index + 1) * step, startSize, endSize);
+            double parameter = SamplerBase.ParameterAtFraction((index + 1) * step, startSize, endSize);
             double size = SamplerBase.fzc(parameter, startSize, endSize);
             outSizes.push_back(size);
             object parameterValue = parameter;
@@ -548,7 +548,7 @@ internal sealed class SegmentSampler : SamplerBase
     {
         vector_fixed<T> direction = new vector_fixed<T>(this.Size);
         VectorMath.CrossVectors<T>(end, start, direction);
-        // The position comes from fzd on parameter and the two end sizes. size is derived from
+        // The position comes from ParameterAtFraction on parameter and the two end sizes. size is derived from
         // that same position, so the point and its size stay consistent.
         double position = InterpolateBounds<T>(direction, parameter, new MutableScalar(startSize), new MutableScalar(endSize));
         size = SamplerBase.fzc(position, startSize, endSize);

@@ -114,7 +114,7 @@ ref double[] rhs, int rhsOffset, int rhsLead, ref int info )
         return;
     }
 
-    coreSolver.nvc( order, order, lower, upper, ref band, bandOffset, bandLead, ref pivots, pivotOffset, ref info );
+    coreSolver.FactorBandBlocked( order, order, lower, upper, ref band, bandOffset, bandLead, ref pivots, pivotOffset, ref info );
 
     // A nonzero info from the factorisation stops here, before the solve step touches rhs.
     if ( info != 0 )

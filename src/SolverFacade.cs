@@ -284,7 +284,7 @@ internal sealed class SolverFacade
 					columnsToApply = columnCount - blockStart + 1;
 					targetColumn = blockStart;
 				}
-				blockWriter.dmy(side, transT, BinderNames.itd(-100407284), BinderNames.itd(-100406994), rowsToApply, columnsToApply, currentBlock, trailingCount, matrix, blockStart + offsetColumn * matrixLeading + matrixBase, matrixLeading, workspace, scratchOffset, 65, ref target, targetRow + targetColumn * targetLeading + targetBase, targetLeading, ref work, workOffset, workLeading);
+				blockWriter.ApplyBlockReflector(side, transT, BinderNames.itd(-100407284), BinderNames.itd(-100406994), rowsToApply, columnsToApply, currentBlock, trailingCount, matrix, blockStart + offsetColumn * matrixLeading + matrixBase, matrixLeading, workspace, scratchOffset, 65, ref target, targetRow + targetColumn * targetLeading + targetBase, targetLeading, ref work, workOffset, workLeading);
 				blockStart += step;
 			}
 		}

@@ -125,7 +125,7 @@ sealed class SolverPipeline
 		auxiliary.CopyStrided(split, matrix, split + leadingDim + matrixBase, leadingDim, ref work, wLower + workBase, 1);
 		next = split + 1;
 		auxiliary.CopyStrided(size - split, matrix, next + next * leadingDim + matrixBase, leadingDim, ref work, wLower + split + workBase, 1);
-		scaleContext.lub(ref deflated, size, split, ref diagonal, diagonalOffset, ref matrix, matrixOffset, leadingDim, ref permutation, permutationOffset, ref scale, ref work, wLower + workBase, ref work, wUpper + workBase, ref work, wValues + workBase, ref work, wScratch + workBase, ref iwork, iwPerm + iworkBase, ref iwork, iwColumns + iworkBase, ref iwork, iwGivens + iworkBase, ref iwork, iwSizes + iworkBase, ref info);
+		scaleContext.MergeAndDeflate(ref deflated, size, split, ref diagonal, diagonalOffset, ref matrix, matrixOffset, leadingDim, ref permutation, permutationOffset, ref scale, ref work, wLower + workBase, ref work, wUpper + workBase, ref work, wValues + workBase, ref work, wScratch + workBase, ref iwork, iwPerm + iworkBase, ref iwork, iwColumns + iworkBase, ref iwork, iwGivens + iworkBase, ref iwork, iwSizes + iworkBase, ref info);
 		if (info == 0)
 		{
 			if (deflated != 0)
@@ -133,7 +133,7 @@ sealed class SolverPipeline
 				// This offset depends on the first three entries of the iwSizes segment. With
 				// entries 2, 3, 1, split 4 and size 10 it is (2+3)*4 + (3+1)*6 = 44 past wScratch.
 				wRefine = (iwork[iwSizes + iworkBase] + iwork[iwSizes + 1 + iworkBase]) * split + (iwork[iwSizes + 1 + iworkBase] + iwork[iwSizes + 2 + iworkBase]) * (size - split) + wScratch;
-				refiner.khk(deflated, size, split, ref diagonal, diagonalOffset, ref matrix, matrixOffset, leadingDim, scale, ref work, wUpper + workBase, work, wScratch + workBase, iwork, iwColumns + iworkBase, iwork, iwSizes + iworkBase, ref work, wValues + workBase, ref work, wRefine + workBase, ref info);
+				refiner.SolveMergedProblem(deflated, size, split, ref diagonal, diagonalOffset, ref matrix, matrixOffset, leadingDim, scale, ref work, wUpper + workBase, work, wScratch + workBase, iwork, iwColumns + iworkBase, iwork, iwSizes + iworkBase, ref work, wValues + workBase, ref work, wRefine + workBase, ref info);
 				// If refinement fails, the method returns without writing permutation, and info
 				// carries the status.
 				if (info == 0)

@@ -52,7 +52,7 @@ internal sealed class StepEvaluator
     /// count of each column type. idxq holds the permutations that sort each subproblem on entry.
     /// A bad argument sets info to minus its position and is reported.
     /// </summary>
-    public void oax(int nl, int nr, int sqre, ref int k, ref double[] d, int dOffset, ref double[] z, int zOffset, double alpha, double beta, ref double[] u, int uOffset, int ldu, ref double[] vt, int vtOffset, int ldvt, ref double[] dsigma, int dsigmaOffset, ref double[] u2, int u2Offset, int ldu2, ref double[] vt2, int vt2Offset, int ldvt2, ref int[] idxp, int idxpOffset, ref int[] idx, int idxOffset, ref int[] idxc, int idxcOffset, ref int[] idxq, int idxqOffset, ref int[] coltyp, int coltypOffset, ref int info)
+    public void MergeAndDeflate(int nl, int nr, int sqre, ref int k, ref double[] d, int dOffset, ref double[] z, int zOffset, double alpha, double beta, ref double[] u, int uOffset, int ldu, ref double[] vt, int vtOffset, int ldvt, ref double[] dsigma, int dsigmaOffset, ref double[] u2, int u2Offset, int ldu2, ref double[] vt2, int vt2Offset, int ldvt2, ref int[] idxp, int idxpOffset, ref int[] idx, int idxOffset, ref int[] idxc, int idxcOffset, ref int[] idxq, int idxqOffset, ref int[] coltyp, int coltypOffset, ref int info)
     {
         int[] ctot = new int[4];
         int[] psm = new int[4];

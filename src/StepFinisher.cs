@@ -23,7 +23,7 @@ internal sealed class StepFinisher
     /// scales each quotient so that it neither underflows nor overflows, and restarts the minimum
     /// where a sum comes out exactly zero. The outputs are those of InitialStep.
     /// </summary>
-    public void ofs(int first, int last, ref double[] z, int offset, int pingPong, ref double dmin, ref double dmin1, ref double dmin2, ref double dn, ref double dn1, ref double dn2)
+    public void RunUnshiftedStep(int first, int last, ref double[] z, int offset, int pingPong, ref double dmin, ref double dmin1, ref double dmin2, ref double dn, ref double dn1, ref double dn2)
     {
         int j4, j4p2;
         double d, emin, safeMin, temp;

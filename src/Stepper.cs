@@ -45,7 +45,7 @@ internal sealed class Stepper
     /// two columns) their rows and cosine/sine; c and s receive the rotation that folds the extra
     /// column in when sqre is 1. A bad argument sets info to minus its position and is reported.
     /// </summary>
-    public void jui(int icompq, int nl, int nr, int sqre, ref int k, ref double[] d, int dOffset, ref double[] z, int zOffset, ref double[] zw, int zwOffset, ref double[] vf, int vfOffset, ref double[] vfw, int vfwOffset, ref double[] vl, int vlOffset, ref double[] vlw, int vlwOffset, double alpha, double beta, ref double[] dsigma, int dsigmaOffset, ref int[] idx, int idxOffset, ref int[] idxp, int idxpOffset, ref int[] idxq, int idxqOffset, ref int[] perm, int permOffset, ref int givptr, ref int[] givcol, int givcolOffset, int ldgcol, ref double[] givnum, int givnumOffset, int ldgnum, ref double c, ref double s, ref int info)
+    public void MergeAndDeflate(int icompq, int nl, int nr, int sqre, ref int k, ref double[] d, int dOffset, ref double[] z, int zOffset, ref double[] zw, int zwOffset, ref double[] vf, int vfOffset, ref double[] vfw, int vfwOffset, ref double[] vl, int vlOffset, ref double[] vlw, int vlwOffset, double alpha, double beta, ref double[] dsigma, int dsigmaOffset, ref int[] idx, int idxOffset, ref int[] idxp, int idxpOffset, ref int[] idxq, int idxqOffset, ref int[] perm, int permOffset, ref int givptr, ref int[] givcol, int givcolOffset, int ldgcol, ref double[] givnum, int givnumOffset, int ldgnum, ref double c, ref double s, ref int info)
     {
         double eps, hlftol, tau, tol, z1;
         int i, idxi, idxj, idxjp, j, jp, jprev, k2, m, n, nlp1, nlp2;

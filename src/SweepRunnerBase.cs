@@ -31,7 +31,7 @@ internal sealed class SweepRunnerBase
     /// the position of a bad argument, or i when A(i, i) is zero, in which case B is left as it
     /// was.
     /// </summary>
-    public void mjr(string uplo, string trans, string diag, int n, int nrhs, double[] a, int aOffset, int lda, ref double[] b, int bOffset, int ldb, ref int info)
+    public void SolveTriangularSystem(string uplo, string trans, string diag, int n, int nrhs, double[] a, int aOffset, int lda, ref double[] b, int bOffset, int ldb, ref int info)
     {
         bool nonUnit;
         int aShift = aOffset - 1 - lda;
@@ -90,6 +90,6 @@ internal sealed class SweepRunnerBase
         }
         info = 0;
 
-        boundaryMap.epm(BinderNames.itd(-100406731), uplo, trans, diag, n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
+        boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), uplo, trans, diag, n, nrhs, 1d, a, aOffset, lda, ref b, bOffset, ldb);
     }
 }

@@ -143,7 +143,7 @@ internal sealed class SylvesterSolver
             }
 
             // Solve the 2 by 2 system with complete pivoting; pivots near zero become smin.
-            ipiv = pivotSelector.dmz(4, tmp, 0, 1);
+            ipiv = pivotSelector.IndexOfMaxAbs(4, tmp, 0, 1);
             u11 = tmp[ipiv - 1];
             if (Math.Abs(u11) <= smin)
             {
@@ -269,14 +269,14 @@ internal sealed class SylvesterSolver
             }
             if (ipsv != i)
             {
-                intSequencer.bly(4, ref t16, ipsv + 4 + t16Shift, 4, ref t16, i + 4 + t16Shift, 4);
+                intSequencer.SwapVectors(4, ref t16, ipsv + 4 + t16Shift, 4, ref t16, i + 4 + t16Shift, 4);
                 temp = btmp[i - 1];
                 btmp[i - 1] = btmp[ipsv - 1];
                 btmp[ipsv - 1] = temp;
             }
             if (jpsv != i)
             {
-                intSequencer.bly(4, ref t16, 1 + 4 * jpsv + t16Shift, 1, ref t16, 1 + 4 * i + t16Shift, 1);
+                intSequencer.SwapVectors(4, ref t16, 1 + 4 * jpsv + t16Shift, 1, ref t16, 1 + 4 * i + t16Shift, 1);
             }
             jpiv[i - 1] = jpsv;
             if (Math.Abs(t16[i + 4 * i + t16Shift]) < smin)

@@ -15,7 +15,7 @@ internal sealed class TransformPlanner
     /// its middle row and leftSize(i), rightSize(i) the rows on either side. The root is node 1
     /// and the children of the nodes of one level follow in order.
     /// </summary>
-    public void fep(int n, ref int levelCount, ref int nodeCount, ref int[] center, int centerOffset, ref int[] leftSize, int leftSizeOffset, ref int[] rightSize, int rightSizeOffset, int msub)
+    public void BuildSubproblemTree(int n, ref int levelCount, ref int nodeCount, ref int[] center, int centerOffset, ref int[] leftSize, int leftSizeOffset, ref int[] rightSize, int rightSizeOffset, int msub)
     {
         int i, il, ir, llst, ncrnt, nlvl;
         int centerShift = centerOffset - 1;

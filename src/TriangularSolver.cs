@@ -64,7 +64,7 @@ internal sealed class TriangularSolver {
             reflectorApplier.GenerateReflector(trailing + 1, ref a[i + i * lda + shiftA], ref a, i + (columns - trailing + 1) * lda + shiftA, lda, ref tau[i + shiftTau]);
             // Updates rows 1 to i-1 over columns i to `columns`. When i is 1 the row count is
             // zero.
-            kernel.nyq(BinderNames.itd(-100406620), i - 1, columns - i + 1, trailing, a, i + (columns - trailing + 1) * lda + shiftA, lda, tau[i + shiftTau], ref a, 1 + i * lda + shiftA, lda, ref work, offsetWork);
+            kernel.ApplyReflector(BinderNames.itd(-100406620), i - 1, columns - i + 1, trailing, a, i + (columns - trailing + 1) * lda + shiftA, lda, tau[i + shiftTau], ref a, 1 + i * lda + shiftA, lda, ref work, offsetWork);
         }
     }
 }

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Blocked multiplication of a matrix by the orthogonal factor of a QL factorization.
 /// </summary>
-internal sealed class aqu
+internal sealed class QlMultiplier
 {
     private ConnectivityMap connectivityMap;
     private BlockSizer blockSizer;
@@ -16,7 +16,7 @@ internal sealed class aqu
     /// </summary>
     private double[] triangularFactor = new double[4160];
 
-    public aqu(ConnectivityMap connectivityMap, BlockSizer blockSizer, BoundaryEnforcer boundaryEnforcer, FaceCollector faceCollector, e unblocked, ErrorReporter errorReporter)
+    public QlMultiplier(ConnectivityMap connectivityMap, BlockSizer blockSizer, BoundaryEnforcer boundaryEnforcer, FaceCollector faceCollector, e unblocked, ErrorReporter errorReporter)
     {
         this.connectivityMap = connectivityMap;
         this.blockSizer = blockSizer;
@@ -26,7 +26,7 @@ internal sealed class aqu
         this.errorReporter = errorReporter;
     }
 
-    public aqu()
+    public QlMultiplier()
     {
         connectivityMap = new ConnectivityMap();
         blockSizer = new BlockSizer();
@@ -41,7 +41,7 @@ internal sealed class aqu
     /// Q = H(k) ... H(1) stored in the columns of a, in blocks of reflectors when the block size
     /// allows. work[1] returns the optimal lwork; lwork = -1 only asks for it.
     /// </summary>
-    public void lzy(string side, string trans, int m, int n, int k, ref double[] a, int aOffset, int lda, double[] tau, int tauOffset, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset, int lwork, ref int info)
+    public void MultiplyBlocked(string side, string trans, int m, int n, int k, ref double[] a, int aOffset, int lda, double[] tau, int tauOffset, ref double[] c, int cOffset, int ldc, ref double[] work, int workOffset, int lwork, ref int info)
     {
         int i, first, last, step, order, workRows, blockSize, minBlock, width, optimalWork;
         int rowCount, columnCount;
@@ -146,7 +146,7 @@ internal sealed class aqu
                 // Block H(i+width-1) ... H(i) touches the first order - k + i + width - 1 rows
                 // (left) or columns of C.
                 width = Math.Min(blockSize, k - i + 1);
-                faceCollector.epj(BinderNames.itd(-100407284), BinderNames.itd(-100406591), order - k + i + width - 1, width, ref a, 1 + i * lda + aShift, lda, tau, i + tauShift, ref triangularFactor, 0, 65);
+                faceCollector.FormTriangularFactor(BinderNames.itd(-100407284), BinderNames.itd(-100406591), order - k + i + width - 1, width, ref a, 1 + i * lda + aShift, lda, tau, i + tauShift, ref triangularFactor, 0, 65);
                 if (left)
                 {
                     rowCount = m - k + i + width - 1;

@@ -4,11 +4,11 @@ using devDept.Meshing;
 /// Collects the packed index (element * sides + side) of every side that matches no other side
 /// of the indexed cells: the boundary of a cavity.
 /// </summary>
-internal sealed class ayq<T1> where T1 : new()
+internal sealed class UnmatchedSideCollector<T1> where T1 : new()
 {
 	private readonly dense1D<T1> sides;
 
-	public ayq(dense1D<T1> list)
+	public UnmatchedSideCollector(dense1D<T1> list)
 	{
 		sides = list;
 	}

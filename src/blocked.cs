@@ -17,7 +17,7 @@ internal sealed partial class Solver<T> where T : new()
     }
 
     /// <summary>
-    /// Returns false at once when oln yields a non-positive scale. Otherwise the result is true
+    /// Returns false at once when SetUpFaceConstraints yields a non-positive scale. Otherwise the result is true
     /// only if TryMinimize has set step to a positive value.
     /// </summary>
     public bool Solve<V>(dense2D<T> source, System.Collections.Generic.List<DynamicPredicates<V>> predicates, ref vector_fixed<T> position, ref double step) where V : new()
@@ -45,13 +45,13 @@ internal sealed partial class Solver<T> where T : new()
         // double.MinValue is the most negative double, not the smallest positive one, so step > 0
         // stays false unless TryMinimize raises it.
         step = double.MinValue;
-        oln(source, predicates, ref start, ref scale);
+        SetUpFaceConstraints(source, predicates, ref start, ref scale);
         if (scale <= 0)
         {
             return false;
         }
 
-        // scale is passed to oln by ref on every call and then replaced by its reciprocal. For
+        // scale is passed to SetUpFaceConstraints by ref on every call and then replaced by its reciprocal. For
         // example, 4 becomes 0.25.
         scale = 1.0 / scale;
         VectorMath.CopyVector<T>(start, position);
@@ -94,7 +94,7 @@ internal sealed partial class Solver<T> where T : new()
     /// with its sign, as MeshRefiner4.__correct_node measures it. scale gets the mean |normal|^2,
     /// which turns the gradient of a squared residual into a displacement; 0 without faces.
     /// </summary>
-    private void oln<V>(dense2D<T> source, System.Collections.Generic.List<DynamicPredicates<V>> predicates, ref vector_fixed<T> start, ref double scale) where V : new()
+    private void SetUpFaceConstraints<V>(dense2D<T> source, System.Collections.Generic.List<DynamicPredicates<V>> predicates, ref vector_fixed<T> start, ref double scale) where V : new()
     {
         uint count = (uint)predicates.Count;
         double[][][] p = new double[count][][];

@@ -180,9 +180,9 @@ internal sealed class RevisedSimplexDriver
         }
 
         problemPointer = levelPointer + currentProblem;
-        boundsAdjuster.kkf(size, totalLevels, currentLevel, currentProblem, permPointers, permPointersOffset, permutation, permutationOffset, givensPointers, givensPointersOffset, givensColumns, givensColumnsOffset, givensValues, givensValuesOffset, qStore, qStoreOffset, qPointers, qPointersOffset, ref work, zStart + workAdjust, ref work, zStart + size + workAdjust, ref info);
+        boundsAdjuster.BuildUpdatingVector(size, totalLevels, currentLevel, currentProblem, permPointers, permPointersOffset, permutation, permutationOffset, givensPointers, givensPointersOffset, givensColumns, givensColumnsOffset, givensValues, givensValuesOffset, qStore, qStoreOffset, qPointers, qPointersOffset, ref work, zStart + workAdjust, ref work, zStart + size + workAdjust, ref info);
         // At the deepest level, storage for this problem starts at 1 in all three pointer arrays.
-        // itq below reads its permutation and givens starts from these slots.
+        // MergeAndDeflate below reads its permutation and givens starts from these slots.
         if (currentLevel == totalLevels)
         {
             qPointers[problemPointer + qPointersAdjust] = 1;
@@ -190,9 +190,9 @@ internal sealed class RevisedSimplexDriver
             givensPointers[problemPointer + givensPointersAdjust] = 1;
         }
 
-        // Besides the count in deflatedCount, itq writes into the next givens pointer slot a value
+        // Besides the count in deflatedCount, MergeAndDeflate writes into the next givens pointer slot a value
         // relative to this problem's start.
-        pivotSelector.itq(computeMode, ref deflatedCount, size, qSize, ref d, dOffset, ref q, qOffset, leadingDimQ, ref indexQ, indexQOffset, ref rho, cutPoint, ref work, zStart + workAdjust, ref work, lambdaStart + workAdjust, ref work, q2Start + workAdjust, q2Leading, ref work, wStart + workAdjust, ref permutation, permPointers[problemPointer + permPointersAdjust] + permutationAdjust, ref givensPointers[problemPointer + 1 + givensPointersAdjust], ref givensColumns, 1 + (givensPointers[problemPointer + givensPointersAdjust] * 2) + givensColumnsAdjust, ref givensValues, 1 + (givensPointers[problemPointer + givensPointersAdjust] * 2) + givensValuesAdjust, ref intWork, indexPermStart + intWorkAdjust, ref intWork, indexStart + intWorkAdjust, ref info);
+        pivotSelector.MergeAndDeflate(computeMode, ref deflatedCount, size, qSize, ref d, dOffset, ref q, qOffset, leadingDimQ, ref indexQ, indexQOffset, ref rho, cutPoint, ref work, zStart + workAdjust, ref work, lambdaStart + workAdjust, ref work, q2Start + workAdjust, q2Leading, ref work, wStart + workAdjust, ref permutation, permPointers[problemPointer + permPointersAdjust] + permutationAdjust, ref givensPointers[problemPointer + 1 + givensPointersAdjust], ref givensColumns, 1 + (givensPointers[problemPointer + givensPointersAdjust] * 2) + givensColumnsAdjust, ref givensValues, 1 + (givensPointers[problemPointer + givensPointersAdjust] * 2) + givensValuesAdjust, ref intWork, indexPermStart + intWorkAdjust, ref intWork, indexStart + intWorkAdjust, ref info);
         // Each problem uses exactly size permutation entries.
         permPointers[problemPointer + 1 + permPointersAdjust] = permPointers[problemPointer + permPointersAdjust] + size;
         // Makes that relative value an absolute start for the next problem.
@@ -201,7 +201,7 @@ internal sealed class RevisedSimplexDriver
         // pointer equals this one and indexQ becomes the identity.
         if (deflatedCount != 0)
         {
-            ratioTester.lwg(deflatedCount, 1, deflatedCount, size, ref d, dOffset, ref work, sStart + workAdjust, deflatedCount, rho, ref work, lambdaStart + workAdjust, ref work, wStart + workAdjust, ref qStore, qPointers[problemPointer + qPointersAdjust] + qStoreAdjust, deflatedCount, ref info);
+            ratioTester.SolveSecularRange(deflatedCount, 1, deflatedCount, size, ref d, dOffset, ref work, sStart + workAdjust, deflatedCount, rho, ref work, lambdaStart + workAdjust, ref work, wStart + workAdjust, ref qStore, qPointers[problemPointer + qPointersAdjust] + qStoreAdjust, deflatedCount, ref info);
             if (info == 0)
             {
                 if (computeMode == 1)

@@ -204,20 +204,20 @@ internal sealed class ConstrainedSolver {
                 scale = Math.Abs(coeffs[k + coeffBase]);
             }
         }
-        scaler.kzm(BinderNames.itd(-100406430), 0, 0, scale, 1d, size, 1, ref coeffs, coeffsOffset, size, ref info);
+        scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, scale, 1d, size, 1, ref coeffs, coeffsOffset, size, ref info);
         lower = lower / scale;
         upper = upper / scale;
         int rank = 0;
-        stepEvaluator.oax(lowerCount, upperCount, mode, ref rank, ref coeffs, coeffsOffset, ref work, w1 + workBase, lower, upper, ref first, firstOffset, firstStride, ref second, secondOffset, secondStride, ref work, w2 + workBase, ref work, w3 + workBase, leadingRows, ref work, w4 + workBase, leadingExtended, ref intWork, iw4 + intBase, ref intWork, iw1 + intBase, ref intWork, iw2 + intBase, ref indices, indicesOffset, ref intWork, iw3 + intBase, ref info);
+        stepEvaluator.MergeAndDeflate(lowerCount, upperCount, mode, ref rank, ref coeffs, coeffsOffset, ref work, w1 + workBase, lower, upper, ref first, firstOffset, firstStride, ref second, secondOffset, secondStride, ref work, w2 + workBase, ref work, w3 + workBase, leadingRows, ref work, w4 + workBase, leadingExtended, ref intWork, iw4 + intBase, ref intWork, iw1 + intBase, ref intWork, iw2 + intBase, ref indices, indicesOffset, ref intWork, iw3 + intBase, ref info);
         int rankCopy = rank;
-        resultWriter2.dnr(lowerCount, upperCount, mode, rank, ref coeffs, coeffsOffset, ref work, w5 + workBase, rankCopy, ref work, w2 + workBase, ref first, firstOffset, firstStride, work, w3 + workBase, leadingRows, ref second, secondOffset, secondStride, ref work, w4 + workBase, leadingExtended, intWork, iw2 + intBase, intWork, iw3 + intBase, ref work, w1 + workBase, ref info);
+        resultWriter2.SolveMergedProblem(lowerCount, upperCount, mode, rank, ref coeffs, coeffsOffset, ref work, w5 + workBase, rankCopy, ref work, w2 + workBase, ref first, firstOffset, firstStride, work, w3 + workBase, leadingRows, ref second, secondOffset, secondStride, ref work, w4 + workBase, leadingExtended, intWork, iw2 + intBase, intWork, iw3 + intBase, ref work, w1 + workBase, ref info);
         // On failure coeffs stay divided by scale. lower and upper stay divided on every path,
         // since they are never multiplied back.
         if (info != 0) {
             return;
         }
         // Same call with scale and 1d swapped, made only after a successful solve.
-        scaler.kzm(BinderNames.itd(-100406430), 0, 0, 1d, scale, size, 1, ref coeffs, coeffsOffset, size, ref info);
+        scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, 1d, scale, size, 1, ref coeffs, coeffsOffset, size, ref info);
         int leadingCount = rank;
         int trailingCount = size - rank;
         // The first rank entries and the remaining size - rank entries go to MergeIndices as two
@@ -427,7 +427,7 @@ internal sealed class TriangularBlockSolver {
         // Blocking only applies when the block is larger than 1 and smaller than min(rows, cols).
         // Otherwise one unblocked call factors the whole matrix.
         if (block <= 1 || block >= Math.Min(rows, cols)) {
-            jacobianUpdater.jub(rows, cols, ref matrix, matrixOffset, lda, ref pivots, pivotsOffset, ref info);
+            jacobianUpdater.FactorizeLU(rows, cols, ref matrix, matrixOffset, lda, ref pivots, pivotsOffset, ref info);
             return;
         }
         start = 1;
@@ -436,7 +436,7 @@ internal sealed class TriangularBlockSolver {
         // calls below need the global form.
         while (block >= 0 ? start <= Math.Min(rows, cols) : start >= Math.Min(rows, cols)) {
             blockSize = Math.Min(Math.Min(rows, cols) - start + 1, block);
-            jacobianUpdater.jub(rows - start + 1, blockSize, ref matrix, start + start * lda + matrixBase, lda, ref pivots, start + pivotBase, ref blockInfo);
+            jacobianUpdater.FactorizeLU(rows - start + 1, blockSize, ref matrix, start + start * lda + matrixBase, lda, ref pivots, start + pivotBase, ref blockInfo);
             // Only the first singular position is kept. blockInfo counts from the panel's first
             // column, so start - 1 shifts it to a global column index.
             if (info == 0 && blockInfo > 0) {
@@ -447,13 +447,13 @@ internal sealed class TriangularBlockSolver {
             }
             // Applies this panel's row interchanges to the columns left of it, which earlier
             // panels already factored.
-            stepper.kct(start - 1, ref matrix, matrixOffset, lda, start, start + blockSize - 1, pivots, pivotsOffset, 1);
+            stepper.SwapRows(start - 1, ref matrix, matrixOffset, lda, start, start + blockSize - 1, pivots, pivotsOffset, 1);
             if (start + blockSize <= cols) {
-                // Columns right of the panel get the same interchanges first. epm and the gemm
+                // Columns right of the panel get the same interchanges first. SolveTriangularMatrix and the gemm
                 // update, with factors -1 and 1, then read those swapped rows, so this order must
                 // stay.
-                stepper.kct(cols - start - blockSize + 1, ref matrix, 1 + (start + blockSize) * lda + matrixBase, lda, start, start + blockSize - 1, pivots, pivotsOffset, 1);
-                boundaryMap.epm(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), blockSize, cols - start - blockSize + 1, 1d, matrix, start + start * lda + matrixBase, lda, ref matrix, start + (start + blockSize) * lda + matrixBase, lda);
+                stepper.SwapRows(cols - start - blockSize + 1, ref matrix, 1 + (start + blockSize) * lda + matrixBase, lda, start, start + blockSize - 1, pivots, pivotsOffset, 1);
+                boundaryMap.SolveTriangularMatrix(BinderNames.itd(-100406731), BinderNames.itd(-100406750), BinderNames.itd(-100406294), BinderNames.itd(-100406738), blockSize, cols - start - blockSize + 1, 1d, matrix, start + start * lda + matrixBase, lda, ref matrix, start + (start + blockSize) * lda + matrixBase, lda);
                 if (start + blockSize <= rows) {
                     gemm.Multiply(BinderNames.itd(-100406294), BinderNames.itd(-100406294), rows - start - blockSize + 1, cols - start - blockSize + 1, blockSize, -1d, matrix, start + blockSize + start * lda + matrixBase, lda, matrix, start + (start + blockSize) * lda + matrixBase, lda, 1d, ref matrix, start + blockSize + (start + blockSize) * lda + matrixBase, lda);
                 }
@@ -562,15 +562,15 @@ internal sealed class Finalizer {
         int w3 = w2 + count;
         int w2Prev = w2 - 1;
         int w3Prev = w3 - 1;
-        double norm = clock.khl(count, weights, weightsOffset, 1);
+        double norm = clock.EuclideanNorm(count, weights, weightsOffset, 1);
         // Weights are scaled by norm before the per-column solves, and norm is squared before it
-        // is passed to fcz.
-        scaler.kzm(BinderNames.itd(-100406430), 0, 0, norm, 1d, count, 1, ref weights, weightsOffset, count, ref info);
+        // is passed to SolveSecularRoot.
+        scaler.ScaleMatrix(BinderNames.itd(-100406430), 0, 0, norm, 1d, count, 1, ref weights, weightsOffset, count, ref info);
         norm *= norm;
         aggregator.FillTriangularBand(BinderNames.itd(-100406414), count, 1, 1d, 1d, ref work, w3 + workBase, count);
         int rightColBase = rightDiffStride + rightBase;
         for (col = 1; col <= count; col++) {
-            evaluator.fcz(count, col, poles, polesOffset, weights, weightsOffset, ref work, w1 + workBase, norm, ref values[col + valuesBase], ref work, w2 + workBase, ref info);
+            evaluator.SolveSecularRoot(count, col, poles, polesOffset, weights, weightsOffset, ref work, w1 + workBase, norm, ref values[col + valuesBase], ref work, w2 + workBase, ref info);
             if (info != 0) {
                 return;
             }
@@ -607,7 +607,7 @@ internal sealed class Finalizer {
             for (k = col + 1; k <= count; k++) {
                 work[k + workBase] = weights[k + weightsBase] / (context.Add(poles[k + polesBase], negNextPole) + rightValue) / (poles[k + polesBase] + value);
             }
-            double columnNorm = clock.khl(count, work, workOffset, 1);
+            double columnNorm = clock.EuclideanNorm(count, work, workOffset, 1);
             // first and last are read for every column, so their new contents are staged in the w2
             // and w3 regions. They are copied back only after the loop ends.
             work[w2Prev + col + workBase] = dotKernel.StridedDot(count, work, workOffset, 1, first, firstOffset, 1) / columnNorm;

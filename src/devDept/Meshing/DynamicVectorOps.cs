@@ -83,11 +83,11 @@ using devDept.Meshing;
 			this.level = 0U;
 			this.Residuals.clear_hard();
 			this.Connectivity2.EndEdit();
-			this.Tracker.efa();
+			this.Tracker.ReleaseCavity();
 			// Counter is set back to 1 and then handed to Controller, so the counter and the
 			// convergence flag start again together.
 			this.Counter.AssignUint(1U);
-			this.Controller.eoy(this.Counter);
+			this.Controller.SetCounter(this.Counter);
 			this.WorkDim.ClearFully();
 			this.WorkValuesA.ClearFully();
 			this.WorkValuesB.ClearFully();
@@ -200,7 +200,7 @@ using devDept.Meshing;
 			{
 				return false;
 			}
-			if (NearestNodeFinder.jko<T1>(this.WorkValuesA, this.WorkValuesB, 0, 5) < 0)
+			if (NearestNodeFinder.BuildNeighbors<T1>(this.WorkValuesA, this.WorkValuesB, 0, 5) < 0)
 			{
 				return false;
 			}
@@ -295,8 +295,8 @@ using devDept.Meshing;
 				failed.clear();
 				this.ProcessBatch(batch, failed, insertControl);
 			}
-			while (more && !control.oag());
-			this.Tracker.efa();
+			while (more && !control.IsInterrupted());
+			this.Tracker.ReleaseCavity();
 			control.EndStage(2U);
 		}
 
@@ -338,7 +338,7 @@ using devDept.Meshing;
 				// The cancel check runs only once per 10000 nodes, on the last count of each block
 				// (count 9999, 19999, ...), so a cancel request can go unseen for up to 9999
 				// insertions.
-				if (count++ % checkInterval == checkInterval - 1U && control.oag())
+				if (count++ % checkInterval == checkInterval - 1U && control.IsInterrupted())
 				{
 					break;
 				}

@@ -85,7 +85,7 @@ namespace devDept.Meshing
 				uint num_nodes = (uint)connect_map.Count;
 				for (uint layer = 0; layer < ms; layer++)
 				{
-					double fraction = SamplerBase.fzd((layer + 1.0) / ms, h0, h1);
+					double fraction = SamplerBase.ParameterAtFraction((layer + 1.0) / ms, h0, h1);
 					foreach (KeyValuePair<uint, uint> item in connect_map)
 					{
 						VectorMath.AddScaledVector<T>(fraction, 0u, TT, pos.data_col(item.Value + layer * num_nodes), pos);
