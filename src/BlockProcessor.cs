@@ -233,11 +233,11 @@ internal sealed class BlockProcessor
 
             if (notran)
             {
-                IntegerMath.eep(ref transt, BinderNames.itd(-100406757));
+                IntegerMath.AssignFixedLength(ref transt, BinderNames.itd(-100406757));
             }
             else
             {
-                IntegerMath.eep(ref transt, BinderNames.itd(-100406489));
+                IntegerMath.AssignFixedLength(ref transt, BinderNames.itd(-100406489));
             }
 
             i = i1;

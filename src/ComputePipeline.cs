@@ -203,7 +203,7 @@ internal sealed class ComputePipeline
 		workNext = workStart + count;
 		resultWriter.ReduceBandToTridiagonal(jobType, jobSide, count, rows, ref matrix, matrixOffset, leadingDim, ref values, valuesOffset, ref work, workStart + workBase, ref vectors, vectorsOffset, vectorsLeadingDim, ref work, workNext + workBase, ref status);
 		if (!(wantVectors))
-			fallback.ntp(count, ref values, valuesOffset, ref work, workStart + workBase, ref info);
+			fallback.ComputeEigenvalues(count, ref values, valuesOffset, ref work, workStart + workBase, ref info);
 		else
 		{
 			engine.ComputeEigenpairs(jobType, count, ref values, valuesOffset, ref work, workStart + workBase, ref vectors, vectorsOffset, vectorsLeadingDim, ref work, workNext + workBase, ref info);

@@ -83,7 +83,7 @@ internal static class ElementTables
     /// <summary>
     /// Number of configurations for a ring of a nodes; 0 outside the tables.
     /// </summary>
-    public static uint hev(uint a)
+    public static uint ConfigurationCount(uint a)
     {
         return a < 3u || a > (uint)xf.MAX_RING_NODES ? 0u : (uint)faceTables[a].Count;
     }
@@ -117,9 +117,9 @@ internal static class ElementTables
     /// both cursors at its first entry. firstCount gets the faces with ELFE_NBR_NODES nodes and
     /// secondCount the others (none). Returns false when the tables have no such configuration.
     /// </summary>
-    public static bool hev(uint ringSize, uint config, ref int[] nodeTable, ref int nodeCursor, ref int[] edgeTable, ref int edgeCursor, ref uint firstCount, ref uint secondCount, ref uint edgeCount)
+    public static bool SelectConfiguration(uint ringSize, uint config, ref int[] nodeTable, ref int nodeCursor, ref int[] edgeTable, ref int edgeCursor, ref uint firstCount, ref uint secondCount, ref uint edgeCount)
     {
-        if (config >= hev(ringSize))
+        if (config >= ConfigurationCount(ringSize))
         {
             return false;
         }

@@ -280,7 +280,7 @@ internal sealed class ExecutionEngine
                     // Form the shift.
                     g = (d[l + 1 + dShift] - p) / (2d * e[l + eShift]);
                     r = configReader.Hypotenuse(g, 1d);
-                    g = d[m + dShift] - p + e[l + eShift] / (g + IntegerMath.eep(r, g));
+                    g = d[m + dShift] - p + e[l + eShift] / (g + IntegerMath.CopySign(r, g));
 
                     s = 1d;
                     c = 1d;
@@ -389,7 +389,7 @@ internal sealed class ExecutionEngine
 
                     g = (d[l - 1 + dShift] - p) / (2d * e[l - 1 + eShift]);
                     r = configReader.Hypotenuse(g, 1d);
-                    g = d[m + dShift] - p + e[l - 1 + eShift] / (g + IntegerMath.eep(r, g));
+                    g = d[m + dShift] - p + e[l - 1 + eShift] / (g + IntegerMath.CopySign(r, g));
 
                     s = 1d;
                     c = 1d;

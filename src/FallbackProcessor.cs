@@ -49,7 +49,7 @@ internal sealed class FallbackProcessor
     /// off-diagonal entries that did not reach zero and d holds the values found so far; a
     /// negative n gives info -1.
     /// </summary>
-    public void ntp(int n, ref double[] d, int dOffset, ref double[] e, int eOffset, ref int info)
+    public void ComputeEigenvalues(int n, ref double[] d, int dOffset, ref double[] e, int eOffset, ref int info)
     {
         int i, iscale, jtot, l, l1, lend, lendsv, lsv, m, nmaxit;
         double alpha, anorm, bb, c, eps, eps2, gamma, oldc, oldgam, p, r, rt1, rt2, rte, s, safmax, safmin, sigma, ssfmax, ssfmin;
@@ -204,7 +204,7 @@ internal sealed class FallbackProcessor
                     rte = Math.Sqrt(e[l + eShift]);
                     sigma = (d[l + 1 + dShift] - p) / (2d * rte);
                     r = configReader.Hypotenuse(sigma, 1d);
-                    sigma = p - rte / (sigma + IntegerMath.eep(r, sigma));
+                    sigma = p - rte / (sigma + IntegerMath.CopySign(r, sigma));
 
                     c = 1d;
                     s = 0d;
@@ -298,7 +298,7 @@ internal sealed class FallbackProcessor
                     rte = Math.Sqrt(e[l - 1 + eShift]);
                     sigma = (d[l - 1 + dShift] - p) / (2d * rte);
                     r = configReader.Hypotenuse(sigma, 1d);
-                    sigma = p - rte / (sigma + IntegerMath.eep(r, sigma));
+                    sigma = p - rte / (sigma + IntegerMath.CopySign(r, sigma));
 
                     c = 1d;
                     s = 0d;

@@ -15,10 +15,10 @@ internal static class IntegerMath
     }
 
     /// <summary>
-    /// The magnitude of value with the sign of sign, like Fortran SIGN: eep(3, -0.5) is -3. A zero
+    /// The magnitude of value with the sign of sign, like Fortran SIGN: CopySign(3, -0.5) is -3. A zero
     /// sign counts as positive.
     /// </summary>
-    public static double eep(double value, double sign)
+    public static double CopySign(double value, double sign)
     {
         return sign >= 0d ? Math.Abs(value) : -Math.Abs(value);
     }
@@ -27,7 +27,7 @@ internal static class IntegerMath
     /// Assigns source to a fixed-length variable: target keeps its length, source is cut to it or
     /// padded with blanks.
     /// </summary>
-    public static void eep(ref string target, string source)
+    public static void AssignFixedLength(ref string target, string source)
     {
         int length = target.Length;
         target = source.Length >= length ? source.Substring(0, length) : source.PadRight(length);

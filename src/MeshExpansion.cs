@@ -56,9 +56,9 @@ internal static class MeshExpansion
         if (N == 0)
         { // N = number of columns to add
             r = SamplerBase.val(r, start, end, false);
-            // The abs flag picks 2 instead of 1 as the second argument to fzc, which changes the
+            // The abs flag picks 2 instead of 1 as the second argument to RoundToMultiple, which changes the
             // derived count.
-            N = Convert.ToUInt32(SamplerBase.fzc(r, abs ? 2u : 1u));
+            N = Convert.ToUInt32(SamplerBase.RoundToMultiple(r, abs ? 2u : 1u));
             // If the derivation rounds down to zero the loop would add nothing, so at least one
             // column is always added.
             N = Math.Max(N, 1u); // at least a sample
@@ -179,7 +179,7 @@ internal static class MeshExpansion
         if (N == 0)
         {
             r = SamplerBase.val(r, start, end, false);
-            N = Convert.ToUInt32(SamplerBase.fzc(r, abs ? 2u : 1u));
+            N = Convert.ToUInt32(SamplerBase.RoundToMultiple(r, abs ? 2u : 1u));
             N = Math.Max(N, 1u);
         }
 

@@ -8,7 +8,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public uint GetMaxDepth() { return System.Convert.ToUInt32(ElementTables.xf.MAX_RING_NODES); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  public static uint GetRowCount(uint a) { return ElementTables.hev(a); }
+  public static uint GetRowCount(uint a) { return ElementTables.ConfigurationCount(a); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public static uint GetPairCount(uint a) { return 2u * ElementTables.FaceCount(a); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -306,7 +306,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
     elements.clear();
     edges.clear();
 
-    if(!ElementTables.hev(ringSize, configIndex, ref nodeTable, ref nodeCursor, ref edgeTable, ref edgeCursor, ref firstCount, ref secondCount, ref edgeCount)) return false;
+    if(!ElementTables.SelectConfiguration(ringSize, configIndex, ref nodeTable, ref nodeCursor, ref edgeTable, ref edgeCursor, ref firstCount, ref secondCount, ref edgeCount)) return false;
     
     elementCount = firstCount + secondCount;
     // Two columns per face, matching the 2 * (firstCount + secondCount) elements the callers

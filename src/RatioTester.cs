@@ -128,7 +128,7 @@ internal sealed class RatioTester
         }
         for (i = 1; i <= k; i++)
         {
-            w[i + wShift] = IntegerMath.eep(Math.Sqrt(-w[i + wShift]), s[i + lds + sShift]);
+            w[i + wShift] = IntegerMath.CopySign(Math.Sqrt(-w[i + wShift]), s[i + lds + sShift]);
         }
 
         // Eigenvectors of the rank-one modified diagonal matrix.

@@ -54,7 +54,7 @@ internal sealed class ReflectorApplier
             return;
         }
         // beta takes the sign opposite to alpha, so alpha - beta never cancels.
-        beta = -IntegerMath.eep(configReader.Hypotenuse(alpha, xNorm), alpha);
+        beta = -IntegerMath.CopySign(configReader.Hypotenuse(alpha, xNorm), alpha);
         safeMinimum = parameterProvider.GetParameter(BinderNames.itd(-100406281)) / parameterProvider.GetParameter(BinderNames.itd(-100406380));
         scalings = 0;
         if (Math.Abs(beta) < safeMinimum)
@@ -70,7 +70,7 @@ internal sealed class ReflectorApplier
             }
             while (Math.Abs(beta) < safeMinimum && scalings < 20);
             xNorm = clock.EuclideanNorm(n - 1, x, xOffset, incX);
-            beta = -IntegerMath.eep(configReader.Hypotenuse(alpha, xNorm), alpha);
+            beta = -IntegerMath.CopySign(configReader.Hypotenuse(alpha, xNorm), alpha);
         }
         tau = (beta - alpha) / beta;
         parameterSet.ScaleVector(n - 1, 1d / (alpha - beta), ref x, xOffset, incX);

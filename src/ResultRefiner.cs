@@ -132,7 +132,7 @@ internal sealed class ResultRefiner
             }
             for (i = 1; i <= k; i++)
             {
-                w[i + wShift] = IntegerMath.eep(Math.Sqrt(-w[i + wShift]), s[i + sShift]);
+                w[i + wShift] = IntegerMath.CopySign(Math.Sqrt(-w[i + wShift]), s[i + sShift]);
             }
 
             // Eigenvectors of the rank-one modified diagonal matrix.

@@ -168,7 +168,7 @@ internal sealed class ResultWriter2
             {
                 z[i + zShift] *= u[i + j * ldu + uShift] * vt[i + j * ldvt + vtShift] / (dsigma[i + dsigmaShift] - dsigma[j + 1 + dsigmaShift]) / (dsigma[i + dsigmaShift] + dsigma[j + 1 + dsigmaShift]);
             }
-            z[i + zShift] = IntegerMath.eep(Math.Sqrt(Math.Abs(z[i + zShift])), q[i + ldq + qShift]);
+            z[i + zShift] = IntegerMath.CopySign(Math.Sqrt(Math.Abs(z[i + zShift])), q[i + ldq + qShift]);
         }
 
         // Left singular vectors of the modified diagonal matrix into q, with what the right ones

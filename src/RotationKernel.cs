@@ -56,7 +56,7 @@ internal sealed class RotationKernel
             b = -c;
             c = 0d;
         }
-        else if (a - d == 0d && IntegerMath.eep(1d, b) != IntegerMath.eep(1d, c))
+        else if (a - d == 0d && IntegerMath.CopySign(1d, b) != IntegerMath.CopySign(1d, c))
         {
             cs = 1d;
             sn = 0d;
@@ -66,7 +66,7 @@ internal sealed class RotationKernel
             temp = a - d;
             p = 0.5 * temp;
             bcmax = Math.Max(Math.Abs(b), Math.Abs(c));
-            bcmis = Math.Min(Math.Abs(b), Math.Abs(c)) * IntegerMath.eep(1d, b) * IntegerMath.eep(1d, c);
+            bcmis = Math.Min(Math.Abs(b), Math.Abs(c)) * IntegerMath.CopySign(1d, b) * IntegerMath.CopySign(1d, c);
             scale = Math.Max(Math.Abs(p), bcmax);
             z = p / scale * p + bcmax / scale * bcmis;
 
@@ -75,7 +75,7 @@ internal sealed class RotationKernel
             if (z >= Multiple * eps)
             {
                 // Real eigenvalues: compute a and d, then b and the rotation.
-                z = p + IntegerMath.eep(Math.Sqrt(scale) * Math.Sqrt(z), p);
+                z = p + IntegerMath.CopySign(Math.Sqrt(scale) * Math.Sqrt(z), p);
                 a = d + z;
                 d -= bcmax / z * bcmis;
                 tau = configReader.Hypotenuse(c, z);
@@ -117,7 +117,7 @@ internal sealed class RotationKernel
                 p = 0.5 * temp;
                 tau = configReader.Hypotenuse(sigma, temp);
                 cs = Math.Sqrt(0.5 * (1d + Math.Abs(sigma) / tau));
-                sn = -(p / (tau * cs)) * IntegerMath.eep(1d, sigma);
+                sn = -(p / (tau * cs)) * IntegerMath.CopySign(1d, sigma);
 
                 // [aa bb; cc dd] = [a b; c d] * [cs -sn; sn cs]
                 aa = a * cs + b * sn;
@@ -139,12 +139,12 @@ internal sealed class RotationKernel
                 {
                     if (b != 0d)
                     {
-                        if (IntegerMath.eep(1d, b) == IntegerMath.eep(1d, c))
+                        if (IntegerMath.CopySign(1d, b) == IntegerMath.CopySign(1d, c))
                         {
                             // Real eigenvalues: reduce to upper triangular form.
                             sab = Math.Sqrt(Math.Abs(b));
                             sac = Math.Sqrt(Math.Abs(c));
-                            p = IntegerMath.eep(sab * sac, c);
+                            p = IntegerMath.CopySign(sab * sac, c);
                             tau = 1d / Math.Sqrt(Math.Abs(b + c));
                             a = temp + p;
                             d = temp - p;

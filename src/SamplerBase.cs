@@ -3,8 +3,8 @@ using devDept.Meshing;
 
 /// <summary>
 /// Size-weighted lengths along a span whose target size varies linearly from a start size to an
-/// end size. val measures the span in units of the local size, fzc turns such a measure into a
-/// segment count (or gives the size at a parameter), and ParameterAtFraction places a node: it maps a fraction
+/// end size. val measures the span in units of the local size, RoundToMultiple turns such a measure into a
+/// segment count (SizeAtParameter gives the size at a parameter), and ParameterAtFraction places a node: it maps a fraction
 /// of the weighted length back to the position parameter on the span.
 /// </summary>
 internal abstract class SamplerBase
@@ -42,7 +42,7 @@ internal abstract class SamplerBase
     /// Segment count for a weighted length: the nearest multiple of divisor, so 6.3 with divisor 2
     /// gives 6 and 7.2 gives 8.
     /// </summary>
-    public static uint fzc(double weightedLength, uint divisor)
+    public static uint RoundToMultiple(double weightedLength, uint divisor)
     {
         return divisor * Convert.ToUInt32(Math.Round(weightedLength / divisor, MidpointRounding.AwayFromZero));
     }
@@ -50,7 +50,7 @@ internal abstract class SamplerBase
     /// <summary>
     /// The nearest multiple of divisor, in double.
     /// </summary>
-    public static double fzc(double value, double divisor)
+    public static double RoundToMultiple(double value, double divisor)
     {
         return divisor * Math.Round(value / divisor, MidpointRounding.AwayFromZero);
     }
@@ -58,7 +58,7 @@ internal abstract class SamplerBase
     /// <summary>
     /// The size at position parameter (0 at the start, 1 at the end) of the span.
     /// </summary>
-    public static double fzc(double parameter, double startSize, double endSize)
+    public static double SizeAtParameter(double parameter, double startSize, double endSize)
     {
         return startSize + parameter * (endSize - startSize);
     }

@@ -59,12 +59,12 @@ internal sealed class SegmentSampler : SamplerBase
 
     public static double ComputeNorm<T>(vector_fixed<T> vector, MutableScalar value) where T: new()
     {
-        return SamplerBase.fzc((double)new MutableScalar((double)value), (double)new MutableScalar((double)value));
+        return SamplerBase.RoundToMultiple((double)new MutableScalar((double)value), (double)new MutableScalar((double)value));
     }
 
     public double ComputeNormPair<T>(MutableScalar first, MutableScalar second) where T: new()
     {
-        return SamplerBase.fzc((double)new MutableScalar((double)first), (double)new MutableScalar((double)second));
+        return SamplerBase.RoundToMultiple((double)new MutableScalar((double)first), (double)new MutableScalar((double)second));
     }
 
     public static double InterpolateBounds<T>(vector_fixed<T> vector, double parameter, MutableScalar start, MutableScalar end) where T: new()
@@ -165,7 +165,7 @@ internal sealed class SegmentSampler : SamplerBase
         }
         // The count is clamped before the round-up and even adjustments, so the result can end one
         // or two above maxCount. For example, maxCount 5 with evenCount turns a clamped 5 into 6.
-        count = SamplerBase.fzc(total, divisor);
+        count = SamplerBase.RoundToMultiple(total, divisor);
         count = Math.Max(count, 1);
         count = Math.Max(count, minCount);
         count = Math.Min(count, maxCount);
@@ -374,7 +374,7 @@ internal sealed class SegmentSampler : SamplerBase
             index++;
         }
         // The same clamp sequence as PartitionByWeight is used, but without the round-up step.
-        count = SamplerBase.fzc(total, divisor);
+        count = SamplerBase.RoundToMultiple(total, divisor);
         count = Math.Max(count, 1);
         count = Math.Max(count, minCount);
         count = Math.Min(count, maxCount);
@@ -431,7 +431,7 @@ internal sealed class SegmentSampler : SamplerBase
             parameter = SamplerBase.ParameterAtFraction(ratio, startSize, endSize);
             // The local size is derived from the same parameter used for the point, so each
             // outSizes entry matches its outPoints column.
-            double size = SamplerBase.fzc(parameter, startSize, endSize);
+            double size = SamplerBase.SizeAtParameter(parameter, startSize, endSize);
             outSizes.push_back(size);
             object parameterValue = parameter;
             if (WeightedCallSites<T, V>.AddSegmentSite == null)
@@ -505,7 +505,7 @@ internal sealed class SegmentSampler : SamplerBase
         point = new vector_fixed<double>(this.Size);
         outPoints.clear();
         outSizes.clear();
-        count = SamplerBase.fzc(length, divisor);
+        count = SamplerBase.RoundToMultiple(length, divisor);
         count = Math.Max(count, 1);
         count = Math.Max(count, minCount);
         count = Math.Min(count, maxCount);
@@ -527,7 +527,7 @@ internal sealed class SegmentSampler : SamplerBase
         while (index < count)
         {
             double parameter = SamplerBase.ParameterAtFraction((index + 1) * step, startSize, endSize);
-            double size = SamplerBase.fzc(parameter, startSize, endSize);
+            double size = SamplerBase.SizeAtParameter(parameter, startSize, endSize);
             outSizes.push_back(size);
             object parameterValue = parameter;
             if (FillCallSites<T>.ProjectSite == null)
@@ -551,7 +551,7 @@ internal sealed class SegmentSampler : SamplerBase
         // The position comes from ParameterAtFraction on parameter and the two end sizes. size is derived from
         // that same position, so the point and its size stay consistent.
         double position = InterpolateBounds<T>(direction, parameter, new MutableScalar(startSize), new MutableScalar(endSize));
-        size = SamplerBase.fzc(position, startSize, endSize);
+        size = SamplerBase.SizeAtParameter(position, startSize, endSize);
         object positionValue = position;
         if (ProjectCallSites<T>.AssignProjectionSite == null)
         {

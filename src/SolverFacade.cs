@@ -261,11 +261,11 @@ internal sealed class SolverFacade
 			// the opposite transpose setting.
 			if (notran)
 			{
-				IntegerMath.eep(ref transT, BinderNames.itd(-100406757));
+				IntegerMath.AssignFixedLength(ref transT, BinderNames.itd(-100406757));
 			}
 			else
 			{
-				IntegerMath.eep(ref transT, BinderNames.itd(-100406489));
+				IntegerMath.AssignFixedLength(ref transT, BinderNames.itd(-100406489));
 			}
 			blockStart = loopStart;
 			while (step >= 0 ? blockStart <= loopEnd : blockStart >= loopEnd)

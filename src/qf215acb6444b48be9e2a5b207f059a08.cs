@@ -588,7 +588,7 @@ internal sealed class Finalizer {
             }
         }
         for (k = 1; k <= count; k++) {
-            weights[k + weightsBase] = IntegerMath.eep(Math.Sqrt(Math.Abs(work[w3Prev + k + workBase])), weights[k + weightsBase]);
+            weights[k + weightsBase] = IntegerMath.CopySign(Math.Sqrt(Math.Abs(work[w3Prev + k + workBase])), weights[k + weightsBase]);
         }
         for (col = 1; col <= count; col++) {
             leftValue = leftDiff[col + leftBase];

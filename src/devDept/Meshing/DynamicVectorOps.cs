@@ -243,7 +243,7 @@ using devDept.Meshing;
 			added.reserve(this.AddedElements.GetSetCount(), 1U);
 			this.AddedElements.WriteSetIndices(added);
 			DynamicMeshOps.ComputeMinimum<T0, T1>(this.Grid, added.begin(), added.end(), added, lower, upper);
-			this.lcu(added, lower, upper, minSize, maxSize, control);
+			this.MeshBoxAndInsert(added, lower, upper, minSize, maxSize, control);
 		}
 
 		/// <summary>
@@ -252,7 +252,7 @@ using devDept.Meshing;
 		/// (scale + 1) / 2, and last the added nodes. Nodes that fail to go in are left out of the
 		/// mesh.
 		/// </summary>
-		public void lcu(dense1D<T1> added, vector_fixed<T0> lower, vector_fixed<T0> upper, double scale, double fraction, BatchControl<T0, T1> control)
+		public void MeshBoxAndInsert(dense1D<T1> added, vector_fixed<T0> lower, vector_fixed<T0> upper, double scale, double fraction, BatchControl<T0, T1> control)
 		{
 			uint dimension = Convert.ToUInt32(ElementTable<T0, T1>.ElementSize.Dimension);
 			vector_fixed<T0> boxLower = new vector_fixed<T0>(dimension);

@@ -69,7 +69,7 @@ namespace devDept.Meshing
 			// node re-numbering for the 2D elements
 			RenumberNodes(connect2D, pos_start_col, connect_map);
 
-			uint ms = System.Convert.ToUInt32(SamplerBase.fzc(SamplerBase.val(VectorMath2.Length(TT), h0, h1, false), step));
+			uint ms = System.Convert.ToUInt32(SamplerBase.RoundToMultiple(SamplerBase.val(VectorMath2.Length(TT), h0, h1, false), step));
 
 			int retval = EliminateRows(connect2D, connect_map, ms, connect3D);
 

@@ -219,7 +219,7 @@ namespace devDept.Meshing
             // them; pos.cols() is the node count, and new node ids start there.
             uint col0 = connect3D.cols();
             uint row0 = pos.cols();
-            // Forcing an even layer count passes 2 as the divisor to fzc, and 1 otherwise.
+            // Forcing an even layer count passes 2 as the divisor to RoundToMultiple, and 1 otherwise.
             uint div = (force_even ? 2u : 1u);
             var map = new Dictionary<uint, uint>();
             // An empty input mesh is not an error and returns 0 with nothing changed.
@@ -255,8 +255,8 @@ namespace devDept.Meshing
             // the next distinct one to 11.
             RenumberNodes<V>(connect2D, row0, map);
             // The layer count comes from the vector length and the two end heights, then passes
-            // through fzc with the divisor.
-            var Ndiv = System.Convert.ToUInt32(SamplerBase.fzc(SamplerBase.val(VectorMath2.Length(TT), h0, h1, false), div));
+            // through RoundToMultiple with the divisor.
+            var Ndiv = System.Convert.ToUInt32(SamplerBase.RoundToMultiple(SamplerBase.val(VectorMath2.Length(TT), h0, h1, false), div));
             var code = EliminateRows<V>(connect2D, map, Ndiv, connect3D);
             // The new nodes follow the layout of EliminateRows: the copy of node n on top of layer
             // k (from 0) sits at column map[n] + k * map.Count, moved along TT by the layer's
