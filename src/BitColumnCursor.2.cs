@@ -25,7 +25,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
         dynamic zero = 0u;
         // Tightening only applies when lower exceeds zero; keys are rounded using the square root
         // of the found distance.
-        if (!VectorMath2.ContainsValue(lower, zero))
+        if (!VectorMath2.AllEqual(lower, zero))
             RoundElements(key, Math.Sqrt(distance), lower, upper);
         // Level bounds depend on the tightened lower/upper box, so this must follow the rounding
         // step.
@@ -54,7 +54,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
         uint childIndex = 0, first = 0, count = 0;
         if (node == skip)
             return;
-        if (TryGetChildIndex(node, ref childIndex)) {
+        if (IsLeaf(node, ref childIndex)) {
             uint previous = nearest;
             if (TryGetCellRange(node, ref first, ref count))
                 ScanLeaf(first, first + count, query, ref distance, ref nearest, (object)predicate);
@@ -107,7 +107,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
     }
     private uint ScanCell(uint node, uint level, vector_fixed<T1> corner, vector_fixed<T0> low, vector_fixed<T0> high, vector_fixed<T1> lowKey, vector_fixed<T1> highKey, uint count, dense1D<T1> output, object context) {
         uint childIndex = 0, first = 0, stored = 0;
-        if (TryGetChildIndex(node, ref childIndex)) {
+        if (IsLeaf(node, ref childIndex)) {
             if (TryGetCellRange(node, ref first, ref stored))
                 count = CollectVisibleCells(first, first + stored, _store, level, low, Length, high, count, output, context);
             return count;

@@ -121,9 +121,9 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
     {
         uint childBase = 0u;
         lastNode = node;
-        // The loop continues only while TryGetChildIndex returns false, and each step drops one
+        // The loop continues only while IsLeaf returns false, and each step drops one
         // level before packing the point's bits at that level.
-        while (!TryGetChildIndex(node, ref childBase))
+        while (!IsLeaf(node, ref childBase))
         {
             level = level - 1u;
             uint offset = PackBits(point, level);

@@ -74,7 +74,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new()
         // picks the child from the point's bits at that level, so the walk ends at the leaf
         // holding the point. Parent trails one step behind, so it names the leaf's parent on
         // return.
-        while (!TryGetChildIndex(node, ref childIndex))
+        while (!IsLeaf(node, ref childIndex))
         {
             level = level - 1;
             // The child offset packs one bit per coordinate at this level, and the same bits are
@@ -109,7 +109,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new()
 
         while (stopLevel != 0 && difference >> (int)stopLevel == 0) stopLevel--;
         stopLevel++;
-        while (level > stopLevel && !TryGetChildIndex(node, ref childIndex))
+        while (level > stopLevel && !IsLeaf(node, ref childIndex))
         {
             level = level - 1;
             childBits = PackBits(first, level);

@@ -121,7 +121,7 @@ sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 : new()
     bool TryGetCellRange(uint a, ref uint first, ref uint count)
     {
         var j = 0u;
-        if (!this.TryGetChildIndex(a, ref j))
+        if (!this.IsLeaf(a, ref j))
         {
             return false;
         }

@@ -154,7 +154,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
 	/// always get the slot that was read. Returns whether the value stored there is below 1
 	/// &lt;&lt; Length. For example, with Length 3 the bound is 8.
 	/// </summary>
-	private bool TryGetChildIndex(uint node, ref uint childIndex)
+	private bool IsLeaf(uint node, ref uint childIndex)
 	{
 		childIndex = _store.data_col(node);
 		object value = _store.getAt(childIndex);
@@ -179,7 +179,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new() where T1 
 
 	/// <summary>
 	/// Reads entry 0 of the node through the store's functor and tests it against the same 1
-	/// &lt;&lt; Length bound that TryGetChildIndex uses.
+	/// &lt;&lt; Length bound that IsLeaf uses.
 	/// </summary>
 	private bool IsMaskBelowLevel(uint node)
 	{

@@ -39,7 +39,7 @@ internal static partial class DenseMatrixKernels
         }
 
         dynamic zero = 0d;
-        if (VectorMath2.ContainsValue(offset, zero))
+        if (VectorMath2.AllEqual(offset, zero))
         {
             return 0;
         }
@@ -107,7 +107,7 @@ internal static partial class DenseMatrixKernels
         }
 
         dynamic zero = 0d;
-        if (VectorMath2.ContainsValue(rotation, zero))
+        if (VectorMath2.AllEqual(rotation, zero))
         {
             return 0;
         }

@@ -82,18 +82,18 @@ static partial class VectorMath2
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	static public bool ContainsValue<T>(vector_fixed<T> a, T i) where T : new()
+	static public bool AllEqual<T>(vector_fixed<T> a, T i) where T : new()
 	{
-		return ContainsInRange(a, a.size(), i);
+		return AllEqualInRange(a, a.size(), i);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	static public bool ContainsValue<T>(dense1D<T> a, T i) where T : new()
+	static public bool AllEqual<T>(dense1D<T> a, T i) where T : new()
 	{
-		return ContainsInRange(a, a.GetRowCount(), i);
+		return AllEqualInRange(a, a.GetRowCount(), i);
 	}
 
-	static public  bool ContainsInRange<T>(vector_fixed<T> a, uint i, T j) where T : new()
+	static public  bool AllEqualInRange<T>(vector_fixed<T> a, uint i, T j) where T : new()
 	{
 		// The result is true only when every one of the first i entries equals j; a zero count
 		// gives false.
@@ -108,7 +108,7 @@ static partial class VectorMath2
 		return b;
 	}
 
-	static public  bool ContainsInRange<T>(dense1D<T> a, uint i, T j) where T : new()
+	static public  bool AllEqualInRange<T>(dense1D<T> a, uint i, T j) where T : new()
 	{
 		// Same rule as the fixed-size overload: all entries must equal j, and zero length gives
 		// false.

@@ -59,12 +59,12 @@ internal static partial class VectorMath2
 
     internal static bool Contains<T1>(devDept.Meshing.vector_fixed<T1> source, T1 value) where T1 : new()
     {
-        return ContainsValue<T1>(source, value);
+        return AllEqual<T1>(source, value);
     }
 
     internal static bool Contains<T1>(devDept.Meshing.dense1D<T1> source, T1 value) where T1 : new()
     {
-        return ContainsValue<T1>(source, value);
+        return AllEqual<T1>(source, value);
     }
 
     private static void Assign<T1>(T1 value, uint first, devDept.Meshing.dense1D<T1> target, uint last) where T1 : new()
