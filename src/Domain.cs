@@ -734,7 +734,7 @@ internal static class Domain
 	/// </summary>
 	public static int ReadAsciiMesh<T, V>(StreamReader reader, dense2D<T> coordinates, dense2D<V> elements) where T : new() where V : new()
 	{
-		double minQuality = 1.7976931348623157E+308;
+		double minQuality = double.MaxValue;
 		vector_fixed<double> point = new vector_fixed<double>(3u);
 		DynamicPredicates<V> triangle = new DynamicPredicates<V>(0u, 1u, 2u);
 		int parsedCount = 0;
@@ -910,7 +910,7 @@ internal static class Domain
 		}
 		// The cleanup tolerance is 5% of the square root of the smallest quality, so a minimum of
 		// 4 gives 0.1. The step is skipped when no positive quality was seen.
-		if (status == 0 && minQuality > 0.0 && minQuality < 1.7976931348623157E+308)
+		if (status == 0 && minQuality > 0.0 && minQuality < double.MaxValue)
 		{
 			status = Domain.ProcessMeshBatches<T, V>(Math.Sqrt(minQuality) * 0.05, coordinates, elements);
 		}
@@ -929,7 +929,7 @@ internal static class Domain
 	/// </summary>
 	public static int ReadBinaryMesh<T, V>(string path, dense2D<T> coordinates, dense2D<V> elements) where T : new() where V : new()
 	{
-		double minQuality = 1.7976931348623157E+308;
+		double minQuality = double.MaxValue;
 		int status = 0;
 		vector_fixed<T> normal = new vector_fixed<T>(3u);
 		vector_fixed<T> vertex = new vector_fixed<T>(3u);
@@ -1028,7 +1028,7 @@ internal static class Domain
 				DenseAlgorithms.FillIndexed<V>(elements, 0u, elements.entries());
 			}
 		}
-		if (status == 0 && minQuality > 0.0 && minQuality < 1.7976931348623157E+308)
+		if (status == 0 && minQuality > 0.0 && minQuality < double.MaxValue)
 		{
 			status = Domain.ProcessMeshBatches<T, V>(Math.Sqrt(minQuality) * 0.05, coordinates, elements);
 		}

@@ -123,7 +123,7 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 							ratio = GradationRefiner<T0, T1>.ComputeRatio(size, weight, neighborSize, neighborWeight);
 							// Caps the ratio at the float maximum, so a zero weight yields a
 							// finite value. The reciprocal below is then tiny but not zero.
-							ratio = System.Math.Min(ratio, 3.4028234663852886E+38);
+							ratio = System.Math.Min(ratio, float.MaxValue);
 							if (ratio > ratioLimit)
 							{
 								// An entry (row, neighbor) means row must shrink, bounded by
@@ -236,7 +236,7 @@ internal sealed class GradationRefiner<T0, T1> where T0 : new() where T1 : new()
 							// After row shrinks, only an adjacent node can now be too large
 							// relative to it. Such a node is queued to shrink as (adjacent, row).
 							ratio = GradationRefiner<T0, T1>.ComputeRatio(neighborSize, neighborWeight, size, weight);
-							ratio = System.Math.Min(ratio, 3.4028234663852886E+38);
+							ratio = System.Math.Min(ratio, float.MaxValue);
 							if (ratio > ratioLimit)
 							{
 								object adjacentIndex = adjacent;

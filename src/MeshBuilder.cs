@@ -75,7 +75,7 @@ sealed class MeshBuilder<T> where T : new()
     public uint FindIndex(uint key)
     {
         // uint.MaxValue is returned when no matrix is set.
-        uint index = 4294967295U;
+        uint index = uint.MaxValue;
         if (twoRowMatrix != null)
         {
             index = new GridIndex<T>(twoRowMatrix, 2U).Search(key);

@@ -114,7 +114,7 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 
 	public double ComputeDistance(vector_fixed<T0> start, vector_fixed<T0> end)
 	{
-		bool found = this.TryComputePath(start, end, 1.7976931348623157E+308);
+		bool found = this.TryComputePath(start, end, double.MaxValue);
 		if (!found)
 		{
 			return (double)0;
@@ -144,11 +144,11 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 
 			if (found)
 			{
-				found = this.TryBuildPath(start, startElement, startValue, end, endElement, endValue, 1.7976931348623157E+308);
+				found = this.TryBuildPath(start, startElement, startValue, end, endElement, endValue, double.MaxValue);
 			}
 			else
 			{
-				found = this.SamplePath(start, end, startElement, startValue, endValue, 1.7976931348623157E+308);
+				found = this.SamplePath(start, end, startElement, startValue, endValue, double.MaxValue);
 			}
 
 			if (found)
@@ -163,7 +163,7 @@ internal sealed partial class PathPlanner<T0, T1> : PathLocatorBase<T0, T1>
 
 	public bool IsShorterThan(vector_fixed<T0> start, uint startElement, MutableScalar startValue, vector_fixed<T0> end, uint endElement, MutableScalar endValue, double limit)
 	{
-		double length = 1.7976931348623157E+308;
+		double length = double.MaxValue;
 		bool found = true;
 		dynamic invalid = uint.MaxValue;
 		if (this.useDirectLength)

@@ -94,7 +94,7 @@ internal sealed class PathSearch<T0> where T0 : new()
                 {
                     // The cost is stored as a float, so it is clamped to float.MaxValue first;
                     // without the clamp a larger double would become infinity in the cast.
-                    cost = Math.Min(cost, (double)3.4028234663852886E+38f);
+                    cost = Math.Min(cost, (double)float.MaxValue);
                     entryStamp = stamp;
                     entryCell = cellIndex;
                     entryNeighbor = other;
@@ -207,7 +207,7 @@ internal sealed class PathSearch<T0> where T0 : new()
                     cost = (double)(dynamic)CallSiteCache<V>.ComputeCostSite2.Target(CallSiteCache<V>.ComputeCostSite2, target, mesh, values, firstVertex, neighborVertex);
                     if (cost > threshold)
                     {
-                        cost = Math.Min(cost, (double)3.4028234663852886E+38f);
+                        cost = Math.Min(cost, (double)float.MaxValue);
                         entryStamp = stamp;
                         entryCell = cellIndex;
                         entryNeighbor = neighbor;

@@ -82,9 +82,9 @@ internal static class ProductInfo
 		writer.Write("Front progression time:    " + ((float)a.front_time).ToString() + " seconds.");
 		writer.Write("Refinement time:           " + ((float)a.refine_time).ToString() + " seconds.");
 		writer.Write("Elastic smoothing time:    " + ((float)a.optim_time).ToString() + " seconds.");
-		// 3.4028234663852886E+38 is float.MaxValue. A speed at or above it, an infinite speed, or
+		// A speed at or above float.MaxValue, an infinite speed, or
 		// a NaN speed (which fails the comparison) prints only the time.
-		if (a.speed < 3.4028234663852886E+38)
+		if (a.speed < float.MaxValue)
 		{
 			Console.Write("Total meshing time:         " + ((float)a.total_time).ToString() + " seconds. Speed:  " + ((float)a.speed).ToString() + " tetra/second.");
 			writer.Write("Total meshing time:         " + ((float)a.total_time).ToString() + " seconds. Speed:  " + ((float)a.speed).ToString() + " tetra/second.");
@@ -134,7 +134,7 @@ internal static class ProductInfo
 		Console.Write("Front progression time:    " + ((float)a.front_time).ToString() + " seconds.");
 		Console.Write("Refinement time:           " + ((float)a.refine_time).ToString() + " seconds.");
 		Console.Write("Elastic smoothing time:    " + ((float)a.optim_time).ToString() + " seconds.");
-		if (a.speed < 3.4028234663852886E+38)
+		if (a.speed < float.MaxValue)
 		{
 			Console.Write("Total meshing time:         " + ((float)a.total_time).ToString() + " seconds. Speed:  " + ((float)a.speed).ToString() + " tetra/second.");
 		}
