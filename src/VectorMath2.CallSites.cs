@@ -71,7 +71,7 @@ internal static partial class VectorMath2
         /// </summary>
         public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, dd.Meshing.dense2D<T0>.segment_type, uint, object>> SetSegment1;
 
-        // Sites of VectorMath2.11 (the segment interpolation): the difference, its conversion back
+        // Sites of InterpolateIntoSegment (the segment interpolation): the difference, its conversion back
         // to T0, the scaling by a double, the sum and the store into the segment.
         public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, object, object, object>> dui;
         public static System.Runtime.CompilerServices.CallSite<System.Func<System.Runtime.CompilerServices.CallSite, object, T0>> duj;
