@@ -40,7 +40,7 @@ internal sealed class ElementAssembler2
 		FaceCollector faces = new FaceCollector(hessenberg, partitioner, map);
 		PatchIndex patches = new PatchIndex(reporter);
 		BlockFactorizer factorizer = new BlockFactorizer(hessenberg, patches, map);
-		e primary = new e(map, factorizer, reporter);
+		QlReflectorApplier primary = new QlReflectorApplier(map, factorizer, reporter);
 		QlMultiplier lowerAssembler = new QlMultiplier(map, sizer, boundary, faces, primary, reporter);
 		FallbackRunner fallback = new FallbackRunner(map, factorizer, reporter);
 		BlockedMultiplier blockedMultiplier = new BlockedMultiplier(map, sizer, boundary, faces, fallback, reporter);

@@ -19,8 +19,8 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
     public MeshOptimizer<T0, T1> Projector;
     public NodeSmoother<T0, T1> Scorer;
     public MeshRefiner<T1> Candidates = new MeshRefiner<T1>();
-    private sa solverState;
-    public kj<T0, T1> Relaxer;
+    private RelaxationState solverState;
+    public RelaxationContext<T0, T1> Relaxer;
     public CandidateSearch<T0, T1> Optimizer;
     public dense2D<T1> CurrentMesh = new dense2D<T1>();
     public dense2D<T1> CandidateMesh = new dense2D<T1>();
@@ -55,8 +55,8 @@ internal sealed partial class MeshRefiner2<T0, T1> where T0 : new() where T1 : n
         ReferenceMask = null;
         Projector = new MeshOptimizer<T0, T1>(desc);
         Scorer = new NodeSmoother<T0, T1>(desc, align, optimize, true);
-        solverState = new sa();
-        Relaxer = new kj<T0, T1>(desc, solverState, Metric);
+        solverState = new RelaxationState();
+        Relaxer = new RelaxationContext<T0, T1>(desc, solverState, Metric);
         Optimizer = new CandidateSearch<T0, T1>(desc, Metric, Topology);
         alignEnabled = align;
         ExtendedCheck = align && optimize;

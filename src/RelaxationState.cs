@@ -1,9 +1,9 @@
 /// <summary>
 /// Solver state shared by the relaxation steps of the isotropic optimiser.
 /// </summary>
-internal sealed class sa
+internal sealed class RelaxationState
 {
-    public sa()
+    public RelaxationState()
     {
     }
 }

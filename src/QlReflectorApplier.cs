@@ -3,20 +3,20 @@ using System;
 /// <summary>
 /// Multiplies a matrix by the orthogonal factor of a QL factorization, one reflector at a time.
 /// </summary>
-internal sealed class e
+internal sealed class QlReflectorApplier
 {
     private ConnectivityMap connectivityMap;
     private BlockFactorizer blockFactorizer;
     private ErrorReporter errorReporter;
 
-    public e(ConnectivityMap connectivityMap, BlockFactorizer blockFactorizer, ErrorReporter errorReporter)
+    public QlReflectorApplier(ConnectivityMap connectivityMap, BlockFactorizer blockFactorizer, ErrorReporter errorReporter)
     {
         this.connectivityMap = connectivityMap;
         this.blockFactorizer = blockFactorizer;
         this.errorReporter = errorReporter;
     }
 
-    public e()
+    public QlReflectorApplier()
     {
         connectivityMap = new ConnectivityMap();
         blockFactorizer = new BlockFactorizer();

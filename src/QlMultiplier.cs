@@ -9,14 +9,14 @@ internal sealed class QlMultiplier
     private BlockSizer blockSizer;
     private BoundaryEnforcer boundaryEnforcer;
     private FaceCollector faceCollector;
-    private e unblocked;
+    private QlReflectorApplier unblocked;
     private ErrorReporter errorReporter;
     /// <summary>
     /// Triangular factor with leading dimension 65 for up to 64 reflectors: 65 * 64 = 4160.
     /// </summary>
     private double[] triangularFactor = new double[4160];
 
-    public QlMultiplier(ConnectivityMap connectivityMap, BlockSizer blockSizer, BoundaryEnforcer boundaryEnforcer, FaceCollector faceCollector, e unblocked, ErrorReporter errorReporter)
+    public QlMultiplier(ConnectivityMap connectivityMap, BlockSizer blockSizer, BoundaryEnforcer boundaryEnforcer, FaceCollector faceCollector, QlReflectorApplier unblocked, ErrorReporter errorReporter)
     {
         this.connectivityMap = connectivityMap;
         this.blockSizer = blockSizer;
@@ -32,12 +32,12 @@ internal sealed class QlMultiplier
         blockSizer = new BlockSizer();
         boundaryEnforcer = new BoundaryEnforcer();
         faceCollector = new FaceCollector();
-        unblocked = new e();
+        unblocked = new QlReflectorApplier();
         errorReporter = new ErrorReporter();
     }
 
     /// <summary>
-    /// Overwrites the m by n matrix C with Q * C, Q^T * C, C * Q or C * Q^T like e.Multiply, for
+    /// Overwrites the m by n matrix C with Q * C, Q^T * C, C * Q or C * Q^T like QlReflectorApplier.Multiply, for
     /// Q = H(k) ... H(1) stored in the columns of a, in blocks of reflectors when the block size
     /// allows. work[1] returns the optimal lwork; lwork = -1 only asks for it.
     /// </summary>
