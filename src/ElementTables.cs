@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// </summary>
 internal static class ElementTables
 {
-    internal enum xf
+    internal enum TableSizes
     {
         // nodes per table face
         ELFE_NBR_NODES = 3,
@@ -16,12 +16,12 @@ internal static class ElementTables
         MAX_RING_NODES = 6
     }
 
-    private static readonly List<int[]>[] faceTables = new List<int[]>[(int)xf.MAX_RING_NODES + 1];
-    private static readonly List<int[]>[] edgeTables = new List<int[]>[(int)xf.MAX_RING_NODES + 1];
+    private static readonly List<int[]>[] faceTables = new List<int[]>[(int)TableSizes.MAX_RING_NODES + 1];
+    private static readonly List<int[]>[] edgeTables = new List<int[]>[(int)TableSizes.MAX_RING_NODES + 1];
 
     static ElementTables()
     {
-        for (int n = 3; n <= (int)xf.MAX_RING_NODES; n++)
+        for (int n = 3; n <= (int)TableSizes.MAX_RING_NODES; n++)
         {
             faceTables[n] = new List<int[]>();
             edgeTables[n] = new List<int[]>();
@@ -85,7 +85,7 @@ internal static class ElementTables
     /// </summary>
     public static uint ConfigurationCount(uint a)
     {
-        return a < 3u || a > (uint)xf.MAX_RING_NODES ? 0u : (uint)faceTables[a].Count;
+        return a < 3u || a > (uint)TableSizes.MAX_RING_NODES ? 0u : (uint)faceTables[a].Count;
     }
 
     /// <summary>

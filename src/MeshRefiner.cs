@@ -6,7 +6,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
 {
   public MeshRefiner() {}
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  public uint GetMaxDepth() { return System.Convert.ToUInt32(ElementTables.xf.MAX_RING_NODES); }
+  public uint GetMaxDepth() { return System.Convert.ToUInt32(ElementTables.TableSizes.MAX_RING_NODES); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public static uint GetRowCount(uint a) { return ElementTables.ConfigurationCount(a); }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -76,7 +76,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
     qualities.clear();
     bestQuality = 0.0;
     // Rings larger than the table limit return with those empty results.
-    if(ringSize > System.Convert.ToUInt32(ElementTables.xf.MAX_RING_NODES)) { return; }
+    if(ringSize > System.Convert.ToUInt32(ElementTables.TableSizes.MAX_RING_NODES)) { return; }
     dynamic zero = 0.0;
     // Buffers are double width: the candidate is written at offset elementCount and the
     // best-so-far is kept at the front.
@@ -199,7 +199,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
     edges.clear();
     qualities.clear();
     bestQuality = 0.0;
-    if(ringSize > System.Convert.ToUInt32(ElementTables.xf.MAX_RING_NODES)) { return; }
+    if(ringSize > System.Convert.ToUInt32(ElementTables.TableSizes.MAX_RING_NODES)) { return; }
     dynamic zero = 0.0;
     qualities.resize(2u * elementCount, zero);
     elements.resize(nodesPerElement, 2u * elementCount, invalid);
@@ -319,7 +319,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
     {
       // Both columns of the pair receive the same face nodes. An invalid index ends a shorter face
       // early, leaving corner equal to the face's node count.
-      for(corner = 0u; corner < System.Convert.ToInt32(ElementTables.xf.ELFE_NBR_NODES); corner++)
+      for(corner = 0u; corner < System.Convert.ToInt32(ElementTables.TableSizes.ELFE_NBR_NODES); corner++)
       { 
         nodeIndex = System.Convert.ToUInt32(nodeTable[nodeCursor + corner]);
         if(nodeIndex == invalid) break;
@@ -328,7 +328,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
       }
 
       // The apex goes right after the last face node.
-      bool isTriangle = System.Convert.ToInt32(ElementTables.xf.ELFE_NBR_NODES) == 3 || corner == 3u;
+      bool isTriangle = System.Convert.ToInt32(ElementTables.TableSizes.ELFE_NBR_NODES) == 3 || corner == 3u;
 
       dynamic apex = firstApex;
       elements[position + corner] = apex;
@@ -359,7 +359,7 @@ sealed partial class MeshRefiner<T0>  where T0: new()
       position += stride;
 
       // Advances by the full table stride even when the face ended early.
-      nodeCursor += System.Convert.ToInt32(ElementTables.xf.ELFE_NBR_NODES);
+      nodeCursor += System.Convert.ToInt32(ElementTables.TableSizes.ELFE_NBR_NODES);
     }
 
     edgePosition = edges.data();

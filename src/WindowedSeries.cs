@@ -6,7 +6,7 @@ internal sealed partial class WindowedSeries<T0> : BoundsBox where T0 : new()
 
 	protected uint offset;
 
-	internal enum ax
+	internal enum WindowSize
 	{
 		// weights on each side of the centre index 8
 		MaxOffset = 8
@@ -16,7 +16,7 @@ internal sealed partial class WindowedSeries<T0> : BoundsBox where T0 : new()
 	/// Holds 2*MaxOffset+1 weights centred on index 8. Entry 8+k is the weight k steps to the right
 	/// and entry 8-k the weight k steps to the left.
 	/// </summary>
-	protected devDept.Meshing.vector_fixed<T0> weights = new devDept.Meshing.vector_fixed<T0>(2u * Convert.ToUInt32(WindowedSeries<T0>.ax.MaxOffset) + 1u);
+	protected devDept.Meshing.vector_fixed<T0> weights = new devDept.Meshing.vector_fixed<T0>(2u * Convert.ToUInt32(WindowedSeries<T0>.WindowSize.MaxOffset) + 1u);
 
 	public WindowedSeries(double total = 1d, uint steps = 0u)
 	{
@@ -61,7 +61,7 @@ internal sealed partial class WindowedSeries<T0> : BoundsBox where T0 : new()
 		double factor = 1d;
 		object boxed;
 		double baseFactor;
-		uint size = Convert.ToUInt32(WindowedSeries<T0>.ax.MaxOffset);
+		uint size = Convert.ToUInt32(WindowedSeries<T0>.WindowSize.MaxOffset);
 		// halfWidth is also the clamp radius that ValueAt uses.
 		halfWidth = Math.Min(steps, size);
 		offset = 0u;
