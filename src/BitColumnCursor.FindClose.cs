@@ -97,7 +97,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new()
         object zero = 0u;
         // The root's index is 1 shifted left by Length, so with Length 3 the root is node 8; the
         // same value is rebuilt below wherever the walk restarts from the root.
-        node = Convert.ToUInt32(Convert.ToInt32(1) << Convert.ToInt32(Length));
+        node = Convert.ToUInt32(1 << Convert.ToInt32(Length));
         level = ExponentWidth - 1;
         childBits = 0;
         InvokeOnVector(ref ScanCallSites.InvokeVectorT1, -100415029, corner, zero);
@@ -216,7 +216,7 @@ internal sealed partial class BitColumnCursor<T0, T1> where T0 : new()
         uint lengthBit = VectorMath2.VectorLength(Coefficients);
         // The sibling differs from the leaf's child offset in one bit, chosen by the vector length
         // of the coefficients.
-        sibling = childBits ^ (Convert.ToUInt32(1) << Convert.ToInt32(lengthBit));
+        sibling = childBits ^ (1u << Convert.ToInt32(lengthBit));
         // The block search steps one level up from the leaf, but never above the root level.
         if (level < ExponentWidth - 1)
         {

@@ -201,7 +201,7 @@ internal static class DynamicAlgorithms
 	public static ulong HashElement<T>(T value)
 	{
 		object element = value;
-		uint offsetBasis = Convert.ToUInt32(2166136261u);
+		uint offsetBasis = 2166136261u;
 		// Each call site is bound lazily on first use and cached per generic instantiation, so
 		// later calls skip binding.
 		if (DynamicAlgorithms.HashUlongCallSites<T>.TypeConvertSite == null)
@@ -213,7 +213,7 @@ internal static class DynamicAlgorithms
 			}));
 		}
 		dynamic converted = DynamicAlgorithms.HashUlongCallSites<T>.TypeConvertSite.Target(DynamicAlgorithms.HashUlongCallSites<T>.TypeConvertSite, typeof(Convert), element);
-		return (offsetBasis ^ converted) * Convert.ToUInt32(16777619u);
+		return (offsetBasis ^ converted) * 16777619u;
 	}
 
 	/// <summary>

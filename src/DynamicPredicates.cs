@@ -66,12 +66,12 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     // ノードの数
     public uint getbrNodes()
     {
-        return Convert.ToUInt32(3);
+        return 3u;
     }
     // 境界の数
     public uint getNbrBoundaries()
     {
-        return Convert.ToUInt32(3);
+        return 3u;
     }
     public static bool IsValid()
     {
@@ -91,11 +91,11 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     }
     public uint nbr_nodes()
     {
-        return Convert.ToUInt32(3);
+        return 3u;
     }
     public uint nbr_nodes(uint index)
     {
-        return Convert.ToUInt32(3);
+        return 3u;
     }
     public static uint VertexCount()
     {
@@ -308,6 +308,6 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     }
     public uint nbr_boundaries(uint index)
     {
-        return Convert.ToUInt32(3);
+        return 3u;
     }
 }

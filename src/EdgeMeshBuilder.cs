@@ -53,7 +53,7 @@ internal static class EdgeMeshBuilder
 		uint cellIndex = nnn;
 		uint layer = 0u;
 		// With 10 existing columns, 4 edges and 3 layers, the table becomes 3 x 34.
-		if (!new_cells.resize(Convert.ToUInt32(3), Convert.ToUInt32(nnn + 2u * n_cells * n_layers), 0u))
+		if (!new_cells.resize(3u, Convert.ToUInt32(nnn + 2u * n_cells * n_layers), 0u))
 		{
 			return -199;
 		}

@@ -18,7 +18,7 @@ partial class ElementTable<T0, T1> where T0 : new()
         index = Connectivity.AcquireColumnIndex(nodes);
         if (index != npos)
         {
-            sides = new vector_fixed<T1>(Convert.ToUInt32(4));
+            sides = new vector_fixed<T1>(4u);
             sides.CopyFrom(npos);
             uint bufferIndex = this.Buffer.AcquireColumnIndex(sides);
             if (bufferIndex == npos)

@@ -35,7 +35,7 @@ internal partial class ElementTable<T0, T1> where T0 : new()
     /// </summary>
     public void create_elfe_inplace(uint a, dense2D<T1> i, uint j, double m)
     {
-        VectorMath.CopyDense2DRange<T1>(a, i, this.Connectivity.data_col(j), this.Connectivity, Convert.ToUInt32(4));
+        VectorMath.CopyDense2DRange<T1>(a, i, this.Connectivity.data_col(j), this.Connectivity, 4u);
         if (ElementSites.ValueStore == null)
         {
             ElementSites.ValueStore = CallSite<Action<CallSite, dense1D<T0>, uint, object>>.Create(MemberBinder(CSharpBinderFlags.ResultDiscarded, -100423337, 3));
@@ -56,7 +56,7 @@ internal partial class ElementTable<T0, T1> where T0 : new()
         // added.
         if (k != ld)
         {
-            vector_fixed<T1> v = new vector_fixed<T1>(Convert.ToUInt32(4));
+            vector_fixed<T1> v = new vector_fixed<T1>(4u);
             if (ElementSites.BufferInit == null)
             {
                 ElementSites.BufferInit = CallSite<Action<CallSite, vector_fixed<T1>, object>>.Create(MemberBinder(CSharpBinderFlags.ResultDiscarded, -100423332, 2));

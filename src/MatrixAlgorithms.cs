@@ -24,7 +24,7 @@ internal static partial class MatrixAlgorithms
 				// When full, capacity grows to at least 4 columns and otherwise doubles, so
 				// repeated pushes don't reallocate every time. For example, 0 columns reserve 4,
 				// and 5 full columns reserve 10.
-				matrix.reserve(rows, Math.Max(Convert.ToUInt32(4), 2U * cols), 1U);
+				matrix.reserve(rows, Math.Max(4u, 2U * cols), 1U);
 			}
 
 			// If resize fails, false is returned and the new column is left unwritten.

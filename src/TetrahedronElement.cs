@@ -72,11 +72,11 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
         Nodes = new vector_fixed<T>(4);
         VectorMath.CopyVectorRangeConverted(ar, ad, 0, Nodes, Nodes.size());
     }
-    public uint GetNodeCount() { return Convert.ToUInt32(4); }
-    public uint getNbrBoundaries() { return Convert.ToUInt32(4); }
-    public static uint GetVertexCount() { return Convert.ToUInt32(4); }
-    public static uint GetEdgeCount() { return Convert.ToUInt32(6); }
-    public static uint GetFaceCount() { return Convert.ToUInt32(4); } // number of boundary triangles of a polytope related to the polytope topology; equal to the number of neighbors of a polytope in a conformal mesh
+    public uint GetNodeCount() { return 4u; }
+    public uint getNbrBoundaries() { return 4u; }
+    public static uint GetVertexCount() { return 4u; }
+    public static uint GetEdgeCount() { return 6u; }
+    public static uint GetFaceCount() { return 4u; } // number of boundary triangles of a polytope related to the polytope topology; equal to the number of neighbors of a polytope in a conformal mesh
     public uint GetNodeId(uint ar) { dynamic d = Nodes[ar]; return d; }
     public void SetNodeValue(uint ar, uint ad) { dynamic d = ad; Nodes[ar] = d; }
     public vector_fixed<T> nodes() { return Nodes; }
@@ -120,18 +120,18 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     public static double GetSolidAngleScaled() { return TetrahedronElement<T>.GetSolidAngleRef(); }
     public static double GetSolidAngleFor<NodeIterator>(NodeIterator ar, uint ad) { return TetrahedronElement<T>.GetSolidAngleScaled(); }
 
-    public static uint GetNodeCountFor(uint ar) { return Convert.ToUInt32(4); }
+    public static uint GetNodeCountFor(uint ar) { return 4u; }
 
     // number of boundary segments
-    public static uint GetEdgeCountFor(uint ar) { return Convert.ToUInt32(6); }
-    public uint nbr_boundaries(uint ar) { return Convert.ToUInt32(4); }
+    public static uint GetEdgeCountFor(uint ar) { return 6u; }
+    public uint nbr_boundaries(uint ar) { return 4u; }
 
     // return the local node ID of a given node id located inside a tetrahedron t
     // return uint.MaxValue if no node ID found
     public static uint local_node_ID(uint id, uint st, object t)
     {
         uint r = uint.MaxValue;
-        uint cn = Convert.ToUInt32(4); // the number of vertices in the tetrahedron
+        uint cn = 4u; // the number of vertices in the tetrahedron
         dynamic d = t;
         for (uint i = (uint)0; i < cn && r == uint.MaxValue; i++, st++)
         {
@@ -177,11 +177,11 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
         // Sorting the pair makes the result independent of the edge's direction.
         if (n0 > n1)
             DenseAlgorithms.Swap(ref n0, ref n1);
-        if (n1 < Convert.ToUInt32(3))
+        if (n1 < 3u)
             t = Convert.ToUInt32((3 - (n0 + n1)));
         else
         {
-            if (n1 == Convert.ToUInt32(3))
+            if (n1 == 3u)
                 t = Convert.ToUInt32((3 + n0));
         }
         return t;
@@ -210,11 +210,11 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
         }
         if (n0 > n1)
             DenseAlgorithms.Swap(ref n0, ref n1);
-        if (n1 < Convert.ToUInt32(3))
+        if (n1 < 3u)
             t = Convert.ToUInt32((3 - (n0 + n1)));
         else
         {
-            if (n1 == Convert.ToUInt32(3))
+            if (n1 == 3u)
                 t = Convert.ToUInt32((3 + n0));
         }
         return t;
@@ -235,7 +235,7 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     /// Only edge numbers 0 to 5 exist, so a value of 6 or more (uint.MaxValue) means the edge is
     /// not in the element.
     /// </summary>
-    public static bool IsEdgeMatch(Edge<T> ar, uint ad, vector_fixed<T> av) { return TetrahedronElement<T>.FindFaceIndex(ar, ad, av) < Convert.ToUInt32(6); }
+    public static bool IsEdgeMatch(Edge<T> ar, uint ad, vector_fixed<T> av) { return TetrahedronElement<T>.FindFaceIndex(ar, ad, av) < 6u; }
     /// <summary>
     /// Face t is the triangle opposite node t, in the table order shown above. Writes three values
     /// at nt and returns the next free position, so calls can be chained to pack faces one after
@@ -280,8 +280,8 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     /// </summary>
     public static uint CollectMatchingNodes(uint t, uint st, dense2D<T> pt, ref T[] pn)
     {
-        uint n = Convert.ToUInt32(0);
-        uint cn = Convert.ToUInt32(4);
+        uint n = 0u;
+        uint cn = 4u;
         for (uint i = (uint)0; i < cn; ++i, ++st)
         {
             dynamic d = pt.getAt(st);
@@ -305,7 +305,7 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     /// </summary>
     public static void GetOppositeEdgeIndices(uint id, ref uint na, ref uint nb)
     {
-        if (id < Convert.ToUInt32(3))
+        if (id < 3u)
         {
             na = (id + (uint)1) % (uint)3;
             nb = (id + (uint)2) % (uint)3;
@@ -392,7 +392,7 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     public static void CopyFaceNodesIfValid(uint t, uint s, dense2D<T> tet, uint n, ref vector_fixed<T> pn)
     {
         uint n0 = 0, n1 = 0, n2 = 0;
-        if (t < Convert.ToUInt32(4))
+        if (t < 4u)
         {
             GetFacePermutation(t, ref n0, ref n1, ref n2);
             pn[n] = tet.getAt(s + n0);
@@ -406,7 +406,7 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     public static dense2D<T> InsertFaceNodesDense(uint t, uint s, dense1D<T> tet, uint n, dense2D<T> pn)
     {
         uint n0 = 0, n1 = 0, n2 = 0;
-        if (t < Convert.ToUInt32(4))
+        if (t < 4u)
         {
             GetFacePermutation(t, ref n0, ref n1, ref n2);
             pn.insert(n, tet.getAt(s + n0));
@@ -421,7 +421,7 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     public static dense1D<T> AppendFaceNodes(uint t, uint s, dense1D<T> tet, dense1D<T> pn)
     {
         uint n0 = 0, n1 = 0, n2 = 0;
-        if (t < Convert.ToUInt32(4))
+        if (t < 4u)
         {
             GetFacePermutation(t, ref n0, ref n1, ref n2);
             pn.push_back(tet.getAt(s + n0));
@@ -433,7 +433,7 @@ internal sealed partial class TetrahedronElement<T> : Constants where T : new()
     public static void PushFaceValues(uint t, uint s, dense1D<T> tet, DynamicAlgorithms.FilteredCollector<T> pn)
     {
         uint n0 = 0, n1 = 0, n2 = 0;
-        if (t < Convert.ToUInt32(4))
+        if (t < 4u)
         {
             GetFacePermutation(t, ref n0, ref n1, ref n2);
             pn.Collect(tet.getAt(s + n0));

@@ -68,17 +68,17 @@ namespace devDept.Meshing
 
         public uint getbrNodes()
         {
-            return Convert.ToUInt32(2);
+            return 2u;
         }
 
         public uint EdgeNodeCount()
         {
-            return Convert.ToUInt32(2);
+            return 2u;
         }
 
         public uint nbr_nodes()
         {
-            return Convert.ToUInt32(2);
+            return 2u;
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace devDept.Meshing
         /// </summary>
         public static uint StaticNodeCount()
         {
-            return Convert.ToUInt32(1);
+            return 1u;
         }
 
         public V FrontNode() => m_nodes.front();
@@ -230,7 +230,7 @@ namespace devDept.Meshing
 
         public uint nbr_nodes(uint a)
         {
-            return Convert.ToUInt32(2);
+            return 2u;
         }
 
         public static bool NodesDiffer(uint system_component, vector_fixed<V> nodes)
