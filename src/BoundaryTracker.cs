@@ -58,11 +58,14 @@ internal sealed partial class BoundaryTracker<TItem> where TItem : new()
         if (grid.IsEmpty()) return;
 
         ComputeSearchBox<T>(c, c_scale, box_min, box_max);
+        // The grid points in the search box are the candidates; each is measured below.
+        dense1D<uint> cells = new dense1D<uint>();
+        grid.CollectCells(box_min, box_max, uint.MaxValue, cells);
 
         uint kept = result.begin();
-        for (uint i = result.begin(); i != result.end(); i++)
+        for (uint i = cells.begin(); i != cells.end(); i++)
         {
-            id = result[i].Pair.Item2;
+            id = cells[i];
             p.get_val(id, scale);
             // Points whose scale is zero never count as neighbours.
             if (scale.IsZero()) continue;

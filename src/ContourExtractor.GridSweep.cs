@@ -111,7 +111,8 @@ internal static partial class ContourExtractor
 		uint nodeId = 0u;
 		nodeIds.TryGetValue(edge, out nodeId);
 		new Edge<V>.EdgeIsGreater();
-		bool reversed = !Edge<V>.EdgeIsGreater.functorMethod(edge, edge);
+		// The map's comparer keeps the stored edge that the lookup matched; the ids run along it.
+		bool reversed = !Edge<V>.EdgeIsGreater.functorMethod(((Edge<V>.EdgeHashTable)nodeIds.Comparer).lastItem, edge);
 		object boxedId = nodeId;
 		if (DenseAllocationSites<V>.BlockAllocateSite == null)
 		{

@@ -416,7 +416,7 @@ internal sealed class NormCalculator2 {
           }
         }
       }
-    } else if (connectivity.Matches(norm, "O") || norm == "0") {
+    } else if (connectivity.Matches(norm, "O") || norm == "1") {
       value = 0;
       unitDiagonal = connectivity.Matches(diagonal, "U");
       if (connectivity.Matches(upper, "U")) {

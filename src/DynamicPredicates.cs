@@ -54,7 +54,7 @@ internal sealed partial class DynamicPredicates<T0> : IMeshContext where T0 : ne
     }
     public DynamicPredicates(vector_fixed<T0> source)
     {
-        NodeVector = new vector_fixed<T0>(0u);
+        NodeVector = new vector_fixed<T0>(0u, ref source);
     }
     public DynamicPredicates(uint index, dense2D<T0> points)
     {

@@ -48,10 +48,7 @@ internal partial class ElementTable<T0, T1> where T0 : new() where T1 : new()
     public ElementTable()
     {
         Grid = new FreeColumnMatrix<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
-        // This constructor gives Adjacency its own separate matrix instead of Grid, unlike the
-        // other constructor.
-        Adjacency = new BitColumnCursor<T0, T1>(
-            new FreeColumnMatrix<T0>(Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM)), Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
+        Adjacency = new BitColumnCursor<T0, T1>(Grid, Convert.ToUInt32(Constants.Dimensions.REFERENCE_DIM));
 
         Scratch.reserve(128u, 1u);
         StagingB.reserve(128u, 1u);

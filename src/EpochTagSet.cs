@@ -205,14 +205,14 @@ internal sealed class EpochTagSet
   }
 
   /// <summary>
-  /// Clears the slots named by the stored values at positions first..last, offset from begin.
+  /// Clears the slots named by the indices at positions first..last, offset from begin.
   /// </summary>
-  public void UntagIndices(uint first, uint last)
+  public void UntagIndices(uint first, uint last, devDept.Meshing.dense1D<uint> indices)
   {
     uint begin = tags.begin();
     for (; first != last; ++first)
     {
-      tags.insert(begin + tags.getAt(first), 0u);
+      tags.insert(begin + indices.getAt(first), 0u);
     }
   }
 

@@ -43,12 +43,12 @@ sealed partial class IterativeSolver2
     }
     public void ApplyBlockUpdate<T>(MatrixStorage<T> matrix, double inverseDeterminant, vector_fixed<T> rhs, uint iterations) where T : new()
     {
-        dynamic start = 0;
+        dynamic start = 0u;
         uint offset = start;
         dynamic first = rhs[0];
-        uint firstIndex = first;
+        double firstIndex = first;
         dynamic second = rhs[1];
-        uint secondIndex = second;
+        double secondIndex = second;
         // The matrix is packed as a11, a12, a22 in its first three entries.
         dynamic a11 = matrix[offset];
         dynamic a12 = matrix[offset + 1];
@@ -56,6 +56,8 @@ sealed partial class IterativeSolver2
         double firstValue = (dynamic)rhs[0];
         double secondValue = (dynamic)rhs[1];
         SolveIterative(a11, a12, a22, inverseDeterminant, firstIndex, secondIndex, ref firstValue, ref secondValue, iterations);
+        rhs[0] = (dynamic)firstValue;
+        rhs[1] = (dynamic)secondValue;
     }
     /// <summary>
     /// Returns the determinant a11·a22 − a12². Only an exactly zero determinant skips the solve;
@@ -64,7 +66,7 @@ sealed partial class IterativeSolver2
     public double ComputeInverseScale<T>(MatrixStorage<T> matrix, vector_fixed<T> rhs, uint iterations) where T : new()
     {
         uint offset = 0;
-        dynamic start = 0;
+        dynamic start = 0u;
         offset = start;
         dynamic first = matrix[offset];
         double a11 = first;
@@ -140,7 +142,7 @@ sealed partial class IterativeSolver2
     public double ComputeMetricTerm<T>(MatrixStorage<T> matrix, vector_fixed<T> rhs, uint iterations) where T : new()
     {
         uint offset = 0;
-        dynamic start = 0;
+        dynamic start = 0u;
         offset = start;
         double rhsX, rhsY, rhsZ;
         rhsX = (dynamic)rhs[0];
@@ -171,6 +173,9 @@ sealed partial class IterativeSolver2
             , ref rhsY
             , ref rhsZ
             , iterations);
+        rhs[0] = (dynamic)rhsX;
+        rhs[1] = (dynamic)rhsY;
+        rhs[2] = (dynamic)rhsZ;
         return result;
     }
 }

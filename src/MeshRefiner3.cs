@@ -362,7 +362,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		{
 			return false;
 		}
-		for (e = elems.begin() + 1u; e < end_elems; e++)
+		for (e = elems.begin(); e < end_elems; e++)
 		{
 			dynamic entry = elems.getAt(e);
 			elem = entry;
@@ -423,7 +423,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 				}
 			}
 		}
-		for (f = faces.begin() + 1u; f < end_faces; f++)
+		for (f = faces.begin(); f < end_faces; f++)
 		{
 			// The set is checked before each front face so the scan stops as soon as every
 			// candidate edge has been struck out, since none can come back.
@@ -535,7 +535,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		tags.reset(1u);
 		if (tag_face_nodes<T0>(faces, nodes, tags) == face_count)
 		{
-			for (k = elems.begin() + 1u; k < end; k++)
+			for (k = elems.begin(); k < end; k++)
 			{
 				dynamic item = elems.getAt(k);
 				col = nodes.data_col(item);
@@ -667,7 +667,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		uint row_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		uint end = faces.end();
 		count = 0u;
-		for (k = faces.begin() + 1u; k < end; k++)
+		for (k = faces.begin(); k < end; k++)
 		{
 			item = faces.getAt(k);
 			uint elem = item / node_count;
@@ -698,7 +698,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		uint row_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
 		uint end = faces.end();
 		count = 0u;
-		for (k = faces.begin() + 1u; k < end; k++)
+		for (k = faces.begin(); k < end; k++)
 		{
 			item = faces.getAt(k);
 			uint elem = item / node_count;
@@ -747,7 +747,7 @@ internal sealed partial class MeshRefiner3<T0> where T0 : new()
 		uint end = faces.end();
 		face = new DynamicPredicates<T0>();
 		node_count = System.Convert.ToUInt32(TetrahedronElement<T0>.SideCount.Tetrahedron);
-		for (k = faces.begin() + 1u; k < end; k++)
+		for (k = faces.begin(); k < end; k++)
 		{
 			item = faces.getAt(k);
 			uint col;

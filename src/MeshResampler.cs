@@ -64,7 +64,7 @@ internal class MeshResampler
     uint n;
     uint p;
     Edge<V> edge = new Edge<V>();
-    while (pairs.TryGetNextPair(edge))
+    while (pairs.TryGetNextPair(ref edge))
     {
       dynamic first = edge.GetNode(0U);
       n = first;

@@ -91,7 +91,7 @@ internal sealed class PairEnumerator<TGeometry, TVertex>
         return ok;
     }
 
-    public bool TryGetNextPair(Edge<TVertex> tuple)
+    public bool TryGetNextPair(ref Edge<TVertex> tuple)
     {
         int action = 0;
         return TryGetNext(ref tuple, ref action);

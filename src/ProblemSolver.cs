@@ -126,6 +126,10 @@ internal sealed class ProblemSolver {
         upperBound = upperBound / scale;
         stepper.MergeAndDeflate(mode, lowerCount, upperCount, extraFlag, ref rank, ref values, valuesOffset, ref weights, weightsOffset, ref work, workB + workBase, ref first, firstOffset, ref work, workC + workBase, ref second, secondOffset, ref work, workD + workBase, lowerBound, upperBound, ref work, workA + workBase, ref integerWork, integerWorkA + integerWorkBase, ref integerWork, integerWorkB + integerWorkBase, ref indices, indicesOffset, ref flags, flagsOffset, ref count, ref pivots, pivotsOffset, pivotsLength, ref matrix, matrixOffset, leadingDimension, ref residual, ref tolerance, ref info);
         finalizer.SolvePolynomialBasis(mode, rank, ref values, valuesOffset, ref weights, weightsOffset, ref first, firstOffset, ref second, secondOffset, ref third, thirdOffset, ref fourth, fourthOffset, leadingDimension, ref work, workA + workBase, ref work, workB + workBase, ref info);
+        // A failed solve returns its info, with nothing copied out or scaled back.
+        if (info != 0) {
+            return;
+        }
         // Only mode 1 copies results out: the first rank values go to output column 1 and work
         // block A to column 2.
         if (mode == 1) {

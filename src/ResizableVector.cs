@@ -125,10 +125,8 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
         for(step = 0u;step < count;step++) {
             dynamic rawIndex = indices.getAt(step);
             uint index = rawIndex;
-            // The weight is read before the bounds check below, so an index at or past the
-            // weights' row count is still passed to getAt.
-            dynamic rawWeight = weights.getAt(index);
             if (index < weights.GetRowCount()) {
+                dynamic rawWeight = weights.getAt(index);
                 // Only strictly positive weights are written; zero or negative weights leave the
                 // existing entry at this position unchanged.
                 if ((weight = rawWeight) > 0) {
@@ -253,9 +251,9 @@ internal sealed class ResizableVector<T0> : devDept.Meshing.dense1D<T0> where T0
             maxLength = System.Math.Max(maxLength, length);
             meanLength = meanLength + length;
         }
-        // The sum holds count - 1 lengths but is divided by count; for 4 columns with lengths 1,
-        // 2, 3 the mean is 6 / 4 = 1.5.
-        meanLength = meanLength / count;
+        // The sum holds count - 1 lengths; for 4 columns with lengths 1, 2, 3 the mean is 6 / 3
+        // = 2.
+        meanLength = meanLength / (count - 1);
     }
 
     public void ComputeLengthStatsWith<V>(devDept.Meshing.dense2D<T0> points, devDept.Meshing.dense2D<V> edges, ref double minLength, ref double meanLength, ref double maxLength, bool flag) where V : new() {

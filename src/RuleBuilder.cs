@@ -14,6 +14,7 @@ internal sealed class RuleBuilder
     private IndexMapper _indices;
     private bool nw;
     private bool needsinc;
+    private bool what;
     private int nsr;
     private int lwork;
     private int kbot;
@@ -67,7 +68,6 @@ internal sealed class RuleBuilder
         int bb, b, c1, c2, n;
         bool y = false;
         bool extra = false;
-        bool what = false;
         bb = b = c1 = c2 = n = 0;
         s = r = x = q = 0.0;
         p1 = p2 = inv = acc = 0.0;

@@ -78,6 +78,8 @@ namespace devDept.Meshing.Tests
             Assert.True(m.resize(3u, 3u));
             Assert.Equal(3u, m.ld());
             Assert.Equal(new[] { 1.0, 3.0, 5.0 }, new[] { m.getAt(1u, 0u), m.getAt(1u, 1u), m.getAt(1u, 2u) });
+            // A row ends one lead past its last column.
+            Assert.Equal(m.begin() + 1u + 3u * 3u, m.row_cend(1u));
 
             dense2D<double> c = new dense2D<double>();
             Assert.True(c.copy(m));

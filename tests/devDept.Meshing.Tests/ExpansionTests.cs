@@ -126,6 +126,20 @@ namespace devDept.Meshing.Tests
             Assert.Equal(0.5, weights.getAt(1));
         }
         [Fact]
+        public void SizesAverageTheLengthsFromTheFirstPointAndGatherOnlyWeightsInRange()
+        {
+            // Lengths from the first point to the three others, with unit sizes, are 1, 2 and 3.
+            ResizableVector<double> sizes = new ResizableVector<double>(List(1.0, 1.0, 1.0, 1.0), new SegmentSampler(3u));
+            double min = 0, mean = 0, max = 0;
+            sizes.ComputeLengthStats(Points(new[] { 0.0, 0, 0 }, new[] { 1.0, 0, 0 }, new[] { 2.0, 0, 0 }, new[] { 3.0, 0, 0 }), ref min, ref mean, ref max, false);
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, new[] { min, mean, max });
+
+            // An index past the weights leaves its entry as it was.
+            sizes.GatherWeighted(List(5.0, 6.0), List(1u, 7u, 0u));
+            Assert.Equal(new[] { 6.0, 1.0, 5.0 }, new[] { sizes.getAt(0), sizes.getAt(1), sizes.getAt(2) });
+        }
+
+        [Fact]
         public void RotationSquaresTheWholeSkewMatrixBeforeTheHiddenStop()
         {
             // The square of the skew matrix of v is v vT - |v|^2 I, filled on both sides of the

@@ -126,6 +126,46 @@ namespace devDept.Meshing.Tests
         }
 
         [Fact]
+        public void SmallSymmetricSolvesWriteTheirSolutionIntoTheRhs()
+        {
+            IterativeSolver2 solver = new IterativeSolver2();
+            MatrixStorage<double> two = new MatrixStorage<double>(2);
+            two[0] = 2; two[1] = 1; two[2] = 2;
+            vector_fixed<double> rhs2 = new vector_fixed<double>(3.0, 3.0);
+            Assert.Equal(3.0, solver.ComputeInverseScale(two, rhs2, 2));
+            Assert.Equal(new[] { 1.0, 1.0 }, new[] { rhs2[0], rhs2[1] });
+
+            MatrixStorage<double> three = new MatrixStorage<double>(3);
+            three[0] = 2; three[2] = 2; three[5] = 2;
+            vector_fixed<double> rhs3 = new vector_fixed<double>(2.0, 4.0, 6.0);
+            Assert.Equal(8.0, solver.ComputeMetricTerm(three, rhs3, 2));
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, new[] { rhs3[0], rhs3[1], rhs3[2] });
+        }
+
+        [Fact]
+        public void TrapezoidOneNormIsAlsoAskedForByTheDigitOne()
+        {
+            // Upper triangle of [[1, -2], [., 3]]: column sums 1 and 5.
+            double[] matrix = { 1, 9, -2, 3 };
+            double[] work = new double[2];
+            Assert.Equal(5.0, new NormCalculator2().ComputeMatrixNorm("1", "U", "N", 2, 2, matrix, 0, 2, ref work, 0));
+        }
+
+        [Fact]
+        public void MachineRuleGivesTheSameRoundingOnACachedCall()
+        {
+            RuleBuilder rule = new RuleBuilder();
+            int radix = 0, digits = 0, minExp = 0, maxExp = 0;
+            bool rounds = false;
+            double eps = 0, small = 0, large = 0;
+            rule.ComputeRule(ref radix, ref digits, ref rounds, ref eps, ref minExp, ref small, ref maxExp, ref large);
+            bool first = rounds;
+            rule.ComputeRule(ref radix, ref digits, ref rounds, ref eps, ref minExp, ref small, ref maxExp, ref large);
+            Assert.True(first);
+            Assert.Equal(first, rounds);
+        }
+
+        [Fact]
         public void BadLeadingDimensionsGiveMinusTheirPosition()
         {
             double[] band = ToBand(Tridiagonal, 1, 1);

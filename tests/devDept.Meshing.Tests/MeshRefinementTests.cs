@@ -110,6 +110,40 @@ namespace devDept.Meshing.Tests
         }
 
         [Fact]
+        public void EdgesAndTrianglesKeepTheirNodesAndEdgesOrderWithoutDirection()
+        {
+            Edge<uint> edge = new Edge<uint>(new vector_fixed<uint>(7u, 3u));
+            Assert.Equal(new uint[] { 7, 3 }, new[] { edge.GetNode(0), edge.GetNode(1) });
+            DynamicPredicates<uint> triangle = new DynamicPredicates<uint>(new vector_fixed<uint>(4u, 5u, 6u));
+            Assert.Equal(new uint[] { 4, 5, 6 }, new[] { triangle.nodes()[0], triangle.nodes()[1], triangle.nodes()[2] });
+
+            // An edge and its reverse are one key; keys run by smaller node, then larger.
+            SortedDictionary<Edge<uint>, double> lengths = new SortedDictionary<Edge<uint>, double>(new Edge<uint>.EdgeOrderComparer());
+            lengths[new Edge<uint>(5u, 3u)] = 1.0;
+            lengths[new Edge<uint>(9u, 2u)] = 2.0;
+            Assert.True(lengths.ContainsKey(new Edge<uint>(3u, 5u)));
+            lengths[new Edge<uint>(2u, 9u)] = 3.0;
+            Assert.Equal(new[] { 3.0, 1.0 }, lengths.Values);
+        }
+
+        [Fact]
+        public void UntaggingAListOfIndicesClearsThoseSlotsOnly()
+        {
+            EpochTagSet tags = new EpochTagSet();
+            for (uint k = 0; k < 6; k++)
+                tags.AddTag();
+            tags.tag(1);
+            tags.tag(4);
+            tags.tag(5);
+            dense1D<uint> indices = new dense1D<uint>();
+            indices.push_back(4);
+            indices.push_back(1);
+
+            tags.UntagIndices(indices.begin(), indices.end(), indices);
+            Assert.Equal(new[] { false, false, true }, new[] { tags.is_tagged(1), tags.is_tagged(4), tags.is_tagged(5) });
+        }
+
+        [Fact]
         public void ProjectionWorksFromTheMeanOfTheFaceNodesAndGivesUpWithoutFaces()
         {
             Solver<double> solver = new Solver<double>(0.01);

@@ -27,8 +27,8 @@ namespace devDept.Meshing
         }
 
         /// <summary>
-        /// Compare never returns 0, so equal edges do not compare equal and the ordering is not
-        /// symmetric.
+        /// Orders edges by their smaller node id, then their larger one, so an edge and its
+        /// reverse compare equal.
         /// </summary>
         internal sealed class EdgeOrderComparer : IComparer<Edge<V>>
         {
@@ -64,19 +64,19 @@ namespace devDept.Meshing
                 rhs_first = r0;
                 rhs_second = r1;
 
-                // The ids are passed to the swap as slot indices, and the swap changes the stored
-                // edge itself. Slot ids above 1 go past the two slots.
                 if (lhs_first > lhs_second)
-                    DenseAlgorithms.SwapFixedElements<V>(lhs_first, lhs_second, Lhs);
+                    DenseAlgorithms.Swap(ref lhs_first, ref lhs_second);
 
                 if (rhs_first > rhs_second)
-                    DenseAlgorithms.SwapFixedElements<V>(rhs_first, rhs_second, Rhs);
+                    DenseAlgorithms.Swap(ref rhs_first, ref rhs_second);
 
-                // Returns 1 when Lhs is smaller, which is the reverse of the usual IComparer sign.
                 if (lhs_first < rhs_first || lhs_first == rhs_first && lhs_second < rhs_second)
-                    return 1;
+                    return -1;
 
-                return -1;
+                if (lhs_first == rhs_first && lhs_second == rhs_second)
+                    return 0;
+
+                return 1;
             }
         }
 

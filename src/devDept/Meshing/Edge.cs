@@ -51,11 +51,11 @@ namespace devDept.Meshing
         }
 
         /// <summary>
-        /// The argument is not read, and the edge starts from a vector_fixed built with size zero.
+        /// Takes a copy of the two node ids in a.
         /// </summary>
         public Edge(vector_fixed<V> a)
         {
-            this.m_nodes = new vector_fixed<V>(0);
+            this.m_nodes = new vector_fixed<V>(0, ref a);
         }
 
         /// <summary>

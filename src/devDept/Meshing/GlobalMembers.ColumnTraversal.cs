@@ -117,7 +117,8 @@ namespace devDept.Meshing
 					System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, System.Type, uint, uint, dense2D<V>, object>>.Create(Microsoft.CSharp.RuntimeBinder.Binder.InvokeMember(Microsoft.CSharp.RuntimeBinder.CSharpBinderFlags.ResultDiscarded, BinderNames.itd(-100414933), null, typeof(GlobalMembers), new Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfo[] { Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfo.Create(Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfoFlags.UseCompileTimeType | Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfoFlags.IsStaticType, null), Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfo.Create(Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfoFlags.UseCompileTimeType, null), Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfo.Create(Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfoFlags.UseCompileTimeType, null), Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfo.Create(Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfoFlags.UseCompileTimeType, null), Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfo.Create(Microsoft.CSharp.RuntimeBinder.CSharpArgumentInfoFlags.None, null) }));
 			}
 			GlobalMembers.SortSites<V>.WriteMergeSite.Target(GlobalMembers.SortSites<V>.WriteMergeSite, typeof(DenseAlgorithms), start, start + count, matrix, fNode);
-			if (count > 1 && Edge<V>.EdgeOrder.functorMethod(edge, edge) == -1)
+			// The map's comparer keeps the stored edge that the lookup matched; the ids run along it.
+			if (count > 1 && Edge<V>.EdgeOrder.functorMethod(((Edge<V>.EdgeHashTable)((Dictionary<Edge<V>, uint>)source).Comparer).lastItem, edge) == -1)
 			{
 				// The reversed range is start to start + count, the range written above (start
 				// comes from data_col, so it already includes matrix.begin()).

@@ -439,8 +439,8 @@ namespace devDept.Meshing
     }
     public uint row_cend(uint i)
     {
-      // The end position is begin + i + cols*lead + lead, one stride past the last column.
-      return ((cbegin(  )) + (i)) + ((cols(  )) * (lead)) + (lead);
+      // The end position is begin + i + cols*lead, one stride past the last column.
+      return ((cbegin(  )) + (i)) + ((cols(  )) * (lead));
     }
     public T getAt(uint i,uint j)
     {
