@@ -133,8 +133,8 @@ internal sealed partial class MeshRefiner4<T0, T1>
       dense1D<T1> new_direct_samples, List<Edge<T1>> new_other_pts,
       List<DynamicPredicates<T1>> sec)                   {
     int stat;
-    // The tolerance scales with the squared edge length, so a longer edge gets a proportionally
-    // larger distance bound.
+    // The tolerance scales with the edge length (ComputeNormSquared gives the plain length), so
+    // a longer edge gets a proportionally larger distance bound.
     double dist = ee.ComputeNormSquared<T0>(Criterion) * eps;
     uint id0 = (dynamic)ee.FrontEntry();
     uint id1 = (dynamic)ee.BackEntry();

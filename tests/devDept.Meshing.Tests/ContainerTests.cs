@@ -42,9 +42,12 @@ namespace devDept.Meshing.Tests
             Assert.Equal(new[] { 2.0, 3.0 }, Values(view));
             view.insert(1u, 7.0);
             Assert.Equal(7.0, v.getAt(2u));
+            // A scalar assigned to the view fills its own elements only.
+            view.CopyFrom(4.0);
+            Assert.Equal(new[] { 1.0, 4.0, 4.0, 5.0 }, Values(v));
 
             Assert.True(v.resize(2u));
-            Assert.Equal(new[] { 1.0, 2.0 }, Values(v));
+            Assert.Equal(new[] { 1.0, 4.0 }, Values(v));
         }
 
         [Fact]

@@ -114,6 +114,9 @@ namespace devDept.Meshing.Tests
         {
             Edge<uint> edge = new Edge<uint>(new vector_fixed<uint>(7u, 3u));
             Assert.Equal(new uint[] { 7, 3 }, new[] { edge.GetNode(0), edge.GetNode(1) });
+            // Separate edges with the same node ids have the same nodes.
+            Assert.True(edge.SameNodes(new Edge<uint>(7u, 3u), edge));
+            Assert.False(edge.SameNodes(new Edge<uint>(7u, 4u), edge));
             DynamicPredicates<uint> triangle = new DynamicPredicates<uint>(new vector_fixed<uint>(4u, 5u, 6u));
             Assert.Equal(new uint[] { 4, 5, 6 }, new[] { triangle.nodes()[0], triangle.nodes()[1], triangle.nodes()[2] });
 
@@ -124,6 +127,19 @@ namespace devDept.Meshing.Tests
             Assert.True(lengths.ContainsKey(new Edge<uint>(3u, 5u)));
             lengths[new Edge<uint>(2u, 9u)] = 3.0;
             Assert.Equal(new[] { 3.0, 1.0 }, lengths.Values);
+        }
+
+        [Fact]
+        public void EdgesOfATwoRowTableCrossOnlyWhereTheirSegmentsMeet()
+        {
+            // Nodes (0,0), (1,1), (0,1), (1,0): the diagonals cross, the bottom and top sides don't.
+            dense2D<double> points = new dense2D<double>(2, 4);
+            double[] coordinates = { 0, 0, 1, 1, 0, 1, 1, 0 };
+            for (uint k = 0; k < coordinates.Length; k++)
+                points.insertAt(k % 2, k / 2, coordinates[k]);
+
+            Assert.True(new Edge<uint>(0u, 1u).TestContainment(points, new Edge<uint>(2u, 3u), 1e-9, false));
+            Assert.False(new Edge<uint>(0u, 3u).TestContainment(points, new Edge<uint>(2u, 1u), 1e-9, false));
         }
 
         [Fact]

@@ -105,8 +105,8 @@ namespace devDept.Meshing
         }
 
         /// <summary>
-        /// Two edges are equal when they share both nodes in either order. The hash, though,
-        /// depends on the node order, so reversed edges can hash differently.
+        /// Two edges are equal when they share both nodes in either order. The hash sums the
+        /// hashes of the two nodes, so reversed edges hash alike.
         /// </summary>
         internal sealed class EdgeHashTable : IEqualityComparer<Edge<V>>
         {

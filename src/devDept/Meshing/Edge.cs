@@ -146,9 +146,8 @@ namespace devDept.Meshing
 
         public bool SameNodes(Edge<V> a, Edge<V> b)
         {
-            // Compares the storage objects by reference, not the ids, so two separate edges with
-            // the same nodes give false.
-            return ReferenceEquals(a.m_nodes, b.m_nodes);
+            // Compares the node ids slot by slot, so a reversed edge gives false.
+            return EdgeOrder.functorMethod(a, b) == 1;
         }
 
         public void SwapNodes()
@@ -390,10 +389,11 @@ namespace devDept.Meshing
             dynamic W1 = other.GetNode(1);
             dynamic not_found = uint.MaxValue;
 
-            vector_fixed<T> p0 = new vector_fixed<T>(vertex.data_col(V0), vertex, 3);
-            vector_fixed<T> p1 = new vector_fixed<T>(vertex.data_col(V1), vertex, 3);
-            vector_fixed<T> q0 = new vector_fixed<T>(vertex.data_col(W0), vertex, 3);
-            vector_fixed<T> q1 = new vector_fixed<T>(vertex.data_col(W1), vertex, 3);
+            // Each endpoint takes as many coordinates as point has: two for a 2D table, else three.
+            vector_fixed<T> p0 = new vector_fixed<T>(vertex.data_col(V0), vertex, point.size());
+            vector_fixed<T> p1 = new vector_fixed<T>(vertex.data_col(V1), vertex, point.size());
+            vector_fixed<T> q0 = new vector_fixed<T>(vertex.data_col(W0), vertex, point.size());
+            vector_fixed<T> q1 = new vector_fixed<T>(vertex.data_col(W1), vertex, point.size());
 
             // Edges that share both nodes are the same edge or a reversed copy, so they count as
             // neither crossing nor within and all outputs are zeroed.

@@ -68,12 +68,11 @@ namespace devDept.Meshing
       return(end(  ));
     }
     /// <summary>
-    /// Assigns v at storage slots 0 to GetRowCount()-1 without adding m0, so on a view with a
-    /// non-zero offset it fills the head of the shared storage, not the view's own elements.
+    /// Assigns v to each of the view's own elements, storage slots m0 to m0+GetRowCount()-1.
     /// </summary>
     public T CopyFrom(T v)
     {
-      for (uint i  = 0; i < GetRowCount(  ); ++i) { rep.assign(i,v); }
+      for (uint i  = 0; i < GetRowCount(  ); ++i) { rep.assign((i) + (m0),v); }
       return (v);
     }
     public dense1D<T> CopyFrom(dense1D<T> x)
